@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Zaltaren.Controls.WPFTreeListView
+{
+    /// <summary>
+    /// A Toggle button control style that overrides the margin attribute for the border property.
+    /// </summary>
+    public class RowExpander : Control
+    {
+        static RowExpander()
+        {
+            // Points the default style key at this type, so the theme style for RowExpander
+            // applies instead of the one for Control.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RowExpander), new FrameworkPropertyMetadata(typeof(RowExpander)));
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Collections;
+
+namespace Selmevex.Core.Framework.Applications
+{
+    /// <summary>
+    /// Kinds of change notice the broker passes between modules.
+    /// </summary>
+    public enum BrokeredEventType
+    {
+        AnimationSequenceRemoved,
+        AnimationFrameRemoved,
+        ScriptExecuted,
+        QueryWithActionsWasRemoved,
+        CadDocumentReplaced,
+        CadDocumentCleared,
+        OccurrencedRemovedFromCadDocument,
+        DocumentAdded,
+        DocumentRemoved,
+        RecipeActionAdded,
+        UserAuthoredViewAdded,
+        UserAuthoredViewUpdated,
+        UserAuthoredViewRemoved,
+        UserAuthoredViewReordered,
+        QueriesUpdated,
+        FileAdded,
+        FileRemoved,
+        AttributeAdded,
+        AttributeRemoved
+    }
+
+    /// <summary>
+    /// Passes events from one module on to the others by raising BrokeredEvent.
+    /// </summary>
+    public interface IEventBroker
+    {
+        /// <summary>
+        /// Subscribers receive every brokered event and tell them apart by event type.
+        /// </summary>
+        event EventHandler<BrokeredEventArgs> BrokeredEvent;
+
+        /// <summary>
+        /// receive event from other module. post back by raising BrokeredEvent event
+        /// </summary>
+        void ReceiveEvent(BrokeredEventType eventType, IEnumerable data);
+
+        /// <summary>
+        /// Releases brokered notifications that the broker is holding.
+        /// </summary>
+        void ReleaseBrokeredNotifications();
+    }
+
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using Selmevex.Core.Framework.Collections;
+using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Exceptions;
+using Selmevex.Core.Framework.Extensions;
+using Selmevex.Core.Framework.Primitives;
+using Selmevex.Core.Framework.Resources;
+using Selmevex.Core.Framework.Services;
+using Selmevex.Core.Framework.Utility;
+using Math = Selmevex.Core.Framework.Utility.Math;
+using IScriptDocument = Selmevex.Core.Framework.Documents.Script.ICadScriptDocument;
+
+namespace Selmevex.Core.Framework.CommandSets
+{
+    /// <summary> Modes for deleting parts </summary>
+    public enum EPartDeletionMode
+    {
+        /// <summary>
+        /// The values are not contiguous, 1 is unused, so keep them fixed when mapping stored
+        /// values.
+        /// </summary>
+        DEFAULT = 0,
+        DELETE = 2,
+        DELETELESSTHAN = 3,
+        DELETEGREATERTHAN = 4,
+        NONE = 5
+    }
+
+/// <summary>
+/// Delete arguments; a size-based action uses SizeThreshold as its bound.
+/// </summary>
+public interface IDeleteCmdArgs : IFingerprintBasedArgs
+    {
+
+        #region Public Properties
+
+        /// <summary> Gets or sets the delete action </summary>
+        EPartDeletionMode DeleteAction { get; set; }
+
+        /// <summary> Gets the size threshold </summary>
+        double SizeThreshold { get; }
+        #endregion        
+
+    }
+}

@@ -1,0 +1,14 @@
+using Selmevex.Core.Framework.Extensions;
+using Selmevex.Core.Framework.Utility;
+using Selmevex.Core.Framework.Resources;
+
+namespace Selmevex.Core.Framework.CommandSets
+{
+    /// <summary> Interface for command sets to define and execute icommands </summary>
+    public interface ICommandSet
+    {
+        /// <summary> Method to get an new command instance </summary>
+        /// <param name="commandName">name of command to get, not null</param>
+        ICommand GetNewCommandInstance(string commandName);
+    }
+}

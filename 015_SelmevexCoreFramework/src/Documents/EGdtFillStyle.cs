@@ -1,0 +1,10 @@
+namespace Selmevex.Core.Framework.Documents
+{
+    /// <summary>
+    /// How GD&amp;T symbols are drawn: filled, outlined or both.
+    /// </summary>
+    public enum EGdtFillStyle
+    {
+        Fill, Outline, FillAndOutline
+    }
+}

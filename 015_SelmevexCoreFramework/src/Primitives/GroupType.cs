@@ -1,0 +1,26 @@
+namespace Selmevex.Core.Framework.Primitives
+{
+   /// <summary>
+   /// Values are stored as a byte and are numbered explicitly, so their order can change without
+   /// changing stored values.
+   /// </summary>
+   public enum GroupType : byte
+   {
+      /// <summary>
+      /// Person did not specify a group type
+      /// </summary>
+      Unknown = 0,
+      /// <summary>
+      /// General
+      /// </summary>
+      General = 1,
+      /// <summary>
+      /// Viewed in Adobe just like any other data, not clippable
+      /// </summary>
+      TextString = 2,
+      /// <summary>
+      /// Viewed in Adobe just like any other data, but we cross-section the GD&T 
+      /// </summary>
+      ClippableGdt = 3,
+   };
+}

@@ -1,0 +1,12 @@
+namespace Selmevex.Core.Framework.Primitives.Mesh
+{
+    /// <summary>
+    /// Unknown is the first member and so the default value.
+    /// </summary>
+    public enum PartMeshType
+    {
+          Unknown,
+          Solid,
+          Shell,
+    }
+}

@@ -1,0 +1,44 @@
+namespace Selmevex.Core.Framework.Primitives
+{
+   /// <summary>
+   /// Stored as a byte. Members have implicit values, so inserting one in the middle renumbers
+   /// every later member.
+   /// </summary>
+   public enum PrimitiveType : byte
+   {
+      Points,
+      /// <summary>
+      /// Verts, MiddleVert, Verts
+      /// </summary>
+      LineStrip,
+      Triangles,
+      /// <summary>
+      /// First two verts plus middle verts
+      /// </summary>
+      TriangleStrip,
+      /// <summary>
+      /// First vert and succeeding vertex pair
+      /// </summary>
+      TriangleFan,
+      /// <summary>
+      /// Verts
+      /// </summary>
+      Lines,
+      /// <summary>
+      /// Verts, first vert
+      /// </summary>
+      LineStripOutline,
+      /// <summary>
+      /// Triangles that were previously flushed as "Trianges", which ownly rendered an outline
+      /// </summary>
+      TrianglesFill,
+      /// <summary>
+      /// Normals are supplied, one per cooresponding vert
+      /// </summary>
+      TrianglesWithNormals,
+      /// <summary>
+      /// One normal is supplied for all triangles
+      /// </summary>
+      TrianglesWithSingleNormal,
+   }
+}

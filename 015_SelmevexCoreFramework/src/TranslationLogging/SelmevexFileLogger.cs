@@ -1,0 +1,75 @@
+using Microsoft.Extensions.Logging;
+using System;
+
+namespace Selmevex.Core.Framework.TranslationLogging
+{
+    using System.IO;
+
+    /// <summary>
+    /// When not shared, the file is held open for the logger's lifetime. When shared, it is opened
+    /// and closed around each line so other writers can get at it.
+    /// </summary>
+    class SelmevexFileLogger : SelmevexFormattedLogger, IDisposable
+    {
+        String fileName;
+        bool shared;
+
+        FileStream fileStream;
+        StreamWriter writer;
+
+
+        public SelmevexFileLogger(string fileName, bool shared)
+        {
+            this.fileName = fileName;
+            this.shared = shared;
+            if (!shared)
+            {
+                OpenFile();
+            }
+        }
+
+        void OpenFile()
+        {
+            // OpenOrCreate without truncating or seeking writes from the start of the file,
+            // overwriting existing bytes rather than appending.
+            fileStream = File.Open(fileName, FileMode.OpenOrCreate, FileAccess.Write);
+            writer = new StreamWriter(fileStream);
+        }
+
+        void CloseFile()
+        {
+            if (writer != null)
+            {
+                // The flush must happen before dispose so buffered lines reach the file.
+                writer.Flush();
+                writer.Dispose();
+            }
+        }
+
+        protected override void WriteLine(string line)
+        {
+            if (shared)
+            {
+                OpenFile();
+            }
+            writer.WriteLine(line);
+            if (shared)
+            {
+                CloseFile();
+            }
+        }
+
+        public void Close()
+        {
+            if (!shared)
+            {
+                CloseFile();
+            }
+        }
+
+        public void Dispose()
+        {
+            Close();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+namespace Selmevex.Core.Framework.Utility
+{
+    /// <summary>
+    /// Kinds of CAD command. None is -1 so that it stays outside the zero-based run of real
+    /// commands.
+    /// </summary>
+    public enum ECadCommandType
+    {
+        None = -1,
+        Import,
+        AddAttributes,
+        View,
+        AddAnnotations,
+        Animation,
+        Query,
+        RestructureProduct,
+        Delete,
+        SetInitialPosition,
+        ChangeAttributes,
+        ProcessPlanning,
+        InspectionPlanning,
+        GenerateInspectionCharacteristic,
+        AddCharm,
+        AddOverlayTextBox,
+        Tessellate,
+        Export,
+        AddOrUpdateDocumentProperties,
+        GetDocumentProperties,
+        AddWatermark,
+        DeleteWatermark,
+        ExecutePlugIns,
+        /// <summary>
+        /// EndMarker sits after ExecutePlugIns and before CollapseAssembly. Inserting members
+        /// before it shifts the implicit values of everything after.
+        /// </summary>
+        EndMarker,
+        CollapseAssembly
+    }
+}

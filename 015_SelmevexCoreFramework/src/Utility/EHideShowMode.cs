@@ -1,0 +1,12 @@
+namespace Selmevex.Core.Framework.Utility
+{
+    /// <summary>
+    /// Values start at 200 so they stay distinct from EHighlightMode, which starts at 100.
+    /// </summary>
+    public enum EHideShowMode
+    {
+        Hide = 200,
+        Show = 201,
+        PartialShow = 202
+    }
+}

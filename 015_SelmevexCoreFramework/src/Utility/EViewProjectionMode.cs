@@ -1,0 +1,12 @@
+namespace Selmevex.Core.Framework.Utility
+{
+    /// <summary>
+    /// Camera projection used by ICameraSettings.Projection.
+    /// </summary>
+    public enum EViewProjectionMode
+    {
+        Perspective,
+        Parallel
+    }
+
+}

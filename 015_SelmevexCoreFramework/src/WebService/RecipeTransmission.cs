@@ -1,0 +1,10 @@
+namespace Selmevex.Core.Framework.WebService
+{
+    /// <summary>
+    /// Carries no serialization attributes. Contents starts null.
+    /// </summary>
+    public class RecipeTransmission
+    {
+        public string Contents { get; set; }
+    }
+}
