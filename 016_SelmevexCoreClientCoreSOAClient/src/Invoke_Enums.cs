@@ -27,7 +27,8 @@ namespace Selmevex.Core.Client.CoreSOAClient
         DeleteRecipe = 19,
         GetRun = 20,
         GetRecipeInfoJson = 21,
-        GetRunsByMetaData = 22
+        GetRunsByMetaData = 22,
+        Help
     }
 
     /// <summary>

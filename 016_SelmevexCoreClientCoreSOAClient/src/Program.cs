@@ -18,35 +18,6 @@ using System.Threading;
 namespace Selmevex.Core.Client.CoreSOAClient
 {
     /// <summary>
-    /// Enumeration of all the different ways that this CLI client can be invoked
-    /// </summary>
-    enum InvokeReason
-    {
-        None,
-        GeneratePdf,
-        RunRecipe,
-        GetRecipeInfo,
-        GetRecipeInfoJson,
-        DeployRecipe,
-        FetchRecipe,
-        ListRecipes,
-        DeleteRecipe,
-        GetDocumentProperties,
-        SetDocumentProperties,
-        Kill,
-        Status,
-        GetRun,
-        GetRunsByMetaData,
-        Log,
-        WaterMarkPdf,
-        DisAssemblePdf,
-        AssemblePdf,
-        RemoveWatermark,
-        GetPdfComments,
-        GetPdfFields
-    };
-
-    /// <summary>
     /// Implementation of a CLI client tool that invokes ACS REST API calls, sending
     /// in any input parameters specified at the command line, that were not already 
     /// been specified and read in from the ACSCLI.exe.config file.  
@@ -376,9 +347,12 @@ namespace Selmevex.Core.Client.CoreSOAClient
             {
                 Configuration configFile = ConfigurationManager.OpenExeConfiguration(Assembly.GetExecutingAssembly().Location);
 
-                foreach (ConfigurationSectionGroup csg in configFile.SectionGroups)
+                // Groups are looked up by name, since Mono enumerates the names and not the groups.
+                // Mono also never marks a group as declared, so a settings group counts as one.
+                foreach (string groupName in configFile.SectionGroups.Keys)
                 {
-                    if (!csg.IsDeclared)
+                    ConfigurationSectionGroup csg = configFile.SectionGroups[groupName];
+                    if (!csg.IsDeclared && !(csg is ApplicationSettingsGroup))
                     {
                         continue;
                     }
