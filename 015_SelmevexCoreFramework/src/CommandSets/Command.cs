@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Selmevex.Core.Framework.DynamicObjectModel;
-using Selmevex.Core.Framework.Extensions;
 using Selmevex.Core.Framework.Interfaces;
 using Selmevex.Core.Framework.Primitives;
 using Selmevex.Core.Framework.Utility;

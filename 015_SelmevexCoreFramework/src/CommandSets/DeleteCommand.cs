@@ -1,12 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Selmevex.Core.Framework.Collections;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Exceptions;
-using Selmevex.Core.Framework.Extensions;
 using Selmevex.Core.Framework.Primitives;
-using Selmevex.Core.Framework.Resources;
-using Selmevex.Core.Framework.Services;
 using Selmevex.Core.Framework.Utility;
 using Math = Selmevex.Core.Framework.Utility.Math;
 using IScriptDocument = Selmevex.Core.Framework.Documents.Script.ICadScriptDocument;

@@ -1,7 +1,5 @@
 using System.Collections;
-using Selmevex.Core.Framework.CommandOutputResults;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Extensions;
 using Selmevex.Core.Framework.Interfaces;
 using Selmevex.Core.Framework.Utility;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Primitives;
-using Selmevex.Core.Framework.Resources;
 using Selmevex.Core.Framework.Utility;
 
 namespace Selmevex.Core.Framework.CommandSets

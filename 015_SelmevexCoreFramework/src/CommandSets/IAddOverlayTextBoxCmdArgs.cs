@@ -1,6 +1,5 @@
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Primitives;
-using Selmevex.Core.Framework.Resources;
 using Selmevex.Core.Framework.Utility;
 
 namespace Selmevex.Core.Framework.CommandSets

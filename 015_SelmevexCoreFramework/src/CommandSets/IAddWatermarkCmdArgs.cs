@@ -1,5 +1,4 @@
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Resources;
 using Selmevex.Core.Framework.Utility;
 
 namespace Selmevex.Core.Framework.CommandSets

@@ -1,7 +1,6 @@
 using System;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
-using Selmevex.Core.Framework.Services;
 using Selmevex.Core.Framework.Utility;
 using Math = Selmevex.Core.Framework.Utility.Math;
 

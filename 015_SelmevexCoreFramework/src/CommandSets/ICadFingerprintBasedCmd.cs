@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Exceptions;
 using Selmevex.Core.Framework.Utility;
 
 namespace Selmevex.Core.Framework.CommandSets

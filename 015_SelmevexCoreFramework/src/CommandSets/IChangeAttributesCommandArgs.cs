@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Extensions;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Interfaces;
 

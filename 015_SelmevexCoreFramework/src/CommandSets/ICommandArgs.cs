@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Selmevex.Core.Framework.Resources;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Interfaces;
 

@@ -1,6 +1,4 @@
-using Selmevex.Core.Framework.Extensions;
 using Selmevex.Core.Framework.Utility;
-using Selmevex.Core.Framework.Resources;
 
 namespace Selmevex.Core.Framework.CommandSets
 {

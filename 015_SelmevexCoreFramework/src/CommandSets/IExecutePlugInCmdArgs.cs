@@ -1,6 +1,5 @@
 using System;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Extensions;
 using Selmevex.Core.Framework.Utility;
 
 namespace Selmevex.Core.Framework.CommandSets

@@ -2,9 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.CommandSets;
-using Selmevex.Core.Framework.Exceptions;
-using Selmevex.Core.Framework.Formats.Neutral;
-using Selmevex.Core.Framework.Services;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Documents.Script;
 

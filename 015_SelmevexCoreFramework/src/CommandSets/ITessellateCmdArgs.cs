@@ -1,6 +1,5 @@
 using Selmevex.Core.Framework.Interfaces;
 using Selmevex.Core.Framework.Utility;
-using Selmevex.Core.Framework.Persistence;
 using Selmevex.Core.Framework.Fingerprints;
 
 namespace Selmevex.Core.Framework.CommandSets

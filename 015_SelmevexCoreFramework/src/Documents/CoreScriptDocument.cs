@@ -5,8 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using LicenseProducts.Framework;
-using LicenseProducts.Framework.ExceptionHandling;
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Logging;

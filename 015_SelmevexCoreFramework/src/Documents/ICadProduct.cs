@@ -2,12 +2,9 @@ using Selmevex.Core.Framework.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Selmevex.Core.Framework.Application.JobOperations.FindDuplicatePartsOperation;
-using Selmevex.Core.Framework.Context.Ownership;
 using Selmevex.Core.Framework.Primitives.Mesh;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.Core.Framework.Document.JobOperations;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Formats;
 

@@ -1,4 +1,3 @@
-using Selmevex.Core.Framework.Document.Attributes;
 using System;
 using System.Linq;
 

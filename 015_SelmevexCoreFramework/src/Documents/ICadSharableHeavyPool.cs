@@ -1,4 +1,3 @@
-using Selmevex.Core.Framework.Document.Attributes;
 using Selmevex.Core.Framework.Primitives.Mesh;
 using System;
 

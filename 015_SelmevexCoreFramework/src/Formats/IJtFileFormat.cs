@@ -1,7 +1,6 @@
 using Selmevex.Core.Framework.Kernel;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.EntityFactoryPattern;
 
 
 namespace Selmevex.Core.Framework.Formats

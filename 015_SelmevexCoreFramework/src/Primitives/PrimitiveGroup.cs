@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
-using Selmevex.Core.Framework.Utility.ExtensionMethods;
 using System.Globalization;
 using Selmevex.Core.Framework.Utility.Math;
 using PointF = System.Drawing.PointF;

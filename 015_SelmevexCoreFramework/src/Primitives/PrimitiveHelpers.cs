@@ -1,4 +1,3 @@
-using Selmevex.Core.Framework.Baseline;
 using Selmevex.Core.Framework.Primitives.Mesh;
 using Selmevex.Core.Framework.Utility.Math;
 using System;

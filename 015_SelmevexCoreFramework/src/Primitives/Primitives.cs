@@ -5,7 +5,6 @@ using System.Collections;
 using System.Xml;
 using System.Runtime.Remoting.Lifetime;
 using Selmevex.Core.Framework.Primitives.Mesh;
-using Selmevex.Core.Framework.Primitives.ToolPath;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
 

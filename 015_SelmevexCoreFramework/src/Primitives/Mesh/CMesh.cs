@@ -7,7 +7,6 @@ using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
 using System.Diagnostics;
 using System.Xml.Schema;
-using Selmevex.Core.Gui.InteractionCursor;
 using System.Runtime.Serialization.Formatters;
 
 namespace Selmevex.Core.Framework.Primitives.Mesh

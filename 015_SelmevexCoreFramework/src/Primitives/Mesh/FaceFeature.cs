@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Utility.Extensions;
-using Selmevex.Core.Framework.Utility.ProductRefinements;
 
 namespace Selmevex.Core.Framework.Primitives.Mesh
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
-using Selmevex.Core.Framework.Primitives.Geometry;
 
 namespace Selmevex.Core.Framework.Primitives.Mesh
 {

@@ -1,6 +1,4 @@
-using Selmevex.Core.Framework.Utility.IO;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.Core.Framework.Utility.Primitives;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

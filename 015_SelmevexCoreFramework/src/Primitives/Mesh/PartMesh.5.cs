@@ -1,4 +1,3 @@
-using Selmevex.Core.Framework.Primitives.TriangleMesh;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
 using System;
@@ -15,14 +14,9 @@ using IntVector = System.Collections.Generic.List<int>;
 using CoordList = System.Collections.Generic.List<System.Collections.Generic.List<double>>;
 
 
-using Selmevex.Core.GeometryEngine.Geom3D;
-using Utl = Selmevex.Core.Framework.Utility.Utility;
 using System.Runtime;
-using Trim;
-using Selmevex.Core.Framework.XML;
 using System.Security.Policy;
 using static Selmevex.Core.Framework.Primitives.Mesh.PartMesh.Triangulation;
-using Selmevex.Core.Framework.Utility.Scan;
 
 namespace Selmevex.Core.Framework.Primitives.Mesh
 {

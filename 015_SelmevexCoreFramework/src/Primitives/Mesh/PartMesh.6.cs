@@ -1,10 +1,5 @@
-using Selmevex.Core.Framework.Classes;
-using Selmevex.Core.Framework.Primitives.Texture;
 using Selmevex.Core.Framework.Utility;
-using Selmevex.Core.Framework.Utility.IO;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.Core.Framework.Utility.Misc;
-using Selmevex.Core.Framework.Utility.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

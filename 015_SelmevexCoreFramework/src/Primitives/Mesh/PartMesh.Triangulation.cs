@@ -1,15 +1,4 @@
-using Selmevex.Core.Extensions.ArrayExtensions;
-using Selmevex.Core.Extensions.EnumerableExtensions;
-using Selmevex.Core.Extensions.PartMeshExtensions;
-using Selmevex.Core.Framework.Enums;
-using Selmevex.Core.Framework.Exceptions;
-using Selmevex.Core.Framework.Infrastructure.Coding;
-using Selmevex.Core.Framework.Infrastructure.Logging;
-using Selmevex.Core.Framework.Utility.Collections.Generic;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.Core.Framework.ViewModels;
-using Selmevex.Core.ServiceModel;
-using Selmevex.Core.Support.LicenseGeneration.Enums;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

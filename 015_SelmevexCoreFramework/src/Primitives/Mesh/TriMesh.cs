@@ -1,7 +1,3 @@
-using Selmevex.Core.Framework.Controllers.Interfaces;
-using Selmevex.Core.Framework.Graphics;
-using Selmevex.Core.Framework.Primitives.Mesh.Validators;
-using Selmevex.Core.GraphicsLink;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using Selmevex.Core.Framework.Primitives.Mathematics.Algebra;
-using Selmevex.Core.Framework.Primitives.Mathematics.Geometry;
-using Selmevex.Core.Framework.Primitives.Mathematics.Shapes;
 using Selmevex.Core.Framework.Utility.Math;
 
 namespace Selmevex.Core.Framework.Primitives.TextGeneration {
