@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using Selmevex.Core.Framework.Utility;
 
 namespace Selmevex.Core.Framework.CommandSets

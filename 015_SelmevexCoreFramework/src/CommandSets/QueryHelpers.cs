@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.DynamicObjectModel;
 
 namespace Selmevex.Core.Framework.CommandSets
 {

@@ -56,6 +56,21 @@ namespace Selmevex.Core.Framework.Documents
 
         #endregion
 
+        /// <summary>A database record holds no CAD product.</summary>
+        public virtual ICadProduct GetProduct()
+        {
+            return null;
+        }
+
+        [XmlIgnore]
+        public virtual Version Version { get; set; } = new Version(1, 0);
+
+        /// <summary>
+        /// Records are identified by their Guid where they have one; the int id is not used for
+        /// them.
+        /// </summary>
+        int IDocument.Id => this is IDatabaseDocument document ? document.Id.GetHashCode() : 0;
+
         #region Implementation of IDisposable
 
         public virtual void Dispose()

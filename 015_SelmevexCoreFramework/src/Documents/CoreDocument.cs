@@ -34,6 +34,27 @@ namespace Selmevex.Core.Framework.Documents
 
         #endregion
 
+        #region IDocument Implementation
+
+        private static int lastAllocatedId;
+
+        /// <summary>
+        /// A plain document holds no CAD product; documents that do override this.
+        /// </summary>
+        public virtual ICadProduct GetProduct()
+        {
+            return null;
+        }
+
+        public virtual Version Version { get; protected set; } = new Version(1, 0);
+
+        /// <summary>
+        /// Unique within the process, handed out when the document is created.
+        /// </summary>
+        public virtual int Id { get; } = System.Threading.Interlocked.Increment(ref lastAllocatedId);
+
+        #endregion
+
         #region IDisposable Implementation
 
         private bool disposed;

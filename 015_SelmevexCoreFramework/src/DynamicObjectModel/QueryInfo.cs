@@ -1,3 +1,5 @@
+using Selmevex.Core.Framework.Documents;
+
 namespace Selmevex.Core.Framework.DynamicObjectModel;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Xml;
+using Selmevex.Core.Framework.Documents;
 
 namespace Selmevex.Core.Framework.DynamicObjectModel;
 

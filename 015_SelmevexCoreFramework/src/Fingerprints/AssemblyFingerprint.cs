@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Utility;
 
 namespace Selmevex.Core.Framework.Fingerprints
 {

@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using Selmevex.Core.Framework.Kernel;
+using ExportOptions = Selmevex.Core.Framework.Kernel.ExportOptions;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Primitives;
 

@@ -32,6 +32,8 @@ namespace Selmevex.Core.Framework.Preferences.Documents {
         /// </summary>
         public IPreferenceEntry[] PreferenceEntries => preferences.Keys.Select(key => new {key, value = preferences[key]}).Select(a => new PreferenceEntry() { Key = a.key, Value = a.value }).Cast<IPreferenceEntry>().ToArray();
 
+        public override Guid Id { get; set; }
+
         public object GetPreference(string key) {
             return preferences.GetValueOrDefault(key);
         }

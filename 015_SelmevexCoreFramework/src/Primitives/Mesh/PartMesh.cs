@@ -8,7 +8,7 @@ using Selmevex.Core.Framework.Utility.Extensions;
 namespace Selmevex.Core.Framework.Primitives.Mesh
 {
     [Serializable]
-    public class PartMesh
+    public partial class PartMesh
     {
         public PartMesh()
         {
