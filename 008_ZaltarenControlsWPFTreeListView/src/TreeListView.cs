@@ -1,4 +1,3 @@
-using Zaltaren.Controls.WPFTreeListView.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -900,7 +899,17 @@ namespace Zaltaren.Controls.WPFTreeListView
         #endregion
 
         #region Properties
-        internal ListViewRowCollection ListViewRows { get { return listViewRows; } }
+        internal ListViewRowCollection ListViewRows
+        {
+            get { return listViewRows; }
+            set
+            {
+                if (listViewRows != null) listViewRows.CollectionChanged -= ListViewRows_CollectionChanged;
+                listViewRows = value;
+                if (listViewRows != null) listViewRows.CollectionChanged += ListViewRows_CollectionChanged;
+                ItemsSource = listViewRows;
+            }
+        }
         private ListViewRowCollection listViewRows;
 
 
