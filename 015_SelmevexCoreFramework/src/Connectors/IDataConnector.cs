@@ -8,7 +8,11 @@ namespace Selmevex.Core.Framework.Connectors
     /// </summary>
     public enum DataConnectorType
     {
-        Stream, Object, Database, CoreWebService
+        Stream, Object, Database, CoreWebService,
+        /// <summary>
+        /// A file on disk; File is another name for the same kind.
+        /// </summary>
+        FileSystem, File = FileSystem
     }
 
     /// <summary>

@@ -441,8 +441,8 @@ namespace Selmevex.Core.Framework.Documents
 		)]
 		public ICommandOutputArgs ExecuteCommand(ICommand command, object commandParameter = null)
 		{
-			// Shared SucceededArgs instance is returned on success; on failure its Success and
-			// ErrorMessage are written, which affects every other holder of that instance.
+			// SucceededArgs is a new instance for each call; on failure its Success and
+			// ErrorMessage are written.
 			ICommandOutputArgs commandOutput = CoreCommandOutputArgs.SucceededArgs;
 			ScriptCommandContainer container = GetContainerForCommand(command);
 			if (container == null)

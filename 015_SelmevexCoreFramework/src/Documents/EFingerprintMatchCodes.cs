@@ -16,6 +16,7 @@ namespace Selmevex.Core.Framework.Documents
         WarningOnComponent, //3
         ErrorNameConflictsWithSignature, //4
         ErrorNotFound, //5
-        ErrorFoundButNotUnique //6
+        ErrorFoundButNotUnique, //6
+        ExactMatch = Success //0, another name for Success
     }
 }

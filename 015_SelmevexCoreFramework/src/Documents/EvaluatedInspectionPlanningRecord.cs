@@ -433,10 +433,10 @@ namespace Selmevex.Core.Framework.Documents
                     return "Horizontal Linear";
                 case DimensionType.VerticalLinear:
                     return "Vertical Linear";
-                case DimensionType.Radius:
+                case DimensionType.Radial:
                 case DimensionType.Diameter:
-                case DimensionType.Distance:
-                case DimensionType.Angle:
+                case DimensionType.Linear:
+                case DimensionType.Angular:
                 case DimensionType.Chamfer:
                 case DimensionType.Unknown:
                 // Single-word types and any values added later fall back to the enum name.

@@ -27,7 +27,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
                 if (uiWidgetInfo.CustomWidgetType != null &&
 					uiWidgetInfo.CustomWidgetType.GetInterface(typeof(ISelmevexCustomAttributeEditor).FullName) == null)
 					throw new ApplicationException("The ui widget must implement the ISelmevexCustomAttributeEditor interface.");
-                if (uiWidgetInfo.CustomWidgetType == null && uiWidgetInfo.CommonWidget == SelmevexUiCommonAttributeWidget.None)
+                if (uiWidgetInfo.CustomWidgetType == null && uiWidgetInfo.CommonWidget == CommonUiWidget.None)
 					throw new ApplicationException("The ui widget was not properly specified.");
 			}
 

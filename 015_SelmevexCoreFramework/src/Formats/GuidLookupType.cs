@@ -8,7 +8,9 @@ namespace Selmevex.Core.Framework.Formats
 		//! Guids identify bodies with animation visibility that matters
 		ForAnimation,
 		//! Guids identify bodies with show/hide status that matters
-		ForShowHide
+		ForShowHide,
+		//! Guids identify the occurrences themselves, so other strings can reference them
+		ForOccGuid
 		
 	}
 }

@@ -863,8 +863,8 @@ namespace Selmevex.Core.Framework.Utility
         public static double Convert(double inValue, EAngleUnit inFromUnits, EAngleUnit inToUnits)
         {
             // Example: 180 degrees × π/180 ≈ 3.14159 radians.
-            const double degreesToRadians = 2.0 * Math.PI / 360.0;
-            const double radiansToDegrees = 360 / (2.0 * Math.PI);
+            const double degreesToRadians = 2.0 * System.Math.PI / 360.0;
+            const double radiansToDegrees = 360 / (2.0 * System.Math.PI);
 
             // Faster implementation for same units
             if (inFromUnits == inToUnits)

@@ -226,8 +226,8 @@ namespace Selmevex.Core.Framework.Utility {
 
 		public static Bitmap RotateImageByAngle(System.Drawing.Image oldBitmap, float angleDegrees) {
 			double theta = DegreesToRadians(angleDegrees);
-			double cos = Math.Abs(Math.Cos(theta));
-			double sin = Math.Abs(Math.Sin(theta));
+			double cos = System.Math.Abs(System.Math.Cos(theta));
+			double sin = System.Math.Abs(System.Math.Sin(theta));
 			// The bounding box of a rotated rectangle; for example 100x50 turned 90 degrees gives
 			// 50x100, and turned 45 degrees about 106x106.
 			float newWidth = (float)(cos * oldBitmap.Width + sin * oldBitmap.Height);
@@ -249,7 +249,7 @@ namespace Selmevex.Core.Framework.Utility {
 		}
 
 		private static double DegreesToRadians(float angle) {
-			return (angle * (double)Math.PI) / 180.0;
+			return (angle * (double)System.Math.PI) / 180.0;
 		}
 
 		public static string BitmapToBase64(Bitmap image, ImageFormat imageFormat) {
@@ -314,16 +314,16 @@ namespace Selmevex.Core.Framework.Utility {
 			// Fits the image inside the target box; for example 400x200 into 100x100 draws 100x50
 			// starting at y 25, and the rest is filled with backgroundColor.
 			if(originalRatio > desiredRatio) {
-				newHeight = (int)Math.Floor(((desiredWidth / originalRatio)));
+				newHeight = (int)System.Math.Floor(((desiredWidth / originalRatio)));
 			} else {
-				newWidth = (int)Math.Floor(((desiredHeight * originalRatio)));
+				newWidth = (int)System.Math.Floor(((desiredHeight * originalRatio)));
 			}
 
 			var result = new Bitmap(desiredWidth, desiredHeight);
 			using(var graphics = Graphics.FromImage(result)) {
 				graphics.Clear(backgroundColor);
-				var startX = (int)Math.Floor(((desiredWidth - newWidth) / 2.0));
-				var startY = (int)Math.Floor(((desiredHeight - newHeight) / 2.0));
+				var startX = (int)System.Math.Floor(((desiredWidth - newWidth) / 2.0));
+				var startY = (int)System.Math.Floor(((desiredHeight - newHeight) / 2.0));
 				graphics.DrawImage(image, startX, startY, newWidth, newHeight);
 			}
 
@@ -347,9 +347,9 @@ namespace Selmevex.Core.Framework.Utility {
 		public static bool CompareColors(Color a, Color b, int tolerance) {
 			// The comparison is strict, so a tolerance of 0 never matches and 1 needs exact
 			// equality on each channel.
-			return Math.Abs(a.R - b.R) < tolerance
-				   && Math.Abs(a.G - b.G) < tolerance
-				   && Math.Abs(a.B - b.B) < tolerance;
+			return System.Math.Abs(a.R - b.R) < tolerance
+				   && System.Math.Abs(a.G - b.G) < tolerance
+				   && System.Math.Abs(a.B - b.B) < tolerance;
 		}
 
 		public static ImageCodecInfo GetEncoder(ImageFormat format) {

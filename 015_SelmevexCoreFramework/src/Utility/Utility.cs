@@ -15,7 +15,6 @@ using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Logging.Documents;
 using Selmevex.Core.Framework.Preferences;
-using GemBox.Spreadsheet;
 using System.Globalization;
 using System.Linq;
 
