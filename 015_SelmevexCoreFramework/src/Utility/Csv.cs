@@ -5,13 +5,6 @@ using System.Linq;
 
 namespace Selmevex.Core.Framework.Utility
 {
-    public enum CsvDelimiter
-    {
-        Comma,
-        Semicolon,
-        Tab
-    }
-
     public static class Csv
     {
         /// <summary>

@@ -435,7 +435,7 @@ namespace Selmevex.Core.Framework.Utility
 			if (rowHeightsToSet.ContainsKey(rowIndex))
 			{
 				// Several images in one row keep the tallest required height.
-				rowHeightsToSet[rowIndex] = Math.Max(rowHeightsToSet[rowIndex], imageHeightPlusBorder);
+				rowHeightsToSet[rowIndex] = System.Math.Max(rowHeightsToSet[rowIndex], imageHeightPlusBorder);
 			}
 			else
 			{
