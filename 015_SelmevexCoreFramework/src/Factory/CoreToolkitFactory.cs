@@ -1,4 +1,5 @@
 using Selmevex.Core.Framework.Utility;
+using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Documents;
 using System;
 using Selmevex.Core.Framework.DynamicObjectModel;
@@ -18,7 +19,7 @@ namespace Selmevex.Core.Framework.Factory
     /// concrete instances of Tools and Toolkits as needed.
     /// This class builds a type cache at construction.
     /// </summary>
-    public sealed class CoreToolkitFactory : IToolkitFactory, ISelmevexFormatProvider
+    public sealed class CoreToolkitFactory : IToolkitFactory, ISelmevexFormatProvider, ICommandSetProvider
     {
         /// <summary>
         /// Holds the single factory; it is replaced by ClearInstance, so callers that cached an
@@ -218,6 +219,33 @@ namespace Selmevex.Core.Framework.Factory
         public bool Is3DDataAvailableForPublishing { get; set; } = true;
 
         public bool IsNon3dDataAvailableForPublishing { get; set; } = true;
+
+        private ICommandSet commandSet;
+
+        /// <summary>
+        /// The commands a recipe can hold: the [CoreCommandSetMember] commands of the framework
+        /// and of the assemblies in the PlugIns folder, found on first use.
+        /// </summary>
+        public ICommandSet GetCommandSet()
+        {
+            lock (Sync)
+            {
+                if (this.commandSet == null)
+                {
+                    var set = new CoreCommandSet();
+                    var provider = new CommandInformationProvider();
+                    foreach (ICommandInformation information in provider.GetAllCommandInformation(typeof(CoreToolkitFactory).Assembly.Location)
+                                 .Concat(provider.GetAllCommandInformation(CoreFileUtility.GetSdkPlugInPath())))
+                    {
+                        set.AddCommandInfo(information);
+                    }
+
+                    this.commandSet = set;
+                }
+
+                return this.commandSet;
+            }
+        }
 
         public IFormat GetFormat(FormatId formatId)
         {

@@ -315,9 +315,9 @@ namespace Selmevex.Core.Framework.Utility
                 root = Path.GetDirectoryName(appAssembly);
             }
 
-            if (root.Length > 0 && root[root.Length - 1] != '\\')
+            if (root.Length > 0 && root[root.Length - 1] != Path.DirectorySeparatorChar)
             {
-                root += "\\";
+                root += Path.DirectorySeparatorChar;
             }
 
             return root;
@@ -335,7 +335,7 @@ namespace Selmevex.Core.Framework.Utility
 
         public static string GetPreferencesFile()
         {
-            return MakePath(@"Preferences\Prefs.xml");
+            return MakePath(Path.Combine("Preferences", "Prefs.xml"));
         }
 
         public static string GetCadFileExtension(string inFileName)

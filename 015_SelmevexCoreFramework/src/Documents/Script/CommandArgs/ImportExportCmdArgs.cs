@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using Selmevex.Core.Framework.CommandSets;
+using Selmevex.Core.Framework.DynamicObjectModel;
+using Selmevex.Core.Framework.Formats;
+using Selmevex.Core.Framework.Preferences;
+using Selmevex.Core.Framework.Utility;
+
+namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
+{
+    /// <summary>
+    /// One import or one export action: the file, the format chosen for it (if any), the format's
+    /// options by preference key, and the attributes to suppress.
+    /// In a recipe: Action formatId="guid (name)" filename="..." with Option key="..." type="..."
+    /// value="..." and SuppressedAttribute objectTypeId="guid (name)" name="..." children.
+    /// </summary>
+    [Serializable]
+    public class ImportExportCmdArgs : CadCommandArgs, IImportExportCmdArgs
+    {
+        private Dictionary<string, object> options = new Dictionary<string, object>();
+        private List<SuppressedAttributeRecipeInfo> suppressedAttributes = new List<SuppressedAttributeRecipeInfo>();
+
+        public ImportExportCmdArgs(string commandName) : base(commandName)
+        {
+            SpecifiedFormatId = FormatId.InvalidId;
+        }
+
+        public FormatId SpecifiedFormatId { get; set; }
+
+        public string Filename { get; set; }
+
+        public string Description => CadCommandNames.GetUserFriendlyActionNameFromCommandName(CommandName) + " " + Path.GetFileName(Filename ?? "");
+
+        public override ICommandArgs Clone()
+        {
+            var clone = (ImportExportCmdArgs)base.Clone();
+            clone.options = new Dictionary<string, object>(options);
+            clone.suppressedAttributes = new List<SuppressedAttributeRecipeInfo>(suppressedAttributes);
+            return clone;
+        }
+
+        public override ICommandArgs Preprocess(IDictionary<string, string> preprocessorVariables)
+        {
+            var clone = (ImportExportCmdArgs)Clone();
+            var preprocessor = new ScriptPreprocessor(preprocessorVariables);
+            clone.Filename = Filename == null ? null : preprocessor.Process(Filename);
+            foreach (string key in options.Keys.ToList())
+            {
+                if (clone.options[key] is string text)
+                    clone.options[key] = preprocessor.Process(text);
+            }
+
+            return clone;
+        }
+
+        #region Suppressed attributes
+
+        public IEnumerable<SuppressedAttributeRecipeInfo> SuppressedAttributes => suppressedAttributes;
+
+        public void ClearSuppressedAttributes()
+        {
+            suppressedAttributes.Clear();
+        }
+
+        public void AddSuppressedAttribute(SuppressedAttributeRecipeInfo suppressedAttribute)
+        {
+            if (!suppressedAttributes.Contains(suppressedAttribute))
+                suppressedAttributes.Add(suppressedAttribute);
+        }
+
+        public IList<string> GetSuppressedAttributes(DynamicObjectTypeId objectTypeId)
+        {
+            return suppressedAttributes.Where(s => s.ObjectTypeID == objectTypeId).Select(s => s.AttributeName).ToList();
+        }
+
+        #endregion
+
+        #region Options
+
+        public int OptionsCount => options.Count;
+
+        public object GetOption(string key)
+        {
+            options.TryGetValue(key, out object value);
+            return value;
+        }
+
+        public void SetOption(string key, object value)
+        {
+            options[key] = value;
+        }
+
+        public bool HasOption(string key)
+        {
+            return options.ContainsKey(key);
+        }
+
+        public ListDictionary GetOptionsListDictionary()
+        {
+            var list = new ListDictionary();
+            foreach (var option in options)
+                list.Add(option.Key, option.Value);
+            return list;
+        }
+
+        public void RemoveOption(string key)
+        {
+            options.Remove(key);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Shows the visitor the file and then every option: a string array as an array
+        /// preference, any other value as a simple preference of its own type. Each visit can
+        /// replace the value.
+        /// </summary>
+        public override void AcceptVisitor(IRecipeVisitor visitor)
+        {
+            visitor.VisitImportExportAction(ActionInfo, SpecifiedFormatId, Filename, newFilename => Filename = newFilename);
+
+            MethodInfo visitSimple = typeof(IRecipeVisitor).GetMethod(nameof(IRecipeVisitor.VisitSimplePreference));
+            foreach (string key in options.Keys.ToList())
+            {
+                object value = options[key];
+                var preferenceKey = new PreferenceKeyAttribute(key);
+                if (value is string[] items)
+                {
+                    visitor.VisitArrayPreference(ActionInfo, SpecifiedFormatId, preferenceKey, items, newItems => options[key] = newItems.ToArray());
+                }
+                else if (value != null)
+                {
+                    Type valueType = value.GetType();
+                    Delegate update = CreateOptionSetter(valueType, key);
+                    visitSimple.MakeGenericMethod(valueType).Invoke(visitor, new[] { ActionInfo, SpecifiedFormatId, preferenceKey, value, update });
+                }
+            }
+        }
+
+        private Delegate CreateOptionSetter(Type valueType, string key)
+        {
+            MethodInfo setter = typeof(ImportExportCmdArgs).GetMethod(nameof(CreateTypedOptionSetter), BindingFlags.NonPublic | BindingFlags.Instance);
+            return (Delegate)setter.MakeGenericMethod(valueType).Invoke(this, new object[] { key });
+        }
+
+        private Action<T> CreateTypedOptionSetter<T>(string key)
+        {
+            return newValue => options[key] = newValue;
+        }
+
+        #region Xml
+
+        protected override void ReadXmlAttributes(XmlReader reader, IFingerprintCatalog fingerprintCatalog)
+        {
+            string formatId = reader.GetAttribute("formatId");
+            SpecifiedFormatId = string.IsNullOrEmpty(formatId) ? FormatId.InvalidId : new FormatId(formatId);
+            Filename = reader.GetAttribute("filename");
+        }
+
+        protected override bool ReadXmlElement(XmlReader reader, Version scriptVersion, IFingerprintCatalog fingerprintCatalog)
+        {
+            switch (reader.LocalName)
+            {
+                case "Option":
+                    string key = reader.GetAttribute("key");
+                    Type type = Type.GetType(reader.GetAttribute("type"), true);
+                    if (type == typeof(string[]))
+                    {
+                        var items = new List<string>();
+                        if (!reader.IsEmptyElement)
+                        {
+                            reader.ReadStartElement();
+                            while (reader.MoveToContent() == XmlNodeType.Element)
+                                items.Add(reader.ReadElementContentAsString());
+                            reader.ReadEndElement();
+                        }
+                        else
+                        {
+                            reader.Read();
+                        }
+
+                        options[key] = items.ToArray();
+                    }
+                    else
+                    {
+                        options[key] = CoreApplicationSettings.ConvertValueFromString(reader.GetAttribute("value"), type);
+                        reader.Skip();
+                    }
+
+                    return true;
+                case "SuppressedAttribute":
+                    AddSuppressedAttribute(new SuppressedAttributeRecipeInfo(
+                        new DynamicObjectTypeId(reader.GetAttribute("objectTypeId")), reader.GetAttribute("name")));
+                    reader.Skip();
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        protected override void WriteXmlContent(XmlWriter writer, IFingerprintCatalog fingerprintCatalog)
+        {
+            if (SpecifiedFormatId != FormatId.InvalidId)
+                writer.WriteAttributeString("formatId", SpecifiedFormatId.ToString());
+            if (Filename != null)
+                writer.WriteAttributeString("filename", Filename);
+
+            foreach (var option in options)
+            {
+                if (option.Value == null)
+                    continue;
+                writer.WriteStartElement("Option");
+                writer.WriteAttributeString("key", option.Key);
+                Type type = option.Value.GetType();
+                writer.WriteAttributeString("type", type.Assembly == typeof(string).Assembly ? type.FullName : type.AssemblyQualifiedName);
+                if (option.Value is string[] items)
+                {
+                    foreach (string item in items)
+                        writer.WriteElementString("Item", item);
+                }
+                else
+                {
+                    writer.WriteAttributeString("value", ConvertOptionToString(option.Value));
+                }
+
+                writer.WriteEndElement();
+            }
+
+            foreach (var suppressed in suppressedAttributes)
+            {
+                writer.WriteStartElement("SuppressedAttribute");
+                writer.WriteAttributeString("objectTypeId", suppressed.ObjectTypeID.ToString());
+                writer.WriteAttributeString("name", suppressed.AttributeName);
+                writer.WriteEndElement();
+            }
+        }
+
+        private static string ConvertOptionToString(object value)
+        {
+            MethodInfo convert = typeof(CoreApplicationSettings).GetMethod(nameof(CoreApplicationSettings.ConvertValueToString));
+            return (string)convert.MakeGenericMethod(value.GetType()).Invoke(null, new[] { value });
+        }
+
+        #endregion
+    }
+}
