@@ -22,5 +22,13 @@ namespace Selmevex.Core.Framework.Primitives
       /// Viewed in Adobe just like any other data, but we cross-section the GD&T 
       /// </summary>
       ClippableGdt = 3,
+      /// <summary>
+      /// The group's entity id names the face or edge it was made from
+      /// </summary>
+      GROUP_SPECIFIED = 4,
+      /// <summary>
+      /// Made by Primitives itself (NewOrReusePrimitiveGroup with a line font)
+      /// </summary>
+      Primitives = 5,
    };
 }

@@ -40,5 +40,17 @@ namespace Selmevex.Core.Framework.Primitives
       /// One normal is supplied for all triangles
       /// </summary>
       TrianglesWithSingleNormal,
+      /// <summary>
+      /// PartMesh faces: each triangle is six indices, (normal, vertex) pairs for its three corners
+      /// </summary>
+      TRIANGLE_STRIP_NV,
+      /// <summary>
+      /// Triangles as vertex index triples, no normals
+      /// </summary>
+      TRIMESH2_NV,
+      /// <summary>
+      /// PartMesh edge curves: vertex indices of a polyline
+      /// </summary>
+      LINE_STRIP_NV,
    }
 }

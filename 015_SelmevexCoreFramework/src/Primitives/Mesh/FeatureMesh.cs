@@ -237,10 +237,10 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
             var allLoopsToCap = new List<VertLoop>();
             try
             {
-                // In Silent logging mode, maxSizeLimit values within 0.1 of these two constants
+                // In Silent logging mode (LoggingLevel.None), maxSizeLimit values within 0.1 of these two constants
                 // are diagnostic switches. They paint loops or regions instead of removing holes,
                 // and return 0.
-                if (LoggingDocument.Instance.LoggingLevel == LogLevelEnum.Silent)
+                if (LoggingDocument.Instance.LoggingLevel == Logging.LoggingLevel.None)
                 {
                     if (maxSizeLimit >= 12344.9 && maxSizeLimit < 12345.1)
                     {
@@ -812,7 +812,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
         /// </summary>
         private void PaintLoop(VertLoop loop)
         {
-            var color = new Color4f();
+            Color4f color;
             if (loop.isOuterLoop)
             {
                 color = Color4f.Green;

@@ -325,7 +325,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
                     {
                         if (loop.Count == 2)
                         {
-                            removeMatchedEdgeUsePair(i0: 0, i1: 1, loop);
+                            removeMatchedEdgeUsePair(prevEdgeUseIndex: 0, nextEdgeUseIndex: 1, loop);
                             break;
                         }
                         else

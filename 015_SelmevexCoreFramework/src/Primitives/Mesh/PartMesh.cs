@@ -456,7 +456,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
             foreach (TriStripFace face in TriStripFaceList)
             {
                 PrimitiveGroup pg = new PrimitiveGroup(PrimitiveType.TRIANGLE_STRIP_NV, face.Color, GroupType.GROUP_SPECIFIED,
-                    (uint)face.FacePid, 0.25f, LineFont.LinefontSolid);
+                    (uint)face.FacePid, 0.25f, LineFont.Solid);
                 primitives.AddPrimitiveGroup(pg);
 
                 foreach (TriStrip triStrip in face.StripData)
@@ -481,7 +481,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
             foreach (EdgeCurve ec in EdgeList)
             {
                 PrimitiveGroup pg = new PrimitiveGroup(PrimitiveType.LINE_STRIP_NV, Color4f.DefaultColor, GroupType.GROUP_SPECIFIED,
-                    (uint)ec.EdgePid, 0.25f, LineFont.LinefontSolid);
+                    (uint)ec.EdgePid, 0.25f, LineFont.Solid);
                 primitives.AddPrimitiveGroup(pg);
 
                 List<int> indexList = new List<int>();

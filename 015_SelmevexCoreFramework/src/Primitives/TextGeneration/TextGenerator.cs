@@ -584,7 +584,7 @@ namespace Selmevex.Core.Framework.Primitives.TextGeneration
 
             foreach (List<double[]> loop in DecorationCoords)
             {
-                BuildGroup(loop, primitives, PrimitiveType.LineLoop, annotation.HasBorderColor ? borderColor : textColor);
+                BuildGroup(loop, primitives, PrimitiveType.LineStripOutline, annotation.HasBorderColor ? borderColor : textColor);
             }
             return primitives;
         }
@@ -673,7 +673,7 @@ namespace Selmevex.Core.Framework.Primitives.TextGeneration
             }
             foreach (List<double[]> loop in DecorationCoords)
             {
-                BuildGroup(loop, primitives, PrimitiveType.LineLoop, Color4f.Red);
+                BuildGroup(loop, primitives, PrimitiveType.LineStripOutline, Color4f.Red);
             }
 
             return primitives;
