@@ -112,7 +112,7 @@ namespace Selmevex.Core.Framework.Documents
     /// Creates an annotation owned by this component; the source CAD id is given as a string.
     /// </summary>
     ICadGdtAnnotation CreateCadGdtAnnotation(string gdtId, GdtType gdtType);
-    ICadSupplementalGeometry CreateCadGeometry(string supplementalGeometryId, SupplementalGeometryType supplementalGeometryType);
+    ICadSupplementalGeometry CreateCadGeometry(string supplementalGeometryId, SupplementalGeometryType supplementalGeometryType = SupplementalGeometryType.Unknown);
 
     /// <summary>
     /// Copies only the imported attribute values from the other component, not its children.

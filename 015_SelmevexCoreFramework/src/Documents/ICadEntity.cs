@@ -83,7 +83,7 @@ namespace Selmevex.Core.Framework.Documents
     /// Ends an import: values collected by AddImportedAttributeValue are committed, except for the
     /// names listed as suppressed.
     /// </summary>
-    void FinishAttributeImport(int creatingActionId, System.Collections.Generic.IList<string> suppressedAttributes, bool force);
+    void FinishAttributeImport(int creatingActionId, System.Collections.Generic.IList<string> suppressedAttributes, bool force = false);
 
     int ImportedAttributeCount
     {

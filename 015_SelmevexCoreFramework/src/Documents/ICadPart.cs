@@ -108,7 +108,7 @@ namespace Selmevex.Core.Framework.Documents
         /// <summary>
         /// New version of SetMesh that incorporates the level of detail.
         /// </summary>
-        ICadSharableMeshData SetMesh(String processKey, PartMesh mesh, MeshControls meshControls, uint timeStamp, bool isDoubleSided, int sourceBrepVariantKey);
+        ICadSharableMeshData SetMesh(String processKey, PartMesh mesh, MeshControls meshControls, uint timeStamp, bool isDoubleSided, int sourceBrepVariantKey = 0);
         /// <summary>
         /// Same as the six-argument overload but writes to an explicit mesh index, which must be
         /// below NumberOfMeshes when more than one mesh is defined.
@@ -283,18 +283,18 @@ namespace Selmevex.Core.Framework.Documents
         /// <summary>
         /// Decrement the ref count for the mesh and brep data for the supplied variant key.
         /// </summary>
-        void DecrementMeshRefCount(int variantKey);
+        void DecrementMeshRefCount(int variantKey = 0);
 
 
         /// <summary>
         /// This method retrieves the mesh resident at the supplied slot index.
         /// </summary>
-        ICadSharableMeshData FindMesh(int inputSlot);
+        ICadSharableMeshData FindMesh(int inputSlot = 0);
 
         /// <summary>
         /// Get the processKey for a given slot.
         /// </summary>
-        string GetProcessKey(int slotIndex);
+        string GetProcessKey(int slotIndex = 0);
 
         /// <summary>
         /// This method will find all the occurrences of a part and resolve the breadcrumbs into sharables.
@@ -338,7 +338,7 @@ namespace Selmevex.Core.Framework.Documents
         /// </summary>
         /// <remarks>this method preserves the old behavior of DecrementMeshRefCount - which decremented the
         /// ref counts on both mesh and brep variants.</remarks>
-        void DecrementBrepRefCount(int variantKey);
+        void DecrementBrepRefCount(int variantKey = 0);
 
         /// <summary>
         /// This method will find sharable mesh data by variant.
@@ -362,6 +362,10 @@ namespace Selmevex.Core.Framework.Documents
         /// mode.
         /// </summary>
         bool HasExistingMeshWithSameProcessKey(int slotIndex, string processKey);
+        /// <summary>
+        /// The same test on slot 0.
+        /// </summary>
+        bool HasExistingMeshWithSameProcessKey(string processKey);
 
         /// <summary>
         /// This method will find a sharable mesh that comes from the same source brep.  If it is found, then the return
@@ -374,6 +378,10 @@ namespace Selmevex.Core.Framework.Documents
         /// a b-rep part that contains the topological information.
         /// </summary>
         IKernelPart NewSourceBrep(int slotIndex, ICadKernel cadKernel);
+        /// <summary>
+        /// The kernel part of the b-rep in slot 0.
+        /// </summary>
+        IKernelPart NewSourceBrep(ICadKernel cadKernel);
 
         /// <summary>
         /// This method is used to retessellate a part.
