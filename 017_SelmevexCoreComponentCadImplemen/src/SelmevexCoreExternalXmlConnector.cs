@@ -139,10 +139,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.AttributeDataConnectors
             // widget; every other type has no default and no widget.
             if (dataType == typeof(DataTable))
                 return new DynamicAttributeType(this, attributeId, attributeId.Name, typeof(DataTable), AttributeOfflineRequirement.Optional,
-                                                0, new DataTable(), new UiWidgetInfo(CommonUiWidget.Table));
+                                                0, new DataTable(), new UiWidgetInfo(CommonUiWidget.DataTableView));
             else if (dataType == typeof(SimpleTree))
                 return new DynamicAttributeType(this, attributeId, attributeId.Name, typeof(SimpleTree), AttributeOfflineRequirement.Optional,
-                                                0, null, new UiWidgetInfo(CommonUiWidget.Tree));
+                                                0, null, new UiWidgetInfo(CommonUiWidget.SimpleTreeView));
             else
                 return new DynamicAttributeType(this, attributeId, attributeId.Name, dataType, AttributeOfflineRequirement.Optional, 0, null);
         }

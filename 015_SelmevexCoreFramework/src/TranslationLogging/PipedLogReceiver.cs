@@ -27,8 +27,9 @@ public class PipedLogReceiver: IDisposable
     {
         this.logger = logger;
         receiverCancellationToken = new CancellationTokenSource();
-        // Only one instance is allowed, so a single client connection is accepted.
-        pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.In, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+        // Only one instance is allowed, so a single client connection is accepted. The log is read
+        // line by line, so byte mode serves, and it is the mode Mono supports.
+        pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
         try
         {
             connectionResult = pipeServer.BeginWaitForConnection(BeginReceivingMessages, null);

@@ -501,6 +501,10 @@ namespace Selmevex.Core.Framework.Utility
 
         public static bool IsFileBlocked(string fileName)
         {
+            // The Zone.Identifier stream that marks a downloaded file exists only on Windows.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return false;
+
             Microsoft.Win32.SafeHandles.SafeFileHandle safeFileHandle = CreateFile(fileName + ":Zone.Identifier",
                 FileAccess.Read,
                 FileShare.None,

@@ -77,6 +77,10 @@ namespace Selmevex.Core.Framework.Documents.Script
                 return null;
             }
 
+            // A recipe with an older root is read on a second try; the first try's message is
+            // then no error.
+            error = "";
+
             if (minimalRead)
             {
                 foreach (ICommand command in recipe.GetAllCommands().Where(c => !c.IncludeInMinimalRead))

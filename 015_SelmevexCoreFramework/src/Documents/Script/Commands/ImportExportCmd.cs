@@ -112,6 +112,14 @@ namespace Selmevex.Core.Framework.Documents.Script.Commands
             IOutputArgs result = format.ReadDocument(args.Filename, ref cadDocument, args.ActionId, progressTracker);
 
             product = cadDocument.GetProduct();
+            if (result.Success)
+            {
+                // The attribute values the format collected become attributes of their entities,
+                // all but the ones the action suppresses.
+                foreach (ICadEntity entity in new[] { cadDocument.Workspace }.Concat(product.AllEntities).Distinct())
+                    entity.FinishAttributeImport(args.ActionId, args.GetSuppressedAttributes(entity.ObjectType.Id));
+            }
+
             newParts.AddRange(product.Parts.Where(p => !partsBefore.Contains(p)));
             newInstances.AddRange(product.Instances.Where(i => !instancesBefore.Contains(i)));
             newAssemblies.AddRange(product.Assemblies.Where(a => !assembliesBefore.Contains(a)));
