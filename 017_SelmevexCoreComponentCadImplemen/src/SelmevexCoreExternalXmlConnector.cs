@@ -77,6 +77,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.AttributeDataConnectors
             }
             else
             {
+                // A name seen before keeps the id it was registered under.
+                attributeId = attributeInfo.AttributeType.Id;
+
                 // A name must keep one data type across every key value; the first type seen wins
                 // and any later mismatch aborts the whole load.
                 if (attributeInfo.AttributeType.DataType != dataType)

@@ -1,0 +1,134 @@
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.DynamicObjectModel;
+using Selmevex.Core.Framework.Factory;
+using Selmevex.Core.Framework.Formats;
+using Selmevex.Core.Framework.Licensing;
+using Selmevex.Core.Framework.Preferences;
+using Selmevex.Core.Framework.Preferences.Documents;
+using Selmevex.Core.Framework.Utility;
+using Xunit;
+
+namespace Selmevex.Tests.Framework
+{
+    public class FactoryPreferencesAndLicenceTests
+    {
+        [Fact]
+        public void TheFactoryFindsTheXmlFormatInTheFormatsFolderAndItIsNotLicensed()
+        {
+            IFormat format = CoreToolkitFactory.Instance.GetFormat(FormatIds.XmlFileFormat);
+
+            Assert.Equal("Selmevex.Core.Component.Cad.Implementation.Formats.XmlFormat", format.GetType().FullName);
+            Assert.False(format.ReadLicensed);
+            Assert.False(format.CanHandleImportFile("data.xml"));
+        }
+
+        [Fact]
+        public void TheLicenceChecksAnswerUnlicensed()
+        {
+            var watcher = new LicenseWatcher(new NoLicenseEvents());
+            try
+            {
+                Assert.False(watcher.TryCheckoutAppLicense(false));
+            }
+            finally
+            {
+                watcher.ShutDown();
+            }
+
+            Assert.False(CoreLicenseManager.AreBitsEnabled(512));
+            Assert.False(CoreLicenseManager.AreAnyAdvancedFormatsEnabled());
+            Assert.False(CoreLicenseManager.IsSolidworkAddinEnabled());
+        }
+
+        private sealed class NoLicenseEvents : ILicenseEventHandler
+        {
+            public void onLicenseError(string licenseError) { }
+            public void onLicenseChanged() { }
+            public void onLicenseRectified() { }
+            public void onLicenseDeactivated() { }
+        }
+
+        [Fact]
+        public void PreferencesAreReadFromThePrefsFileUnderTheRootPath()
+        {
+            using (var folder = new TestFolder())
+            {
+                Directory.CreateDirectory(folder.File("Preferences"));
+                folder.Write(Path.Combine("Preferences", "Prefs.xml"),
+@"<?xml version=""1.0""?>
+<ArrayOfPreferenceEntry xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"">
+  <PreferenceEntry><Key>ServerUrl</Key><Value xsi:type=""xsd:string"">http://127.0.0.1:5180</Value></PreferenceEntry>
+  <PreferenceEntry><Key>RetryCount</Key><Value xsi:type=""xsd:int"">3</Value></PreferenceEntry>
+</ArrayOfPreferenceEntry>");
+                CoreFileUtility.SetRootPath(folder.Path);
+                try
+                {
+                    IPreferences preferences = PreferencesUtility.Instance.GetPreferences();
+
+                    Assert.Equal("http://127.0.0.1:5180", preferences.GetPreference("ServerUrl"));
+                    Assert.Equal(3, preferences.GetPreference("RetryCount"));
+                    Assert.Null(preferences.GetPreference("Missing"));
+                }
+                finally
+                {
+                    CoreFileUtility.SetRootPath(null);
+                }
+            }
+        }
+
+        /// <summary>A settings class that keeps a password encrypted, as the workstation's does.</summary>
+        private sealed class ServerSettings : CoreApplicationSettings
+        {
+            [UserScopedSetting]
+            [DefaultSettingValue("")]
+            public string EncryptedPassword
+            {
+                get => (string)this[nameof(EncryptedPassword)];
+                set => this[nameof(EncryptedPassword)] = value;
+            }
+
+            public string Password
+            {
+                get => Decrypt(EncryptedPassword);
+                set => EncryptedPassword = Encrypt(value);
+            }
+        }
+
+        [Fact]
+        public void ASettingIsStoredEncryptedAndReadBack()
+        {
+            CoreApplicationSettingsPersistenceSettingSingleton.Instance.IsPersistenceEnabled = false;
+            var settings = new ServerSettings { Password = "s3cret pässword" };
+
+            Assert.DoesNotContain("s3cret", settings.EncryptedPassword);
+            Assert.Equal("s3cret pässword", settings.Password);
+        }
+
+        [Fact]
+        public void AnAttributeSetOnAPartIsReadBackAndFoundByAQuery()
+        {
+            var document = new CadDocument();
+            ICadProduct product = document.GetProduct();
+            ICadPart brass = product.CreateCadPart();
+            ICadPart steel = product.CreateCadPart();
+            foreach (ICadPart part in new[] { brass, steel })
+            {
+                part.AddImportedAttributeValue("Material", "Steel", 7);
+                part.FinishAttributeImport(7, new string[0]);
+            }
+
+            DynamicAttributeId material = brass.GetImportedAttributeIds().Single();
+            brass.SetAttributeValue(material, "Brass", 8);
+
+            Assert.Equal("Brass", brass.GetAttributeValue(material));
+            Assert.Equal("Steel", steel.GetAttributeValue(material));
+            var query = new QueryExpression();
+            query.AddGroup();
+            query.AddToken(new QueryToken { Relationship = QueryRelationship.Self, ObjectTypeId = brass.ObjectType.Id, Lbaid = new LateBindingAttributeId(material), Operator = QueryOperator.Equals, SearchText = "Brass" });
+            Assert.Equal(new ICadEntity[] { brass }, new ProductSearcher(document, false, false).Search(query, null));
+        }
+    }
+}
