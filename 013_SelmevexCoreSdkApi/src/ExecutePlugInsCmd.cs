@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.CommandSets;
-using Selmevex.Core.Framework.Commands;
 using Selmevex.Core.Framework.Factory;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Documents.ElementStates;
 using Selmevex.Core.Framework.Documents.Script.Commands;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Documents.Script.CommandArgs;
@@ -16,6 +14,7 @@ namespace Selmevex.CoreSdkApi
     /// Scripted step that runs each plug-in named in its args in order, and stops at the first one
     /// that fails.
     /// </summary>
+    [CoreCommandSetMember(CadCommandNames.ExecutePlugInsCmd)]
     public class ExecutePlugInsCmd : CadCommand
     {
         public ExecutePlugInsCmd() : base("Execute PlugIns", "Execute PlugIns", 0, 0) { }
@@ -88,7 +87,7 @@ namespace Selmevex.CoreSdkApi
                 }
 
                 progressTracker.SetStatus("Executing SDK Plug-In '" + iplugIn.DisplayName + "'...");
-                using (SdkApi sdkApi = new SdkApi(CoreToolkitFactory.Instance.GetCadDocument(), recipe, plugInArgs.ActionId))
+                using (SdkApi sdkApi = new SdkApi((ICadDocument)CoreToolkitFactory.Instance.GetCadDocument(), recipe, plugInArgs.ActionId))
                 {
                     string errorMessage;
                     try

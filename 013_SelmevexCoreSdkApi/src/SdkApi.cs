@@ -2,25 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Selmevex.Core.Component.DisplayObject;
 using Selmevex.Core.Component.Render.Implementation.Toolkits;
-using Selmevex.Core.Component.Render.Implementation.Utilities;
-using Selmevex.Core.ExportFramework;
 using Selmevex.Core.Framework;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Documents.Instructions;
 using Selmevex.Core.Framework.Documents.Script;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Primitives.Mesh;
 using Selmevex.Core.Framework.Properties;
 using Selmevex.Core.Framework.Utility;
-using Selmevex.Core.Framework.Utility.Collections.Algorithms;
-using Selmevex.Core.Framework.Utility.GeometricAnalysis;
-using Selmevex.Core.Framework.Utility.Geometry;
-using Selmevex.Core.Framework.Utility.IO;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.Core.Rendering;
-using Selmevex.Est.Framework.HighPerf;
 using Selmevex.CoreSdkApi.Entities;
 using Selmevex.CoreSdkApi.Math;
 using Selmevex.CoreSdkApi.Query;
@@ -412,7 +402,7 @@ namespace Selmevex.CoreSdkApi
         public ISdkEntityHandle[] Search(ISdkQueryExpression query, SdkEntityType resultEntityType = SdkEntityType.Invalid)
         {
             var productSearcher = new ProductSearcher(document, includeHiddenObjects: false, includeVisibility: true);
-            var expression = new Selmevex.Core.Framework.Documents.QueryExpression();
+            var expression = new Selmevex.Core.Framework.DynamicObjectModel.QueryExpression();
 
             foreach (IEnumerable<ISdkQueryToken> tokenGroup in query.Tokens)
             {
@@ -422,7 +412,7 @@ namespace Selmevex.CoreSdkApi
                 foreach (ISdkQueryToken token in tokenGroup)
                 {
                     // The attribute is matched by name only, with no data connector.
-                    expression.AddToken(new Selmevex.Core.Framework.Documents.QueryToken
+                    expression.AddToken(new Selmevex.Core.Framework.DynamicObjectModel.QueryToken
                                         {
                                             ColumnSpecification = null,
                                             Lbaid = new LateBindingAttributeId(AttributeDataConnectorId.InvalidId, token.AttributeName),
@@ -722,10 +712,11 @@ namespace Selmevex.CoreSdkApi
                 RenderTarget.BuildScene(document);
             }
 
-            // First, set everything back to visible.
+            // First, hide everything; only the given entities are shown below, so only they can
+            // be picked.
             foreach (var entity in document.GetProduct().AllEntities)
             {
-                RenderTarget.SetObjectVisibility(entity.Id, EHideShowMode.Show_Flat, true);
+                RenderTarget.SetObjectVisibility(entity.Id, EHideShowMode.Hidden, true);
             }
 
             // Each handle must resolve to an entity, because a null result throws at the type
@@ -740,7 +731,7 @@ namespace Selmevex.CoreSdkApi
                     entity.TypeOfEntity == EntityType.DisplayMesh ||
                     entity.TypeOfEntity == EntityType.ImportedView)
                 {
-                    RenderTarget.SetObjectVisibility(entity.Id, EHideShowMode.Hidden, true);
+                    RenderTarget.SetObjectVisibility(entity.Id, EHideShowMode.Show_Flat, true);
                     continue;
                 }
 
@@ -748,7 +739,7 @@ namespace Selmevex.CoreSdkApi
                 {
                     foreach (var occurrence in (entity as ICadPart).Occurrences)
                     {
-                        RenderTarget.SetObjectVisibility(occurrence.Id, EHideShowMode.Hidden, true);
+                        RenderTarget.SetObjectVisibility(occurrence.Id, EHideShowMode.Show_Flat, true);
                     }
                     continue;
                 }
@@ -761,7 +752,7 @@ namespace Selmevex.CoreSdkApi
                     var ownerId = body.OwnerComponentId;
                     foreach (var occurrence in document.GetProduct().GetOccurrencesForEntity(ownerId))
                     {
-                        RenderTarget.SetObjectVisibility(occurrence.Id, EHideShowMode.Hidden, true);
+                        RenderTarget.SetObjectVisibility(occurrence.Id, EHideShowMode.Show_Flat, true);
                     }
                     continue;
                 }
@@ -770,7 +761,7 @@ namespace Selmevex.CoreSdkApi
                 {
                     foreach (var occurrence in (entity as ICadAssembly).Occurrences)
                     {
-                        RenderTarget.SetObjectVisibility(occurrence.Id, EHideShowMode.Hidden, true);
+                        RenderTarget.SetObjectVisibility(occurrence.Id, EHideShowMode.Show_Flat, true);
                     }
                     continue;
                 }

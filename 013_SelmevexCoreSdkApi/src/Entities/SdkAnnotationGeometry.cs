@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.CoreSdkApi.Entities.Internal;
 using Selmevex.CoreSdkApi.Math;
 using DrawingRectangle = System.Drawing.Rectangle;
 

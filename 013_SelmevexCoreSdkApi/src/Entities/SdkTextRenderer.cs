@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using Selmevex.Core.Framework.Primitives.TextGeneration;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.CoreSdkApi.Entities.Internal;
 using DrawingRectangle = System.Drawing.Rectangle;
 using Vector3d = Selmevex.Core.Framework.Utility.Math.Vector3d;
 using Color4f = Selmevex.Core.Framework.Utility.Math.Color4f;
@@ -36,11 +35,11 @@ namespace Selmevex.CoreSdkApi.Entities
 
             // No transform is passed, so the generated coordinates stay in the local frame set up
             // above.
-            var tessellatedString = TextGenerator.BuildText(text: text, fontFamilyName: fontName,
-                localPosition: localPosition,
-                localAlignment: localAlignment, localOrientation: localOrientation,
-                size: size, transform: null, alignment: alignment,
-                color: textColor4F, pickingShapeInflation: 0.03125, mode: mode,
+            var tessellatedString = TextGenerator.BuildText(text: text, fontName: fontName,
+                textPosition: localPosition,
+                xVector: localAlignment, yVector: localOrientation,
+                height: size, textAlignment: alignment,
+                color: textColor4F, mode: mode,
                 verticalAlignment: verticalAlignment);
             var groups = SdkObjectFromCoreFrameworkObjectFactory.CreateSdk2DGeometryGroups(tessellatedString, 
                 layer: layer);

@@ -38,6 +38,8 @@ namespace Selmevex.Core.Framework.Documents
         BalloonNote = 325,
         CustomSymbol = 326,
         Locator = 327,
+        // Another name the SDK uses for the datum feature symbol.
+        Datum = DatumFeatureSymbol,
 
         /// <summary>
         /// Unknown sits far outside the used range so it never collides with a real type.

@@ -52,5 +52,12 @@ namespace Selmevex.Core.Framework.Primitives
       /// PartMesh edge curves: vertex indices of a polyline
       /// </summary>
       LINE_STRIP_NV,
+      Line,
+      PolygonStrip,
+      QuadList,
+      // Other names the SDK uses for the kinds above.
+      Triangle = Triangles,
+      TriangleList = TrianglesFill,
+      LineList = Lines,
    }
 }

@@ -7,6 +7,9 @@ namespace Selmevex.Core.Framework.Utility
     {
         Hide = 200,
         Show = 201,
-        PartialShow = 202
+        PartialShow = 202,
+        // Other names the SDK uses for the modes above.
+        Hidden = Hide,
+        Show_Flat = Show
     }
 }

@@ -6,7 +6,10 @@ namespace Selmevex.Core.Framework.Utility
     public enum EViewProjectionMode
     {
         Perspective,
-        Parallel
+        Parallel,
+        // Other names the SDK uses for the parallel projection.
+        Ortho = Parallel,
+        Orthogonal = Parallel
     }
 
 }

@@ -50,6 +50,12 @@ namespace Selmevex.Core.Framework.Utility
         OverlayTextBoxOccurrence = 1 << 26,
 
         VirtualOverlayTextBoxFolder = 1 << 27,
+
+        DisplayMesh = 1 << 28,
+        ImportedView = 1 << 29,
+        Sketch = 1 << 30,
+        // Another name the SDK uses for View.
+        VIEW = View,
         /// <summary>
         /// Including None, which is zero, adds no bits. The value is just the OR of the five folder
         /// flags.

@@ -7,6 +7,8 @@ namespace Selmevex.Core.Framework.Utility
     {
         Solid,
         Illustration,
+        // Another name the SDK uses for Solid.
+        Shaded = Solid,
         
         None = -1
     }

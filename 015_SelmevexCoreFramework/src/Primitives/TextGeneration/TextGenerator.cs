@@ -19,6 +19,9 @@ namespace Selmevex.Core.Framework.Primitives.TextGeneration
             Fill = 0,
             Outline = 1,
             Both = 2,
+            // Other names the SDK uses for the kinds above.
+            Tessellated3D = Fill,
+            Lines3D = Outline,
         }
 
         public static List<int> TriangleIndices { get; private set; } = new List<int>();
