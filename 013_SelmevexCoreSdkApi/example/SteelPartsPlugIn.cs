@@ -8,8 +8,8 @@ namespace Selmevex.CoreSdkApi.ExamplePlugIn
 {
     /// <summary>
     /// Example plug-in: finds the components whose Material is Steel, marks each with a Finish
-    /// attribute, records their number in the workspace attribute "Steel Parts" and adds a square
-    /// annotation at the origin.
+    /// attribute, records their number in the workspace attribute "Steel Parts" and, when there are
+    /// any, adds a square annotation at the origin.
     /// </summary>
     public class SteelPartsPlugIn : ISdkPlugIn
     {
@@ -25,7 +25,8 @@ namespace Selmevex.CoreSdkApi.ExamplePlugIn
             foreach (ISdkEntityHandle part in parts)
                 api.SetEntityAttribute(part, "Finish", "Galvanized");
             api.SetWorkspaceAttribute("Steel Parts", parts.Length);
-            api.AddAnnotation(new SquareMarker(), new SdkVertex3D(0, 0, 0), new SdkVector3D(1, 0, 0), new SdkVector3D(0, 0, 1), 1f);
+            if (parts.Length > 0)
+                api.AddAnnotation(new SquareMarker(), new SdkVertex3D(0, 0, 0), new SdkVector3D(1, 0, 0), new SdkVector3D(0, 0, 1), 1f);
             return null;
         }
 
