@@ -101,6 +101,21 @@ $@"<CaxFileFormat version=""4.0"">
         }
 
         [Fact]
+        public void FindObjectsByLocationPicksOnlyAmongTheGivenEntities()
+        {
+            CadDocument document = DocumentWithParts(out ICadPart steel, out ICadPart brass);
+            steel.BBox = new BBox(new Vector3d(0, 0, 0), new Vector3d(1, 1, 1));
+            brass.BBox = new BBox(new Vector3d(5, 0, 0), new Vector3d(6, 1, 1));
+            var api = new SdkApi(document, new CadScriptDocument { CadDocument = document }, 700);
+            var nearSteel = new Selmevex.CoreSdkApi.Math.SdkVertex3D(1.5, 0.5, 0.5);
+
+            var found = api.FindObjectsByLocation(new ISdkEntityHandle[] { SdkEntityHandle.CreateEntityHandle(brass.Id, brass.TypeOfEntity) }, nearSteel, 10f);
+
+            Assert.Equal(new[] { brass.Id }, found.Keys.Select(h => (int)h.PrimaryId));
+            Assert.Equal(3.5f, found.Values.Single(), 3);
+        }
+
+        [Fact]
         public void APlugInActionWhosePlugInIsNotLoadedStopsTheRun()
         {
             var recipe = new CadScriptDocument { CadDocument = new CadDocument() };
