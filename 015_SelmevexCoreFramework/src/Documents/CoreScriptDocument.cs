@@ -526,7 +526,7 @@ namespace Selmevex.Core.Framework.Documents
 			}
 		}
 
-		private static bool HandleCommandOutput(IScriptOutputArgs scriptOutput, ICommandOutputArgs cmdOutput)
+		protected static bool HandleCommandOutput(IScriptOutputArgs scriptOutput, ICommandOutputArgs cmdOutput)
 		{
 			bool keepGoing = true;
 

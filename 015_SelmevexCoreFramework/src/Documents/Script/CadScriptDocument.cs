@@ -381,10 +381,19 @@ namespace Selmevex.Core.Framework.Documents.Script
         /// </summary>
         public override IScriptOutputArgs ExecuteScript(ProgressTracker progressTracker, IScriptDocument recipe)
         {
+            UseCadDocument();
+            return base.ExecuteScript(progressTracker, recipe ?? this);
+        }
+
+        /// <summary>
+        /// Makes CadDocument, started if there is none, the factory's current CAD document, which
+        /// the commands work on.
+        /// </summary>
+        private void UseCadDocument()
+        {
             if (CadDocument == null)
                 CadDocument = new CadDocument();
             CoreToolkitFactory.Instance.SetCadDocument(CadDocument);
-            return base.ExecuteScript(progressTracker, recipe ?? this);
         }
 
         /// <summary>
@@ -394,7 +403,7 @@ namespace Selmevex.Core.Framework.Documents.Script
         public IScriptOutputArgs RegenerateScript(ECadCommandType upstreamCommandType, ECadCommandType downstreamCommandType, ProgressTracker progressTracker)
         {
             CadDocument = new CadDocument();
-            CoreToolkitFactory.Instance.SetCadDocument(CadDocument);
+            UseCadDocument();
             IScriptOutputArgs output = CoreScriptOutputArgs.SucceededArgs;
             List<ICadCommand> commands = GetAllCommands().OfType<ICadCommand>()
                 .Where(c => InRange(c.CadCommandType, upstreamCommandType, downstreamCommandType)).ToList();
@@ -402,15 +411,9 @@ namespace Selmevex.Core.Framework.Documents.Script
             foreach (ICadCommand command in commands)
             {
                 ICommandOutputArgs commandOutput = command.ExecuteCommand(this, command.CommandArgsList, progressTracker.CreateSubtracker(), RefreshErrorChecking);
-                if (!commandOutput.Success)
-                {
-                    output.Success = false;
-                    output.ErrorMessage = commandOutput.ErrorMessage;
-                    output.Errors.Add(commandOutput);
-                }
-
+                bool keepGoing = HandleCommandOutput(output, commandOutput);
                 progressTracker.FinishedItem();
-                if (commandOutput.Abort)
+                if (!keepGoing)
                     break;
             }
 
@@ -447,16 +450,8 @@ namespace Selmevex.Core.Framework.Documents.Script
             if (command == null)
                 return output.WithMessage("No action with id " + actionId.ToString(CultureInfo.InvariantCulture) + " in the recipe.");
 
-            if (CadDocument == null)
-                CadDocument = new CadDocument();
-            CoreToolkitFactory.Instance.SetCadDocument(CadDocument);
-            ICommandOutputArgs commandOutput = command.ExecuteCommand(this, new[] { args }, progressTracker, RefreshErrorChecking);
-            if (!commandOutput.Success)
-            {
-                output.Success = false;
-                output.ErrorMessage = commandOutput.ErrorMessage;
-                output.Errors.Add(commandOutput);
-            }
+            UseCadDocument();
+            HandleCommandOutput(output, command.ExecuteCommand(this, new[] { args }, progressTracker, RefreshErrorChecking));
 
             return output;
         }
@@ -471,16 +466,8 @@ namespace Selmevex.Core.Framework.Documents.Script
             if (command == null)
                 return output;
 
-            if (CadDocument == null)
-                CadDocument = new CadDocument();
-            CoreToolkitFactory.Instance.SetCadDocument(CadDocument);
-            ICommandOutputArgs commandOutput = command.ExecuteCommand(this, command.CommandArgsList, progressTracker, RefreshErrorChecking);
-            if (!commandOutput.Success)
-            {
-                output.Success = false;
-                output.ErrorMessage = commandOutput.ErrorMessage;
-                output.Errors.Add(commandOutput);
-            }
+            UseCadDocument();
+            HandleCommandOutput(output, command.ExecuteCommand(this, command.CommandArgsList, progressTracker, RefreshErrorChecking));
 
             return output;
         }

@@ -124,33 +124,24 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
         {
             visitor.VisitImportExportAction(ActionInfo, SpecifiedFormatId, Filename, newFilename => Filename = newFilename);
 
-            MethodInfo visitSimple = typeof(IRecipeVisitor).GetMethod(nameof(IRecipeVisitor.VisitSimplePreference));
+            MethodInfo visitOption = typeof(ImportExportCmdArgs).GetMethod(nameof(VisitSimpleOption), BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (string key in options.Keys.ToList())
             {
                 object value = options[key];
                 var preferenceKey = new PreferenceKeyAttribute(key);
                 if (value is string[] items)
-                {
                     visitor.VisitArrayPreference(ActionInfo, SpecifiedFormatId, preferenceKey, items, newItems => options[key] = newItems.ToArray());
-                }
                 else if (value != null)
-                {
-                    Type valueType = value.GetType();
-                    Delegate update = CreateOptionSetter(valueType, key);
-                    visitSimple.MakeGenericMethod(valueType).Invoke(visitor, new[] { ActionInfo, SpecifiedFormatId, preferenceKey, value, update });
-                }
+                    visitOption.MakeGenericMethod(value.GetType()).Invoke(this, new[] { visitor, preferenceKey, value });
             }
         }
 
-        private Delegate CreateOptionSetter(Type valueType, string key)
+        /// <summary>
+        /// Visits one option with its own type as the preference type.
+        /// </summary>
+        private void VisitSimpleOption<T>(IRecipeVisitor visitor, PreferenceKeyAttribute preferenceKey, T value)
         {
-            MethodInfo setter = typeof(ImportExportCmdArgs).GetMethod(nameof(CreateTypedOptionSetter), BindingFlags.NonPublic | BindingFlags.Instance);
-            return (Delegate)setter.MakeGenericMethod(valueType).Invoke(this, new object[] { key });
-        }
-
-        private Action<T> CreateTypedOptionSetter<T>(string key)
-        {
-            return newValue => options[key] = newValue;
+            visitor.VisitSimplePreference(ActionInfo, SpecifiedFormatId, preferenceKey, value, newValue => options[preferenceKey.Key] = newValue);
         }
 
         #region Xml

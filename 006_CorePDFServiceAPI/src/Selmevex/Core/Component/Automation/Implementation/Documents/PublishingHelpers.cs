@@ -43,9 +43,8 @@ namespace Selmevex.Core.Component.Automation.Implementation.Documents
             bool isTemporary)
         {
             string contents = XmlHelpers.GetXmlTextFromSerializableObject((IXmlSerializable)recipe);
-            using (var connection = new NpgsqlConnection(dbConnectionString))
+            using (var connection = Open(dbConnectionString))
             {
-                connection.Open();
                 var command = recipeId == Guid.Empty
                     ? new NpgsqlCommand(
                         "INSERT INTO recipes (recipe_pk, name, contents, is_temporary, modified_date) " +
