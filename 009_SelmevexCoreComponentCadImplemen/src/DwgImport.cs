@@ -16,6 +16,7 @@ using Microsoft.Extensions.Logging;
 using Exception = System.Exception;
 using Surface = Autodesk.AutoCAD.DatabaseServices.Surface;
 using Vector3d = Selmevex.Core.Framework.Utility.Math.Vector3d;
+using Point3d = Autodesk.AutoCAD.Geometry.Point3d;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
 {
@@ -272,8 +273,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 currentBlockReferenceLayer = null;
                 return composite;
             }
+            else
+            {
+                return CoreOutputArgs.Fail("ACW|ACS does not handle " + dbObject.GetRXClass().GetRuntimeType() + " objects");
+            }
 
-            return CoreOutputArgs.Fail("ACW|ACS does not handle " + dbObject.GetRXClass().GetRuntimeType() + " objects");
+            return CoreOutputArgs.Succeed();
         }
 
         private void MergeErrorMessages(ref IOutputArgs status, IOutputArgs itemStatus)
@@ -442,7 +447,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 case UnitsValue.Undefined:
                     // An undefined unit falls back to inches only when no unit has been set yet.
                     // Otherwise the previously set unit is kept.
-                    if (dwgLengthUnits == ELengthUnit.NoUnits)
+                    if (dwgLengthUnits == ELengthUnit.None)
                     {
                         dwgLengthUnits = ELengthUnit.Inch;
                     }
@@ -463,7 +468,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     dwgLengthUnits = ELengthUnit.Meter;
                     break;
                 case UnitsValue.MicroInches:
-                    dwgLengthUnits = ELengthUnit.Microinch;
+                    dwgLengthUnits = ELengthUnit.MicroInch;
                     break;
                 default:
                     dwgLengthUnits = ELengthUnit.Meter;
@@ -812,7 +817,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     PartMesh partMesh = importOptions.RepairMeshData ? partMeshes[part.Id].WeldVertices(1.0e-6) : partMeshes[part.Id];
                     MeshControls meshControls = new MeshControls
                     {
-                        MeshGeneration = EMeshGeneration.Tessellated
+                        MeshGeneration = EMeshGeneration.Undefined
                     };
                     // s_IdGenerator is static, so the ids keep increasing across every import in
                     // the same process.
@@ -932,7 +937,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         private static Coords3f GetQuadNormal(Coords3f p1, Coords3f p2, Coords3f p3, Coords3f p4)
         {
             Coords3f normal = GetPlaneNormal(p1, p2, p3);
-            if (normal.Length() < 1.0E-10)
+            if (Vector3f.Length(normal) < 1.0E-10)
             {
                 // If p1, p2 and p3 are collinear or coincide, the normal is taken from the other
                 // triangle of the quad, (p4, p3, p2).
@@ -946,7 +951,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             Coords3f v1 = Vector3f.Minus(p2, p1);
             Coords3f v2 = Vector3f.Minus(p3, p1);
             Coords3f normal = Vector3f.Cross(v1, v2);
-            float length = normal.Length();
+            float length = Vector3f.Length(normal);
             // A degenerate triangle returns its unnormalised near-zero cross product instead of
             // dividing by a length close to zero.
             if (length < 1.0E-10)
