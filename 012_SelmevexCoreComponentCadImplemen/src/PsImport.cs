@@ -66,7 +66,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
             IKernelAssembly inRootPkAssembly = null;
             try
             {
-                var args = kernel.LoadFile(cadFile, inTranslator, inImportOptions, ref inRootPkAssembly);
+                var args = kernel.LoadFile(cadFile, inTranslator, inImportOptions, out inRootPkAssembly);
                 if (args.Success == false)
                 {
                     return args;
@@ -74,7 +74,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
             }
             catch (Exception ex)
             {
-                LoggingDocument.Instance.Log(LoggingLevel.Warning, "error",
+                LoggingDocument.Instance.Log(LoggingLevel.Warn, "error",
                     "Exception during Kernel.LoadFile(): " + ex);
                 // Load exceptions become a failed result instead of propagating, so the caller
                 // sees the same shape of outcome as when args.Success is false.
@@ -124,7 +124,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
         /// <summary>
         /// Walks the instance tree depth first, with level counting the depth below the root (the
         /// root is level 0). A wire part is always taken out of the tree. It is only re-added as
-        /// supplemental geometry for scope First, or for Auto when level is below 2 (the root and
+        /// supplemental geometry for scope All, or for TopLevel when level is below 2 (the root and
         /// its direct child assemblies).
         /// </summary>
         private void PromoteWireCurvePartsToSupplementalGeometryRecurse(ICadAssembly assembly,
@@ -150,8 +150,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
                                 GetProduct().RemoveInstance(instance);
                                 GetProduct().RemovePart(instance.ReferencedPart);
                                 // NOTE: We don't bother changing the lookup map for Kernel to CAD parts, so the part will still be around if someone plays with the swivel.  But it won't show up anywhere.
-                                if (importOptions.ImportSupplementalGeometryScope == EScope.First ||
-                                    (importOptions.ImportSupplementalGeometryScope == EScope.Auto && level < 2))
+                                if (importOptions.ImportSupplementalGeometryScope == EScope.All ||
+                                    (importOptions.ImportSupplementalGeometryScope == EScope.TopLevel && level < 2))
                                 {
                                     // Bakes the instance placement into the kernel part, since the
                                     // geometry no longer has an instance to carry it.

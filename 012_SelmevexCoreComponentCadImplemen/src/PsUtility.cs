@@ -2,20 +2,13 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Selmevex.Core.Framework.Documents;
-using Selmevex.Core.Framework.Extension;
 using Selmevex.Core.Framework.Kernel;
-using Selmevex.Core.Framework.Kernel.Interfaces;
 using Selmevex.Core.Framework.Logging;
 using Selmevex.Core.Framework.Logging.Documents;
 using Selmevex.Core.Framework.Primitives;
 using Selmevex.Core.Framework.Primitives.Mesh;
-using Selmevex.Core.Framework.Settings;
-using Selmevex.Core.Framework.Settings.Documents;
-using Selmevex.Core.Framework.Settings.Enum;
-using Selmevex.Core.Framework.Text;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.Core.Graphics;
 
 namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
 {
@@ -183,7 +176,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
                 var jtMesh = new PartMesh();
                 uint numFaces = 0;
                 bool framed = false;
-                sourceKernelPart.Tessellate(meshSettings, ref jtMesh, ref numFaces, ref framed);
+                sourceKernelPart.Tessellate(meshSettings, ref jtMesh, out numFaces, out framed);
                 destinationCadPart.AddNamedBody(jtMesh, bodyName);
                 destinationCadPart.BuildPartSignatureFromBodies();
             }
@@ -213,7 +206,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
             var mesh = new PartMesh();
             uint numFaces = 0;
             bool framed = false;
-            sourceKernelPart.Tessellate(meshSettings, ref mesh, ref numFaces, ref framed);
+            sourceKernelPart.Tessellate(meshSettings, ref mesh, out numFaces, out framed);
 
             // The same settings always produce the same process key, so a later mesh with equal
             // settings replaces this one.
@@ -306,7 +299,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
             if (inCadPart != null && inException != null && inKernel != null)
             {
                 Console.WriteLine(inException.ToString());
-                LoggingDocument.Instance.Log(LoggingLevel.Warning, "kernel",
+                LoggingDocument.Instance.Log(LoggingLevel.Warn, "kernel",
                     string.Format(CultureInfo.InvariantCulture, "Problem importing part {0} {1}", inCadPart.Name,
                         inException));
 
