@@ -171,7 +171,7 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
         }
 
         public void PrepareSceneGraphStateAfterImageCapture(bool restoreToDefaultColors, int width, int height, ERenderMode screenMode, Color backgroundColor,
-            Color crossSectionCapColor, RenderMode renderModeOverride = RenderMode.INVALID, ReducedPointFont pointFont = ReducedPointFont.Normal, bool pmiInFront = false,
+            Color crossSectionCapColor, RenderMode renderModeOverride = RenderMode.None, ReducedPointFont pointFont = ReducedPointFont.Point, bool pmiInFront = false,
             bool removeUndesiredIllustrationLines = false)
         {
             Renderer.PrepareSceneGraphStateForImageCapture(restoreToDefaultColors, width, height, screenMode, backgroundColor, crossSectionCapColor, renderModeOverride, pmiInFront,
@@ -188,7 +188,7 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
             // Same entity filter as ZoomToCenterOfSelectedOccurrences, except the product root
             // occurrence is excluded, so clipping is never toggled on the whole product.
             return selection.GetFilteredItems(EntityType.Product | EntityType.PartOccurrence | EntityType.AssemblyOccurrence | EntityType.TableReadOut | EntityType.TableRow | EntityType.TableCell |
-                EntityType.ValueInTableUnderEdit | EntityType.GdtFcfOccurrence | EntityType.GdtDatumFeatureSymbolOccurrenceFrame | EntityType.GdtDatumTargetSymbolOccurrence |
+                EntityType.ValueInTableUnderEdit | EntityType.GdtOccurrence |
                 EntityType.SupplementalGeometryOccurrence | EntityType.OverlayTextBoxOccurrence)
                 .Where(item => item.EntityId != Product.RootOccurrence.Id).Select(item => item.EntityId).ToArray();
         }
@@ -783,7 +783,7 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
         private void ZoomToCenterOfSelectedOccurrences()
         {
             Renderer.ViewFit(selection
-                .GetFilteredItems(EntityType.Product | EntityType.PartOccurrence | EntityType.AssemblyOccurrence | EntityType.TableReadOut | EntityType.TableRow | EntityType.TableCell | EntityType.ValueInTableUnderEdit | EntityType.GdtFcfOccurrence | EntityType.GdtDatumFeatureSymbolOccurrenceFrame | EntityType.GdtDatumTargetSymbolOccurrence | EntityType.SupplementalGeometryOccurrence | EntityType.OverlayTextBoxOccurrence).Select(item => item.EntityId).ToList());
+                .GetFilteredItems(EntityType.Product | EntityType.PartOccurrence | EntityType.AssemblyOccurrence | EntityType.TableReadOut | EntityType.TableRow | EntityType.TableCell | EntityType.ValueInTableUnderEdit | EntityType.GdtOccurrence | EntityType.SupplementalGeometryOccurrence | EntityType.OverlayTextBoxOccurrence).Select(item => item.EntityId).ToList());
             RedrawScene();
             FirePropertyChanged("CameraSettings");
         }
@@ -1133,7 +1133,7 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
                                 case PickType.Gdt:
                                     gdtPickList.Add(pickOutput);
                                     break;
-                                case PickType.GdtSubordinateGeometry:
+                                case PickType.SupplementalGeometry:
                                     gdtSubordinateGeometrysPickList.Add(pickOutput);
                                     break;
                                 case PickType.CrossSectionClippingPlane:
@@ -1205,7 +1205,7 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
                 List<ISelectedItem> removeList = new List<ISelectedItem>();
                 foreach (var pickToolOutputArgs in outputArgs)
                 {
-                    SelectedChildOccurrenceItem selectedGdtChildOccurrenceItem = new SelectedChildOccurrenceItem(EntityType.GdtFcfOccurrence,
+                    SelectedChildOccurrenceItem selectedGdtChildOccurrenceItem = new SelectedChildOccurrenceItem(EntityType.GdtOccurrence,
                         pickToolOutputArgs.OwnerId, pickToolOutputArgs.ObjectId);
                     // In ctrl mode, an already-selected item is toggled off by a left or middle
                     // click. A right click never deselects it, so the context menu still applies
@@ -1233,7 +1233,7 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
                 {
                     // Selection has changed so remove everything else
                     IRenderPickToolOutputArgs pickToolOutputArgs = outputArgs[0];
-                    SelectedChildOccurrenceItem selectedGdtChildOccurrenceItem = new SelectedChildOccurrenceItem(EntityType.GdtFcfOccurrence,
+                    SelectedChildOccurrenceItem selectedGdtChildOccurrenceItem = new SelectedChildOccurrenceItem(EntityType.GdtOccurrence,
                         pickToolOutputArgs.OwnerId, pickToolOutputArgs.ObjectId);
                     selection.MakeCurrentSelection(selectedGdtChildOccurrenceItem);
                 }
@@ -1410,12 +1410,12 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
 
         public void HighlightSelectionObjectId(int objectId, EHighlightMode highlightMode)
         {
-            ExecuteHighlightTool(objectId, -1, highlightMode, EHighlightStyle.Normal);
+            ExecuteHighlightTool(objectId, -1, highlightMode, EHighlightStyle.Selection);
         }
 
         public void HighlightSelectionMultipleObjects(List<int> objectIds, EHighlightMode highlightMode)
         {
-            ExecuteMultiHighlightTool(objectIds, null, highlightMode, EHighlightStyle.Normal);
+            ExecuteMultiHighlightTool(objectIds, null, highlightMode, EHighlightStyle.Selection);
         }
 
         public void HighlightFace(int inOccurrenceId, int inFacePid, EHighlightMode highlightMode)
@@ -1426,12 +1426,12 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
             if (cadPart == null)
                 return;
 
-            ExecuteHighlightTool(inOccurrenceId, inFacePid, highlightMode, EHighlightStyle.Normal);
+            ExecuteHighlightTool(inOccurrenceId, inFacePid, highlightMode, EHighlightStyle.Selection);
         }
 
         public void HighlightMultipleFaces(List<int> ofids, EHighlightMode inHighlightMode)
         {
-            ExecuteMultiHighlightTool(null, ofids, inHighlightMode, EHighlightStyle.Normal);
+            ExecuteMultiHighlightTool(null, ofids, inHighlightMode, EHighlightStyle.Selection);
         }
 
         public void HighlightQueryObjectId(int objectId, EHighlightMode highlightMode)
@@ -1455,7 +1455,7 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
             // ToDictionary against the duplicate-key exception it would otherwise throw when the
             // same entity id appears twice in the selection.
             var selectedIds = selection
-                .GetFilteredItems(EntityType.Product | EntityType.PartOccurrence | EntityType.AssemblyOccurrence | EntityType.GdtFcfOccurrence | EntityType.GdtDatumTargetSymbolOccurrence | EntityType.GdtDatumFeatureSymbolOccurrenceFrame | EntityType.TableReadOut | EntityType.TableRow | EntityType.TableCell | EntityType.ValueInTableUnderEdit | EntityType.SupplementalGeometryOccurrence | EntityType.OverlayTextBoxOccurrence)
+                .GetFilteredItems(EntityType.Product | EntityType.PartOccurrence | EntityType.AssemblyOccurrence | EntityType.GdtOccurrence | EntityType.TableReadOut | EntityType.TableRow | EntityType.TableCell | EntityType.ValueInTableUnderEdit | EntityType.SupplementalGeometryOccurrence | EntityType.OverlayTextBoxOccurrence)
                 .Select(i => i.EntityId).Distinct()
                 .ToDictionary(id => id, id => id);
 
@@ -1480,7 +1480,7 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls.Render
             // reapplied to ids that are still selected, so the second call wins for those ids.
             // Swapping the two calls would leave selected items unhighlighted.
             ExecuteMultiHighlightTool(noLongerSelected, null, EHighlightMode.Off, EHighlightStyle.Query);
-            ExecuteMultiHighlightTool(stillSelected, null, EHighlightMode.On, EHighlightStyle.Normal);
+            ExecuteMultiHighlightTool(stillSelected, null, EHighlightMode.On, EHighlightStyle.Selection);
             // After clearing, the map no longer remembers any query highlight. A second call with
             // no new query highlights therefore changes nothing.
             queryHighlightMap.Clear();

@@ -214,10 +214,10 @@ namespace Selmevex.Core.Framework
         bool HasHighlightStyle(int occurrenceId, EHighlightStyle highlightStyle);
 
         /// <summary>
-        /// Returns whether X and Y clips are present; the out values are to be read only when it
-        /// returns true.
+        /// Returns whether X and Y clips are present; the values passed in are overwritten only
+        /// when it returns true.
         /// </summary>
-        bool HasXYClips(out float xClip, out float yClip);
+        bool HasXYClips(ref float xClip, ref float yClip);
 
         void SetRenderMode(Utility.RenderMode renderMode);
         Utility.RenderMode GetRenderMode();
@@ -524,7 +524,7 @@ namespace Selmevex.Core.Framework
 
         /// <summary> Method to set the camera's default mode </summary>
         /// <param name="mode"></param>
-        void SetDefaultCameraMode(CameraMode mode);
+        void SetDefaultCameraMode(ERenderManipulatorMode mode);
         void FirePlacementDirty();
         #endregion
 

@@ -1,7 +1,7 @@
 // Stand-in for the renderer component (Selmevex.Core.Component.Render.Implementation), which is
 // not here: a plain renderer with no window and no scene graph. It remembers the document it was
-// given and which objects are hidden, and picks by the occurrences' bounding boxes; every other
-// call does nothing and answers with an empty or default value.
+// given, the browser it was made for and which objects are hidden, and picks by the occurrences'
+// bounding boxes; every other call does nothing and answers with an empty or default value.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -17,13 +17,19 @@ using Utility = Selmevex.Core.Framework.Utility;
 namespace Selmevex.Core.Component.Render.Implementation.Toolkits
 {
     /// <summary>
-    /// Creates the render target the SDK uses for geometry queries.
+    /// Creates the render target the SDK uses for geometry queries, and the one the 3D view
+    /// draws in its browser.
     /// </summary>
     public class RenderTargetFactory
     {
         public IRenderer ExecuteTool()
         {
-            return new PlainRenderer();
+            return new PlainRenderer(null);
+        }
+
+        public IRenderer ExecuteTool(IBrowserRenderer browser)
+        {
+            return new PlainRenderer(browser);
         }
     }
 
@@ -32,14 +38,20 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
     /// </summary>
     public class PlainRenderer : IRenderer
     {
+        private readonly IBrowserRenderer browser;
         private ICadDocument document;
         private readonly HashSet<int> hiddenObjects = new HashSet<int>();
 
-        public object GetBrowser() { return default; }
+        public PlainRenderer(IBrowserRenderer browser)
+        {
+            this.browser = browser;
+        }
+
+        public object GetBrowser() { return browser; }
         public bool IsTestMode() { return default; }
         public void SetIsTestMode(bool isTestMode) { }
         public void InitBrowser() { }
-        public void FocusRenderer() { }
+        public void FocusRenderer() { browser?.FocusRenderer(); }
         /// <summary>Keeps the document whose occurrences can be picked.</summary>
         public void BuildScene(ICadDocument cadDocument)
         {
@@ -82,7 +94,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         public void SetAssociationColor(System.Drawing.Color color) { }
         public bool IsInScene(int occurrenceId) { return default; }
         public bool HasHighlightStyle(int occurrenceId, EHighlightStyle highlightStyle) { return default; }
-        public bool HasXYClips(out float xClip, out float yClip) { xClip = default; yClip = default; return default; }
+        public bool HasXYClips(ref float xClip, ref float yClip) { return default; }
         public void SetRenderMode(Utility.RenderMode renderMode) { }
         public Utility.RenderMode GetRenderMode() { return default; }
         public void SetSelectionColor(Color color) { }
@@ -177,7 +189,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         public System.Drawing.Bitmap CaptureImage() { return default; }
         public Utility.Math.Color4f GetColorOfFirstFaceOnPartOccurrence(int occurrenceId) { return default; }
         public void UpdateScene(int? ownerId, List<int> entityIds, ICadDocument document, EUpdateSceneMode updateSceneMode) { }
-        public void SetDefaultCameraMode(CameraMode mode) { }
+        public void SetDefaultCameraMode(ERenderManipulatorMode mode) { }
         public void FirePlacementDirty() { }
         public void RebuildGdt(Selmevex.Core.Framework.Documents.ICadGdtOccurrence gdtOccurrence, Annotation3dEditData annotation3dEditData) { }
         public void RebuildMultipleGdt(List<Tuple<Selmevex.Core.Framework.Documents.ICadGdtOccurrence, Annotation3dEditData>> gdts) { }

@@ -724,7 +724,7 @@ namespace Selmevex.Core.Workstation.Controllers
             foreach (var visibility in visibilities)
             {
                 var occurrence = visibility.Item1;
-                bool isVisible = visibility.Item2 != EHideFlag.Hide;
+                bool isVisible = visibility.Item2 != EHideFlag.Hidden;
                 // Visible occurrences are added if they are still available. Hidden occurrences
                 // are removed if they are in the cumulative buildout at this step.
                 var candidateIds = isVisible ? availableIds : inUseIds;
@@ -1317,7 +1317,7 @@ namespace Selmevex.Core.Workstation.Controllers
             foreach (var partOccurrence in CurrentSelection.GetComponentOccurrences().OfType<ICadPartOccurrence>())
             {
                 partOccurrence.ViewOverrideColor = color;
-                partOccurrence.NotifyObservers(null, DocUpdateType.Color);
+                partOccurrence.NotifyObservers(null, DocUpdateType.ColorChanged);
             }
         }
 
@@ -1447,7 +1447,7 @@ namespace Selmevex.Core.Workstation.Controllers
                 foreach (var colorInfo in sceneInfo.ColorInfo)
                 {
                     colorInfo.Key.ViewOverrideColor = colorInfo.Value;
-                    colorInfo.Key.NotifyObservers(null, DocUpdateType.Color);
+                    colorInfo.Key.NotifyObservers(null, DocUpdateType.ColorChanged);
                 }
             }
             return visibleChildOccurrences;
@@ -2473,7 +2473,7 @@ namespace Selmevex.Core.Workstation.Controllers
             // buildout.
             var mismatches = from entity in visibilityMapInFrame.AllVisibleOccurrences
                              where !visibilityMapInCurrentStep.IsOccurrenceVisible(entity)
-                             && visibilityMapInCurrentStep.GetVisibility((ICadOccurrence)entity) == EHideFlag.Hide
+                             && visibilityMapInCurrentStep.GetVisibility((ICadOccurrence)entity) == EHideFlag.Hidden
                              select entity;
             CurrentSelection.MakeCurrentSelection(from mismatch in mismatches select (ICadOccurrence)mismatch);
         }
@@ -2618,7 +2618,7 @@ namespace Selmevex.Core.Workstation.Controllers
             // See if any of the things that are shown in this configuration are hidden in the current visibility map 
             return
                 shownEntities.Any(
-                    shownEntity => !visibilityMapForCurrentWorkspaceComponents.IsOccurrenceVisible(shownEntity) && visibilityMapForCurrentWorkspaceComponents.GetVisibility(shownEntity) == EHideFlag.Hide);
+                    shownEntity => !visibilityMapForCurrentWorkspaceComponents.IsOccurrenceVisible(shownEntity) && visibilityMapForCurrentWorkspaceComponents.GetVisibility(shownEntity) == EHideFlag.Hidden);
         }
 
         private ViewId currentViewId => (ViewId) commandContainer.GetVariable("ContextAnimationFrame");

@@ -133,7 +133,7 @@ namespace Selmevex.Core.Framework.Documents
         /// Used to retrieve "additive" or "subtractive" association type.
         /// </summary>
         /// <returns><see langword="true"/> if the (<paramref name="stepName"/>, <paramref name="occurrence"/>) combination exists, otherwise <see langword="false"/>./></returns>
-        public bool GetProcessStepAssignment(LinkingText stepName, ICadComponentOccurrence occurrence, out bool assignmentType) =>
+        public bool GetProcessStepAssignment(LinkingText stepName, ICadComponentOccurrence occurrence, ref bool assignmentType) =>
             occurrenceToStepMap.Get(occurrence, stepName, out assignmentType);
 
         /// <summary>

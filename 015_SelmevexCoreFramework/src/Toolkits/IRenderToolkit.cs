@@ -14,7 +14,7 @@ namespace Selmevex.Core.Framework.Toolkits
 
       void SetDocument(IDocument inDocument, bool inSharedScene);
 
-      IDocument GetDocument();
+      ICadDocument GetDocument();
 
       /// <summary>
       /// This property is set-only and suppresses reactions to document change notifications.

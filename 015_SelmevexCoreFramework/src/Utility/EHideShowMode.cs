@@ -8,6 +8,7 @@ namespace Selmevex.Core.Framework.Utility
         Hide = 200,
         Show = 201,
         PartialShow = 202,
+        VS_ALL_OFF_ALL_ON_ALL_APPLY = 203,
         // Other names the SDK uses for the modes above.
         Hidden = Hide,
         Show_Flat = Show

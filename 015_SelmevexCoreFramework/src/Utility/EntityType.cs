@@ -4,10 +4,10 @@ namespace Selmevex.Core.Framework.Utility
 {
     /// <summary>
     /// Bit flags, so several kinds can be combined and tested with a mask, for example (type &amp;
-    /// EntityType.Component) != 0.
+    /// EntityType.Component) != 0. The kinds past bit 30 need more than 32 bits.
     /// </summary>
     [Flags]
-    public enum EntityType
+    public enum EntityType : long
     {
         None = 0,
         Assembly = 1,
@@ -54,6 +54,11 @@ namespace Selmevex.Core.Framework.Utility
         DisplayMesh = 1 << 28,
         ImportedView = 1 << 29,
         Sketch = 1 << 30,
+        Product = 1L << 31,
+        TableReadOut = 1L << 32,
+        TableRow = 1L << 33,
+        TableCell = 1L << 34,
+        ValueInTableUnderEdit = 1L << 35,
         // Another name the SDK uses for View.
         VIEW = View,
         /// <summary>
