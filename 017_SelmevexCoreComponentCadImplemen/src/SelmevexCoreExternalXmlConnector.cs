@@ -175,6 +175,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.AttributeDataConnectors
                 // Clearing happens only after the file has parsed, so a load failure leaves the
                 // catch block to rebuild from project data instead.
                 this.ClearSupportedAttributes();
+                keyValueMap.Clear();
+                workspaceAttributes.Clear();
 
                 // ToDictionary throws on duplicate names; that lands in the catch and sends the
                 // connector offline.

@@ -73,6 +73,27 @@ namespace Selmevex.Tests.Formats
         }
 
         [Fact]
+        public void AReloadedConnectorHasNoValueForAPartRemovedFromItsFile()
+        {
+            using (var folder = new TestFolder())
+            {
+                string file = folder.Write("data.xml", string.Format(ComponentData, "Double", "4"));
+                IAttributeDataConnector connector = LoadConnector(file);
+                var weight = new DynamicAttributeId(Guid.NewGuid(), "Weight");
+                var records = new List<AttributeSettingsRecord> { new AttributeSettingsRecord(weight, typeof(double), StandardDynamicObjectTypes.ComponentType.Id) };
+                connector.InitializeSupportedAttributes(records, CoreCommandOutputArgs.SucceededArgs);
+                folder.Write("data.xml", string.Format(ComponentData, "Double", "4").Replace("PN-200", "PN-300"));
+
+                connector.InitializeSupportedAttributes(records, CoreCommandOutputArgs.SucceededArgs);
+
+                ICadPart part = new CadDocument().GetProduct().CreateCadPart();
+                part.AddImportedAttributeValue("Part Number", "PN-200", 3);
+                part.FinishAttributeImport(3, new string[0]);
+                Assert.Null(connector.GetValue(part, weight));
+            }
+        }
+
+        [Fact]
         public void AnAttributeThatChangesItsDataTypeTakesTheConnectorOffline()
         {
             using (var folder = new TestFolder())

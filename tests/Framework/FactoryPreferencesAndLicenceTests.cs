@@ -1,6 +1,7 @@
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Factory;
@@ -62,6 +63,7 @@ namespace Selmevex.Tests.Framework
 <ArrayOfPreferenceEntry xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"">
   <PreferenceEntry><Key>ServerUrl</Key><Value xsi:type=""xsd:string"">http://127.0.0.1:5180</Value></PreferenceEntry>
   <PreferenceEntry><Key>RetryCount</Key><Value xsi:type=""xsd:int"">3</Value></PreferenceEntry>
+  <PreferenceEntry><Key>Site</Key><Value xsi:type=""xsd:string"">Gießerei Süd</Value></PreferenceEntry>
 </ArrayOfPreferenceEntry>");
                 CoreFileUtility.SetRootPath(folder.Path);
                 try
@@ -70,6 +72,7 @@ namespace Selmevex.Tests.Framework
 
                     Assert.Equal("http://127.0.0.1:5180", preferences.GetPreference("ServerUrl"));
                     Assert.Equal(3, preferences.GetPreference("RetryCount"));
+                    Assert.Equal("Gießerei Süd", preferences.GetPreference("Site"));
                     Assert.Null(preferences.GetPreference("Missing"));
                 }
                 finally
@@ -129,6 +132,27 @@ namespace Selmevex.Tests.Framework
             query.AddGroup();
             query.AddToken(new QueryToken { Relationship = QueryRelationship.Self, ObjectTypeId = brass.ObjectType.Id, Lbaid = new LateBindingAttributeId(material), Operator = QueryOperator.Equals, SearchText = "Brass" });
             Assert.Equal(new ICadEntity[] { brass }, new ProductSearcher(document, false, false).Search(query, null));
+        }
+
+        [Fact]
+        public void AQueryOfTwoGroupsWrittenWithoutIndentationReadsBackWhole()
+        {
+            QueryToken Material(string value) => new QueryToken { ObjectTypeId = StandardDynamicObjectTypes.ComponentType.Id, Lbaid = new LateBindingAttributeId(AttributeDataConnectorId.InvalidId, "Material"), Operator = QueryOperator.Equals, SearchText = value };
+            var query = new QueryExpression();
+            query.AddGroup();
+            query.AddToken(Material("Steel"));
+            query.AddToken(Material("Brass"));
+            query.AddGroup();
+            query.AddToken(Material("Tin"));
+
+            var text = new StringWriter();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = false }))
+                query.WriteXml(writer);
+            var copy = new QueryExpression();
+            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+                copy.ReadXml(reader, new System.Version(4, 0));
+
+            Assert.Equal(query.ToString(), copy.ToString());
         }
     }
 }

@@ -31,6 +31,33 @@ namespace Selmevex.Tests.Framework
         }
 
         [Fact]
+        public void AFileLogStartsEmptyAndASharedOneIsAppendedToByEveryLogger()
+        {
+            using (var folder = new TestFolder())
+            {
+                string file = folder.File("translation.log");
+                foreach (string message in new[] { "a longer first run", "second" })
+                {
+                    using (TranslationLogger logger = new TranslationLoggerBuilder().File(LogLevel.Information, file).Build())
+                        logger.LogWarning(message);
+                }
+
+                using (TranslationLogger first = new TranslationLoggerBuilder().File(LogLevel.Information, file, true).Build())
+                using (TranslationLogger other = new TranslationLoggerBuilder().File(LogLevel.Information, file, true).Build())
+                {
+                    first.LogWarning("from the first");
+                    other.LogWarning("from the other");
+                }
+
+                string[] lines = File.ReadAllLines(file);
+                Assert.Equal(3, lines.Length);
+                Assert.EndsWith("second", lines[0]);
+                Assert.EndsWith("from the first", lines[1]);
+                Assert.EndsWith("from the other", lines[2]);
+            }
+        }
+
+        [Fact]
         public void APipedLogReachesTheReceiversLogger()
         {
             string pipeName = "selmevex-test-" + Guid.NewGuid().ToString("N");

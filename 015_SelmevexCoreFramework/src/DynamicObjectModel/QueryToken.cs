@@ -78,8 +78,9 @@ public struct QueryToken
         }
 
         // An empty element yields an empty string, mirroring WriteXml, which writes no text for
-        // null or empty SearchText.
-        SearchText = reader.IsEmptyElement ? "" : reader.ReadElementContentAsString();
+        // null or empty SearchText. ReadString stops on the end tag, which QueryExpression's loop
+        // then reads past.
+        SearchText = reader.IsEmptyElement ? "" : reader.ReadString();
 
         // Maps the stored text GeometricTolerance to FeatureControlFrame for the GdtType attribute
         // when loading.

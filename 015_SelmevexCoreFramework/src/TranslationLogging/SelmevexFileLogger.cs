@@ -30,9 +30,8 @@ namespace Selmevex.Core.Framework.TranslationLogging
 
         void OpenFile()
         {
-            // OpenOrCreate without truncating or seeking writes from the start of the file,
-            // overwriting existing bytes rather than appending.
-            fileStream = File.Open(fileName, FileMode.OpenOrCreate, FileAccess.Write);
+            // A file of its own starts empty; a shared one, opened for each line, is appended to.
+            fileStream = File.Open(fileName, shared ? FileMode.Append : FileMode.Create, FileAccess.Write);
             writer = new StreamWriter(fileStream);
         }
 

@@ -15,8 +15,7 @@ namespace Selmevex.Core.Framework.TranslationLogging
         public SelmevexFileLoggerProvider(string fileName, bool shared)
         {
             this.fileName = fileName;
-            // The shared argument is ignored, so every logger keeps its file open.
-            this.shared = false;
+            this.shared = shared;
         }
 
         public void Dispose()

@@ -283,12 +283,11 @@ namespace Selmevex.Core.Framework.Logging.Formats
 
                 var topic = str.Substring(0, idx);
 
-                // This step escapes returns again instead of restoring them, and turns "&colon;"
-                // back into ":".
-                topic = ConvertReturns(ConvertColons(topic));
+                // Undoes what ConvertToSavableString escaped: "&colon;" and the returns.
+                topic = RestoreReturns(topic.Replace("&colon;", ":"));
                 var contents = str.Substring(idx + 1);
 
-                contents = ConvertReturns(contents);
+                contents = RestoreReturns(contents);
 
                 // Fill in the log entry
                 result.RunId = id;
@@ -312,6 +311,11 @@ namespace Selmevex.Core.Framework.Logging.Formats
 			stringToConvert = stringToConvert.Replace("\r", "\\r");
 			stringToConvert = stringToConvert.Replace("\n", "\\n");
 			return stringToConvert;
+		}
+
+		private static string RestoreReturns(string stringToConvert)
+		{
+			return stringToConvert.Replace("\\r", "\r").Replace("\\n", "\n");
 		}
 
 		private static string ConvertColons(string stringToConvert)

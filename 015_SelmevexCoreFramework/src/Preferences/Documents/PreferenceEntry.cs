@@ -100,9 +100,8 @@ namespace Selmevex.Core.Framework.Preferences.Documents {
                     theContentBuilder.Append("\r\n");
                     theContentBuilder.Append("</PreferenceValue>\r\n");
                     var stream = new System.IO.MemoryStream();
-                    // Encodes the text as ASCII, so characters outside ASCII in the value come
-                    // through as '?'.
-                    var sourceBytes = new ASCIIEncoding().GetBytes(theContentBuilder.ToString());
+                    // UTF-8, as the declaration above implies, so characters outside ASCII are kept.
+                    var sourceBytes = Encoding.UTF8.GetBytes(theContentBuilder.ToString());
                     stream.Write(sourceBytes, 0, sourceBytes.Length);
 
                     try {
