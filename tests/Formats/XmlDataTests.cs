@@ -17,15 +17,6 @@ namespace Selmevex.Tests.Formats
 {
     public class XmlDataTests
     {
-        private const string ComponentData =
-@"<SelmevexData>
-  <Workspace><Attribute name=""Project"" type=""String"">Bracket</Attribute></Workspace>
-  <Components keyAttribute=""Part Number"">
-    <Component key=""PN-100""><Attribute name=""Weight"" type=""Double"">2.5</Attribute></Component>
-    <Component key=""PN-200""><Attribute name=""Weight"" type=""{0}"">{1}</Attribute></Component>
-  </Components>
-</SelmevexData>";
-
         [Fact]
         public void TheWorkspaceAttributesOfAnXmlFileLandOnTheDocument()
         {
@@ -55,7 +46,7 @@ namespace Selmevex.Tests.Formats
         {
             using (var folder = new TestFolder())
             {
-                IAttributeDataConnector connector = LoadConnector(folder.Write("data.xml", string.Format(ComponentData, "Double", "4")));
+                IAttributeDataConnector connector = LoadConnector(folder.Write("data.xml", string.Format(SampleRecipes.ComponentData, "Double", "4")));
                 ICommandOutputArgs output = CoreCommandOutputArgs.SucceededArgs;
                 connector.InitializeSupportedAttributes(new List<AttributeSettingsRecord>(), output);
 
@@ -77,12 +68,12 @@ namespace Selmevex.Tests.Formats
         {
             using (var folder = new TestFolder())
             {
-                string file = folder.Write("data.xml", string.Format(ComponentData, "Double", "4"));
+                string file = folder.Write("data.xml", string.Format(SampleRecipes.ComponentData, "Double", "4"));
                 IAttributeDataConnector connector = LoadConnector(file);
                 var weight = new DynamicAttributeId(Guid.NewGuid(), "Weight");
                 var records = new List<AttributeSettingsRecord> { new AttributeSettingsRecord(weight, typeof(double), StandardDynamicObjectTypes.ComponentType.Id) };
                 connector.InitializeSupportedAttributes(records, CoreCommandOutputArgs.SucceededArgs);
-                folder.Write("data.xml", string.Format(ComponentData, "Double", "4").Replace("PN-200", "PN-300"));
+                folder.Write("data.xml", string.Format(SampleRecipes.ComponentData, "Double", "4").Replace("PN-200", "PN-300"));
 
                 connector.InitializeSupportedAttributes(records, CoreCommandOutputArgs.SucceededArgs);
 
@@ -98,7 +89,7 @@ namespace Selmevex.Tests.Formats
         {
             using (var folder = new TestFolder())
             {
-                IAttributeDataConnector connector = LoadConnector(folder.Write("data.xml", string.Format(ComponentData, "String", "heavy")));
+                IAttributeDataConnector connector = LoadConnector(folder.Write("data.xml", string.Format(SampleRecipes.ComponentData, "String", "heavy")));
                 ICommandOutputArgs output = CoreCommandOutputArgs.SucceededArgs;
 
                 connector.InitializeSupportedAttributes(new List<AttributeSettingsRecord>(), output);
@@ -115,7 +106,7 @@ namespace Selmevex.Tests.Formats
             Action<object, Type, string, string, string> component = (v, t, n, k, kv) => { };
 
             var unknownType = Assert.Throws<FormatException>(() => SelmevexXmlDataReader.ReadXml(
-                XDocument.Parse(string.Format(ComponentData, "Colour", "red")), workspace, component));
+                XDocument.Parse(string.Format(SampleRecipes.ComponentData, "Colour", "red")), workspace, component));
             var noKey = Assert.Throws<FormatException>(() => SelmevexXmlDataReader.ReadXml(
                 XDocument.Parse("<SelmevexData><Components keyAttribute=\"PN\"><Component /></Components></SelmevexData>"), workspace, component));
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -20,9 +19,8 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
     /// value="..." and SuppressedAttribute objectTypeId="guid (name)" name="..." children.
     /// </summary>
     [Serializable]
-    public class ImportExportCmdArgs : CadCommandArgs, IImportExportCmdArgs
+    public class ImportExportCmdArgs : CadCommandArgsWithOptions, IImportExportCmdArgs
     {
-        private Dictionary<string, object> options = new Dictionary<string, object>();
         private List<SuppressedAttributeRecipeInfo> suppressedAttributes = new List<SuppressedAttributeRecipeInfo>();
 
         public ImportExportCmdArgs(string commandName) : base(commandName)
@@ -39,22 +37,14 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
         public override ICommandArgs Clone()
         {
             var clone = (ImportExportCmdArgs)base.Clone();
-            clone.options = new Dictionary<string, object>(options);
             clone.suppressedAttributes = new List<SuppressedAttributeRecipeInfo>(suppressedAttributes);
             return clone;
         }
 
         public override ICommandArgs Preprocess(IDictionary<string, string> preprocessorVariables)
         {
-            var clone = (ImportExportCmdArgs)Clone();
-            var preprocessor = new ScriptPreprocessor(preprocessorVariables);
-            clone.Filename = Filename == null ? null : preprocessor.Process(Filename);
-            foreach (string key in options.Keys.ToList())
-            {
-                if (clone.options[key] is string text)
-                    clone.options[key] = preprocessor.Process(text);
-            }
-
+            var clone = (ImportExportCmdArgs)base.Preprocess(preprocessorVariables);
+            clone.Filename = Filename == null ? null : new ScriptPreprocessor(preprocessorVariables).Process(Filename);
             return clone;
         }
 
@@ -76,41 +66,6 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
         public IList<string> GetSuppressedAttributes(DynamicObjectTypeId objectTypeId)
         {
             return suppressedAttributes.Where(s => s.ObjectTypeID == objectTypeId).Select(s => s.AttributeName).ToList();
-        }
-
-        #endregion
-
-        #region Options
-
-        public int OptionsCount => options.Count;
-
-        public object GetOption(string key)
-        {
-            options.TryGetValue(key, out object value);
-            return value;
-        }
-
-        public void SetOption(string key, object value)
-        {
-            options[key] = value;
-        }
-
-        public bool HasOption(string key)
-        {
-            return options.ContainsKey(key);
-        }
-
-        public ListDictionary GetOptionsListDictionary()
-        {
-            var list = new ListDictionary();
-            foreach (var option in options)
-                list.Add(option.Key, option.Value);
-            return list;
-        }
-
-        public void RemoveOption(string key)
-        {
-            options.Remove(key);
         }
 
         #endregion
@@ -157,40 +112,13 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
         {
             switch (reader.LocalName)
             {
-                case "Option":
-                    string key = reader.GetAttribute("key");
-                    Type type = Type.GetType(reader.GetAttribute("type"), true);
-                    if (type == typeof(string[]))
-                    {
-                        var items = new List<string>();
-                        if (!reader.IsEmptyElement)
-                        {
-                            reader.ReadStartElement();
-                            while (reader.MoveToContent() == XmlNodeType.Element)
-                                items.Add(reader.ReadElementContentAsString());
-                            reader.ReadEndElement();
-                        }
-                        else
-                        {
-                            reader.Read();
-                        }
-
-                        options[key] = items.ToArray();
-                    }
-                    else
-                    {
-                        options[key] = CoreApplicationSettings.ConvertValueFromString(reader.GetAttribute("value"), type);
-                        reader.Skip();
-                    }
-
-                    return true;
                 case "SuppressedAttribute":
                     AddSuppressedAttribute(new SuppressedAttributeRecipeInfo(
                         new DynamicObjectTypeId(reader.GetAttribute("objectTypeId")), reader.GetAttribute("name")));
                     reader.Skip();
                     return true;
                 default:
-                    return false;
+                    return base.ReadXmlElement(reader, scriptVersion, fingerprintCatalog);
             }
         }
 
@@ -201,27 +129,7 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
             if (Filename != null)
                 writer.WriteAttributeString("filename", Filename);
 
-            foreach (var option in options)
-            {
-                if (option.Value == null)
-                    continue;
-                writer.WriteStartElement("Option");
-                writer.WriteAttributeString("key", option.Key);
-                Type type = option.Value.GetType();
-                writer.WriteAttributeString("type", type.Assembly == typeof(string).Assembly ? type.FullName : type.AssemblyQualifiedName);
-                if (option.Value is string[] items)
-                {
-                    foreach (string item in items)
-                        writer.WriteElementString("Item", item);
-                }
-                else
-                {
-                    writer.WriteAttributeString("value", ConvertOptionToString(option.Value));
-                }
-
-                writer.WriteEndElement();
-            }
-
+            base.WriteXmlContent(writer, fingerprintCatalog);
             foreach (var suppressed in suppressedAttributes)
             {
                 writer.WriteStartElement("SuppressedAttribute");
@@ -229,12 +137,6 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
                 writer.WriteAttributeString("name", suppressed.AttributeName);
                 writer.WriteEndElement();
             }
-        }
-
-        private static string ConvertOptionToString(object value)
-        {
-            MethodInfo convert = typeof(CoreApplicationSettings).GetMethod(nameof(CoreApplicationSettings.ConvertValueToString));
-            return (string)convert.MakeGenericMethod(value.GetType()).Invoke(null, new[] { value });
         }
 
         #endregion
