@@ -18,7 +18,7 @@ namespace Selmevex.CoreSdkApi.Entities
         {
             // Views built by add-ins get id -1, so they all compare equal to each other by handle
             // until the host assigns a real one.
-            Handle = new SdkEntityHandle(-1, Core.Framework.Utility.EntityType.VIEW);
+            Handle = new SdkEntityHandle(-1, Core.Framework.Utility.EntityType.View);
             Name = name;
             // Views created through this public constructor are always marked user defined and top
             // level.

@@ -59,8 +59,6 @@ namespace Selmevex.Core.Framework.Utility
         TableRow = 1L << 33,
         TableCell = 1L << 34,
         ValueInTableUnderEdit = 1L << 35,
-        // Another name the SDK uses for View.
-        VIEW = View,
         /// <summary>
         /// Including None, which is zero, adds no bits. The value is just the OR of the five folder
         /// flags.
