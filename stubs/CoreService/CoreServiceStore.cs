@@ -112,6 +112,26 @@ namespace CoreServiceStandIn
         }
 
         /// <summary>
+        /// The stored text of the recipe with this id, or null when there is none.
+        /// </summary>
+        public static string GetRecipe(Guid recipeId, out string name)
+        {
+            name = null;
+            using (var connection = Open())
+            using (var command = new NpgsqlCommand("SELECT name, contents FROM recipes WHERE recipe_pk = @recipe_pk", connection))
+            {
+                command.Parameters.AddWithValue("recipe_pk", recipeId);
+                using (var reader = command.ExecuteReader())
+                {
+                    if (!reader.Read())
+                        return null;
+                    name = reader.GetString(0);
+                    return reader.GetString(1);
+                }
+            }
+        }
+
+        /// <summary>
         /// The deployed recipes (not the temporary ones made for a single run), by name.
         /// </summary>
         public static List<KeyValuePair<Guid, string>> ListRecipes()
@@ -229,10 +249,11 @@ namespace CoreServiceStandIn
         }
 
         /// <summary>
-        /// Ends a run that could not be carried out: its status becomes error and the messages
-        /// say why.
+        /// Ends a run that the stand-in carried out itself: its status becomes the one given
+        /// (completed, or error when the work could not be done) and the messages say what
+        /// happened.
         /// </summary>
-        public static void EndRunWithError(Guid runId, params string[] messages)
+        public static void EndRun(Guid runId, string status, params string[] messages)
         {
             using (var connection = Open())
             using (var transaction = connection.BeginTransaction())
@@ -240,9 +261,9 @@ namespace CoreServiceStandIn
                 foreach (string message in messages)
                     AddLogEntry(connection, transaction, runId, message);
                 using (var update = new NpgsqlCommand(
-                    "UPDATE runs SET status = @error, start_date = @now, finish_date = @now WHERE run_pk = @run_pk", connection, transaction))
+                    "UPDATE runs SET status = @status, start_date = @now, finish_date = @now WHERE run_pk = @run_pk", connection, transaction))
                 {
-                    update.Parameters.AddWithValue("error", Run.StatusError);
+                    update.Parameters.AddWithValue("status", status);
                     update.Parameters.AddWithValue("now", DateTime.UtcNow);
                     update.Parameters.AddWithValue("run_pk", runId);
                     update.ExecuteNonQuery();

@@ -72,7 +72,7 @@ namespace Selmevex.Tests.CoreService
                 status = ProgramRunner.Run("ACSCLI.exe", "-status", runId.ToString()).ExitCode;
 
             Assert.Equal(RunCompletedWithError, status);
-            Assert.Contains("AddWatermarkCmd on '/tmp/drawing.pdf' failed: PDF processing is not available", ProgramRunner.Run("ACSCLI.exe", "-log", runId.ToString()).Output);
+            Assert.Contains("on '/tmp/drawing.pdf' failed: The file '/tmp/drawing.pdf' does not exist.", ProgramRunner.Run("ACSCLI.exe", "-log", runId.ToString()).Output);
         }
     }
 }

@@ -132,7 +132,7 @@ namespace CoreServiceStandIn.Controllers
         /// <summary>
         /// Reads the recipe XML (CoreXmlFragment root) the way the service stores it.
         /// </summary>
-        private static CadScriptDocument ReadRecipe(string name, string contents)
+        internal static CadScriptDocument ReadRecipe(string name, string contents)
         {
             ControllerCommon.InitializeCore();
             IXmlSerializable recipe = new CadScriptDocument();
