@@ -26,7 +26,13 @@ namespace Selmevex.Core.Framework.Applications
         FileAdded,
         FileRemoved,
         AttributeAdded,
-        AttributeRemoved
+        AttributeRemoved,
+        NewDocument,
+        ModelLoad,
+        ProjectLoad,
+        QueriesChanged,
+        Undo,
+        Redo
     }
 
     /// <summary>

@@ -49,7 +49,12 @@ namespace Selmevex.Core.Framework.Documents
 
         #region View properties
 
-        public string PublishedName { get; set; }
+        private string publishedName;
+
+        /// <summary>
+        /// The name the view is published under; the view's name while none is set.
+        /// </summary>
+        public string PublishedName { get => publishedName ?? Name; set => publishedName = value; }
 
         public ViewId ViewId { get; private set; } = ViewId.CreateNewId();
 
@@ -567,7 +572,7 @@ namespace Selmevex.Core.Framework.Documents
             copy.SetOwnerCadDocNoUpdate(newOwnerDocument);
             copy.KeepId(Id);
             copy.ViewId = ViewId;
-            copy.PublishedName = PublishedName;
+            copy.publishedName = publishedName;
             copy.IsDeleted = IsDeleted;
             copy.IsDefault = IsDefault;
             copy.IsLegacyHideView = IsLegacyHideView;

@@ -34,6 +34,11 @@ namespace Selmevex.Core.Framework.Utility
         /// before it shifts the implicit values of everything after.
         /// </summary>
         EndMarker,
-        CollapseAssembly
+        CollapseAssembly,
+        /// <summary>
+        /// Not a recipe command: the stage after all of them, where an edit that changes no
+        /// command (a view's name, its queries) is regenerated from.
+        /// </summary>
+        Save
     }
 }

@@ -71,6 +71,10 @@ namespace Selmevex.Core.Framework.Utility
         /// </summary>
         Component = Part | Assembly,
         ComponentOccurrence = AssemblyOccurrence | PartOccurrence,
+        /// <summary>
+        /// The occurrences that belong to a component occurrence (ICadChildOccurrence).
+        /// </summary>
+        ChildOccurrence = GdtOccurrence | SupplementalGeometryOccurrence | BodyOccurrence | ViewOccurrence | OverlayTextBoxOccurrence,
         Occurrence = ComponentOccurrence | GdtOccurrence | SupplementalGeometryOccurrence | BodyOccurrence | ViewOccurrence | OverlayTextBoxOccurrence,
         /// <summary>
         /// Virtual folders, Edge, Query, Document and DocumentPage are not part of CadEntity.

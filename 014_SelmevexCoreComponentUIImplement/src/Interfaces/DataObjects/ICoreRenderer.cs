@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Selmevex.Core.Framework;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
 
@@ -36,5 +37,18 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
         void SetCoordinateSystems(List<int> entityIds, List<Matrix4x4> matrices);
         void SetAnimationCoordinateSystems(List<int> entityIds, List<Matrix4x4> matrices);
         void SetClippingPlanes(List<Plane3d> clippingPlanes);
+
+        /// <summary>
+        /// The placements and coordinate systems the occurrences have in the view, in the order
+        /// of the ids.
+        /// </summary>
+        List<Matrix4x4> GetPlacements(List<int> entityIds);
+        List<Matrix4x4> GetCoordinateSystems(List<int> entityIds);
+        BBox GetBoundingBox(List<int> occurrenceIds);
+
+        /// <summary>
+        /// The renderer behind the view, for its clipping.
+        /// </summary>
+        IRenderer Renderer { get; }
     }
 }

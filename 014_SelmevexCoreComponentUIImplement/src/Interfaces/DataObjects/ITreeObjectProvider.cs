@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
 {
     /// <summary>
@@ -5,5 +7,10 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
     /// </summary>
     public interface ITreeObjectProvider
     {
+        /// <summary>
+        /// Ids of the part, GD&amp;T and supplemental geometry occurrences that are shown, wholly
+        /// or in part.
+        /// </summary>
+        IEnumerable<int> GetVisibleOrPartiallyVisiblePartOccurrenceIdsOrGdtOccurrenceIdsOrSupplementalGeometryOccurrenceIds();
     }
 }

@@ -397,16 +397,21 @@ namespace Selmevex.Core.Framework.Documents.Script
         }
 
         /// <summary>
-        /// Rebuilds the CAD document from an empty one, running the commands from the upstream
-        /// command type up to the downstream one (None: all of them).
+        /// Runs the commands from the upstream command type up to the downstream one (None: all
+        /// of them), then gives the product the recipe's views. A full regeneration, or one whose
+        /// commands come first in the recipe, rebuilds the CAD document from an empty one;
+        /// otherwise the commands before the upstream one have made the current document, which
+        /// is kept.
         /// </summary>
         public IScriptOutputArgs RegenerateScript(ECadCommandType upstreamCommandType, ECadCommandType downstreamCommandType, ProgressTracker progressTracker)
         {
-            CadDocument = new CadDocument();
+            List<ICadCommand> allCommands = GetAllCommands().OfType<ICadCommand>().ToList();
+            List<ICadCommand> commands = allCommands
+                .Where(c => InRange(c.CadCommandType, upstreamCommandType, downstreamCommandType)).ToList();
+            if (CadDocument == null || upstreamCommandType == ECadCommandType.None || (commands.Count > 0 && !allCommands.Any(c => c.CadCommandType < upstreamCommandType)))
+                CadDocument = new CadDocument();
             UseCadDocument();
             IScriptOutputArgs output = CoreScriptOutputArgs.SucceededArgs;
-            List<ICadCommand> commands = GetAllCommands().OfType<ICadCommand>()
-                .Where(c => InRange(c.CadCommandType, upstreamCommandType, downstreamCommandType)).ToList();
             progressTracker.Init(commands.Count);
             foreach (ICadCommand command in commands)
             {
@@ -417,6 +422,7 @@ namespace Selmevex.Core.Framework.Documents.Script
                     break;
             }
 
+            ApplyViewsTo(CadDocument.GetProduct());
             return output;
         }
 
@@ -520,6 +526,7 @@ namespace Selmevex.Core.Framework.Documents.Script
         public void AddView(INamedView view, ICadProduct product, ProgressTracker progressTracker)
         {
             views.Add(view);
+            ApplyViewsTo(product);
             DocModifyNotification();
         }
 
@@ -527,8 +534,25 @@ namespace Selmevex.Core.Framework.Documents.Script
         {
             bool removed = views.RemoveAll(v => v.ViewId == viewId) > 0;
             if (removed)
+            {
+                ApplyViewsTo(product);
                 DocModifyNotification();
+            }
             return removed;
+        }
+
+        /// <summary>
+        /// The product's user views become copies of the recipe's views, in the recipe's order, so
+        /// that later edits of a recipe view reach the product only through this.
+        /// </summary>
+        private void ApplyViewsTo(ICadProduct product)
+        {
+            if (product == null)
+                return;
+            foreach (INamedView view in product.UserDefinedViews.ToList())
+                product.RemoveUserDefinedView(view.ActionId);
+            foreach (INamedView view in views)
+                product.AddUserDefinedView(view.DeepCopy(CadDocument ?? view.OwnerCadDoc));
         }
 
         public void ReorderViews(ViewId source, ViewId target)
@@ -540,6 +564,7 @@ namespace Selmevex.Core.Framework.Documents.Script
             int targetIndex = views.IndexOf(targetView);
             views.Remove(sourceView);
             views.Insert(targetIndex, sourceView);
+            ApplyViewsTo(CadDocument?.GetProduct());
             DocModifyNotification();
         }
 
