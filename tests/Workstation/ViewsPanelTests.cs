@@ -113,6 +113,23 @@ namespace Selmevex.Tests.Workstation
         }
 
         [Fact]
+        public void AViewOfPartOfACollapsedAssemblyIsRefusedAndOneOfAllOfItIsTaken()
+        {
+            product.RootAssembly.CollapseOnExport = true;
+            tree.Shown.Add(bolt.Id);
+
+            viewModel.AddCommand.Execute(null);
+
+            Assert.Single(user.Errors);
+            Assert.Equal(new[] { "Front", "Top" }, Names);
+
+            tree.Shown.Add(nut.Id);
+            viewModel.AddCommand.Execute(null);
+
+            Assert.Equal(new[] { product.RootOccurrence.Fingerprint }, DocumentView("View 1").EntitiesToShow);
+        }
+
+        [Fact]
         public void SettingADefaultViewLeavesItTheOnlyDefaultAndSettingItAgainClearsIt()
         {
             viewModel.SelectedItem = Item("Top");
