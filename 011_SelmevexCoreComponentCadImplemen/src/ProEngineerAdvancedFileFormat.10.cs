@@ -1,7 +1,6 @@
 using System.Reflection;
 
 using Selmevex.Core.Framework.CommandSets;
-using Selmevex.Core.Framework.Component.Cad.CadFile;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;

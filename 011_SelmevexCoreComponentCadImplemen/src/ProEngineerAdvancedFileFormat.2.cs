@@ -5,30 +5,16 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Xml.XPath;
-using Selmevex.Core.Component.Cad.CoreObject.Application;
-using Selmevex.Core.Component.Cad.CoreObject.Document;
-using Selmevex.Core.Component.Cad.CoreObject.DynamicObjectModel;
-using Selmevex.Core.Component.Cad.CoreObject.Event;
-using Selmevex.Core.Component.Cad.CoreObject.Formats;
-using Selmevex.Core.Component.Cad.CoreObject.Formats.Streaming;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Primitives;
 using Selmevex.Core.Framework.Primitives.Mesh;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.Core.Implementation.Formats.STEP;
 using Selmevex.Core.Framework.Formats;
-using Selmevex.Core.Framework.UserSettings;
-using Selmevex.Core.Implementation.Formats.STEP.Protocols;
-using Selmevex.Core.Implementation.Formats.STEP.Protocols.AP214;
-using Selmevex.Core.Implementation.Formats.Jt;
-using Selmevex.Core.Implementation;
 using Selmevex.Core.Framework.TranslationLogging;
 using System.Threading;
 using Microsoft.Extensions.Logging;
-using Selmevex.Core.Implementation.Formats.STEP.Cad;
-using Selmevex.Core.Framework.Documents.Parameters;
 using System.Collections.Concurrent;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
@@ -64,7 +50,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                         gdt.LengthUnit = lengthUnit;
                     }
 
-                    if ( importPreferences.AttributeImportScope == EScope.Everything || ( importPreferences.AttributeImportScope == EScope.TopLevel && IsTopLevel(ownerComponent)) )
+                    if ( importPreferences.AttributeImportScope == EScope.All || ( importPreferences.AttributeImportScope == EScope.TopLevel && IsTopLevel(ownerComponent)) )
                     {
                         var massLine = ReadString(xPathNavigator, "massUnitName");
                         ownerComponent.AddImportedAttributeValue("massUnit", massLine);
@@ -84,7 +70,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     {
                         foreach (var ownerComponent in FindAllComponentsByOwnerNameAndTypeAndId(ownerName, ownerType, ownerId))
                         {
-                            if (importPreferences.AttributeImportScope == EScope.Everything || ( importPreferences.AttributeImportScope == EScope.TopLevel && IsTopLevel(ownerComponent)) )
+                            if (importPreferences.AttributeImportScope == EScope.All || ( importPreferences.AttributeImportScope == EScope.TopLevel && IsTopLevel(ownerComponent)) )
                             {
                                 ownerComponent.AddImportedAttributeValue(parameterName, parameterValue);
                             }
@@ -100,37 +86,37 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             {
 
                 case ("cm"):
-                    return ELengthUnit.Centimeters;
+                    return ELengthUnit.Centimeter;
 
                 case ("mm"):
-                    return ELengthUnit.Millimeters;
+                    return ELengthUnit.Millimeter;
 
                 case ("ft"):
-                    return ELengthUnit.Feet;
+                    return ELengthUnit.Foot;
 
                 case ("in"):
-                    return ELengthUnit.Inches;
+                    return ELengthUnit.Inch;
 
                 case ("km"):
-                    return ELengthUnit.Kilometers;
+                    return ELengthUnit.Kilometer;
 
                 case ("micron"):
-                    return ELengthUnit.Micrometers;
+                    return ELengthUnit.Micrometer;
 
                 case ("mil"):
-                    return ELengthUnit.Mils;
+                    return ELengthUnit.MilliInch;
 
                 case ("m"):
-                    return ELengthUnit.Meters;
+                    return ELengthUnit.Meter;
 
                 case ("nm"):
-                    return ELengthUnit.Nanometers;
+                    return ELengthUnit.Nanometer;
 
                 case ("mile"):
-                    return ELengthUnit.Miles;
+                    return ELengthUnit.Mile;
 
                 default:
-                    return ELengthUnit.Unspecified;
+                    return ELengthUnit.None;
             }
         }
         /// <summary>
@@ -229,7 +215,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
                 foreach (var ownerComponent in FindAllComponentsByOwnerNameAndTypeAndId(ownerName, ownerType, ownerId))
                 {
-                    if (importPreferences.SupplementalGeometryImportScope == EScope.Everything || (importPreferences.SupplementalGeometryImportScope == EScope.TopLevel && IsTopLevel(ownerComponent)))
+                    if (importPreferences.SupplementalGeometryImportScope == EScope.All || (importPreferences.SupplementalGeometryImportScope == EScope.TopLevel && IsTopLevel(ownerComponent)))
                     {
                         foreach (XPathNavigator quilt in component.Select("Quilts/Quilt"))
                         {
@@ -249,7 +235,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                                 {
                                     name = "Quilt-" + id.ToString();
                                 }
-                                var quiltParent = CreateSupplementalGeometry(ownerComponent, Selmevex.Core.Framework.Documents.SupplementalGeometryType.GenericNonRefSurface, id, name);
+                                var quiltParent = CreateSupplementalGeometry(ownerComponent, Selmevex.Core.Framework.Documents.SupplementalGeometryType.Surface, id, name);
                                 var primitives = weldedMesh.ToPrimitives();
                                 quiltParent.VisualRepresentation = primitives;
 
@@ -332,7 +318,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
                 foreach (var ownerComponent in FindAllComponentsByOwnerNameAndTypeAndId(ownerName, ownerType, ownerId))
                 {
-                    if (importPreferences.SupplementalGeometryImportScope == EScope.Everything || (importPreferences.SupplementalGeometryImportScope == EScope.TopLevel && IsTopLevel(ownerComponent)))
+                    if (importPreferences.SupplementalGeometryImportScope == EScope.All || (importPreferences.SupplementalGeometryImportScope == EScope.TopLevel && IsTopLevel(ownerComponent)))
                     {
                         // csys
                         foreach (XPathNavigator csys in component.Select("SupplementalGeometry/DatumCsys"))
@@ -391,7 +377,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                             int id; bool hidden;
                             GetIdAndHidden(curve, out id, out hidden);
                             string curveType = ReadString(curve, "curveType");
-                            MakeDatumCurveFromCurves(ownerComponent, curve, "Curve-", id, hidden, LineFont.solid, 0.25f, curveType, false);
+                            MakeDatumCurveFromCurves(ownerComponent, curve, "Curve-", id, hidden, LineFont.Solid, 0.25f, curveType, false);
                         }
 
                         // explodeline
@@ -401,7 +387,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                             GetIdAndHidden(curve, out id, out hidden);
                             // Explode lines are always created hidden, whatever the file says, and
                             // drawn dashed and thinner than ordinary curves.
-                            MakeDatumCurveFromCurves(ownerComponent, curve, "ExplodeLine-", id, true, LineFont.dash, 0.20f, "EXPLODE", true);
+                            MakeDatumCurveFromCurves(ownerComponent, curve, "ExplodeLine-", id, true, LineFont.Dashed, 0.20f, "EXPLODE", true);
                         }
 
                         // datum points point
@@ -461,7 +447,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 var colorForThisType = GetCosmeticProjectedEdgeColor();
                 List<Coords3f> coords = ReadPoints(edge, identity);
 
-                PrimitiveGroup primitiveGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.LinesStrip, colorForThisType);
+                PrimitiveGroup primitiveGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.LineStrip, colorForThisType);
                 List<int> vertexIndexList = new List<int>();
                 primitives.AddVertexIndexList(primitiveGroup, vertexIndexList);
 
@@ -539,7 +525,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
                     if (skipLine == false)
                     {
-                        PrimitiveGroup primitiveGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.LinesStrip, colorForThisType);
+                        PrimitiveGroup primitiveGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.LineStrip, colorForThisType);
                         List<int> vertexIndexList = new List<int>();
                         primitives.AddVertexIndexList(primitiveGroup, vertexIndexList);
 
@@ -562,7 +548,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 {
                     name = "Cosmetic-" + id.ToString();
                 }
-                var suppGeom = CreateSupplementalGeometry(component, SupplementalGeometryType.NonNamedRefAxis, id, name);
+                var suppGeom = CreateSupplementalGeometry(component, SupplementalGeometryType.ReferenceAxis, id, name);
                 suppGeom.CreateReferenceGeometry();
 
                 suppGeom.VisualRepresentation = primitives;
@@ -709,7 +695,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 {
                     // Only reference-axis lines whose owner name matches this component are tested
                     // against the box; lines of other components never trigger a move.
-                    if (line.VisualRepresentation != null && line.SupplementalGeometryType == SupplementalGeometryType.NonNamedRefAxis && ComponentNameMatchesMangledStepName(component, line.OwnerComponent.Name))
+                    if (line.VisualRepresentation != null && line.SupplementalGeometryType == SupplementalGeometryType.ReferenceAxis && ComponentNameMatchesMangledStepName(component, line.OwnerComponent.Name))
                     {
                         // The 0.0001 tolerance lets lines lying exactly on the box edge still
                         // count as enclosed.
@@ -738,7 +724,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                             {
                                 vertexIndexList.Add(primitives.AddVertex(point.X, point.Y, point.Z));
                             }
-                            PrimitiveGroup primitiveGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.LinesStrip, hiddenTextColor);
+                            PrimitiveGroup primitiveGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.LineStrip, hiddenTextColor);
                             // The index list is filled before it is attached, so the group gets
                             // the complete strip.
                             primitives.AddVertexIndexList(primitiveGroup, vertexIndexList);
@@ -781,7 +767,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
                 // The geometry is registered under the inner Csys id, while the feature map uses
                 // the outer feature id.
-                var supp = CreateSupplementalGeometry(component, Selmevex.Core.Framework.Documents.SupplementalGeometryType.DatumCsys, id, name);
+                var supp = CreateSupplementalGeometry(component, Selmevex.Core.Framework.Documents.SupplementalGeometryType.CoordSystem, id, name);
 
                 Matrix4x4 matrix = new Matrix4x4();
                 // The frame is built from the x and y axes read from the file, then placed at the

@@ -43,7 +43,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 }
                 // Reusing a group merges curves that share color, font and width into one polyline
                 // group. Each curve still gets its own index list, so curves stay disconnected.
-                PrimitiveGroup pg = primitives.NewOrReusePrimitiveGroup(PrimitiveType.POLYLINE_PRIM, color, lineFont, lineWidth);
+                PrimitiveGroup pg = primitives.NewOrReusePrimitiveGroup(PrimitiveType.LineStrip, color, lineFont, lineWidth);
                 List<int> vertexIndices = new List<int>();
                 // The empty index list is registered before it is filled. Vertices added to it
                 // below become part of the group without a second call.
@@ -82,12 +82,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 string axisLineStyle = ReadString(axisNode, "lineStyle");
                 // Axes default to dashed lines, while curves default to the font passed in by the
                 // caller.
-                LineFont axisLineFont = LineFont.PLF_DASHED;
+                LineFont axisLineFont = LineFont.Dashed;
                 if (!string.IsNullOrEmpty(axisLineStyle))
                 {
                     axisLineFont = LineStyleToLineFont(axisLineStyle);
                 }
-                PrimitiveGroup axisGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.POLYLINE_PRIM, color, axisLineFont, lineWidth);
+                PrimitiveGroup axisGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.LineStrip, color, axisLineFont, lineWidth);
                 List<int> axisVertexIndices = new List<int>();
                 primitives.AddVertexIndexList(axisGroup, axisVertexIndices);
                 curveIds.Add(axisId);
@@ -114,7 +114,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             {
                 name = namePrefixString + curveGroupId;
             }
-            ICadSupplementalGeometry cadSupplementalGeometry = CreateSupplementalGeometry(component, SupplementalGeometryType.SupplementalGeometryCurveGroup, curveGroupId, name);
+            ICadSupplementalGeometry cadSupplementalGeometry = CreateSupplementalGeometry(component, SupplementalGeometryType.BrepCurve, curveGroupId, name);
             cadSupplementalGeometry.CreateReferenceGeometry();
             ((ICadDisplayableChild)cadSupplementalGeometry).VisualRepresentation = primitives;
             // Every curve and axis id maps to the same group geometry. If an id is already mapped
@@ -165,7 +165,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     lineStripList.Add(lineStrip);
                     // Each Points node gets its own new line strip group rather than a reused one,
                     // so separate strips are never joined into one.
-                    PrimitiveGroup primitiveGroup = new PrimitiveGroup(PrimitiveType.LINE_STRIP_PRIM, outlineColor, GroupType.GT_UNDEFINED, 0u, 0.25f, LineFont.PLF_SOLID);
+                    PrimitiveGroup primitiveGroup = new PrimitiveGroup(PrimitiveType.LineStrip, outlineColor, GroupType.Unknown, 0u, 0.25f, LineFont.Solid);
                     primitives.AddPrimitiveGroup(primitiveGroup);
                     List<int> vertexIndices = new List<int>();
                     primitives.AddVertexIndexList(primitiveGroup, vertexIndices);
@@ -193,7 +193,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             foreach (XPathNavigator lineNode in graphics.Select("Graphics/Line"))
             {
                 Color4f lineColor = GetXmlColorAttribute(lineNode, "color");
-                PrimitiveGroup lineGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.POLYLINE_PRIM, lineColor, LineFont.PLF_SOLID, 0.25f);
+                PrimitiveGroup lineGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.LineStrip, lineColor, LineFont.Solid, 0.25f);
                 List<int> lineIndices = new List<int>();
                 primitives.AddVertexIndexList(lineGroup, lineIndices);
                 string thePointString = ReadString(lineNode, "p1");
@@ -210,7 +210,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             foreach (XPathNavigator triangleNode in graphics.Select("Graphics/Triangle"))
             {
                 Color4f triangleColor = GetXmlColorAttribute(triangleNode, "color");
-                PrimitiveGroup triangleGroup = new PrimitiveGroup(PrimitiveType.TRIANGLE_PRIM, triangleColor);
+                PrimitiveGroup triangleGroup = new PrimitiveGroup(PrimitiveType.TriangleList, triangleColor);
                 primitives.AddPrimitiveGroup(triangleGroup);
                 List<int> triangleIndices = new List<int>();
                 primitives.AddVertexIndexList(triangleGroup, triangleIndices);
@@ -237,7 +237,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             int vertexIndex = primitives.VertexCount;
             if (fillVertices != null)
             {
-                PrimitiveGroup primitiveGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.TRIANGLE_PRIM, color);
+                PrimitiveGroup primitiveGroup = primitives.NewOrReusePrimitiveGroup(PrimitiveType.TriangleList, color);
                 List<int> vertexIndices = new List<int>();
                 primitives.AddVertexIndexList(primitiveGroup, vertexIndices);
                 foreach (double[] vertex in fillVertices)
@@ -252,15 +252,15 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         {
             if (lineStyle == "PRO_LINESTYLE_SOLID")
             {
-                return LineFont.PLF_SOLID;
+                return LineFont.Solid;
             }
             if (lineStyle == "PRO_LINESTYLE_PHANTOM")
             {
-                return LineFont.PLF_PHANTOM;
+                return LineFont.Phantom;
             }
             if (lineStyle == "PRO_LINESTYLE_CENTERLINE")
             {
-                return LineFont.PLF_DASHED;
+                return LineFont.Dashed;
             }
             if (lineStyle == "PRO_LINESTYLE_DASH")
             {
@@ -268,10 +268,10 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             }
             if (lineStyle == "PRO_LINESTYLE_DOT")
             {
-                return LineFont.PLF_DOTTED;
+                return LineFont.Dotted;
             }
             // Any style not listed here, including an unknown one, maps to point-dashed.
-            return LineFont.PLF_POINT_DASHED;
+            return LineFont.DottedDashed;
         }
         private void MakeDatumPointFromPoint(ICadDagComponent component, XPathNavigator dtmPoint, int featureId, bool isModelItemHidden)
         {
@@ -280,7 +280,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 // The name read here is passed on as-is as the geometry name.
                 string namePrefixString = ReadString(pointNode, "name");
                 int id = ReadInt(pointNode, "id");
-                ICadSupplementalGeometry cadSupplementalGeometry = CreateSupplementalGeometry(component, SupplementalGeometryType.SupplementalGeometryDatumPoint, id, namePrefixString);
+                ICadSupplementalGeometry cadSupplementalGeometry = CreateSupplementalGeometry(component, SupplementalGeometryType.ReferencePoint, id, namePrefixString);
                 string value = ReadString(pointNode, "point");
                 Vector3d point = new Vector3d(value);
                 cadSupplementalGeometry.CreateDatumPoint(point);
@@ -341,7 +341,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             {
                 string namePrefixString = ReadString(axisNode, "name");
                 int id = ReadInt(axisNode, "id");
-                ICadSupplementalGeometry cadSupplementalGeometry = CreateSupplementalGeometry(component, SupplementalGeometryType.SupplementalGeometryDatumAxis, id, namePrefixString);
+                ICadSupplementalGeometry cadSupplementalGeometry = CreateSupplementalGeometry(component, SupplementalGeometryType.ReferenceAxis, id, namePrefixString);
                 string value = ReadString(axisNode, "point1");
                 Vector3d start = new Vector3d(value);
                 string value2 = ReadString(axisNode, "point2");
@@ -351,7 +351,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 {
                     xmlColorAttribute = GetDefaultDatumAxisColor();
                 }
-                cadSupplementalGeometry.CreateDatumAxis(start, end, xmlColorAttribute, LineFont.PLF_DASHED, 0.2f, false);
+                cadSupplementalGeometry.CreateDatumAxis(start, end, xmlColorAttribute, LineFont.Dashed, 0.2f, false);
                 AddSuppGeomToFeatureMap(featureId, cadSupplementalGeometry);
                 if (isModelItemHidden)
                 {
@@ -397,7 +397,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     origin.Add(e1.Scale(uvMax.X)).Add(e2.Scale(uvMax.Y)),
                     origin.Add(e1.Scale(uvMin.X)).Add(e2.Scale(uvMax.Y))
                 };
-                ICadSupplementalGeometry cadSupplementalGeometry = CreateSupplementalGeometry(component, SupplementalGeometryType.SupplementalGeometrySurface, id, namePrefixString);
+                ICadSupplementalGeometry cadSupplementalGeometry = CreateSupplementalGeometry(component, SupplementalGeometryType.ReferencePlane, id, namePrefixString);
                 cadSupplementalGeometry.CreateDatumPlane(points);
                 AddSuppGeomToFeatureMap(featureId, cadSupplementalGeometry);
                 if (isModelItemHidden)

@@ -5,23 +5,10 @@ using System.Xml.XPath;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Primitives;
 using Selmevex.Core.Framework.Primitives.Mesh;
-using Selmevex.Core.Framework.MathHelpers;
-using Selmevex.Core.Framework.Geometry;
-using Selmevex.Core.Framework.Utility.Serialization;
-using Selmevex.Core.Framework.Utility.SiUnit;
-using Selmevex.Core.Framework.Utility.Xml;
 using Selmevex.Core.Framework.Utility;
-using Selmevex.Core.Framework.Messages;
 using Selmevex.Core.Framework.Utility.Math;
-using Selmevex.Core.Framework.Utility.System;
-using Selmevex.Core.Framework.Utility.Serialization.Formula;
 using Selmevex.Core.Framework.Formats;
 using System.Text;
-using Selmevex.Core.Framework.ErrorLoging;
-using Selmevex.Core.Component.Cad.Implementation.Formats.PtcAdvanced;
-using Selmevex.Core.Framework.Utility.FileSystem;
-using Selmevex.Core.Framework.SelmevexServicesInfrastructure;
-using Selmevex.Core.Framework.SelmevexServicesInfrastructure.ServiceFactory;
 using Microsoft.Extensions.Logging;
 using Selmevex.Core.Framework.TranslationLogging;
 
@@ -698,7 +685,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
                         {
                             // A DIMENSION is searched as a dimension annotation, a datum tag as a
                             // datum symbol.
-                            ProGdtType gdtAnnotType = type == "DIMENSION" ? ProGdtType.DimensionOgs : ProGdtType.DatumSymbol;
+                            ProGdtType gdtAnnotType = type == "DIMENSION" ? ProGdtType.ProDimension : ProGdtType.ProDatumFeatureSymbol;
 
                             var gdtAnnotations = FindGdtAnnotation(assocOwnerName, assocOwnerType, assocOwnerId, surfaceId, name, gdtAnnotType);
                             assocs.AddRange(gdtAnnotations.Select(CoreEntityIdFactory.CreateCoreEntityId));

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml.XPath;
-using Selmevex.Core.Framework.Graphics;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
 using Selmevex.Core.Framework.Formats;
@@ -12,23 +11,11 @@ using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Factory;
 using Selmevex.Core.Framework.TranslationLogging;
 using Selmevex.Core.Component.Cad.Implementation;
-using Selmevex.Core.Component.Cad.Implementation.PluginLaunchers;
 using Microsoft.Extensions.Logging;
-using Selmevex.Core.Component.Cad.Interfaces.Tasks.ExtractLines.Preferences;
-using Selmevex.Core.Component.Cad.Interfaces.Tasks.ExtractLines;
-using Selmevex.Core.Component.Cad.Interfaces.Tasks.SaveTessellationState;
-using Selmevex.Core.Plugins.GeomKernel;
-using Selmevex.Core.Utility.GeomKernel;
-using Selmevex.Core.Component.Cad.Interfaces.Tasks.Pro.SaveFileAs;
-using Selmevex.Core.Component.Cad.Interfaces.Tasks.Pro.SaveFileAs.Preferences;
 using Selmevex.Core.Component.Cad.Implementation.FormatUtility;
-using Selmevex.Core.Utility.Preferences;
-using Selmevex.Core.Framework.Utility.Prefs;
-using Selmevex.Core.Framework.Utility.BroadcastMessage;
 
 namespace Selmevex.Core.Component.Cad.Implementation.Formats
 {
-    using ProAppLauncher = Selmevex.Core.Component.Cad.PluginLaunchers.ProAppLauncher;
 
     public partial class ProEngineerAdvancedFileFormat : CadFileFormat
     {
@@ -179,8 +166,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     // test, so several matches repeat the same attribute.
                     foreach (var owner in FindAllComponentsByOwnerNameAndTypeAndId(ownerName, ownerType, ownerId))
                     {
-                        if (importPreferences.AttributeImportScope == EScope.ALL_LEVELS
-                            || (importPreferences.AttributeImportScope == EScope.TOP_LEVEL && IsTopLevel(owner))
+                        if (importPreferences.AttributeImportScope == EScope.All
+                            || (importPreferences.AttributeImportScope == EScope.TopLevel && IsTopLevel(owner))
                             )
                         {
                             annotation.AddImportedAttributeValue(name, value);
@@ -376,26 +363,6 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             }
         }
 
-        /// <summary>
-        /// The values are plain codes, not bit masks, despite [Flags]. Combining them with | yields
-        /// meaningless values.
-        /// </summary>
-        [Flags]
-        internal enum ProGdtType
-        {
-            ProDimension = 301,
-            ProRefDimension = 302,
-            ProSurfaceFinish = 303,
-            ProFeatureControlFrame = 304,
-            ProDatumFeatureSymbol = 305,
-            ProDatumTarget = 306,
-            ProSpotWeld = 307,
-            ProLineWeld = 308,
-            ProTable = 309,
-            ProNote = 310,
-            ProSymbolInstance = 311
-        }
-
         private int GetJtkPmiTypeValue(SupplementalGeometryType pmiType)
         {
             switch (pmiType)
@@ -469,29 +436,29 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             switch (progGtType)
             {
                 case ProGdtType.ProDimension:
-                    return GdtType.DIMENSION;
+                    return GdtType.Dimension;
                 case ProGdtType.ProRefDimension:
-                    return GdtType.DIMENSION;
+                    return GdtType.Dimension;
                 case ProGdtType.ProSurfaceFinish:
-                    return GdtType.SURFACE_FINISH;
+                    return GdtType.SurfaceFinish;
                 case ProGdtType.ProFeatureControlFrame:
-                    return GdtType.FEATURE_CONTROL_FRAME;
+                    return GdtType.FeatureControlFrame;
                 case ProGdtType.ProDatumFeatureSymbol:
-                    return GdtType.DATUM_FEATURE;
+                    return GdtType.DatumFeatureSymbol;
                 case ProGdtType.ProDatumTarget:
-                    return GdtType.DATUM_TARGET;
+                    return GdtType.DatumTarget;
                 case ProGdtType.ProSpotWeld:
-                    return GdtType.SPOT_WELD_SYMBOL;
+                    return GdtType.SpotWeld;
                 case ProGdtType.ProLineWeld:
-                    return GdtType.WELD_SYMBOL;
+                    return GdtType.LineWeld;
                 case ProGdtType.ProTable:
-                    return GdtType.TABLE;
+                    return GdtType.Table;
                 case ProGdtType.ProNote:
-                    return GdtType.TEXT_SYMBOL_NOTE;
+                    return GdtType.Note;
                 case ProGdtType.ProSymbolInstance:
-                    return GdtType.SYMBOL;
+                    return GdtType.SymbolInstance;
                 default:
-                    return GdtType.UNKNOWN;
+                    return GdtType.Unknown;
             }
         }
 
@@ -665,15 +632,15 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             switch (dimType)
             {
                 case "DIMTYPE_ANGLE":
-                    return Selmevex.Core.Framework.Documents.DimensionType.ANGLE;
+                    return Selmevex.Core.Framework.Documents.DimensionType.Angular;
                 case "DIMTYPE_LINEAR":
-                    return Selmevex.Core.Framework.Documents.DimensionType.DISTANCE;
+                    return Selmevex.Core.Framework.Documents.DimensionType.Linear;
                 case "DIMTYPE_RADIUS":
-                    return Selmevex.Core.Framework.Documents.DimensionType.RADIUS;
+                    return Selmevex.Core.Framework.Documents.DimensionType.Radial;
                 case "DIMTYPE_DIAMETER":
-                    return Selmevex.Core.Framework.Documents.DimensionType.DIAMETER;
+                    return Selmevex.Core.Framework.Documents.DimensionType.Diameter;
                 default:
-                    return Selmevex.Core.Framework.Documents.DimensionType.UNKNOWN;
+                    return Selmevex.Core.Framework.Documents.DimensionType.Unknown;
             }
         }
 

@@ -621,8 +621,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
           {
             if (itemType == "CURVE")
             {
-              if (suppGeom.SupplementalGeometryType == SupplementalGeometryType.Curve ||
-                   suppGeom.SupplementalGeometryType == SupplementalGeometryType.Line)
+              if (suppGeom.SupplementalGeometryType == SupplementalGeometryType.ReferenceGeometry ||
+                   suppGeom.SupplementalGeometryType == SupplementalGeometryType.BrepCurve)
                 {
                   foundSuppGeom.Add(suppGeom);
                 }
@@ -633,7 +633,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 {
                   // These can have big sourceCadIds with embedded .01 values, like this:
                   // 87.46036372208593920(deredurferveridfer.prt2.2)=[9d2(pid)8(type)].0100J
-                  if (suppGeom.SupplementalGeometryType == SupplementalGeometryType.Point)
+                  if (suppGeom.SupplementalGeometryType == SupplementalGeometryType.ReferencePoint)
                   {
                     foundSuppGeom.Add(suppGeom);
                   }

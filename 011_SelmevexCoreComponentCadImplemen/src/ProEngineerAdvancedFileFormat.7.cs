@@ -6,12 +6,8 @@ using System.Xml.XPath;
 using Selmevex.Core.Framework; 
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Formats;
-using Selmevex.Core.Framework.IO;
-using Selmevex.Core.Framework.Security;
 using Selmevex.Core.Framework.Utility.Math;
 using Selmevex.Core.Framework.Fingerprints;
-using Selmevex.Core.Framework.Resources;
-using Selmevex.Core.Framework.Object;
 using Selmevex.Core.Framework.Primitives;
 using Selmevex.Core.Framework.TranslationLogging;
 using Selmevex.Core.Framework.Utility;
@@ -676,7 +672,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         {
             switch (supplemental.SupplementalGeometryType)
             {
-                case SupplementalGeometryType.Plane:
+                case SupplementalGeometryType.ReferencePlane:
                 {
                     if (importPreferences.DisplayDatumPlanes)
                     {
@@ -684,7 +680,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     }
                     break;
                 }
-                case SupplementalGeometryType.Axis:
+                case SupplementalGeometryType.ReferenceAxis:
                 {
                     if (importPreferences.DisplayDatumAxes)
                     {
@@ -692,7 +688,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     }
                     break;
                 }
-                case SupplementalGeometryType.Point:
+                case SupplementalGeometryType.ReferencePoint:
                 {
                     if (importPreferences.DisplayDatumPoints)
                     {
@@ -700,7 +696,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     }
                     break;
                 }
-                case SupplementalGeometryType.CoordinateSystem:
+                case SupplementalGeometryType.CoordSystem:
                 {
                     if (importPreferences.DisplayDatumCsys)
                     {
@@ -716,7 +712,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     }
                     break;
                 }
-                case SupplementalGeometryType.Curve:
+                case SupplementalGeometryType.ReferenceGeometry:
                 {
                     // Curves that are explode lines are left out here. They are shown only through
                     // the explode-state handling, so each one appears only in its own explode

@@ -6,12 +6,8 @@ using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Factory;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Fingerprints;
-using Selmevex.Core.Framework.GeometryOperations;
-using Selmevex.Core.Framework.IncrementalRendering;
-using Selmevex.Core.Framework.Persistence;
 using Selmevex.Core.Framework.TranslationLogging;
 using Selmevex.Core.Framework.Utility;
-using Selmevex.Core.Framework.Utility.Graphics;
 using Selmevex.Core.Framework.Utility.Math;
 using Microsoft.Extensions.Logging;
 using System;
@@ -187,7 +183,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
 
             foreach(var supp in PtcFeatureId2SuppGeomMap[id])
             {
-              if (supp.SupplementalGeometryType == SupplementalGeometryType.Quilt)
+              if (supp.SupplementalGeometryType == SupplementalGeometryType.Surface)
               {
                 continue;  // skip quilts for the moment. performance problems.
               }
@@ -243,13 +239,13 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
             Annotation2ViewsMap[flat].Add(view);
           }
         }
-        else if (gdt.GdtType == GdtType.PRO_GTOL_SURFACE_FINISH)
+        else if (gdt.GdtType == GdtType.SurfaceFinish)
         {
           // A surface finish brings into the view the supplemental surfaces it is associated with;
           // associations that do not resolve to supplemental geometry are ignored.
           foreach (var assoc in gdt.GdtAssociations)
           {
-            if (assoc.EntityType == CoreEntityType.SupplementalGeometry)
+            if (assoc.EntityType == EntityType.SupplementalGeometry)
             {
               var surface = cadDocument.GetProduct().FindEntityByCoreEntityId(assoc) as ICadSupplementalGeometry;
               if (surface != null)
@@ -273,13 +269,13 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
       foreach (var gdt in component.GdtAnnotations)
       {
         //for each visible surface finish, add the sgs that it is associated with
-        if (gdt.GdtType == GdtType.PRO_GTOL_SURFACE_FINISH)
+        if (gdt.GdtType == GdtType.SurfaceFinish)
         {
           if (view.EntitiesToShow.Contains(gdt.TemporaryFingerprint))
           {
             foreach (var assoc in gdt.GdtAssociations)
             {
-              if (assoc.EntityType == CoreEntityType.SupplementalGeometry)
+              if (assoc.EntityType == EntityType.SupplementalGeometry)
               {
                 var ent = cadDocument.GetProduct().FindEntityByCoreEntityId(assoc);
                 if (ent != null)
@@ -345,7 +341,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
     //==========================================================================
     {
       // Ignore Geometry Groups in Creo, we don't display an icon for them.
-      if (sgType == SupplementalGeometryType.GeometryGroup) return;
+      if (sgType == SupplementalGeometryType.Unknown) return;
 
       foreach (var sg in FindSupplementalGeometries(ownerName, ownerType, id, sgName, sgType))
       {
@@ -375,15 +371,15 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
     //==========================================================================
     {
       if (typeStr == "SURFACE") return SupplementalGeometryType.Surface;
-      if (typeStr == "CSYS") return SupplementalGeometryType.WireframeCoordinateSystem;
-      if (typeStr == "COORDINATE SYSTEM") return SupplementalGeometryType.WireframeCoordinateSystem;
-      if (typeStr == "POINT") return SupplementalGeometryType.WireframePoint;
-      if (typeStr == "CURVE") return SupplementalGeometryType.WireframeCurve;
-      if (typeStr == "AXIS") return SupplementalGeometryType.WireframeAxis;
-      if (typeStr == "QUILT") return SupplementalGeometryType.Quilt;
+      if (typeStr == "CSYS") return SupplementalGeometryType.CoordSystem;
+      if (typeStr == "COORDINATE SYSTEM") return SupplementalGeometryType.CoordSystem;
+      if (typeStr == "POINT") return SupplementalGeometryType.ReferencePoint;
+      if (typeStr == "CURVE") return SupplementalGeometryType.ReferenceGeometry;
+      if (typeStr == "AXIS") return SupplementalGeometryType.ReferenceAxis;
+      if (typeStr == "QUILT") return SupplementalGeometryType.Surface;
 
       // Anything not listed maps to GeometryGroup, and that type is never shown.
-      return SupplementalGeometryType.GeometryGroup;
+      return SupplementalGeometryType.Unknown;
     }
 
     //========================================================================== 
@@ -460,7 +456,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
       // This creates the creo part id to geometry mapping table.
 
 
-      var stepFormat = CoreToolkitFactory.Instance.GetFormat(EFactoryTypes.Step) as ICadFileFormat;
+      var stepFormat = CoreToolkitFactory.Instance.GetFormat(EFactoryTypes.StepFileFormat) as ICadFileFormat;
       if (stepFormat == null)
       {
         return CoreOutputArgs.Fail("Could not get STEP file format.");
@@ -537,7 +533,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
 
     private void SetDefaultCameraView(INamedView view, BBox bbox)
     {
-      view.Projection = EViewProjectionMode.Orthographic;
+      view.Projection = EViewProjectionMode.Parallel;
       view.Position = new Vector3d(0, 0, 0);
       // Isometric-style default: looking along (1,1,-1) with Z up, which is normalized to about
       // (0.577,0.577,-0.577).
@@ -564,11 +560,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
       // the model view matrix is the combination of the view matrix and the window matrix
       // mview = view*window. We want the orient view since that goes from model to view
       var orientMview = profileViewMatrix.Multiply(profileWindowMatrix);
-      var invMview = orientMview.GeneralInverse();
+      var invMview = orientMview.Inverse();
       // the view matrix rotates but does not translate the model
-      var invViewMatrix = profileViewMatrix.GeneralInverse();
+      var invViewMatrix = profileViewMatrix.Inverse();
       // the window matrix scales and translates, the orient view does not
-      var invWindowMatrix = profileWindowMatrix.GeneralInverse();
+      var invWindowMatrix = profileWindowMatrix.Inverse();
 
       // Create the actual underlying selmevex named view
       view = cadDocument.GetProduct().CreateNamedView(viewName, RenderMode.Shaded, importActionId, component);
@@ -583,7 +579,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
       view.UpVector = invViewMatrix.GetYRotation().Normalize();
 
       // default to orthographic camera for now
-      view.Projection = EViewProjectionMode.Orthographic;
+      view.Projection = EViewProjectionMode.Parallel;
 
       // The camera's position is the view translation in this case.
       // However, instead of taking the raw view translation, we use the inverted
@@ -647,7 +643,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
 
         //Refit camera since all geometry is now present
         view.AdjustCameraToAvoidClipping(bbox);
-        if (view.Projection == EViewProjectionMode.Orthographic)
+        if (view.Projection == EViewProjectionMode.Parallel)
         //Position and Target distance need to be updated ... but why?
         {
           var geomBbox = GetComponentGeometryBBox(component);

@@ -265,7 +265,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     this.tempDirectoryPath,
                     Path.GetFileNameWithoutExtension(proeFilename) + ".stp");
 
-            if (!this.CreateTempFolder(this.tempDirectoryPath))
+            if (!CreateTempFolder(this.tempDirectoryPath))
             {
                 result.Success = false;
                 result.ErrorMessage = "Could not create storage for temp files";
@@ -391,10 +391,13 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             // Read the file
             Configuration config = ConfigurationManager.OpenExeConfiguration(Path.Combine(CoreFileUtility.GetFormatPath(), "ProEngineerAdvancedFormat.dll"));
             // Only declared section groups are scanned. Only client settings sections are handled,
-            // and unknown setting names are ignored.
-            foreach (ConfigurationSectionGroup group in config.SectionGroups)
+            // and unknown setting names are ignored. Groups are looked up by name, since Mono
+            // enumerates the names and not the groups; Mono also never marks a group as declared,
+            // so a settings group counts as one.
+            foreach (string groupName in config.SectionGroups.Keys)
             {
-                if (group.IsDeclared)
+                ConfigurationSectionGroup group = config.SectionGroups[groupName];
+                if (group.IsDeclared || group is ApplicationSettingsGroup)
                 {
                     foreach (ConfigurationSection section in group.Sections)
                     {
@@ -438,7 +441,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             try
             {
                 // Update the system path to point to all the right libraries..
-                string newPath = string.Format(CultureInfo.CurrentCulture, "{0};{1}", Path.Combine(ProEngineerInstallPath, "x86e_win64\\lib"), systemPath);
+                string newPath = string.Format(CultureInfo.CurrentCulture, "{0}{1}{2}", Path.Combine(ProEngineerInstallPath, "x86e_win64", "lib"), Path.PathSeparator, systemPath);
                 // This changes PATH for the whole current process until the finally block restores
                 // it.
                 Environment.SetEnvironmentVariable("PATH", newPath);
@@ -516,26 +519,29 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 // -1 when passed to KillXTopProcess.
                 translatorProcessId = xtop.Id;
                 xtop.WaitForExit();
-                if (xtop.ExitCode != 0)
+                // Unix keeps only the low byte of an exit status, so there the toolkit's codes
+                // (PRO_TK_*, -99 to 0) come back as signed bytes.
+                int exitCode = Environment.OSVersion.Platform == PlatformID.Unix ? (sbyte)xtop.ExitCode : xtop.ExitCode;
+                if (exitCode != 0)
                 {
                     outputArgs.Success = false;
                     // Both -92 (APP_NO_LICENSE) and -40 (NO_LICENSE) from GetProError are reported
                     // as a license failure.
-                    if (xtop.ExitCode == -92 || xtop.ExitCode == -40)
+                    if (exitCode == -92 || exitCode == -40)
                     {
                         outputArgs.ErrorMessage = "Creo Parametric Toolkit application could not obtain Creo Parametric license.";
                     }
-                    else if (xtop.ExitCode == 999)
+                    else if (exitCode == 999)
                     {
                         outputArgs.ErrorMessage = "User cancel";
                     }
-                    else if (xtop.ExitCode == 778)
+                    else if (exitCode == 778)
                     {
                         outputArgs.ErrorMessage = "Mismatch in CoreProToolkitTranslator version. Please install CoreProToolkitTranslator version: " + ApplicationInfo.AppVersion + ".";
                     }
                     else
                     {
-                        outputArgs.ErrorMessage = "Creo Parametric Toolkit application exited with an error: " + xtop.ExitCode + " " + this.GetProError(xtop.ExitCode);
+                        outputArgs.ErrorMessage = "Creo Parametric Toolkit application exited with an error: " + exitCode + " " + this.GetProError(exitCode);
                     }
                 }
             }
@@ -714,7 +720,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
             // The version comes from the product version of the installed xtop.exe. A missing file
             // or an unparsable version gives null.
-            var xtopPath = Path.Combine(ProEngineerInstallPath, "x86e_win64\\obj\\xtop.exe");
+            var xtopPath = Path.Combine(ProEngineerInstallPath, "x86e_win64", "obj", "xtop.exe");
             if (File.Exists(xtopPath) &&
                 Version.TryParse(FileVersionInfo.GetVersionInfo(xtopPath).ProductVersion, out var xtopProductVersion))
             {

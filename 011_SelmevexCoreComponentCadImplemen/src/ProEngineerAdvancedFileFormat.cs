@@ -13,18 +13,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     using Selmevex.Core.Framework.Documents.Script.Commands;
     using Selmevex.Core.Framework.DynamicObjectModel;
     using Selmevex.Core.Framework.Formats;
-    using Selmevex.Core.Framework.ImportCad;
-    using Selmevex.Core.Framework.Primitives.Geometry;
     using Selmevex.Core.Framework.Primitives;
-    using Selmevex.Core.Framework.TranslationLogging.LogUtilities;
     using Selmevex.Core.Framework.TranslationLogging;
-    using Selmevex.Core.Framework.Uri;
-    using Selmevex.Core.Framework.Utility.ApplicationInformation;
     using Selmevex.Core.Framework.Utility.Math;
-    using Selmevex.Core.Framework.Utility.SystemEnvironment;
     using Selmevex.Core.Framework.Utility;
     using Selmevex.Core.Framework;
-    using Selmevex.Core.Model.Utility;
     using Microsoft.Extensions.Logging;
     using Microsoft.Win32;
 
@@ -89,9 +82,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             PrimitiveType.TriangleList,
             PrimitiveType.TriangleStrip,
             PrimitiveType.TriangleFan,
-            PrimitiveType.IndexedTriangleList,
-            PrimitiveType.IndexedTriangleStrip,
-            PrimitiveType.IndexedTriangleFan
+            PrimitiveType.Triangles,
+            PrimitiveType.TriangleStrip,
+            PrimitiveType.TriangleFan
         };
 
         public ProEngineerAdvancedFileFormat()
@@ -122,7 +115,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             return node.GetAttribute(name, string.Empty);
         }
 
-        private readonly string TempFolderPath = ApplicationInfo.GetSelmevexCoreTempDirectoryPath() + @"ProETemp\";
+        private readonly string TempFolderPath = Path.Combine(ApplicationInfo.GetSelmevexCoreTempDirectoryPath(), "ProETemp") + Path.DirectorySeparatorChar;
 
         public override bool IsReadyForUse()
         {
@@ -254,7 +247,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             // in that order yield 0.0035.
             foreach (var annot in allAnnotations)
             {
-                if (annot.GdtType == ProGdtType.DataTarget && annot.TextHeightInMeters > 0.000001 &&
+                if (annot.GdtType == GdtType.DatumTarget && annot.TextHeightInMeters > 0.000001 &&
                     textHeightCounter[annot.TextHeightInMeters] > counter &&
                     annot.VisualRepresentation.VertexCount > 0 && annot.TextHeightInMeters < higherTextHeight)
                 {

@@ -38,6 +38,8 @@ namespace Selmevex.Core.Framework.Documents
         BalloonNote = 325,
         CustomSymbol = 326,
         Locator = 327,
+        // Appended for the Creo format: a flat-to-view tolerance.
+        PRO_GTOL_FLAT = 328,
         // Another name the SDK uses for the datum feature symbol.
         Datum = DatumFeatureSymbol,
 

@@ -14,6 +14,13 @@ namespace Selmevex.Core.Framework.Documents
         BrepCurve,
         Surface,
         SectionCap,
-        Unknown
+        Unknown,
+        // Appended for the Creo format: the PMI kinds it gives type codes, and Any, which matches
+        // every type in its look-ups.
+        DATUM_TARGET,
+        WELD_SYMBOL,
+        SPOT_WELD_SYMBOL,
+        SURFACE_FINISH,
+        Any
     }
 }

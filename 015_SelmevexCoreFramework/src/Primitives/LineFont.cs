@@ -14,5 +14,7 @@ namespace Selmevex.Core.Framework.Primitives
       DottedDashed,
       DotDotDotDash,
       MaxLineFont,
+      // Appended for the Creo format's dash line style, after MaxLineFont so no value moves.
+      PLF_SHORT_DASHED,
    }
 }

@@ -7,6 +7,10 @@ namespace Selmevex.Core.Framework.Utility
     {
         TopLevel,
         All,
-        None
+        None,
+        // Appended for the Creo format: graphics only, no data (its STEP pass), and attributes of
+        // imported features.
+        GraphicsOnly,
+        Import
     }
 }

@@ -204,7 +204,7 @@ namespace Selmevex.Core.Framework.Utility
 
             }
 
-            string path = Path.Combine(directoryPath, @"Selmevex\Core\");
+            string path = Path.Combine(directoryPath, "Selmevex", "Core") + Path.DirectorySeparatorChar;
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);

@@ -8,5 +8,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
           Unknown,
           Solid,
           Shell,
+          // Appended for the Creo format: faces of triangle strips.
+          TRISTRIP_MESH,
     }
 }

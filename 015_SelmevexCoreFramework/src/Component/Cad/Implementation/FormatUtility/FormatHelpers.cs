@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Licensing;
 using Selmevex.Core.Framework.Utility;
 
@@ -55,6 +57,43 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
                 .Where(path => Regex.IsMatch(Path.GetFileName(path).Substring(baseName.Length), @"^\.\d+$"))
                 .OrderByDescending(path => long.Parse(Path.GetExtension(path).Substring(1), CultureInfo.InvariantCulture))
                 .FirstOrDefault() ?? fileName;
+        }
+
+        /// <summary>
+        /// A STEP read makes a new assembly for each placement of a sub-assembly. Of the action's
+        /// assemblies (the root aside), those with the same name and the same instances (the same
+        /// components at the same placements) become one: the instances of each copy are pointed
+        /// at the first, and the copy and its own instances are removed. Copies inside copies are
+        /// joined first, so that their parents then match too.
+        /// </summary>
+        public static void CorrectInstancingOfAssemblies(ICadDocument document, int actionId)
+        {
+            ICadProduct product = document.GetProduct();
+            bool joined;
+            do
+            {
+                joined = false;
+                var firstBySignature = new Dictionary<string, ICadAssembly>();
+                foreach (ICadAssembly assembly in product.Assemblies.Where(a => a.ActionId == actionId && a != product.RootAssembly).ToList())
+                {
+                    string signature = assembly.Name + "|" + string.Join(";", assembly.Instances.Select(i => i.ReferencedEntity?.Id + "@" + i.Transform));
+                    if (!firstBySignature.TryGetValue(signature, out ICadAssembly first))
+                    {
+                        firstBySignature.Add(signature, assembly);
+                        continue;
+                    }
+
+                    foreach (ICadInstance instance in product.Instances.Where(i => i.ReferencedEntity == assembly).ToList())
+                        instance.ReferencedEntity = first;
+                    foreach (ICadInstance child in assembly.Instances.ToList())
+                        product.RemoveInstance(child);
+                    product.RemoveAssembly(assembly);
+                    joined = true;
+                }
+            }
+            while (joined);
+
+            product.RebuildOccurrenceTree();
         }
     }
 }
