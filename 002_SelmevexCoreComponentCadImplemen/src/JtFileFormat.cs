@@ -183,13 +183,13 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       var remoteTranslationProcessService = new RemoteTranslationProcessService(
         new Dictionary<EInteropFormats, ImportOptions>
         {
-          { EInteropFormats.JT, GetImportOptions() },
+          { EInteropFormats.EJt, GetImportOptions() },
         },
         null);
 
       // Only JT import options are passed; the remote process reads the file and fills
       // cadDocument.
-      return remoteTranslationProcessService.StartNewProcessForImport(fileName, EInteropFormats.JT, cadDocument, importActionId);
+      return remoteTranslationProcessService.StartNewProcessForImport(fileName, EInteropFormats.EJt, cadDocument, importActionId);
     }
 
     /// <inheritdoc/>
@@ -293,7 +293,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       if (this.WriteLicensed)
       {
         var remoteTranslationProcessService = new RemoteTranslationProcessService(null, GetExportOptions());
-        outputArgs = remoteTranslationProcessService.StartNewProcessForExport(fileName, EInteropFormats.JT, cadDocument, progressTracker);
+        outputArgs = remoteTranslationProcessService.StartNewProcessForExport(fileName, EInteropFormats.EJt, cadDocument, progressTracker);
       }
       else
       {

@@ -36,10 +36,10 @@ internal partial class JtGlobalFunctions
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe sbyte* GetStringChars(std.s* str);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe JtkPMIEntity* CreatePmiEntity(JtkEntity.TypeID typeId, JtkUnitHierarchy* owner);
+    internal static unsafe JtkPMIEntity* CreatePmiEntity(JtkEntity.TypeID typeId, JtkUnitHierarchy* owner)
+    {
+        return JtkPMIEntity.Create(typeId, owner);
+    }
 
     /// <summary>
     /// Returns a node name that is unique within the given name counts.
@@ -639,7 +639,7 @@ internal partial class JtGlobalFunctions
         using (new LogScope(JtOpen.logger, "NewCadPart"))
         {
             ELoadGeometryType loadGeometryType = importOptions.LoadGeometryType;
-            if (loadGeometryType == ELoadGeometryType.BrepOrMesh)
+            if (loadGeometryType == ELoadGeometryType.BrepIfAvailableElseMesh)
             {
                 // In BrepOrMesh mode a failed B-rep load falls back to a mesh load; the failed
                 // result is discarded.
@@ -653,14 +653,14 @@ internal partial class JtGlobalFunctions
                 return pj(jtPart, currentTransformScaleFactor, importOptions, cadDoc, ref newPart, actionId);
             }
 
-            if (loadGeometryType == ELoadGeometryType.Brep)
+            if (loadGeometryType == ELoadGeometryType.BrepOnly)
             {
                 // In Brep mode the load result is ignored and success is always reported.
                 pq(jtPart, importOptions, ref kernel, cadDoc, ref newPart, actionId);
                 return CoreOutputArgs.Succeed();
             }
 
-            if (loadGeometryType != ELoadGeometryType.Mesh)
+            if (loadGeometryType != ELoadGeometryType.MeshOnly)
             {
                 string message = "Unsupported LoadGeometryType " + importOptions.LoadGeometryType.ToString();
                 JtOpen.logger.Log(LogLevel.Critical, message);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Specialized;
 using System.Globalization;
 using Selmevex.Core.Framework.Documents;
@@ -63,12 +64,51 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         }
 
         /// <summary>
-        /// Keeps the action's options, by preference key, for the next read or write.
+        /// Keeps the action's options, by preference key, for the next read or write, and sets the
+        /// ones the import and export options of every format carry on GetImportOptions() and
+        /// GetExportOptions(). A value that does not fit its option fails the result.
         /// </summary>
         public virtual IOutputArgs SetNamedOptions(ListDictionary optionSettings)
         {
             namedOptions = optionSettings ?? new ListDictionary();
+            ImportOptions import = GetImportOptions();
+            ExportOptions export = GetExportOptions();
+            try
+            {
+                SetOption<EScope>("Selmevex.Core.CadAdapter.Import.PmiScope", value => import.ImportPmiScope = value);
+                SetOption<EScope>("Selmevex.Core.CadAdapter.Import.AttributesScope", value => import.ImportAttributesScope = value);
+                SetOption<EScope>("Selmevex.Core.CadAdapter.Import.SupplementalGeometryScope", value => import.ImportSupplementalGeometryScope = value);
+                SetOption<bool>("Selmevex.Core.CadAdapter.Import.RepairMeshData", value => import.RepairMeshData = value);
+                SetOption<bool>("Selmevex.Core.CadAdapter.Import.DifferentiateMeshFacesByFeature", value => import.DifferentiateMeshFacesByFeature = value);
+                SetOption<bool>("Selmevex.Core.CadAdapter.Import.ExpandAssembliesToTree", value => import.ExpandAssembliesToTree = value);
+                SetOption<double>("Selmevex.Core.CadAdapter.Import.ChordHeight", value => import.MeshChordHeightInMm = value);
+                SetOption<double>("Selmevex.Core.CadAdapter.Import.AngleTolerance", value => import.MeshAngleTolerance = value);
+                SetOption<bool>("Selmevex.Core.CadAdapter.Export.ConcealNames", value => export.ConcealNames = value);
+            }
+            catch (FormatException e)
+            {
+                return CoreOutputArgs.Fail(e.Message);
+            }
             return CoreOutputArgs.Succeed();
+        }
+
+        /// <summary>
+        /// Sets the option from the named option of the key, when there is one: a value of the
+        /// option's type, or text (an enum member's name).
+        /// </summary>
+        private void SetOption<T>(string key, Action<T> set)
+        {
+            object value = namedOptions[key];
+            if (value == null)
+                return;
+            try
+            {
+                set((T)(typeof(T).IsEnum ? (value is string text ? Enum.Parse(typeof(T), text) : Enum.ToObject(typeof(T), value)) : Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture)));
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException)
+            {
+                throw new FormatException(string.Format(CultureInfo.InvariantCulture, "{0} has bad setting: {1}", key, e.Message), e);
+            }
         }
 
         protected bool IsOptionPresent(string key)

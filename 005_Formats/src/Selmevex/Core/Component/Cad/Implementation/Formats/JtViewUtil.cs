@@ -129,6 +129,40 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
         }
 
         /// <summary>
+        /// Places the instance (its JT id) in the view that lists the transform id, by the transform
+        /// of that id. Until a view of the component lists the id, the instance waits for it in
+        /// incompletePlacements.
+        /// </summary>
+        unsafe public void AddViewTransform(JtkUnitHierarchy* jtComponent, int transformId, string componentId) {
+            var viewKey = FindViewKeyWithPartTransformId(jtComponent, transformId);
+            if (viewKey == null) {
+                List<string> waiting = null;
+                if (!incompletePlacements.TryGetValue(transformId, out waiting)) {
+                    waiting = new List<string>();
+                    incompletePlacements.Add(transformId, waiting);
+                }
+                waiting.Add(componentId);
+                GC.KeepAlive(this);
+                return;
+            }
+            ICadInstance instance = null;
+            Matrix4x4 transform = null;
+            ICadComponentOccurrence occurrence = null;
+            if (jtId2CadInstanceDictionary.TryGetValue(componentId, out instance) && pmiIdToTransformMap.TryGetValue(transformId, out transform)) {
+                foreach (var instanceOccurrence in instance.InstanceOccurrences) {
+                    occurrence = instanceOccurrence;
+                    break;
+                }
+            }
+            if (occurrence == null) {
+                JtOpen.logger.Log(LogLevel.Warning, "No placement for " + componentId + " with transform " + transformId);
+            } else {
+                viewDictionary[viewKey].view.AddPlacement(new TemporaryOccurrencesFingerprint(occurrence.BreadCrumbPath), new PlacementInfo { Placement = transform });
+            }
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
         /// An empty or null target name is logged as "unknownName"; the fingerprint itself is added
         /// to the view unchanged.
         /// </summary>
@@ -298,7 +332,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
                 // gdtTypes must have at least as many entries as gdtIds, because both are read at
                 // the same index.
                 int gdtType = gdtTypes[i];
-                string targetId = Module1.ta(gdtType, componentId, transformGdtId);
+                string targetId = JtGlobalFunctions.MakePmiId(gdtType, componentId, transformGdtId);
                 var gdt = FindPmiAnnotationById(targetId);
                 if (gdt != null) {
                     var crumbs = GetGdtBreadCrumb(targetId);
@@ -341,6 +375,55 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
 
     public class JtViewUtil {
         public JtViewUtil() {
+        }
+
+        /// <summary>
+        /// Turns the annotation about the centre of its display until its plane faces the view
+        /// (its normal against the view direction) and its up direction is the view's up as seen
+        /// in that plane. An annotation without an orientation is left as it is.
+        /// </summary>
+        public static void OrientGdtForView(ICadGdtAnnotation gdtAnnotation, INamedView view) {
+            var orientation = gdtAnnotation.Orientation;
+            if (orientation == null) {
+                return;
+            }
+            var normal = view.ViewDirection.Negative().Normalize();
+            var up = new Vector3d(orientation.PlaneUpDirection);
+            var primitives = gdtAnnotation.VisualRepresentation;
+            var center = primitives.VertexCount == 0 ? new Vector3d(0d, 0d, 0d) : primitives.GetBBox().Center();
+            var points = new List<Vector3d>();
+            for (int i = 0; i < primitives.VertexCount; i++) {
+                points.Add(JtGlobalFunctions.ToVector3d(primitives.GetVertex(i).ToCoords3f()).Subtract(center));
+            }
+            Turn(orientation.PlaneNormal, normal, up, ref up, points);
+            var viewUp = view.UpVector.Subtract(normal.Scale(view.UpVector.Dot(normal)));
+            if (viewUp.Length() > 1e-9) {
+                Turn(up, viewUp, normal, ref up, points);
+            }
+            orientation.PlaneNormal = normal;
+            orientation.PlaneUpDirection = up.Normalize();
+            if (points.Count > 0) {
+                primitives.ReplaceVertices(points.ConvertAll(point => new Selmevex.Core.Framework.Primitives.Mesh.Coords3f(point.Add(center))));
+            }
+        }
+
+        /// <summary>
+        /// Rotates the up direction and the points by the turn that takes one direction onto the
+        /// other; about the fallback axis when they are opposite.
+        /// </summary>
+        private static void Turn(Vector3d from, Vector3d to, Vector3d fallbackAxis, ref Vector3d up, List<Vector3d> points) {
+            double angle = JtGlobalFunctions.AngleBetween(from, to) * System.Math.PI / 180d;
+            var axis = from.Cross(to);
+            if (axis.Length() < 1e-9) {
+                if (angle < 1d) {
+                    return;
+                }
+                axis = new Vector3d(fallbackAxis);
+            }
+            up = JtGlobalFunctions.RotateAboutAxis(up, angle, new Vector3d(axis));
+            for (int i = 0; i < points.Count; i++) {
+                points[i] = JtGlobalFunctions.RotateAboutAxis(points[i], angle, new Vector3d(axis));
+            }
         }
     }
 }
