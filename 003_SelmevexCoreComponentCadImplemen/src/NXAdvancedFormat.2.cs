@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
-using Selmevex.Core.Component.Cad.Implementation.Documents;
-using Selmevex.Core.Framework.CadFileFormat.Import;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Formats;
-using Selmevex.Core.Framework.Missions;
 using Selmevex.Core.Framework.Primitives;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
@@ -77,7 +74,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       {
 
         // If we're merging all bodies, we don't care about individual visibility
-        if (mergeBodies && (viewInfo.visibleEntityType == NXEntityType.BODY || viewInfo.visibleEntityType == NXEntityType.FACET))
+        if (mergeBodies && (viewInfo.visibleEntityType == NXEntityType.Body || viewInfo.visibleEntityType == NXEntityType.FacetedBody))
         {
           logger.Log(LogLevel.Debug, "calling addEntityToShow " + crumbPath.ToString());
           view.AddEntityToShow(new TemporaryOccurrencesFingerprint(crumbPath));
@@ -85,7 +82,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         else
         {
           Collection<CadDocBreadCrumbPath> nxBodyCrumbPaths = new Collection<CadDocBreadCrumbPath>();
-          if (viewInfo.visibleEntityType == NXEntityType.BODY || viewInfo.visibleEntityType == NXEntityType.FACET)
+          if (viewInfo.visibleEntityType == NXEntityType.Body || viewInfo.visibleEntityType == NXEntityType.FacetedBody)
           {
             // visibleEntityIds only contains the body/facet object id, but not the owning component.
             // Therefore we must search for children of the body/facet object id that reference occurence ids in visibleEntityIds
@@ -307,7 +304,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
           // Instances that reference a part instead of an assembly resolve their component through
           // GetAssociatedCadPart.
-          ICadDagComponent cadComp = instance.ReferencedAssembly ?? GetAssociatedCadPart(cadDocument, highestPartId, componentIdToViewInfosEntry.Key);
+          ICadDagComponent cadComp = (ICadDagComponent)instance.ReferencedAssembly ?? GetAssociatedCadPart(cadDocument, highestPartId, componentIdToViewInfosEntry.Key);
 
           OneToManyMapping<string, NXViewHideShowInfo> viewNamesToViewInfosMap = componentIdToViewInfosEntry.Value;
 
@@ -349,26 +346,26 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 switch (viewInfo.visibleEntityType)
                 {
                   // Some bodies are visible, some are invisible. This is used to hide internal parts of assemblies
-                  case NXEntityType.BODY:
-                  case NXEntityType.FACET:
-                  case NXEntityType.COMPONENT:
+                  case NXEntityType.Body:
+                  case NXEntityType.FacetedBody:
+                  case NXEntityType.Component:
                     HandleComponentOrBodyHideShowStates(viewInfo, view, cadDocument, mergeBodies);
                     break;
                   case NXEntityType.LINE:
-                  case NXEntityType.AXIS:
-                  case NXEntityType.CURVE:
-                  case NXEntityType.POINT:
-                  case NXEntityType.PLANE:
+                  case NXEntityType.DatumAxis:
+                  case NXEntityType.Curve:
+                  case NXEntityType.Point:
+                  case NXEntityType.DatumPlane:
                     HandleSupplementalGeometryHideShowStates(viewInfo, view, cadDocument);
                     break;
-                  case NXEntityType.DRAFTING:
-                  case NXEntityType.TOLERANCE:
+                  case NXEntityType.Annotation:
+                  case NXEntityType.ToleranceDisplayInstance:
                     HandlePmiHideShowStates(viewInfo, view, cadDocument);
                     break;
-                  case NXEntityType.REMOTE_TOLERANCE:
+                  case NXEntityType.RemoteAnnotation:
                     HandleRemotePmiHideShowStates(viewInfo, view, cadDocument);
                     break;
-                  case NXEntityType.REMOTE_GEOMETRY:
+                  case NXEntityType.RemoteGeometry:
                     HandleRemoteGeometryHideShowStates(viewInfo, view, cadDocument);
                     break;
                   default:
@@ -395,7 +392,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
         // Custom names are applied only to these geometry kinds. AXIS is not in this list,
         // although it is handled in BindViewData.
-        if (customNameInfo.nxEntityType != NXEntityType.LINE && customNameInfo.nxEntityType != NXEntityType.CURVE && customNameInfo.nxEntityType != NXEntityType.POINT && customNameInfo.nxEntityType != NXEntityType.PLANE)
+        if (customNameInfo.nxEntityType != NXEntityType.LINE && customNameInfo.nxEntityType != NXEntityType.Curve && customNameInfo.nxEntityType != NXEntityType.Point && customNameInfo.nxEntityType != NXEntityType.DatumPlane)
         {
           continue;
         }
@@ -416,7 +413,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     {
       // The geometry key is the invariant-culture form of the cad id. The same id is used for the
       // cache below so that later lookups by cad id find this point.
-      ICadSupplementalGeometry supplementalGeometry = cadDagComponent.CreateCadGeometry(cadId.ToString(CultureInfo.InvariantCulture), SupplementalGeometryType.Point);
+      ICadSupplementalGeometry supplementalGeometry = cadDagComponent.CreateCadGeometry(cadId.ToString(CultureInfo.InvariantCulture), SupplementalGeometryType.ReferencePoint);
       supplementalGeometry.Name = supplementalGeometry.PublishedName = "Point_" + cadId;
       // Reads only the first three values; the array must hold at least x, y and z.
       supplementalGeometry.CreateDatumPoint(new Vector3d(points[0], points[1], points[2]));
@@ -430,7 +427,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       AssignColorFontWidthToPrimitiveGroup(cfw, out Color4f color, out LineFont lineFont, out float width);
 
       // Every curve becomes an open polyline tagged with its cad id as a feature group.
-      PrimitiveGroup primGroup = new PrimitiveGroup(PrimitiveType.OpenPolyline, color, GroupType.Feature, cadId, width, lineFont);
+      PrimitiveGroup primGroup = new PrimitiveGroup(PrimitiveType.LineStrip, color, GroupType.Feature, cadId, width, lineFont);
       primitives.AddPrimitiveGroup(primGroup);
 
       List<int> vertexIndices = new List<int>();
@@ -445,6 +442,43 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       while (i < points.Length)
       {
         vertexIndices.Add(primitives.AddVertex((float)points[i++], (float)points[i++], (float)points[i++]));
+      }
+    }
+
+    /// <summary>
+    /// Reads a curve's colour, line font and width from the translator's values: "color" as red,
+    /// green and blue from 0 to 1 ("0.2,0.4,1"), "font" as a LineFont name or number, "width" as
+    /// a number. What is missing or unreadable stays the default: white, solid, 1.
+    /// </summary>
+    private static void AssignColorFontWidthToPrimitiveGroup(Dictionary<string, string> cfw, out Color4f color, out LineFont lineFont, out float width)
+    {
+      color = Color4f.DefaultColor;
+      lineFont = LineFont.Solid;
+      width = 1.0f;
+      if (cfw == null)
+      {
+        return;
+      }
+
+      if (cfw.TryGetValue("color", out string rgbText))
+      {
+        string[] rgb = rgbText.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (rgb.Length == 3 && float.TryParse(rgb[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float r) &&
+            float.TryParse(rgb[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float g) &&
+            float.TryParse(rgb[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float b))
+        {
+          color = new Color4f(r, g, b);
+        }
+      }
+
+      if (cfw.TryGetValue("font", out string fontText) && Enum.TryParse(fontText, true, out LineFont font))
+      {
+        lineFont = font;
+      }
+
+      if (cfw.TryGetValue("width", out string widthText) && float.TryParse(widthText, NumberStyles.Float, CultureInfo.InvariantCulture, out float lineWidth))
+      {
+        width = lineWidth;
       }
     }
 

@@ -46,7 +46,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                         // Geometry goes to the referenced assembly when the instance has one.
                         // Otherwise it goes to the part that GetAssociatedCadPart resolves for
                         // this component id.
-                        ICadDagComponent ownerDagComponent = instance.ReferencedAssembly
+                        ICadDagComponent ownerDagComponent = (ICadDagComponent)instance.ReferencedAssembly
                             ?? GetAssociatedCadPart(cadDocument, highestPartId, componentId);
 
                         // ToArray takes a snapshot, so removing entries inside the loop does not
@@ -349,7 +349,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             IKernelPart kernelPart = null;
             try
             {
-                kernelPart = kernel.GetFactory().CreateKernelPart(kernel, buffer, buffer.Length, EParasolidFormatType.XT);
+                kernelPart = kernel.GetFactory().CreateKernelPart(kernel, buffer, buffer.Length, EParasolidFormatType.Text);
                 if (kernelPart == null)
                 {
                     return edgeIdToPersistentId;

@@ -7,11 +7,8 @@ using System.ServiceModel;
 using System.Xml.Serialization;
 
 using Microsoft.Extensions.Logging;
-using Selmevex.Core.Component.Cad.Implementation.CadDocuments;
-using Selmevex.Core.Component.Cad.Implementation.Documents;
 using Selmevex.Core.Component.Cad.Implementation.FormatUtility;
 using Selmevex.Core.Component.Cad.Implementation.Toolkits;
-using Selmevex.Core.Component.Cad.Implementation.Utility;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Formats;
@@ -250,8 +247,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 {
                     product.ComponentById(geom.OwnerComponentId)?.RemoveSupplementalGeometry(geom);     // component may have been deleted as redundant or unused instance
                 }
-                nxAdvImportPrefs.SupplementalGeometryImportScope = EScope.NoGeometry;
-                nxAdvancedImportOptions.SupplementalGeometryImportScope = EScope.NoGeometry;
+                nxAdvImportPrefs.SupplementalGeometryImportScope = EScope.None;
+                nxAdvancedImportOptions.SupplementalGeometryImportScope = EScope.None;
                 needToDeleteSupplementalGeometryAfterCompositePMIsAreCreated = false;
             }
 
@@ -345,7 +342,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 }
             }
 
-            kernel?.KernelShutdown(bShutdownJVM: true);
+            kernel?.KernelShutdown(inStartSession: true);
         }
 
         #region Top Level Translation
@@ -486,7 +483,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 uint cadId = current_element.Key;
                 NXCutViewInfo viewData = current_element.Value;
                 INamedView cutView = cadDocument.GetProduct().CreateNamedView("'" + viewData.viewName + "'",
-                                                                              RenderMode.kFullRender, 
+                                                                              RenderMode.Solid, 
                                                                               importActionId,
                                                                               subAssy);
 
@@ -497,7 +494,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 // The view looks along the negative Z axis of the section orientation.
                 cutView.ViewDirection = new Vector3d(-viewDirection.X, -viewDirection.Y, -viewDirection.Z);
 
-                cutView.Projection = EViewProjectionMode.Orthographic;
+                cutView.Projection = EViewProjectionMode.Orthogonal;
 
                 // Set position of the cut view with respect to part.
                 Vector3d pos = viewData.origin;
@@ -537,7 +534,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         // Creates cut body part and instance then adds them in the cad document.
         private void AddCutBodies(ICadDocument cadDocument, string psFilePath, ICadAssembly topLevelAssy, string viewName)
         {
-            Dictionary<int, ICadPart> cutBodies = ReadParasolidFileAndGenerateBrepData(cadDocument, psFilePath);
+            var cutBodies = ReadParasolidFileAndGenerateBrepData(cadDocument, psFilePath);
 
             foreach (var body in cutBodies)
             {

@@ -128,11 +128,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                             }
                         }
 
-                        tessellateArgs = nxCadPart.TessellateAfterIntersectingWithClippingPlanes(meshSettings, clippingPlanes.ToList(), ref partMesh, ref maxNormalAngleError, ref nurbs);
+                        tessellateArgs = nxCadPart.TessellateAfterIntersectingWithClippingPlanes(meshSettings, clippingPlanes.ToList(), ref partMesh, out maxNormalAngleError, out nurbs);
                     }
                     else
                     {
-                        tessellateArgs = nxCadPart.Tessellate(meshSettings, ref partMesh, ref maxNormalAngleError, ref nurbs);
+                        tessellateArgs = nxCadPart.Tessellate(meshSettings, ref partMesh, out maxNormalAngleError, out nurbs);
                     }
 
                     if (tessellateArgs.Success)
@@ -157,7 +157,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     outputArgs.Success = tessellateArgs.Success;
                     outputArgs.ErrorMessage = tessellateArgs.ErrorMessage;
                 }
-                cadKernel_NX.KernelShutdown();
+                cadKernel_NX.KernelShutdown(true);
             }
 
             part.UpdateTimestamp();
@@ -329,12 +329,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 
             PopulateMissingPmiIds(cadDocument, highestPartId);
 
-            if (importPreferences.AttributeImportScope != EScope.NothingScope)
+            if (importPreferences.AttributeImportScope != EScope.None)
             {
                 BindNxComponentAttributeData(cadDocument, highestInstanceId, importActionId);
             }
 
-            if (importPreferences.SupplementalGeometryImportScope != EScope.NothingScope)
+            if (importPreferences.SupplementalGeometryImportScope != EScope.None)
             {
                 PopulateCadIdToSupplGeomMap(cadDocument, cadIdAttrId, highestSupplGeomId);
                 BindWireFrameGeometry(cadDocument, highestPartId);
@@ -342,7 +342,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 BindCustomNames();
             }
 
-            if (importPreferences.PmiImportScope != EScope.NothingScope)
+            if (importPreferences.PmiImportScope != EScope.None)
             {
                 BuildPmiAttributes(cadDocument);
                 BindViewData(cadDocument, highestPartId, importPreferences.MergeBodies);
@@ -362,7 +362,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             logger.Log(LogLevel.Information, "RebuildOccurrenceTree . . .");
             // PMI associations are built after the rebuild, so they see the final occurrence tree.
             cadDocument.GetProduct().RebuildOccurrenceTree();
-            if ( importPreferences.PmiImportScope != EScope.NothingScope )
+            if ( importPreferences.PmiImportScope != EScope.None )
             {
                 BuildPmiAssociations(cadDocument, importPreferences);
             }
@@ -519,13 +519,13 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         private IDisposableLogger StartLogger(string debugFileName, ImportExportReport report)
         {
             var builder = new TranslationLoggerBuilder()
-                .Console(logLevel: LogLevel.Information)
-                .Report(logLevel: LogLevel.Information, report);
+                .Console(level: LogLevel.Information)
+                .Report(level: LogLevel.Information, report);
 
             // The debug file is written only when the signal file exists and a name is given.
             if (ShouldWriteToDebugFile() && !String.IsNullOrEmpty(debugFileName))
             {
-                builder = builder.File(logLevel: LogLevel.Debug, debugFileName, true);
+                builder = builder.File(level: LogLevel.Debug, debugFileName, true);
             }
 
             return builder.Build();

@@ -95,7 +95,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     // scope. The flag records that this geometry was added only for that purpose,
                     // so it can be deleted later. The preferences and the options sent to the
                     // translator are always set as a pair so they stay in step.
-                    if (!nxAdvImportPrefs.DisableTablesAndLegacyPMI && nxAdvImportPrefs.SupplementalGeometryImportScope == EScope.NoInfo)
+                    if (!nxAdvImportPrefs.DisableTablesAndLegacyPMI && nxAdvImportPrefs.SupplementalGeometryImportScope == EScope.None)
                     {
                         nxAdvImportPrefs.SupplementalGeometryImportScope = nxAdvImportPrefs.PmiImportScope;
                         nxAdvancedImportOptions.SupplementalGeometryImportScope = nxAdvImportPrefs.PmiImportScope;
@@ -251,7 +251,7 @@ Environment.SetEnvironmentVariable("JTK_XLATR_ENABLE_PERSISTED_PMI_ID", "1");
             string PATH = Environment.GetEnvironmentVariable("PATH");
             // The root directory is placed first so the translator finds its DLLs there ahead of
             // anything else on PATH.
-            string newPath = string.Format(CultureInfo.CurrentCulture, "{0};{1}", nxRootDir, PATH);
+            string newPath = string.Format(CultureInfo.CurrentCulture, "{0}{1}{2}", nxRootDir, Path.PathSeparator, PATH);
             Environment.SetEnvironmentVariable("PATH", newPath);
 
             return PATH;
@@ -549,7 +549,7 @@ Environment.SetEnvironmentVariable("JTK_XLATR_ENABLE_PERSISTED_PMI_ID", "1");
         /// </summary>
         private static void UpdatePmiPreference(StringBuilder sb, string pmiName, EScope pmiScope)
         {
-            sb.AppendFormat("{0} = {1}", pmiName, pmiScope == EScope.NoInfo ? "false" : "true");
+            sb.AppendFormat("{0} = {1}", pmiName, pmiScope == EScope.None ? "false" : "true");
             sb.AppendLine();
         }
 

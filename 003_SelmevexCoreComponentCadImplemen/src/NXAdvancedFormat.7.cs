@@ -1,8 +1,6 @@
-using Selmevex.Core.Component.Cad.Implementation.Implementations;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Kernel;
-using Selmevex.Core.Framework.Reports;
 using Selmevex.Core.Framework.Utility;
 using Microsoft.Extensions.Logging;
 using System;
@@ -29,7 +27,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 			public int Compare(string str1, string str2) => String.CompareOrdinal(str1, str2);
 		}
 
-		private static readonly string tempFolderPath = ApplicationInfo.GetSelmevexCoreTempDirectoryPath() + @"NXTemp\";
+		private static readonly string tempFolderPath = ApplicationInfo.GetSelmevexCoreTempDirectoryPath() + "NXTemp" + Path.DirectorySeparatorChar;
 		
 		/// <summary>
 		/// Updates the tessUG.config file and sets the update flag.
@@ -152,15 +150,15 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
 					else if (input.Contains("activateSupplementalGeomPMI "))
 					{
 						EScope @as = nxAdvancedImportOptions.SupplementalGeometryImportScope;
-						// With Model scope and legacy PMI enabled, supplemental geometry follows
+						// With top-level scope and legacy PMI enabled, supplemental geometry follows
 						// the PMI scope instead of its own.
-						if (@as == EScope.Model && !nxAdvancedImportOptions.DisableTablesAndLegacyPMI)
+						if (@as == EScope.TopLevel && !nxAdvancedImportOptions.DisableTablesAndLegacyPMI)
 							@as = nxAdvancedImportOptions.PmiImportScope;
 						UpdatePmiPreference(buffer, "activateSupplementalGeomPMI", @as);
 					}
 					else if (input.Contains("applyPMIRefset "))
 					{
-						buffer.AppendFormat("{0} = {1}", "applyPMIRefset", nxAdvancedImportOptions.PmiImportScope == EScope.Model ? "true" : "false");
+						buffer.AppendFormat("{0} = {1}", "applyPMIRefset", nxAdvancedImportOptions.PmiImportScope == EScope.TopLevel ? "true" : "false");
 						buffer.AppendLine();
 					}
 					else if (input.Contains("mergeSheets "))

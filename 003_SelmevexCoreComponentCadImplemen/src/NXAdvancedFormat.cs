@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Configuration;
 using System.Globalization;
-using System.Runtime.Serialization;
 using System.Data;
 using System.ServiceModel;
 using System.Linq;
@@ -20,7 +19,6 @@ using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Kernel;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Primitives;
-using Selmevex.Core.Framework.Uri;
 using Microsoft.Extensions.Logging;
 using FormatUtils = Selmevex.Core.Component.Cad.Implementation.FormatUtility;
 
@@ -70,7 +68,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     {
       // Reason why I am creating JtFileFormat on object creation
       // is to ensure that the Jt Import Format is declared locally, so that it does not reference a GC'd Jt Import Format object.
-      var tempFormat = CoreToolkitFactory.Instance.GetFormat(Selmevex.Core.Framework.Factory.EFactoryTypes.JtImporter);
+      var tempFormat = CoreToolkitFactory.Instance.GetFormat(Selmevex.Core.Framework.Factory.EFactoryTypes.JTFileFormat);
       var jtFileFormat = tempFormat as IJtFileFormat;
       ReadSettingsFromConfigurationFile();
     }
@@ -155,11 +153,15 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     static void ReadSettingsFromConfigurationFile()
     {
       var formatPath = CoreFileUtility.GetFormatPath();
-      foreach (ConfigurationSectionGroup scg in ConfigurationManager.OpenExeConfiguration(Path.Combine(formatPath, "NXAdvancedFormat.dll")).SectionGroups)
+      var configuration = ConfigurationManager.OpenExeConfiguration(Path.Combine(formatPath, "NXAdvancedFormat.dll"));
+      foreach (string groupName in configuration.SectionGroups.Keys)
       {
+        ConfigurationSectionGroup scg = configuration.SectionGroups[groupName];
         // Undeclared section groups are skipped so that only groups declared in the format's own
-        // config file are scanned.
-        if (!scg.IsDeclared)
+        // config file are scanned. Groups are looked up by name, since Mono enumerates the names
+        // and not the groups; Mono also never marks a group as declared, so a settings group
+        // counts as one.
+        if (!scg.IsDeclared && !(scg is ApplicationSettingsGroup))
         {
           continue;
         }
@@ -194,7 +196,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
           // "NX 2212" wins over "NX 1980"; names with more than two tokens or a non-numeric second
           // token are skipped.
           var nxDir = new FileSearcher()
-                      .GetDirectories(siemensRoot, "NX *", recursive: false, allowHidden: false)
+                      .GetDirectories(siemensRoot, "NX *", recurseSubfolders: false, throwExceptionIfStartingFolderDoesNotExist: false)
                       .Select(d => new { d, tokens = d.Name.Split(new[]{' '}, StringSplitOptions.RemoveEmptyEntries) })
                       .Where(a => a.tokens.Length == 2)
                       .Select(a => new { a, ver = TryGetNumber(a.tokens[1]) })
@@ -241,11 +243,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     {
       IOutputArgs outputArgs = new CoreOutputArgs { Success = false };
 
-      IJtFileFormat jtFileFormat = CoreToolkitFactory.Instance.GetFormat (EFactoryTypes.JtImporter) as IJtFileFormat;
+      IJtFileFormat jtFileFormat = CoreToolkitFactory.Instance.GetFormat (EFactoryTypes.JTFileFormat) as IJtFileFormat;
       if (jtFileFormat != null)
       {
         JtImportOptions jtImportOptions = jtFileFormat.GetJtImportOptions ();
-        jtImportOptions.ClientFormatType = EClientFormatType.NX;
+        jtImportOptions.ClientFormatType = EClientFormatType.NXAdvancedFormat;
         jtImportOptions.ImportPmiScope = importPreferences.PmiImportScope;
         jtImportOptions.ImportSupplementalGeometryScope = importPreferences.SupplementalGeometryImportScope;
         jtImportOptions.ImportAttributesScope = importPreferences.AttributeImportScope;
@@ -340,7 +342,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     private static ArrayList ReadParasolidFile(string psFilePath, ICadKernel kernel,
       out IKernelAssembly rootAssembly, ImportOptions psImportOptions)
     {
-      var outputArgs = kernel.LoadFile(psFilePath, EInteropFormats.Parasolid, psImportOptions, out rootAssembly);
+      var outputArgs = kernel.LoadFile(psFilePath, EInteropFormats.EParasolid, psImportOptions, out rootAssembly);
       if (rootAssembly == null || !outputArgs.Success)
       {
         return null;
@@ -349,12 +351,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       var partIds = rootAssembly.GetAllPartIds();
       // Assembly instances and assemblies are deleted right after load; only the part ids are kept
       // and used.
-      foreach (var attachedEntityId in rootAssembly.GetAllAssemblyInstanceIds())
+      foreach (int attachedEntityId in rootAssembly.GetAllAssemblyInstanceIds())
       {
         kernel.DeleteEntity(attachedEntityId);
       }
 
-      foreach (var attachedEntityId in rootAssembly.GetAllAssemblyIds())
+      foreach (int attachedEntityId in rootAssembly.GetAllAssemblyIds())
       {
         kernel.DeleteEntity(attachedEntityId);
       }
@@ -691,6 +693,23 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       foreach (var keyValPair in attributeData)
       {
         dagEntity.AddImportedAttributeValue(keyValPair.Key, keyValPair.Value);
+      }
+    }
+
+    /// <summary>
+    /// Gives the instances this import made (ids above highestInstanceId) the attributes the
+    /// translator sent for their NX components.
+    /// </summary>
+    void BindNxComponentAttributeData(ICadDocument cadDocument, int highestInstanceId, int importActionId)
+    {
+      if (componentAttributesMap == null)
+      {
+        return;
+      }
+
+      foreach (var nxIdAndInstance in cadIdToInstancesMap.Where(pair => pair.Value.Id > highestInstanceId))
+      {
+        MapComponentAttributeData(nxIdAndInstance.Key, nxIdAndInstance.Value);
       }
     }
 

@@ -10,7 +10,9 @@ namespace Selmevex.Core.Framework.CommandSets
     /// </summary>
     public enum TessellationType
     {
-        Brep, Mesh, Undetermined, None
+        Brep, Mesh, Undetermined, None,
+        // Appended for the NX format: the kernel's own choice.
+        Default
     }
 
     /// <summary>

@@ -40,6 +40,8 @@ namespace Selmevex.Core.Framework.Documents
         Locator = 327,
         // Appended for the Creo format: a flat-to-view tolerance.
         PRO_GTOL_FLAT = 328,
+        // Appended for the NX format: the plain annotation its composite PMI are made as.
+        GdtNormal = 329,
         // Another name the SDK uses for the datum feature symbol.
         Datum = DatumFeatureSymbol,
 

@@ -21,6 +21,9 @@ namespace Selmevex.Core.Framework.Documents
         WELD_SYMBOL,
         SPOT_WELD_SYMBOL,
         SURFACE_FINISH,
-        Any
+        Any,
+        // Appended for the NX format: a group of curves, and of B-rep edges, made one geometry.
+        CurveGroup,
+        BrepEdgeGroup
     }
 }

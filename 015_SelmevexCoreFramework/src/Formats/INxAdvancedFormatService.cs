@@ -34,6 +34,15 @@ namespace Selmevex.Core.Framework.Formats
       /// Marks that no entity type applies.
       /// </summary>
       None,
+      // Appended for the NX format: the other kinds its translator names.
+      LINE,
+      Part,
+      GDT,
+      GDTLeader,
+      GDTGroup,
+      File,
+      View,
+      AnnotationParent,
    }
 
    //-------------------------------------------------------------------------

@@ -30,5 +30,9 @@ namespace Selmevex.Core.Framework.Primitives
       /// Made by Primitives itself (NewOrReusePrimitiveGroup with a line font)
       /// </summary>
       Primitives = 5,
+      /// <summary>
+      /// Appended for the NX format: the group's entity id names the CAD feature (a curve) it was made from
+      /// </summary>
+      Feature = 6,
    };
 }

@@ -12,5 +12,7 @@ namespace Selmevex.Core.Framework.Primitives
       CoordinateSystem,
       SupplementalGeometry,
       SectionCap,
+      // Appended for the NX format: curves kept one group each (their line strips are not joined).
+      CurveCoordinates,
    }
 }

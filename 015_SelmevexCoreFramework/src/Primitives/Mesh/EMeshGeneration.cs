@@ -23,5 +23,11 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
       /// was previously used or exported with.
       /// </summary>
       UserDefined,
+
+      /// <summary>
+      /// Appended for the NX format: a tessellation whose normals are smoothed across the edges
+      /// of neighbouring faces.
+      /// </summary>
+      SmoothNormalAcrossEdge,
    }
 }

@@ -22,6 +22,9 @@ namespace Selmevex.Core.Framework.Utility.CustomEventArgs
         FaceRemoval,
         FaceColorChanged,
         FlashingChanged,
-        ViewColorChanged
+        ViewColorChanged,
+        // Appended for the NX format: a part's mesh was replaced, and only a coordinate frame moved.
+        ReplaceFacets,
+        UpdateCoordframeOnly
     }
 }

@@ -1,0 +1,182 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Selmevex.Core.Component.Cad.Implementation.FormatUtility;
+using Selmevex.Core.Component.Cad.Implementation.Formats;
+using Selmevex.Core.Component.Render.Implementation.Toolkits;
+using Selmevex.Core.Framework.CommandSets;
+using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Documents.Script;
+using Selmevex.Core.Framework.Formats;
+using Selmevex.Core.Framework.Kernel;
+using Selmevex.Core.Framework.Preferences;
+using Selmevex.Core.Framework.Primitives;
+using Selmevex.Core.Framework.Utility;
+using Selmevex.Core.Framework.Utility.Math;
+using Xunit;
+using Toolkits = Selmevex.Core.Component.Cad.Implementation.Toolkits;
+
+namespace Selmevex.Tests.Formats
+{
+    public class NXFormatTests
+    {
+        [Fact]
+        public void ARecipeImportingAnNXPartStopsAtTheNXLicenceCheck()
+        {
+            using (var folder = new TestFolder())
+            {
+                string cax = folder.Write("r.cax",
+$@"<CaxFileFormat version=""4.0"">
+  <Command name=""ImportCmd"">
+    <Action actionId=""501"" executeMode=""ApplyAction"" formatId=""971DD00D-75DE-460b-B746-2DA91474655C (NXAdvancedFileFormat)"" filename=""{folder.Write("housing.prt", "NX part")}"" />
+  </Command>
+</CaxFileFormat>");
+                var recipe = (CadScriptDocument)CadScriptDocument.OpenRecipeFile(cax, false, out _, new ProgressTracker());
+
+                IScriptOutputArgs result = recipe.ExecuteScript(new ProgressTracker(), recipe);
+
+                Assert.False(result.Success);
+                var problem = result.Errors.SelectMany(e => e.ProblemArguments).Single();
+                Assert.Equal(501, problem.ArgumentId);
+                Assert.Equal("Required license to read NX Advanced MBD files could not be obtained", problem.ErrorMessage);
+            }
+        }
+
+        [Fact]
+        public void TheNXInstallIsReadFromTheFormatsSettings()
+        {
+            using (var folder = new TestFolder())
+            {
+                Directory.CreateDirectory(folder.File("Formats"));
+                File.Copy(typeof(NXAdvancedFormat).Assembly.Location, Path.Combine(folder.File("Formats"), "NXAdvancedFormat.dll"));
+                string settings = File.ReadAllText(Path.Combine(CoreFileUtility.GetFormatPath(), "NXAdvancedFormat.dll.config"));
+                folder.Write(Path.Combine("Formats", "NXAdvancedFormat.dll.config"), settings.Replace("<value></value>", "<value>" + folder.File("NX 2212") + "</value>"));
+                const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+                CoreFileUtility.SetRootPath(folder.Path + Path.DirectorySeparatorChar);
+                try
+                {
+                    typeof(NXAdvancedFormat).GetMethod("ReadSettingsFromConfigurationFile", flags).Invoke(null, null);
+                }
+                finally
+                {
+                    CoreFileUtility.SetRootPath(null);
+                }
+
+                Assert.Equal(folder.File("NX 2212"), typeof(NXAdvancedFormat).GetField("nxBaseDirectory", flags).GetValue(null));
+            }
+        }
+
+        /// <summary>
+        /// Mono keeps user settings under XDG_DATA_HOME, here a folder of the test's own; it writes
+        /// a setting that was read but not set as empty, so the preferences saved are set only.
+        /// Other tests keep settings in memory only; this one stores them.
+        /// </summary>
+        [Fact]
+        public void ImportPreferencesAreSavedAndReadBack()
+        {
+            string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            var persistence = CoreApplicationSettingsPersistenceSettingSingleton.Instance;
+            bool persisted = persistence.IsPersistenceEnabled;
+            using (var folder = new TestFolder())
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder.Path);
+                persistence.IsPersistenceEnabled = true;
+                try
+                {
+                    var defaults = (NXAdvancedFileFormatImportPreferences)new NXAdvancedFormat().ImportPreferences;
+                    Assert.Equal(EScope.All, defaults.PmiImportScope);
+                    Assert.Equal(15.0, defaults.MeshFacetAngle);
+                    Assert.Equal("", defaults.ImportLayers);
+
+                    var changed = new NXAdvancedFileFormatImportPreferences
+                    {
+                        PmiImportScope = EScope.TopLevel,
+                        SupplementalGeometryImportScope = EScope.None,
+                        MeshFacetAngle = 7.5,
+                        ImportLayers = "BODIES",
+                        MergeBodies = true,
+                        CrossSectionCapColor = Color.FromArgb(10, 20, 30),
+                    };
+                    changed.Save();
+
+                    var read = new NXAdvancedFileFormatImportPreferences();
+                    Assert.Equal(EScope.TopLevel, read.PmiImportScope);
+                    Assert.Equal(EScope.None, read.SupplementalGeometryImportScope);
+                    Assert.Equal(7.5, read.MeshFacetAngle);
+                    Assert.Equal("BODIES", read.ImportLayers);
+                    Assert.True(read.MergeBodies);
+                    Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), read.CrossSectionCapColor.ToArgb());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+                    persistence.IsPersistenceEnabled = persisted;
+                }
+            }
+        }
+
+        [Fact]
+        public void TheJtSettingsTemplateIsRewrittenFromTheImportOptions()
+        {
+            using (var folder = new TestFolder())
+            {
+                var format = new NXAdvancedFormat();
+                var options = new NXAdvancedImportOptions
+                {
+                    PmiImportScope = EScope.None,
+                    SupplementalGeometryImportScope = EScope.TopLevel,
+                    MergeBodies = true,
+                    LayerCategoryFilter = "BODIES",
+                };
+                format.SetNXAdvancedImportOptions(ref options);
+
+                format.UpdateJtConfigFile(folder.Path, 2212, Enumerable.Range(2, 255));
+
+                string[] lines = File.ReadAllLines(folder.File("tessUG.config"));
+                Assert.Contains("activateNotePMI = false", lines);
+                Assert.Contains("activateSupplementalGeomPMI = false", lines);
+                Assert.Contains("mergeSolids = true", lines);
+                Assert.Contains("JtFileFormat = \"11\"", lines);
+                Assert.Contains("\tlayerOFF = \"1\"", lines);
+                Assert.Contains("getArrangement =  true", lines);
+                Assert.DoesNotContain(lines, line => line.Contains("processThreads"));
+            }
+        }
+
+        [Fact]
+        public void AHeavyWeightCapClosesTheCutOfAPartInTheView()
+        {
+            var document = new CadDocument();
+            using (var folder = new TestFolder())
+            {
+                // A 10 x 10 x 40 post standing at (45, 20, 5), in the kernel stand-in's part file form.
+                string post = folder.Write("post.x_t", "assembly 1\npart 2\nbox 200 0,0,0 10,10,40\ninstance 3 1 2 1,0,0,0,0,1,0,0,0,0,1,0,45,20,5,1\n");
+                Assert.True(new PsImport(document, Toolkits.Kernel.GetSingletonCadKernelCreateIfNeeded()).ImportInteropFile(post, EInteropFormats.EParasolid, new ImportOptions()).Success);
+            }
+            ICadProduct product = document.GetProduct();
+            product.RebuildOccurrenceTree();
+            INamedView section = product.CreateNamedView("Section", RenderMode.Solid, 0, product.RootAssembly);
+            product.RootAssembly.AddView(section);
+            section.AddClippingPlane(new Plane3d(new Vector3d(0, 0, 25), new Vector3d(0, 0, 1)));
+
+            new CapTool(false, false).AddHeavyWeightViewCaps(document, Color.Red, false, true, new ProgressTracker());
+
+            ICadSupplementalGeometry cap = section.SectionCapGeometry.Single();
+            Assert.Contains(cap, product.RootAssembly.SupplementalGeometry);
+            Assert.True(cap.IsGeneratedCap);
+            Assert.Equal(product.Occurrences.OfType<ICadPartOccurrence>().Single().Id, cap.SectionCapPartOccurrenceId);
+            var corners = cap.VisualRepresentation.PrimitiveGroups.Single().VertexIndexData.Single().Select(i => cap.VisualRepresentation.GetVertex(i).ToPoint3d()).ToList();
+            double area = 0;
+            for (int i = 0; i < corners.Count; i += 3)
+            {
+                var normal = corners[i + 1].Subtract(corners[i]).Cross(corners[i + 2].Subtract(corners[i]));
+                Assert.True(normal.Z < 0);
+                area += normal.Length() / 2;
+            }
+            Assert.Equal(100, area, 3);
+            Assert.All(corners, c => Assert.True(c.X >= 45 && c.X <= 55 && c.Y >= 20 && c.Y <= 30 && c.Z == 25));
+        }
+    }
+}
