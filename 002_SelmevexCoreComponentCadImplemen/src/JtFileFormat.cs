@@ -153,7 +153,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       return proxyDoc;
     }
 
-    private static void AppendLocalDataToProxyDocument(ICadDocument proxyDocument, ICadDocument localCadDocument)
+    internal static void AppendLocalDataToProxyDocument(ICadDocument proxyDocument, ICadDocument localCadDocument)
     {
       // An import that produced no root assembly leaves the target document untouched, including
       // its reports.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -10,6 +11,7 @@ using Selmevex.Core.Framework.Documents.Script.CommandArgs;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Formats;
+using Selmevex.Core.Framework.Kernel;
 using Selmevex.Core.Framework.Primitives;
 using Selmevex.Core.Framework.Primitives.Mesh;
 using Selmevex.Core.Framework.Utility;
@@ -273,6 +275,83 @@ $@"<CaxFileFormat version=""4.0"">
                 IOutputArgs result = format.SetNamedOptions(bad);
                 Assert.False(result.Success);
                 Assert.StartsWith("Selmevex.Core.CadAdapter.Import.AttributesScope has bad setting", result.ErrorMessage);
+            }
+        }
+
+        /// <summary>
+        /// The product tree: each component with its attributes, mesh, annotations and views, each
+        /// instance with its placement.
+        /// </summary>
+        private static IEnumerable<string> Tree(ICadDagComponent component, string indent = "")
+        {
+            yield return $"{indent}{component.Name} attributes {component.ImportedAttributeCount} polygons {(component as ICadPart)?.GetMesh()?.GetNumberOfPolygons()} annotations {string.Join(",", component.GdtAnnotations.Select(gdt => gdt.Name + " " + gdt.VisualRepresentation.VertexCount))} views {string.Join(",", component.Views.Select(view => view.Name + " " + view.EntitiesToShow.Count()))}";
+            foreach (ICadInstance instance in (component as ICadAssembly)?.Instances ?? Enumerable.Empty<ICadInstance>())
+            {
+                yield return $"{indent}  {instance.Name} attributes {instance.ImportedAttributeCount} at {instance.Transform.GetTranslate()}";
+                foreach (string line in Tree(instance.ReferencedEntity, indent + "    "))
+                    yield return line;
+            }
+        }
+
+        [Fact]
+        public void AJtFileWrittenAndReadThroughTheTranslatorProcessGivesTheSameTreeAsInThisProcess()
+        {
+            using (var folder = new TestFolder())
+            {
+                string file = folder.File("process.jt");
+                var tracker = new ProgressTracker();
+                IOutputArgs written = new RemoteTranslationProcessService(null, new JtExportOptions()).StartNewProcessForExport(file, EInteropFormats.EJt, Bracket(), tracker);
+                Assert.True(written.Success, written.ErrorMessage);
+                tracker.GetProgress(out _, out double percent);
+                Assert.Equal(100, percent);
+
+                // The translator inherits the environment: its JT wrapper opens the log file JTDebugFileName names.
+                var document = new CadDocument();
+                var reader = new RemoteTranslationProcessService(new Dictionary<EInteropFormats, ImportOptions> { { EInteropFormats.EJt, AllOf() } }, null);
+                Environment.SetEnvironmentVariable("JTDebugFileName", folder.File("debug.txt"));
+                IOutputArgs read;
+                try
+                {
+                    read = reader.StartNewProcessForImport(file, EInteropFormats.EJt, document, 501);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("JTDebugFileName", null);
+                }
+                Assert.True(read.Success, read.ErrorMessage);
+                Assert.True(File.Exists(folder.File("debug.txt")));
+
+                Assert.Equal(Tree(Read(Write(folder), AllOf()).GetProduct().RootAssembly), Tree(document.GetProduct().RootAssembly));
+                Assert.NotNull(document.GetImportExportReport(501));
+            }
+        }
+
+        [Theory]
+        [InlineData("not a program")]
+        [InlineData("a program that ends at once")]
+        public void ATranslatorThatCannotStartGivesAFailedResultWithAMessage(string translator)
+        {
+            using (var folder = new TestFolder())
+            {
+                string program = folder.File("CoreTranslator.exe");
+                if (translator == "not a program")
+                    File.WriteAllText(program, translator);
+                else // alone in the folder, a program that can't find its libraries
+                    File.Copy(typeof(JtFormatTests).Assembly.Location.Replace("Selmevex.Tests.dll", "UpdateRecipe.exe"), program);
+                CoreFileUtility.SetRootPath(folder.Path);
+                try
+                {
+                    var document = Bracket();
+                    IOutputArgs result = new RemoteTranslationProcessService(null, new JtExportOptions()).StartNewProcessForExport(folder.File("out.jt"), EInteropFormats.EJt, document, new ProgressTracker());
+
+                    Assert.False(result.Success);
+                    Assert.StartsWith("The translator process", result.ErrorMessage);
+                    Assert.False(File.Exists(folder.File("out.jt")));
+                }
+                finally
+                {
+                    CoreFileUtility.SetRootPath(null);
+                }
             }
         }
 

@@ -12,6 +12,7 @@ namespace Selmevex.Core.Framework.Documents
     /// An assembly definition: the instances it places, and the set of instances it had when
     /// SaveOriginalInstances last ran.
     /// </summary>
+    [Serializable]
     public class CadDocAssembly : CadDocDagComponent, ICadAssembly
     {
         private readonly List<ICadInstance> instances = new List<ICadInstance>();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.DynamicObjectModel;
@@ -8,6 +9,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// An occurrence of an assembly, holding the occurrences of the components it places.
     /// </summary>
+    [Serializable]
     public class CadDocAssemblyOccurrence : CadDocComponentOccurrence, ICadAssemblyOccurrence
     {
         private readonly List<ICadComponentOccurrence> nodes = new List<ICadComponentOccurrence>();

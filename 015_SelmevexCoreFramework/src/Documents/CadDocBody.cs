@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.DynamicObjectModel;
@@ -11,6 +12,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A named body of a part with its own mesh; its faces are the tri-strip faces of that mesh.
     /// </summary>
+    [Serializable]
     public class CadDocBody : CadDocDisplayableChild, ICadBody
     {
         private PartMesh mesh;

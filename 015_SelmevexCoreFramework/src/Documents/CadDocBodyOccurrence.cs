@@ -1,3 +1,4 @@
+using System;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Utility;
 
@@ -6,6 +7,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A body of a part as it appears under one occurrence of the part.
     /// </summary>
+    [Serializable]
     public class CadDocBodyOccurrence : CadDocChildOccurrence, ICadBodyOccurrence
     {
         public CadDocBodyOccurrence(ICadDocument ownerCadDoc, int id, ICadComponentOccurrence parent, ICadBody body)

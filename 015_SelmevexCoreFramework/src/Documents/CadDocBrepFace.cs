@@ -1,3 +1,4 @@
+using System;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
@@ -7,6 +8,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A face of a part's exact geometry.
     /// </summary>
+    [Serializable]
     public class CadDocBrepFace : CadDocFace, ICadBrepFace
     {
         public CadDocBrepFace(ICadPart ownerPart, int ownerSharableBrepId, int facePid, CadGeometricSignature geometricSignature, bool hasColorAttribute, Color4f color)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.DynamicObjectModel;
@@ -8,6 +9,7 @@ namespace Selmevex.Core.Framework.Documents
     /// An occurrence of a child of a component (annotation, supplemental geometry, view, body)
     /// under an occurrence of that component.
     /// </summary>
+    [Serializable]
     public abstract class CadDocChildOccurrence : CadDocOccurrence, ICadChildOccurrence
     {
         protected CadDocChildOccurrence(ICadDocument ownerCadDoc, int id, ICadComponentOccurrence parent, ICadEntity referencedEntity)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Fingerprints;
@@ -11,6 +12,7 @@ namespace Selmevex.Core.Framework.Documents
     /// Its bread crumb is the root assembly id followed by (instance id, component id) for each
     /// level below the root.
     /// </summary>
+    [Serializable]
     public abstract class CadDocComponentOccurrence : CadDocOccurrence, ICadComponentOccurrence
     {
         private readonly List<ICadGdtOccurrence> gdtNodes = new List<ICadGdtOccurrence>();

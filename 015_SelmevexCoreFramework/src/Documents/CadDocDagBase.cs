@@ -1,8 +1,10 @@
+using System;
 namespace Selmevex.Core.Framework.Documents
 {
     /// <summary>
     /// Common part of the entities that form the product graph: components and instances.
     /// </summary>
+    [Serializable]
     public abstract class CadDocDagBase : CadDocEntity, ICadDagBase
     {
         private string publishedName;

@@ -10,6 +10,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A part or assembly definition with the annotations, supplemental geometry and views it owns.
     /// </summary>
+    [Serializable]
     public abstract class CadDocDagComponent : CadDocDagBase, ICadDagComponent
     {
         private readonly List<ICadGdtAnnotation> gdts = new List<ICadGdtAnnotation>();

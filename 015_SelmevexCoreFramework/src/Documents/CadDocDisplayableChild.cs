@@ -1,9 +1,11 @@
+using System;
 namespace Selmevex.Core.Framework.Documents
 {
     /// <summary>
     /// A drawable child of a component (annotation, supplemental geometry, body). It takes its id
     /// from the document of the owning component.
     /// </summary>
+    [Serializable]
     public abstract class CadDocDisplayableChild : CadDocEntity, ICadDisplayableChild
     {
         private string publishedName;

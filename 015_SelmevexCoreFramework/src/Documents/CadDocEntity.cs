@@ -16,6 +16,7 @@ namespace Selmevex.Core.Framework.Documents
     /// imported from a CAD file are held here and reach the type through ImportedDataConnector
     /// once FinishAttributeImport has run.
     /// </summary>
+    [Serializable]
     public abstract class CadDocEntity : ICadEntity
     {
         #region Fields
@@ -24,6 +25,8 @@ namespace Selmevex.Core.Framework.Documents
         // Imported ids whose attribute type has not been registered yet, in the order they came.
         private readonly List<DynamicAttributeId> pendingImports = new List<DynamicAttributeId>();
         private readonly Dictionary<DynamicAttributeId, object> offlineValues = new Dictionary<DynamicAttributeId, object>();
+        // The attribute wrapper is made again when needed; it stays with the process that made it.
+        [NonSerialized]
         private DynamicObject dynamicObject;
         private ICadDocument ownerCadDoc;
 
@@ -489,6 +492,7 @@ namespace Selmevex.Core.Framework.Documents
             return string.Format(CultureInfo.InvariantCulture, "{0} {1} '{2}'", TypeOfEntity, Id, Name);
         }
 
+        [Serializable]
         private struct ImportedValue
         {
             public ImportedValue(object value, int actionId)

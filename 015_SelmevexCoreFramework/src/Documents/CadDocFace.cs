@@ -9,6 +9,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A face of a part, identified within the part by its pid.
     /// </summary>
+    [Serializable]
     public abstract class CadDocFace : ICadFace
     {
         protected CadDocFace(ICadPart ownerPart, int facePid, CadGeometricSignature geometricSignature, bool hasColorAttribute, Color4f color)

@@ -11,6 +11,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A GD&amp;T annotation (PMI) owned by a component, with the entities it is associated with.
     /// </summary>
+    [Serializable]
     public class CadDocGdtAnnotation : CadDocDisplayableChild, ICadGdtAnnotation
     {
         private readonly List<CoreEntityId> associations = new List<CoreEntityId>();

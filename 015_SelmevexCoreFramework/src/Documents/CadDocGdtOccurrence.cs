@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Fingerprints;
@@ -8,6 +9,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// An annotation as it appears under one occurrence of its component.
     /// </summary>
+    [Serializable]
     public class CadDocGdtOccurrence : CadDocChildOccurrence, ICadGdtOccurrence
     {
         public CadDocGdtOccurrence(ICadDocument ownerCadDoc, int id, ICadComponentOccurrence parent, ICadGdtAnnotation gdt)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.DynamicObjectModel;
@@ -12,6 +13,7 @@ namespace Selmevex.Core.Framework.Documents
     /// A placement of a part or assembly inside an assembly, with its transform. The first
     /// reference and transform given are kept as the original ones.
     /// </summary>
+    [Serializable]
     public class CadDocInstance : CadDocDagBase, ICadInstance
     {
         private readonly List<SourceCadIdTrail> ownerAssemblyTrails = new List<SourceCadIdTrail>();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.DynamicObjectModel;
@@ -7,6 +8,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A node of the occurrence tree that the product builds from its instances.
     /// </summary>
+    [Serializable]
     public abstract class CadDocOccurrence : CadDocEntity, ICadOccurrence
     {
         protected CadDocOccurrence(ICadDocument ownerCadDoc, int id, ICadComponentOccurrence parent)

@@ -14,6 +14,7 @@ namespace Selmevex.Core.Framework.Documents
     /// A part definition: its bodies, meshes and b-rep data. Meshes and b-reps are held in slots;
     /// slot 0 holds the original data and a variant key is the index of a slot.
     /// </summary>
+    [Serializable]
     public class CadDocPart : CadDocDagComponent, ICadPart
     {
         private readonly List<CadDocSharableMeshData> meshSlots = new List<CadDocSharableMeshData>();

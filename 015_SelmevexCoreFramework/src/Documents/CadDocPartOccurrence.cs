@@ -1,3 +1,4 @@
+using System;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Primitives.Mesh;
 using Selmevex.Core.Framework.Utility;
@@ -8,6 +9,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// An occurrence of a part, with the colour and opacity overrides of that placement.
     /// </summary>
+    [Serializable]
     public class CadDocPartOccurrence : CadDocComponentOccurrence, ICadPartOccurrence
     {
         public CadDocPartOccurrence(ICadDocument ownerCadDoc, int id, ICadComponentOccurrence parent, ICadInstance instance, ICadPart part)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Utility;
@@ -7,6 +8,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// The exact geometry bytes of a part, as the kernel wrote them, with the b-rep faces.
     /// </summary>
+    [Serializable]
     public class CadDocSharableBrepData : CadDocSharableHeavyData, ICadSharableBrepData
     {
         private readonly List<ICadFace> faces = new List<ICadFace>();

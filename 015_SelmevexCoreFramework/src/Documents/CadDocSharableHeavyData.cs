@@ -7,6 +7,7 @@ namespace Selmevex.Core.Framework.Documents
     /// Reference-counted heavy data (mesh or b-rep) of a part. When the last part using it lets go,
     /// SharableHeavyDataDeleted is raised.
     /// </summary>
+    [Serializable]
     public abstract class CadDocSharableHeavyData : ICadSharableHeavyData
     {
         private static int lastId;

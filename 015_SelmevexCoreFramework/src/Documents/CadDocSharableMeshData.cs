@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.Primitives.Mesh;
@@ -8,6 +9,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A part mesh with the controls it was made with and the visualisation faces found on it.
     /// </summary>
+    [Serializable]
     public class CadDocSharableMeshData : CadDocSharableHeavyData, ICadSharableMeshData
     {
         private readonly PartMesh mesh;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Framework.DynamicObjectModel;
@@ -12,6 +13,7 @@ namespace Selmevex.Core.Framework.Documents
     /// Datum planes, axes, points and coordinate systems, or curve data, attached to a component.
     /// Datums are kept in the order they were created and read back by that index.
     /// </summary>
+    [Serializable]
     public class CadDocSupplementalGeometry : CadDocDisplayableChild, ICadSupplementalGeometry
     {
         private readonly List<Datum> datums = new List<Datum>();
@@ -132,6 +134,7 @@ namespace Selmevex.Core.Framework.Documents
             return copy;
         }
 
+        [Serializable]
         private class Datum
         {
             public Vector3d[] Points { get; set; }

@@ -1,3 +1,4 @@
+using System;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Utility;
 
@@ -6,6 +7,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// Supplemental geometry as it appears under one occurrence of its component.
     /// </summary>
+    [Serializable]
     public class CadDocSupplementalGeometryOccurrence : CadDocChildOccurrence, ICadSupplementalGeometryOccurrence
     {
         public CadDocSupplementalGeometryOccurrence(ICadDocument ownerCadDoc, int id, ICadComponentOccurrence parent, ICadSupplementalGeometry supplementalGeometry)

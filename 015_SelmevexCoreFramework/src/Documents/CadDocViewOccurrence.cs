@@ -1,3 +1,4 @@
+using System;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Utility;
 
@@ -6,6 +7,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A named view placed under an occurrence of the component that owns it.
     /// </summary>
+    [Serializable]
     public class CadDocViewOccurrence : CadDocChildOccurrence, ICadViewOccurrence
     {
         public CadDocViewOccurrence(ICadDocument ownerCadDoc, int id, ICadComponentOccurrence parent, INamedView view)

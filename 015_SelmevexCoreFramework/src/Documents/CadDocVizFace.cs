@@ -1,3 +1,4 @@
+using System;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
@@ -7,6 +8,7 @@ namespace Selmevex.Core.Framework.Documents
     /// <summary>
     /// A face of a part's visualisation mesh.
     /// </summary>
+    [Serializable]
     public class CadDocVizFace : CadDocFace, ICadVizFace
     {
         public CadDocVizFace(ICadPart ownerPart, int facePid, CadGeometricSignature geometricSignature, bool hasColorAttribute, Color4f color)

@@ -1,3 +1,4 @@
+using System;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Utility;
@@ -8,6 +9,7 @@ namespace Selmevex.Core.Framework.Documents
     /// The document-wide entity that carries workspace attributes, such as values read by the
     /// XML format or set by plug-ins.
     /// </summary>
+    [Serializable]
     public class CadDocWorkspace : CadDocEntity
     {
         public CadDocWorkspace(ICadDocument ownerCadDoc, int id)

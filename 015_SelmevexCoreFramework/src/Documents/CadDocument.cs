@@ -14,6 +14,7 @@ namespace Selmevex.Core.Framework.Documents
     /// the import and export reports, and the allocator of entity ids. Formats fill it through
     /// the product's Create methods, or by appending the root assembly of another document.
     /// </summary>
+    [Serializable]
     public class CadDocument : CoreDocument, ICadDocument
     {
         private readonly CadProduct product;

@@ -16,6 +16,7 @@ namespace Selmevex.Core.Framework.Documents
     /// built from them, user views and queries, and the lookups by id, name, fingerprint and core
     /// entity id. Ids are handed out by the owning document.
     /// </summary>
+    [Serializable]
     public class CadProduct : ICadProduct
     {
         private readonly CadDocument document;
@@ -1293,8 +1294,11 @@ namespace Selmevex.Core.Framework.Documents
 
         #region Planning and document data
 
+        // The planning stays with the process that made it; a translation has no use for it.
+        [field: NonSerialized]
         public ProcessPlanningInfo ProcessPlanning { get; set; }
 
+        [field: NonSerialized]
         public InspectionPlanningInfo InspectionPlanning { get; set; }
 
         public int DocumentCount => document.DocumentCount;

@@ -14,6 +14,7 @@ namespace Selmevex.Core.Framework.Documents
     /// clipping and queries. Entities are kept by fingerprint and resolved against the product
     /// when the view is evaluated (EvaluatedNamedView).
     /// </summary>
+    [Serializable]
     public class NamedView : CadDocEntity, INamedView
     {
         private readonly CameraSettings camera = new CameraSettings();

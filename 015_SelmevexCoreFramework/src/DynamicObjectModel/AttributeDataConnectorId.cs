@@ -8,6 +8,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
     /// Equality and hashing use only the Guid. Two ids with different debug names are equal when
     /// their Guids match.
     /// </summary>
+    [Serializable]
     public struct AttributeDataConnectorId : IEquatable<AttributeDataConnectorId>
     {
         private readonly Guid id;

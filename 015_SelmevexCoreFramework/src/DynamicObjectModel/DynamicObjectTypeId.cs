@@ -6,6 +6,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 	/// <summary>
 	/// A class to uniquely identify DynamicObjectTypes used in the Dynamic Object Data Model.
 	/// </summary>
+	[Serializable]
 	public struct DynamicObjectTypeId : IEquatable<DynamicObjectTypeId>
 	{
 		/// <summary>

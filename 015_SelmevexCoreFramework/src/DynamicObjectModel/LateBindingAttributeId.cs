@@ -10,6 +10,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 	/// new dynamic data model. To fix this "late binding", map multiple possible ids to the new attribute's
 	/// single proper id.
 	/// </summary>
+	[Serializable]
 	public class LateBindingAttributeId
 	{
 		/// <summary>

@@ -8,6 +8,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel;
 /// <summary>
 /// Encapsulates a query to be used with the IDomainDataQueryService.
 /// </summary>
+[Serializable]
 public class QueryExpression
 {
     public override int GetHashCode()

@@ -1,3 +1,4 @@
+using System;
 using Selmevex.Core.Framework.Documents;
 
 namespace Selmevex.Core.Framework.DynamicObjectModel;
@@ -5,6 +6,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel;
 /// <summary>
 /// Encapsulates a query to be used with the IDomainDataQueryService.
 /// </summary>
+[Serializable]
 public class QueryInfo
 {
     public QueryCategory Category { get; }

@@ -10,6 +10,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel;
 /// on - so that a query could look for specific attributes when comparing
 /// parent child characteristic values.
 /// </summary>
+[Serializable]
 public struct QueryToken
 {
     public override int GetHashCode()
@@ -205,6 +206,7 @@ public static class QueryOperatorHelper
     }
 }
 
+[Serializable]
 public class AttributeIdAndColumnName
 {
     public AttributeIdAndColumnName(DynamicAttributeId attributeId, string columnName)

@@ -3,6 +3,7 @@ using System.Runtime.Remoting.Lifetime;
 
 namespace Selmevex.Core.Framework.Utility;
 
+[Serializable]
 public class RemoteObjectSponsor : ISponsor
 {
 	#region ISponsor Members
