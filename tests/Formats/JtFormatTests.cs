@@ -305,7 +305,7 @@ $@"<CaxFileFormat version=""4.0"">
                 tracker.GetProgress(out _, out double percent);
                 Assert.Equal(100, percent);
 
-                // The translator inherits the environment: its JT wrapper opens the log file JTDebugFileName names.
+                // The translator inherits the environment: its JT wrapper logs to the file JTDebugFileName names.
                 var document = new CadDocument();
                 var reader = new RemoteTranslationProcessService(new Dictionary<EInteropFormats, ImportOptions> { { EInteropFormats.EJt, AllOf() } }, null);
                 Environment.SetEnvironmentVariable("JTDebugFileName", folder.File("debug.txt"));
@@ -319,7 +319,7 @@ $@"<CaxFileFormat version=""4.0"">
                     Environment.SetEnvironmentVariable("JTDebugFileName", null);
                 }
                 Assert.True(read.Success, read.ErrorMessage);
-                Assert.True(File.Exists(folder.File("debug.txt")));
+                Assert.Contains("ImportJtFile", File.ReadAllText(folder.File("debug.txt")));
 
                 Assert.Equal(Tree(Read(Write(folder), AllOf()).GetProduct().RootAssembly), Tree(document.GetProduct().RootAssembly));
                 Assert.NotNull(document.GetImportExportReport(501));

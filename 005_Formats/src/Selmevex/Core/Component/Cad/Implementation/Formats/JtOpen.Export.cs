@@ -21,7 +21,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
         /// is the caller's document, the same one when writing in this process.
         /// </summary>
         public static IOutputArgs ExportJtFile(ICadDocument inCadDocument, ICadDocument proxyDocument, JtExportOptions exportOptions, string fileName, ProgressTracker progressTracker) {
-            StartLogger();
+            using (StartLogger())
             using (new LogScope(logger, "ExportJtFile")) {
                 ICadProduct product = inCadDocument.GetProduct();
                 if (product.RootAssembly == null) {

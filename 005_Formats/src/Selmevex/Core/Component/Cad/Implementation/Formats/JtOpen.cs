@@ -52,7 +52,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
         /// none, else it is instanced in it.
         /// </summary>
         public static IOutputArgs ImportJtFile(string fileName, JtImportOptions importOptions, ICadDocument cadDoc, int actionId) {
-            StartLogger();
+            using (StartLogger())
             using (new LogScope(logger, "ImportJtFile")) {
                 JtkHierarchy* root;
                 try {
@@ -69,9 +69,21 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
             }
         }
 
-        private static void StartLogger() {
+        /// <summary>
+        /// Starts the translation's logger on the debug file; disposing the result closes the file,
+        /// so that it holds every line, and leaves a logger without a file for later calls.
+        /// </summary>
+        private static IDisposable StartLogger() {
             logger?.Dispose();
             logger = JtGlobalFunctions.CreateLogger();
+            return new LoggerRun();
+        }
+
+        private sealed class LoggerRun : IDisposable {
+            public void Dispose() {
+                logger.Dispose();
+                logger = new TranslationLoggerBuilder().Build();
+            }
         }
 
         /// <summary>
