@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
+using Selmevex.Core.Component.UI.Interfaces;
 using Selmevex.Core.Component.UI.Interfaces.DataObjects;
 using Selmevex.Core.Framework;
 using Selmevex.Core.Framework.Applications;
@@ -77,6 +78,26 @@ namespace Selmevex.Tests.Workstation
         public HashSet<int> Shown { get; } = new HashSet<int>();
 
         public IEnumerable<int> GetVisibleOrPartiallyVisiblePartOccurrenceIdsOrGdtOccurrenceIdsOrSupplementalGeometryOccurrenceIds() => Shown;
+        public IEnumerable<ICadChildOccurrence> GetVisibleChildOccurrences() => Enumerable.Empty<ICadChildOccurrence>();
+        public IEnumerable<Tuple<ICadComponentOccurrence, EHideFlag>> GetPartOccurrenceVisibility() => Enumerable.Empty<Tuple<ICadComponentOccurrence, EHideFlag>>();
+        public ITreeObject GetTreeObject(int entityId) => null;
+    }
+
+    /// <summary>
+    /// The product-structure tree control, keeping the filter it is given.
+    /// </summary>
+    internal sealed class StandInTreeControl : ISelmevexTreeControl, ISelmevexTreeControlObsolete
+    {
+        public Func<ITreeObject, bool> TreeVisibilityFilter { get; set; }
+        public void RefreshTreeFilter() { }
+        public void PauseUpdates() { }
+        public void ResumeUpdates() { }
+    }
+
+    internal sealed class StandInInspectorView : ITransformationInspectorView
+    {
+        public InspectionPlanningViewModel InspectionPlanningViewModel { get; set; }
+        public ProcessPlanningViewModel ProcessPlanningViewModel { get; set; }
     }
 
     /// <summary>
@@ -135,6 +156,30 @@ namespace Selmevex.Tests.Workstation
         public void SetVariableInCommandContainer<T>(string variableName, T value) => CommandContainer.SetVariable(variableName, value);
 
         public void Raise(BrokeredEventType eventType) => BrokeredEvent?.Invoke(this, new BrokeredEventArgs(eventType, null));
+    }
+
+    internal static class TestProducts
+    {
+        /// <summary>
+        /// The document's product: a root assembly with one instance of a part of each name.
+        /// </summary>
+        public static ICadProduct WithParts(CadDocument document, params string[] names)
+        {
+            var product = document.GetProduct();
+            product.CreateRootAssembly();
+            foreach (var name in names)
+            {
+                ICadPart part = product.CreateCadPart();
+                part.Name = name;
+                ICadInstance instance = product.CreateCadInstance();
+                instance.ReferencedEntity = part;
+                instance.Name = name;
+                product.RootAssembly.AddInstance(instance);
+            }
+
+            product.RebuildOccurrenceTree();
+            return product;
+        }
     }
 
     internal sealed class StandInViewsView : IViewsView

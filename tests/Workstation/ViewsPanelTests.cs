@@ -36,18 +36,7 @@ namespace Selmevex.Tests.Workstation
         public ViewsPanelTests()
         {
             var document = new CadDocument();
-            product = document.GetProduct();
-            product.CreateRootAssembly();
-            foreach (var name in new[] { "Bolt", "Nut" })
-            {
-                ICadPart part = product.CreateCadPart();
-                part.Name = name;
-                ICadInstance instance = product.CreateCadInstance();
-                instance.ReferencedEntity = part;
-                instance.Name = name;
-                product.RootAssembly.AddInstance(instance);
-            }
-            product.RebuildOccurrenceTree();
+            product = TestProducts.WithParts(document, "Bolt", "Nut");
             var occurrences = product.OccurrencesNotDeleted.OfType<ICadPartOccurrence>().ToList();
             bolt = occurrences.Single(o => o.DagComponent.Name == "Bolt");
             nut = occurrences.Single(o => o.DagComponent.Name == "Nut");

@@ -84,8 +84,16 @@ namespace Selmevex.Core.Workstation.LegacyCommands
             if (!parameters.TryGetValue(parameterName, out var parameter) || (value != null && !parameter.Type.IsInstanceOfType(value)))
                 return false;
             parameter.Value = value;
+            OnParameterSet(parameterName, value);
             UpdateCanExecute();
             return true;
+        }
+
+        /// <summary>
+        /// Called when the script has put a value into a parameter.
+        /// </summary>
+        protected virtual void OnParameterSet(string parameterName, object value)
+        {
         }
 
         public Type GetTypeOfParameter(string parameterName) => parameters.TryGetValue(parameterName, out var parameter) ? parameter.Type : null;

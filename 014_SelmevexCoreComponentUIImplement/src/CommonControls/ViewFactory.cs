@@ -116,7 +116,17 @@ namespace Selmevex.Core.Component.UI.Implementation.CommonControls
         /// </summary>
         private static void CaptureShownEntities(INamedView view, ICadDocument document, ITreeObjectProvider treeObjectProvider, bool includeHiddenEntities, ICadScriptDocument script)
         {
-            var shown = new HashSet<int>(treeObjectProvider.GetVisibleOrPartiallyVisiblePartOccurrenceIdsOrGdtOccurrenceIdsOrSupplementalGeometryOccurrenceIds());
+            SetShownEntities(view, document, treeObjectProvider.GetVisibleOrPartiallyVisiblePartOccurrenceIdsOrGdtOccurrenceIdsOrSupplementalGeometryOccurrenceIds(), includeHiddenEntities, script);
+        }
+
+        /// <summary>
+        /// The view shows the part, GD&amp;T and supplemental geometry occurrences whose ids are
+        /// given, each occurrence named by the fewest fingerprints.
+        /// </summary>
+        /// <exception cref="CannotTargetEntitiesUnderCollapsedAssemblyException">Only part of a collapsed assembly is shown.</exception>
+        public static void SetShownEntities(INamedView view, ICadDocument document, IEnumerable<int> shownIds, bool includeHiddenEntities, ICadScriptDocument script)
+        {
+            var shown = new HashSet<int>(shownIds);
             var subtrees = new Dictionary<int, ICadOccurrence[]>();
             EHideFlag Visibility(ICadOccurrence occurrence)
             {

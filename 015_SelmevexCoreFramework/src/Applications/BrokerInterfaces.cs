@@ -32,7 +32,18 @@ namespace Selmevex.Core.Framework.Applications
         ProjectLoad,
         QueriesChanged,
         Undo,
-        Redo
+        Redo,
+        /// <summary>
+        /// The kinds of action of the selected query changed; the data is the command types.
+        /// </summary>
+        ActiveQueryActionTypeChanged,
+        QueryChanged,
+        /// <summary>
+        /// The recipe was changed and its result given to the document without a regeneration.
+        /// </summary>
+        WorkInProgressOccurred,
+        ProjectOpened,
+        ApplyCompleted
     }
 
     /// <summary>

@@ -170,6 +170,8 @@ namespace Selmevex.Core.Framework.Documents
 
         public void AddGdtOccurrence(ICadGdtOccurrence gdtOccurrence) => gdtNodes.Add(gdtOccurrence);
 
+        public void RemoveGdtOccurrence(ICadGdtOccurrence gdtOccurrence) => gdtNodes.Remove(gdtOccurrence);
+
         public void AddSupplementalGeometryOccurrence(ICadSupplementalGeometryOccurrence supplementalOccurrence) => supplementalGeometryNodes.Add(supplementalOccurrence);
 
         public void AddViewOccurrence(ICadViewOccurrence viewOccurrence) => viewNodes.Add(viewOccurrence);

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Selmevex.Core.Framework.CommandSets;
+using Selmevex.Core.Framework.Documents.Animation;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Fingerprints;
 using Selmevex.Core.Framework.Formats;
@@ -268,11 +270,39 @@ namespace Selmevex.Core.Framework.Documents
         public IEnumerable<ICadSupplementalGeometry> SupplementalGeometryNotDeleted => SupplementalGeometry.Where(s => !s.IsDeleted).ToList();
 
         /// <summary>
-        /// The child is added to its owner component, or to the root assembly when it has none.
+        /// The child is added to its owner component, or to the root assembly when it has none,
+        /// and gets an occurrence under each occurrence of that component, with the id a rebuild
+        /// of the tree gives it.
         /// </summary>
-        public void AddGdt(ICadGdtAnnotation gdt) => (gdt.OwnerComponent ?? RootAssembly)?.AddGdt(gdt);
+        public void AddGdt(ICadGdtAnnotation gdt)
+        {
+            var owner = gdt.OwnerComponent ?? RootAssembly;
+            if (owner == null)
+                return;
+            owner.AddGdt(gdt);
+            var ownerOccurrences = componentOccurrences.OfType<CadDocComponentOccurrence>().Where(o => o.DagComponent == owner).ToDictionary(o => o.Id);
+            foreach (var path in occurrenceIdsByPath.Where(p => ownerOccurrences.ContainsKey(p.Value)).ToList())
+            {
+                var occurrence = ownerOccurrences[path.Value];
+                string gdtPath = path.Key + "/g" + gdt.Id;
+                if (!occurrenceIdsByPath.TryGetValue(gdtPath, out int id))
+                    occurrenceIdsByPath[gdtPath] = id = document.AllocateNewId();
+                AddChildOccurrence(occurrence, new CadDocGdtOccurrence(document, id, occurrence, gdt));
+            }
+        }
 
-        public void RemoveGdt(ICadGdtAnnotation gdt) => gdt.OwnerComponent?.RemoveGdt(gdt);
+        /// <summary>
+        /// The child and its occurrences go.
+        /// </summary>
+        public void RemoveGdt(ICadGdtAnnotation gdt)
+        {
+            gdt.OwnerComponent?.RemoveGdt(gdt);
+            foreach (var occurrence in childOccurrences.OfType<CadDocGdtOccurrence>().Where(o => o.Gdt == gdt).ToList())
+            {
+                childOccurrences.Remove(occurrence);
+                (occurrence.Parent as CadDocComponentOccurrence)?.RemoveGdtOccurrence(occurrence);
+            }
+        }
 
         public void AddOverlayTextBox(ICadOverlayTextBox overlayTextBox) => (overlayTextBox.OwnerComponent ?? RootAssembly)?.AddOverlayTextBox(overlayTextBox);
 
@@ -673,7 +703,7 @@ namespace Selmevex.Core.Framework.Documents
 
         /// <summary>
         /// A new document sharing this product's definitions; with the flag, the user views,
-        /// process plan, inspection plan and override colours are copied too.
+        /// animations, process plan, inspection plan and override colours are copied too.
         /// </summary>
         public ICadDocument ShallowCopy(bool copyUserDefinedViewsAndAnimationsAndProcessPlanAndOverrideColors)
         {
@@ -694,7 +724,10 @@ namespace Selmevex.Core.Framework.Documents
             copyProduct.occurrenceIdsByPath = new Dictionary<string, int>(occurrenceIdsByPath);
             copyProduct.RebuildOccurrenceTree();
             if (copyUserDefinedViewsAndAnimationsAndProcessPlanAndOverrideColors)
+            {
                 copyProduct.ApplyOccurrenceOverrideColorMap(GetOccurrenceOverrideColorMap());
+                CopyAnimationSequencesForCollapse(copy);
+            }
             HasBeenCopied = true;
             return copy;
         }
@@ -756,8 +789,9 @@ namespace Selmevex.Core.Framework.Documents
             gdtTextHeights.Clear();
             actionIdToFormatId.Clear();
             fastNameIndex = null;
-            ProcessPlanning = null;
+            ProcessPlanning = NoProcessPlanning();
             InspectionPlanning = null;
+            animations.Clear();
         }
 
         #endregion Create and copy
@@ -1137,49 +1171,66 @@ namespace Selmevex.Core.Framework.Documents
 
         #region Animations
 
-        public IList<IEvaluatedAnimationSequence> Animations => new List<IEvaluatedAnimationSequence>().AsReadOnly();
+        private readonly List<IEvaluatedAnimationSequence> animations = new List<IEvaluatedAnimationSequence>();
 
-        public int AnimationCount => 0;
+        public IList<IEvaluatedAnimationSequence> Animations => animations.AsReadOnly();
+
+        public int AnimationCount => animations.Count;
 
         /// <summary>
-        /// Animation sequences are not evaluated in this document.
+        /// The sequence is evaluated against this document (EvaluatedAnimationSequence).
         /// </summary>
         public void AddAnimation(IAnimationSequence animationSequence)
         {
-            throw new NotSupportedException("Animation sequences are not evaluated in this document.");
+            animations.Add(new EvaluatedAnimationSequence(animationSequence, document));
         }
 
         public void ReplaceAnimation(IAnimationSequence animationSequenceReplacement)
         {
-            throw new NotSupportedException("Animation sequences are not evaluated in this document.");
+            int index = animations.FindIndex(a => a.Id == animationSequenceReplacement.Id);
+            if (index < 0)
+                AddAnimation(animationSequenceReplacement);
+            else
+                animations[index] = new EvaluatedAnimationSequence(animationSequenceReplacement, document);
+        }
+
+        public void RemoveAnimation(AnimationSequenceId animationSequenceId)
+        {
+            animations.RemoveAll(a => a.Id == animationSequenceId);
         }
 
         /// <summary>
-        /// The document holds no animations, so there is nothing to remove, order or copy.
+        /// Sequences not in the order keep their places after those that are.
         /// </summary>
-        public void RemoveAnimation(AnimationSequenceId animationSequenceId)
-        {
-        }
-
         public void OrderAnimations(List<AnimationSequenceId> order)
         {
+            var ordered = animations.OrderBy(a => order.IndexOf(a.Id) < 0 ? int.MaxValue : order.IndexOf(a.Id)).ToList();
+            animations.Clear();
+            animations.AddRange(ordered);
         }
 
+        /// <summary>
+        /// The target document's product evaluates the same sequences against its own tree.
+        /// </summary>
         public void CopyAnimationSequencesForCollapse(ICadDocument targetDocument)
         {
+            foreach (var sequence in animations.OfType<EvaluatedAnimationSequence>())
+                targetDocument.GetProduct().ReplaceAnimation(sequence.Source);
         }
 
-        public IEvaluatedAnimationSequence GetAnimation(AnimationSequenceId animationSequenceId) => null;
+        public IEvaluatedAnimationSequence GetAnimation(AnimationSequenceId animationSequenceId) => animations.FirstOrDefault(a => a.Id == animationSequenceId);
 
-        public int GetAnimationFrameCount(AnimationSequenceId animationSequenceId) => 0;
+        public int GetAnimationFrameCount(AnimationSequenceId animationSequenceId) => GetAnimation(animationSequenceId)?.FrameCount ?? 0;
 
-        public int GetAnimationUpdateCount(AnimationSequenceId animationSequenceId) => 0;
+        public int GetAnimationUpdateCount(AnimationSequenceId animationSequenceId) => (GetAnimation(animationSequenceId) as EvaluatedAnimationSequence)?.UpdateCounter ?? 0;
 
-        public IEvaluatedAnimationFrame GetAnimationFrameById(AnimationSequenceId animationSequenceId, ViewId containedViewId) => null;
+        public IEvaluatedAnimationFrame GetAnimationFrameById(AnimationSequenceId animationSequenceId, ViewId containedViewId) =>
+            GetAnimation(animationSequenceId)?.FirstOrDefault(f => f.OriginalView.ViewId == containedViewId);
 
-        public IEvaluatedAnimationFrame GetAnimationFrameById(ViewId containedViewId) => null;
+        public IEvaluatedAnimationFrame GetAnimationFrameById(ViewId containedViewId) =>
+            animations.SelectMany(a => a).FirstOrDefault(f => f.OriginalView.ViewId == containedViewId);
 
-        public INamedView GetOriginalAnimationFrameById(ViewId containedViewId) => null;
+        public INamedView GetOriginalAnimationFrameById(ViewId containedViewId) => GetAnimationFrameById(containedViewId)?.OriginalView;
 
         #endregion Animations
 
@@ -1293,7 +1344,13 @@ namespace Selmevex.Core.Framework.Documents
 
         #region Planning and document data
 
-        public ProcessPlanningInfo ProcessPlanning { get; set; }
+        /// <summary>
+        /// Without a process plan from the recipe, one with no table and no assignments.
+        /// </summary>
+        public ProcessPlanningInfo ProcessPlanning { get; set; } = NoProcessPlanning();
+
+        private static ProcessPlanningInfo NoProcessPlanning() =>
+            new ProcessPlanningInfo(DynamicAttributeId.InvalidId, null, new Dictionary<LinkingText, ProcessStepEvaluatedAdditionalSceneInfo>());
 
         public InspectionPlanningInfo InspectionPlanning { get; set; }
 

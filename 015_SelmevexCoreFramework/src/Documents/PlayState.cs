@@ -7,6 +7,9 @@ namespace Selmevex.Core.Framework.Documents
     {
         NonePlaying,
         Playing,
-        OthersPlaying
+        OthersPlaying,
+        // The names the process planning tab uses for the states above.
+        Stopped = NonePlaying,
+        Disabled = OthersPlaying
     }
 }

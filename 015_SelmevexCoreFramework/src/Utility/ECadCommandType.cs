@@ -39,6 +39,13 @@ namespace Selmevex.Core.Framework.Utility
         /// Not a recipe command: the stage after all of them, where an edit that changes no
         /// command (a view's name, its queries) is regenerated from.
         /// </summary>
-        Save
+        Save,
+        /// <summary>
+        /// Not recipe commands either: kinds of action a query carries. QueryRecipe is the
+        /// generation of inspection characteristics from the query's results.
+        /// </summary>
+        QueryRecipe,
+        TransformationInspector,
+        Create18496File
     }
 }

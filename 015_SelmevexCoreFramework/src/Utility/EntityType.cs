@@ -75,6 +75,10 @@ namespace Selmevex.Core.Framework.Utility
         /// The occurrences that belong to a component occurrence (ICadChildOccurrence).
         /// </summary>
         ChildOccurrence = GdtOccurrence | SupplementalGeometryOccurrence | BodyOccurrence | ViewOccurrence | OverlayTextBoxOccurrence,
+        /// <summary>
+        /// The annotations a GD&amp;T or text box occurrence stands for.
+        /// </summary>
+        Annotation = Gdt | OverlayTextBox,
         Occurrence = ComponentOccurrence | GdtOccurrence | SupplementalGeometryOccurrence | BodyOccurrence | ViewOccurrence | OverlayTextBoxOccurrence,
         /// <summary>
         /// Virtual folders, Edge, Query, Document and DocumentPage are not part of CadEntity.

@@ -37,6 +37,23 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects.Selection
             return new SelectedItem(occurrence.TypeOfEntity, occurrence.Id);
         }
 
+        /// <summary>
+        /// The entities of the given kinds that the items select: an occurrence's own entity when
+        /// it is of those kinds, else the entity a child occurrence stands for (the annotation of
+        /// a GD&amp;T occurrence).
+        /// </summary>
+        public static IEnumerable<T> ConvertSelectedItemsToEntities<T>(IEnumerable<ISelectedItem> items, EntityType entityType, ICadProduct product) where T : class
+        {
+            foreach (var item in items)
+            {
+                ICadEntity entity = product?.EntityById(item.EntityId);
+                if (entity is ICadChildOccurrence occurrence && (occurrence.TypeOfEntity & entityType) == 0)
+                    entity = occurrence.ReferencedEntity;
+                if (entity != null && (entity.TypeOfEntity & entityType) != 0 && entity is T found)
+                    yield return found;
+            }
+        }
+
         private IEnumerable<T> EntitiesOf<T>(EntityType filter) =>
             selection.GetFilteredItems(filter).Select(i => product?.EntityById(i.EntityId)).OfType<T>().ToList();
 

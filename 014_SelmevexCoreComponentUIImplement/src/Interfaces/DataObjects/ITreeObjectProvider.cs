@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Utility;
 
 namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
 {
@@ -12,5 +15,34 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
         /// or in part.
         /// </summary>
         IEnumerable<int> GetVisibleOrPartiallyVisiblePartOccurrenceIdsOrGdtOccurrenceIdsOrSupplementalGeometryOccurrenceIds();
+
+        /// <summary>
+        /// The child occurrences (GD&amp;T, supplemental geometry, ...) that are shown.
+        /// </summary>
+        IEnumerable<ICadChildOccurrence> GetVisibleChildOccurrences();
+
+        /// <summary>
+        /// Each part occurrence and whether it is shown.
+        /// </summary>
+        IEnumerable<Tuple<ICadComponentOccurrence, EHideFlag>> GetPartOccurrenceVisibility();
+
+        /// <summary>
+        /// The tree's object for the entity.
+        /// </summary>
+        ITreeObject GetTreeObject(int entityId);
+    }
+
+    /// <summary>
+    /// An object shown in the product-structure tree.
+    /// </summary>
+    public interface ITreeObject
+    {
+        int EntityId { get; }
+        EntityType CadEntityType { get; }
+
+        /// <summary>
+        /// Shown, hidden, or partly shown (some of what it holds is hidden).
+        /// </summary>
+        EHideFlag Visibility { get; }
     }
 }

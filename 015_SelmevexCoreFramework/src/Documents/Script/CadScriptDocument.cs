@@ -11,6 +11,7 @@ using Selmevex.Core.Component.Cad.Implementation.Formats;
 using Selmevex.Core.Framework.Applications;
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Connectors;
+using Selmevex.Core.Framework.Documents.Script.CommandArgs;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Factory;
 using Selmevex.Core.Framework.Fingerprints;
@@ -31,7 +32,6 @@ namespace Selmevex.Core.Framework.Documents.Script
         public static readonly Version CurrentVersion = new Version(4, 0);
 
         private readonly List<INamedView> views = new List<INamedView>();
-        private readonly List<IAnimationSequence> animations = new List<IAnimationSequence>();
         private readonly IFingerprintCatalog fingerprintCatalog = new DoNothingFingerprintCatalog();
 
         public CadScriptDocument()
@@ -112,7 +112,6 @@ namespace Selmevex.Core.Framework.Documents.Script
         {
             ClearCommands();
             views.Clear();
-            animations.Clear();
 
             bool onRoot = reader.MoveToContent() == XmlNodeType.Element && reader.LocalName != CadCommandElementName;
             if (onRoot)
@@ -511,7 +510,12 @@ namespace Selmevex.Core.Framework.Documents.Script
 
         public IList<INamedView> Views => views;
 
-        public IList<IAnimationSequence> Animations => animations;
+        /// <summary>
+        /// The sequences of the animation command's actions, in their order.
+        /// </summary>
+        public IList<IAnimationSequence> Animations => AllArgs<IAnimationCmdArgs>().Select(a => a.Sequence).ToList();
+
+        private IAnimationCmdArgs AnimationArgs(AnimationSequenceId sequenceId) => AllArgs<IAnimationCmdArgs>().FirstOrDefault(a => a.Sequence.Id == sequenceId);
 
         public INamedView GetViewByName(string viewName)
         {
@@ -568,32 +572,42 @@ namespace Selmevex.Core.Framework.Documents.Script
             DocModifyNotification();
         }
 
+        /// <summary>
+        /// The sequence becomes an action of the animation command, and the product's sequences
+        /// follow the recipe's.
+        /// </summary>
         public void AddAnimationSequence(IAnimationSequence animationSequence, ICadProduct product)
         {
-            animations.Add(animationSequence);
-            DocModifyNotification();
+            AddCommandArgWithoutCheckingForMatchingCommandArg(new AnimationCmdArgs(CadCommandNames.AnimationCmd) { Sequence = animationSequence });
+            product?.ReplaceAnimation(animationSequence);
         }
 
         public bool RemoveAnimationSequence(AnimationSequenceId sequenceId, ICadProduct product)
         {
-            bool removed = animations.RemoveAll(a => a.Id == sequenceId) > 0;
-            if (removed)
-                DocModifyNotification();
-            return removed;
+            var args = AnimationArgs(sequenceId);
+            if (args == null)
+                return false;
+            RemoveCommandArg(args);
+            product?.RemoveAnimation(sequenceId);
+            return true;
         }
 
         public IAnimationSequence GetAnimationById(AnimationSequenceId sequenceId)
         {
-            return animations.FirstOrDefault(a => a.Id == sequenceId);
+            return AnimationArgs(sequenceId)?.Sequence;
         }
 
         public void UpdateAnimationSequence(IAnimationSequence animationSequence, ICadDocument cadDocument)
         {
-            int index = animations.FindIndex(a => a.Id == animationSequence.Id);
-            if (index >= 0)
-                animations[index] = animationSequence;
-            else
-                animations.Add(animationSequence);
+            var args = AnimationArgs(animationSequence.Id);
+            if (args == null)
+            {
+                AddAnimationSequence(animationSequence, cadDocument?.GetProduct());
+                return;
+            }
+
+            args.Sequence = animationSequence;
+            cadDocument?.GetProduct()?.ReplaceAnimation(animationSequence);
             DocModifyNotification();
         }
 
@@ -604,23 +618,23 @@ namespace Selmevex.Core.Framework.Documents.Script
 
         public IAnimationFrame GetAnimationFrameById(ViewId animationFrameContainedViewId)
         {
-            return animations.Select(a => a.GetFrame(animationFrameContainedViewId)).FirstOrDefault(f => f != null);
+            return Animations.Select(a => a.GetFrame(animationFrameContainedViewId)).FirstOrDefault(f => f != null);
         }
 
         public IAnimationSequence GetAnimationByStepId(ViewId animationFrameContainedViewId)
         {
-            return animations.FirstOrDefault(a => a.GetFrame(animationFrameContainedViewId) != null);
+            return Animations.FirstOrDefault(a => a.GetFrame(animationFrameContainedViewId) != null);
         }
 
         public string GenerateNextAnimationFrameName()
         {
-            int count = animations.Sum(a => a.Frames.Count);
+            int count = Animations.Sum(a => a.Frames.Count(f => f != null));
             return "Frame " + (count + 1).ToString(CultureInfo.InvariantCulture);
         }
 
         public string GenerateDuplicateAnimationFrameName(string originalFrameName)
         {
-            var names = new HashSet<string>(animations.SelectMany(a => a.Frames).Select(f => f.ContainedViewName));
+            var names = new HashSet<string>(Animations.SelectMany(a => a.Frames).Where(f => f != null).Select(f => f.ContainedViewName));
             int copy = 1;
             string name;
             do
@@ -639,6 +653,202 @@ namespace Selmevex.Core.Framework.Documents.Script
 
         #endregion
 
+        #region Queries, inspection and process planning
+
+        /// <summary>
+        /// Runs the named command's actions on the current CAD document, outside a regeneration.
+        /// </summary>
+        private void RunOnCadDocument(string commandName)
+        {
+            ICommand command = FindFirstCommandWithName(commandName);
+            if (command == null || CadDocument == null)
+                return;
+            UseCadDocument();
+            command.ExecuteCommand(this, command.CommandArgsList, new ProgressTracker(), RefreshErrorChecking);
+        }
+
+        private void Publish(BrokeredEventType eventType, params ECadCommandType[] commandTypes)
+        {
+            EventBroker?.ReceiveEvent(eventType, commandTypes);
+        }
+
+        private IQueryCmdArgs Query(int queryId) =>
+            Queries.FirstOrDefault(q => q.ActionId == queryId) ?? throw new ArgumentException("The recipe has no query " + queryId.ToString(CultureInfo.InvariantCulture) + ".", nameof(queryId));
+
+        /// <summary>
+        /// An action replaces the query's actions of its kind. A query that generates inspection
+        /// characteristics makes the inspection plan an automated one.
+        /// </summary>
+        public void ApplyOrUpdateActionsOnQuery(IQueryCmdArgs query, ICadProduct product, ProgressTracker progressTracker, params ICadCommandArgs[] actions)
+        {
+            foreach (ICadCommandArgs action in actions)
+            {
+                query.RemoveActions(action.CadCommandType);
+                query.AddAction(action);
+            }
+
+            if (actions.Any(a => a.CadCommandType == ECadCommandType.QueryRecipe))
+                GetInspectionPlanningCmdArgs(true).IsAutomation = true;
+            DocModifyNotification();
+            Publish(BrokeredEventType.ActiveQueryActionTypeChanged, actions.Select(a => a.CadCommandType).Distinct().ToArray());
+        }
+
+        public void RevertContainedQueryActions(int queryId, ICadProduct product, ECadCommandType actionType, ProgressTracker progressTracker)
+        {
+            Query(queryId).RemoveActions(actionType);
+            IInspectionPlanningCmdArgs plan = GetInspectionPlanningCmdArgs(false);
+            if (plan != null && !Queries.Any(q => q.HasAction(ECadCommandType.QueryRecipe)))
+                plan.IsAutomation = false;
+            DocModifyNotification();
+            Publish(BrokeredEventType.ActiveQueryActionTypeChanged, actionType);
+        }
+
+        public void RemoveQuery(int queryId, ICadProduct product, ProgressTracker progressTracker)
+        {
+            IQueryCmdArgs query = Query(queryId);
+            RemoveCommandArg(query);
+            if (query.Actions.Any())
+                Publish(BrokeredEventType.QueryWithActionsWasRemoved, query.Actions.Select(a => a.CadCommandType).Distinct().ToArray());
+        }
+
+        public void UpdateQuery(int queryId, string queryName, QueryExpression queryExpression, ICadProduct product, ProgressTracker progressTracker)
+        {
+            IQueryCmdArgs query = Query(queryId);
+            query.Name = queryName;
+            query.Query = queryExpression;
+            DocModifyNotification();
+            Publish(BrokeredEventType.QueryChanged);
+        }
+
+        /// <summary>
+        /// The queries are searched again and given to the current CAD document.
+        /// </summary>
+        public void RefreshQueries(ICadProduct product, ProgressTracker progressTracker, bool rollBackActions = true) => RunOnCadDocument(CadCommandNames.QueryCmd);
+
+        public void ReorderQueries(int sourceQueryActionId, int targetQueryActionId, ICadProduct product, ProgressTracker progressTracker)
+        {
+            FindFirstCommandWithName(CadCommandNames.QueryCmd)?.ReorderCommandArgs(sourceQueryActionId, targetQueryActionId);
+            DocModifyNotification();
+        }
+
+        public void UpdateQueryOptions(int queryId, bool logNumberOfResults)
+        {
+            Query(queryId).LogNumberOfResults = logNumberOfResults;
+            DocModifyNotification();
+        }
+
+        public bool AnyQueryAffectsObject(IDynamicObjectWithHierarchy obj) => false;
+
+        public IInspectionPlanningCmdArgs GetInspectionPlanningCmdArgs(bool createIfMissing)
+        {
+            IInspectionPlanningCmdArgs plan = AllArgs<IInspectionPlanningCmdArgs>().FirstOrDefault();
+            if (plan == null && createIfMissing)
+            {
+                plan = new InspectionPlanningCmdArgs(CadCommandNames.InspectionPlanningCmd);
+                AddCommandArg(plan);
+            }
+
+            return plan;
+        }
+
+        private IInspectionPlanningCmdArgs InspectionPlan =>
+            GetInspectionPlanningCmdArgs(false) ?? throw new InvalidOperationException("The recipe has no inspection plan.");
+
+        public void RemoveInspectionPlanningCmdArgs(ProgressTracker progressTracker)
+        {
+            foreach (IInspectionPlanningCmdArgs args in AllArgs<IInspectionPlanningCmdArgs>().ToList())
+                RemoveCommandArg(args);
+        }
+
+        public void RemoveCharacteristic(Guid id, ProgressTracker progressTracker)
+        {
+            InspectionPlan.RemoveCharacteristic(id);
+            DocModifyNotification();
+        }
+
+        public void UpdateCharacteristicDetails(Guid id, InspectionPlanningDetails details)
+        {
+            InspectionPlan.UpdateCharacteristicDetails(id, details);
+            DocModifyNotification();
+        }
+
+        public void UpdateCharacteristicAssociations(Guid id, IEnumerable<InspectionPlanningRecordAssociation> associations, ProgressTracker progressTracker, ICameraSettings cameraSettings)
+        {
+            InspectionPlan.UpdateCharacteristicAssociations(id, associations, cameraSettings);
+            DocModifyNotification();
+        }
+
+        public void UpdateCharacteristicBalloonLocation(IBalloon balloon)
+        {
+            InspectionPlan.UpdateCharacteristicBalloonLocation(balloon);
+            DocModifyNotification();
+        }
+
+        public void ReorderInspectionCharacteristics(Guid sourceCharacteristicId, Guid targetCharacteristicId, ICadProduct product, ProgressTracker progressTracker)
+        {
+            InspectionPlan.ReorderInspectionCharacteristics(sourceCharacteristicId, targetCharacteristicId);
+            DocModifyNotification();
+            ForceInspectionPlanningRefresh();
+        }
+
+        /// <summary>
+        /// The inspection plan is given to the current CAD document again, and the change is
+        /// published (WorkInProgressOccurred).
+        /// </summary>
+        public void ForceInspectionPlanningRefresh()
+        {
+            RunOnCadDocument(CadCommandNames.InspectionPlanningCmd);
+            Publish(BrokeredEventType.WorkInProgressOccurred, ECadCommandType.InspectionPlanning);
+        }
+
+        private ProcessPlanningCmdArgs ProcessPlan(bool createIfMissing)
+        {
+            var plan = AllArgs<ProcessPlanningCmdArgs>().FirstOrDefault();
+            if (plan == null && createIfMissing)
+            {
+                plan = new ProcessPlanningCmdArgs(CadCommandNames.ProcessPlanningCmd);
+                AddCommandArg(plan);
+            }
+
+            return plan;
+        }
+
+        public DataTable ProcessPlanningUserDefinedTable => ProcessPlan(false)?.UserDefinedProcessPlan;
+
+        public DynamicAttributeId ProcessPlanAttributeId => ProcessPlan(false)?.ProcessPlanTableId ?? DynamicAttributeId.InvalidId;
+
+        public void SetProcessPlanTableId(DynamicAttributeId value, bool updateCadDocument)
+        {
+            ProcessPlan(true).ProcessPlanTableId = value;
+            DocModifyNotification();
+            if (updateCadDocument)
+                ExecuteProcessPlanningCommand();
+        }
+
+        public void ExecuteProcessPlanningCommand() => RunOnCadDocument(CadCommandNames.ProcessPlanningCmd);
+
+        public void AssignToProcessStep(LinkingText processStepName, ICadComponentOccurrence occurrence, bool isAdditive)
+        {
+            ProcessPlan(true).AssignToProcessStep(processStepName, occurrence, isAdditive);
+            DocModifyNotification();
+        }
+
+        public bool UnassignFromProcessStep(LinkingText processStepName, ICadComponentOccurrence occurrence, ICadProduct product)
+        {
+            bool removed = ProcessPlan(false)?.Unassign(processStepName, occurrence, product) ?? false;
+            if (removed)
+                DocModifyNotification();
+            return removed;
+        }
+
+        public void ChangeProcessStepSceneInfo(LinkingText processStepName, ProcessStepEvaluatedAdditionalSceneInfo additionalSceneInfo)
+        {
+            ProcessPlan(true).SetAdditionalSceneInfo(processStepName, additionalSceneInfo);
+            DocModifyNotification();
+        }
+
+        #endregion
+
         #region Members that need commands this recipe model does not hold
 
         private static NotSupportedException Unsupported(string commandName)
@@ -649,40 +859,13 @@ namespace Selmevex.Core.Framework.Documents.Script
 
         public ICadCommand BuildCoverageCommandSnippet(bool expectCommandPresent, ECadCommandType commandType, IEnumerable<ICadEntity> selectedEntities) => throw Unsupported(CadCommandNames.GetCommandNameFromEnum(commandType));
         public ICadScriptDocument PrepareReplayScript(ECadCommandType upstreamCommandType, ECadCommandType downstreamCommandType, IEnumerable<ICadEntity> selectedEntities) => throw Unsupported(CadCommandNames.GetCommandNameFromEnum(downstreamCommandType));
-        public void SetProcessPlanTableId(DynamicAttributeId value, bool updateCadDocument) => throw Unsupported(CadCommandNames.ProcessPlanningCmd);
-        public void ExecuteProcessPlanningCommand() => throw Unsupported(CadCommandNames.ProcessPlanningCmd);
         public List<ICadEntity> GatherDeadEntities(int actionId, ICadProduct product) => new List<ICadEntity>();
         public IEnumerable<ICadEntity> FindAllDependentEntities(ICadEntity targetEntity, ICadProduct cadProduct) => Enumerable.Empty<ICadEntity>();
-        public void ApplyOrUpdateActionsOnQuery(IQueryCmdArgs query, ICadProduct product, ProgressTracker progressTracker, params ICadCommandArgs[] actions) => throw Unsupported(CadCommandNames.QueryCmd);
-        public void RevertContainedQueryActions(int queryId, ICadProduct product, ECadCommandType actionType, ProgressTracker progressTracker) => throw Unsupported(CadCommandNames.QueryCmd);
-        public void RemoveQuery(int queryId, ICadProduct product, ProgressTracker progressTracker) => throw Unsupported(CadCommandNames.QueryCmd);
-        public void UpdateQuery(int queryId, string queryName, QueryExpression queryExpression, ICadProduct product, ProgressTracker progressTracker) => throw Unsupported(CadCommandNames.QueryCmd);
-        public void RefreshQueries(ICadProduct product, ProgressTracker progressTracker, bool rollBackActions = true) { }
-        public void ReorderQueries(int sourceQueryActionId, int targetQueryActionId, ICadProduct product, ProgressTracker progressTracker) => throw Unsupported(CadCommandNames.QueryCmd);
-        public bool AnyQueryAffectsObject(IDynamicObjectWithHierarchy obj) => false;
-        public void UpdateQueryOptions(int queryId, bool logNumberOfResults) => throw Unsupported(CadCommandNames.QueryCmd);
         public void AddNewAnnotation(IAddAnnotationsCmdArgs addAnnotationsCmdArgs, ICadProduct product, ProgressTracker progressTracker) => AddCommandArg(addAnnotationsCmdArgs);
         public void AddNewOverlayTextBox(IAddOverlayTextBoxCmdArgs addOverlayTextBoxCmdArgs, ICadProduct product, ProgressTracker progressTracker) => AddCommandArg(addOverlayTextBoxCmdArgs);
         public void AddNewCharm(IAddCharmCmdArgs primitiveCmdArgs, ICadProduct product, ProgressTracker progressTracker) => AddCommandArg(primitiveCmdArgs);
         public IAnnotation3d FindAnnotation3DFromGdtNode(ICadGdtOccurrence gdtNode) => null;
         public IOverlayTextBox FindOverlayTextBoxFromOverlayTextBoxNode(ICadOverlayTextBoxOccurrence overlayTextBoxNode) => null;
-        public void ChangeProcessStepSceneInfo(LinkingText processStepName, ProcessStepEvaluatedAdditionalSceneInfo additionalSceneInfo) => throw Unsupported(CadCommandNames.ProcessPlanningCmd);
-        public void RemoveCharacteristic(Guid id, ProgressTracker progressTracker) => throw Unsupported(CadCommandNames.InspectionPlanningCmd);
-        public void UpdateCharacteristicDetails(Guid id, InspectionPlanningDetails details) => throw Unsupported(CadCommandNames.InspectionPlanningCmd);
-        public void ForceInspectionPlanningRefresh() { }
-        public void UpdateCharacteristicAssociations(Guid id, IEnumerable<InspectionPlanningRecordAssociation> associations, ProgressTracker progressTracker, ICameraSettings cameraSettings) => throw Unsupported(CadCommandNames.InspectionPlanningCmd);
-        public void UpdateCharacteristicBalloonLocation(IBalloon balloon) => throw Unsupported(CadCommandNames.InspectionPlanningCmd);
-        public IInspectionPlanningCmdArgs GetInspectionPlanningCmdArgs(bool createIfMissing) => AllArgs<IInspectionPlanningCmdArgs>().FirstOrDefault() ?? (createIfMissing ? throw Unsupported(CadCommandNames.InspectionPlanningCmd) : null);
-        public void RemoveInspectionPlanningCmdArgs(ProgressTracker progressTracker)
-        {
-            foreach (IInspectionPlanningCmdArgs args in AllArgs<IInspectionPlanningCmdArgs>().ToList())
-                RemoveCommandArg(args);
-        }
-        public void AssignToProcessStep(LinkingText processStepName, ICadComponentOccurrence occurrence, bool isAdditive) => throw Unsupported(CadCommandNames.ProcessPlanningCmd);
-        public bool UnassignFromProcessStep(LinkingText processStepName, ICadComponentOccurrence occurrence, ICadProduct product) => throw Unsupported(CadCommandNames.ProcessPlanningCmd);
-        public DataTable ProcessPlanningUserDefinedTable => null;
-        public DynamicAttributeId ProcessPlanAttributeId => DynamicAttributeId.InvalidId;
-        public void ReorderInspectionCharacteristics(Guid sourceCharacteristicId, Guid targetCharacteristicId, ICadProduct product, ProgressTracker progressTracker) => throw Unsupported(CadCommandNames.InspectionPlanningCmd);
         public void SetInitialPositions(Dictionary<ICadInstance, Matrix4x4> instanceTransformMap, ICadProduct product) => throw Unsupported(CadCommandNames.SetInitialPositionCmd);
         public void ClearInitialPositions(IEnumerable<ICadInstance> instances, ICadProduct product) => throw Unsupported(CadCommandNames.SetInitialPositionCmd);
 

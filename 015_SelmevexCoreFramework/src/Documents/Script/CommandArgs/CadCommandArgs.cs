@@ -43,7 +43,7 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
 
         public ActionInfo ActionInfo => new ActionInfo(ActionId, CadCommandType);
 
-        public ECadCommandType CadCommandType => CadCommandNames.GetCommandEnumFromStringName(CommandName);
+        public virtual ECadCommandType CadCommandType => CadCommandNames.GetCommandEnumFromStringName(CommandName);
 
         public EExecuteType ExecuteMode { get; set; }
 
