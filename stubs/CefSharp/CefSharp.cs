@@ -42,6 +42,26 @@ namespace CefSharp
     /// <summary>Gets what is dragged onto the browser.</summary>
     public interface IDragHandler
     {
+        /// <summary>True cancels the drag: the page gets nothing dropped.</summary>
+        bool OnDragEnter(IWebBrowser chromiumWebBrowser, IBrowser browser, IDragData dragData, DragOperationsMask mask);
+    }
+
+    /// <summary>What is dragged: files, or other data such as text or a link.</summary>
+    public interface IDragData
+    {
+        bool IsFile { get; }
+        System.Collections.Generic.IList<string> FileNames { get; }
+    }
+
+    /// <summary>The operations a drag allows.</summary>
+    [Flags]
+    public enum DragOperationsMask : uint
+    {
+        None = 0,
+        Copy = 1,
+        Link = 2,
+        Move = 16,
+        Every = uint.MaxValue
     }
 
     public class LoadingStateChangedEventArgs : EventArgs

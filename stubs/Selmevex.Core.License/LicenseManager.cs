@@ -32,6 +32,13 @@ namespace Selmevex.Core.License
             throw new LicenseException("No licence could be checked out: the licence server refused the request.");
         }
 
+        /// <exception cref="LicenseException">Always: no licence server answers here.</exception>
+        public void TryCheckoutBaseWorkstationLicense()
+        {
+            machineLicenseInfo.Bit = 0;
+            throw new LicenseException("No Workstation licence could be checked out: the licence server refused the request.");
+        }
+
         /// <summary>
         /// False: no licence is ever held.
         /// </summary>

@@ -33,6 +33,7 @@ namespace Selmevex.Tests.Framework
             try
             {
                 Assert.False(watcher.TryCheckoutAppLicense(false));
+                Assert.False(watcher.TryCheckoutBaseWorkstationLicense());
             }
             finally
             {

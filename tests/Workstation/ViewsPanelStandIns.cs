@@ -21,14 +21,19 @@ using Selmevex.Core.Workstation.Interfaces;
 namespace Selmevex.Tests.Workstation
 {
     /// <summary>
-    /// The 3D view as the Views panel sees it: a camera, the placements of moved occurrences and
-    /// the events the real view raises.
+    /// The 3D view as the Views panel sees it: a camera, the placements of moved occurrences, what
+    /// it was told to show, and the events the real view raises.
     /// </summary>
     internal sealed class StandInRenderer : ICoreRenderer
     {
         private ICameraSettings camera = new CameraSettings();
 
         public Dictionary<int, Matrix4x4> Placements { get; } = new Dictionary<int, Matrix4x4>();
+
+        /// <summary>
+        /// What the view was last told to show, hiding the rest.
+        /// </summary>
+        public List<int> Shown { get; private set; } = new List<int>();
 
         public event PropertyChangedEventHandler PropertyChanged;
         public event EventHandler<EventArgs> AddedAnnotation;
@@ -46,6 +51,8 @@ namespace Selmevex.Tests.Workstation
 
         public bool ChangingView { get; set; }
 
+        public float AnnotationTextHeight { get; set; }
+
         public void SetCameraSettings(ICameraSettings settings, bool force = false)
         {
             camera = new CameraSettings();
@@ -60,10 +67,17 @@ namespace Selmevex.Tests.Workstation
         public BBox GetBoundingBox(List<int> occurrenceIds) => new BBox();
         public IRenderer Renderer => null;
         public void ZoomToSelectionExtents() { }
+        public void ZoomToSceneExtents() { }
         public void ShowOrHideObjects(List<int> entityIds, EHideShowMode visibilityMode, bool suppressAssemblyHighlight) { }
-        public void HideThenShowObjects(List<int> idsToHide, List<int> idsToShow, bool suppressAssemblyHighlight, EHideShowMode showMode) { }
+        public void HideThenShowObjects(List<int> idsToHide, List<int> idsToShow, bool suppressAssemblyHighlight, EHideShowMode showMode) => Shown = idsToShow.ToList();
         public void RefreshSelectedViewOverrideColors() { }
-        public void SetPlacements(List<int> entityIds, List<Matrix4x4> matrices) { }
+
+        public void SetPlacements(List<int> entityIds, List<Matrix4x4> matrices)
+        {
+            for (int i = 0; i < entityIds.Count; i++)
+                Placements[entityIds[i]] = matrices[i];
+        }
+
         public void SetAnimationPlacements(List<int> entityIds, List<Matrix4x4> matrices) { }
         public void SetCoordinateSystems(List<int> entityIds, List<Matrix4x4> matrices) { }
         public void SetAnimationCoordinateSystems(List<int> entityIds, List<Matrix4x4> matrices) { }
@@ -81,6 +95,10 @@ namespace Selmevex.Tests.Workstation
         public IEnumerable<ICadChildOccurrence> GetVisibleChildOccurrences() => Enumerable.Empty<ICadChildOccurrence>();
         public IEnumerable<Tuple<ICadComponentOccurrence, EHideFlag>> GetPartOccurrenceVisibility() => Enumerable.Empty<Tuple<ICadComponentOccurrence, EHideFlag>>();
         public ITreeObject GetTreeObject(int entityId) => null;
+        public void Update(IList<KeyValuePair<ICadEntity, ECadCommandType>> entitiesWithActions) { }
+        public void UpdateVisibility(Dictionary<int, EHideFlag> affectedIds) { }
+        public void PauseTreeUpdates() { }
+        public void ResumeTreeUpdates() { }
     }
 
     /// <summary>
@@ -96,12 +114,17 @@ namespace Selmevex.Tests.Workstation
 
     internal sealed class StandInInspectorView : ITransformationInspectorView
     {
+        public string ActiveCommandName { get; set; }
+        public IQueryView QueryView { get; } = new StandInQueryView();
+        public ReorganizeToolViewModel ReorganizeToolViewModel { get; set; }
+        public ReorganizeToolViewModel SimplifyToolViewModel { get; set; }
         public InspectionPlanningViewModel InspectionPlanningViewModel { get; set; }
         public ProcessPlanningViewModel ProcessPlanningViewModel { get; set; }
     }
 
     /// <summary>
-    /// The user: answers yes, waits for progress to end, and keeps the errors shown.
+    /// The user: answers yes (to saving the project: as told), waits for progress to end, and
+    /// keeps the errors shown.
     /// </summary>
     internal sealed class StandInUser : IUserInputService
     {
@@ -120,7 +143,8 @@ namespace Selmevex.Tests.Workstation
         public void ShowInformationMessage(string message) { }
         public void ShowWarningMessage(string message) { }
         public void ShowWarningMessage(string message, string caption) { }
-        public ConfirmationResponse AskWhetherToSaveTheProjectOrCancelTheAction() => default;
+        public ConfirmationResponse SaveProjectAnswer { get; set; }
+        public ConfirmationResponse AskWhetherToSaveTheProjectOrCancelTheAction() => SaveProjectAnswer;
         public bool DiscardProjectErrorsMessage(string message, ECommandsDiscarded whatWasDiscarded) => false;
         public bool ShouldRepairProjectWarnings(string message) => false;
         public string GetFileNameForProjectToOpen() => null;
@@ -180,6 +204,16 @@ namespace Selmevex.Tests.Workstation
             product.RebuildOccurrenceTree();
             return product;
         }
+    }
+
+    internal sealed class StandInQueryView : IQueryView
+    {
+        public QueryViewModel ViewModel { get; set; }
+    }
+
+    internal sealed class StandInFindView : IFindView
+    {
+        public FindViewModel ViewModel { get; set; }
     }
 
     internal sealed class StandInViewsView : IViewsView

@@ -64,10 +64,15 @@ namespace Selmevex.Core.Workstation.LegacyCommands
             public object Value;
         }
 
-        protected void AddParameter<T>(string variableName, CoreParameterDirection direction)
+        protected void AddParameter<T>(string variableName, CoreParameterDirection direction) => AddParameter<T>(variableName, direction, variableName);
+
+        /// <summary>
+        /// A parameter bound by default to a variable of another name.
+        /// </summary>
+        protected void AddParameter<T>(string parameterName, CoreParameterDirection direction, string variableName)
         {
-            parameters[variableName] = new Parameter { Type = typeof(T), Direction = direction };
-            DefaultBindings.Add(new CoreCommandParameterBinding(variableName, variableName));
+            parameters[parameterName] = new Parameter { Type = typeof(T), Direction = direction };
+            DefaultBindings.Add(new CoreCommandParameterBinding(parameterName, variableName));
         }
 
         protected T Get<T>(string parameterName) => parameters[parameterName].Value is T value ? value : default;

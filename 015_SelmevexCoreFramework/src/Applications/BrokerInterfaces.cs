@@ -43,7 +43,12 @@ namespace Selmevex.Core.Framework.Applications
         /// </summary>
         WorkInProgressOccurred,
         ProjectOpened,
-        ApplyCompleted
+        ApplyCompleted,
+        /// <summary>
+        /// The recipe was changed and the changes given to the document; the data is the command
+        /// types changed.
+        /// </summary>
+        PostChanges
     }
 
     /// <summary>

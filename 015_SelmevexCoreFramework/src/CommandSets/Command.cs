@@ -81,7 +81,7 @@ namespace Selmevex.Core.Framework.CommandSets
 
         /// <summary> Method to execute the command</summary>
         /// <param name="commandParameter"></param>
-        void Execute(object commandParameter);
+        void Execute(object commandParameter = null);
 
         /// <summary>
         /// Method to execute the command once all of the arguments have been set properly

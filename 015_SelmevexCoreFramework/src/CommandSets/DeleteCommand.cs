@@ -19,7 +19,11 @@ namespace Selmevex.Core.Framework.CommandSets
         DELETE = 2,
         DELETELESSTHAN = 3,
         DELETEGREATERTHAN = 4,
-        NONE = 5
+        NONE = 5,
+        /// <summary>
+        /// The user's delete: whatever is chosen is deleted, whole assemblies and every part.
+        /// </summary>
+        EnableDeleteAllParts = 6
     }
 
 /// <summary>

@@ -46,6 +46,28 @@ namespace Selmevex.Core.Framework.Licensing
 			MachineLicenseInfo.Instance.Bit = 0;
 		}
 
+		/// <summary>
+		/// Checks out the licence of the Workstation itself (the base licence); false when none
+		/// could be had. The watcher then keeps watching the licence as for an app licence.
+		/// </summary>
+		public bool TryCheckoutBaseWorkstationLicense()
+		{
+			lock (mLicenseMgrLock)
+			{
+				try
+				{
+					StartWatching();
+					mLicenseManager.TryCheckoutBaseWorkstationLicense();
+					return true;
+				}
+				catch (Exception ex)
+				{
+					LoggingDocument.Instance.Log(LoggingLevel.Info, "info", "TryCheckoutBaseWorkstationLicense exception " + ex.Message);
+					return false;
+				}
+			}
+		}
+
 		public bool TryCheckoutAppLicense(bool vmTypeNeeded)
 		{
 			var retVal = false;

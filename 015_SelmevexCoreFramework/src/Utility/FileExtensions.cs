@@ -30,6 +30,10 @@ namespace Selmevex.Core.Framework.Utility
         /// .cgx, the core native geometry file extension.
         /// </summary>
         public const string SelmevexCoreGeometry = ".cgx";
+        /// <summary>
+        /// .cpx, the core native project (Workstation) file extension.
+        /// </summary>
+        public const string SelmevexCoreProject = ".cpx";
 
         #endregion
 

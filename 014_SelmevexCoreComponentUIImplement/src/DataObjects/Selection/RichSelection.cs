@@ -38,6 +38,12 @@ namespace Selmevex.Core.Component.UI.Implementation.DataObjects.Selection
         }
 
         /// <summary>
+        /// The item that selects the entity: an occurrence as above, any other entity by its id.
+        /// </summary>
+        public static ISelectedItem MakeSelectedItemFromEntity(ICadEntity entity) =>
+            entity is ICadOccurrence occurrence ? MakeSelectedItemFromOccurrence(occurrence) : new SelectedItem(entity.TypeOfEntity, entity.Id);
+
+        /// <summary>
         /// The entities of the given kinds that the items select: an occurrence's own entity when
         /// it is of those kinds, else the entity a child occurrence stands for (the annotation of
         /// a GD&amp;T occurrence).

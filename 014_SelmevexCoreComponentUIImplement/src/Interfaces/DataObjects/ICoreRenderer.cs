@@ -28,7 +28,13 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
         bool ChangingView { get; set; }
 
         void SetCameraSettings(ICameraSettings settings, bool force = false);
+        /// <summary>
+        /// The height of new annotations' text, in metres.
+        /// </summary>
+        float AnnotationTextHeight { get; set; }
+
         void ZoomToSelectionExtents();
+        void ZoomToSceneExtents();
         void ShowOrHideObjects(List<int> entityIds, EHideShowMode visibilityMode, bool suppressAssemblyHighlight);
         void HideThenShowObjects(List<int> idsToHide, List<int> idsToShow, bool suppressAssemblyHighlight, EHideShowMode showMode);
         void RefreshSelectedViewOverrideColors();

@@ -30,6 +30,24 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
         /// The tree's object for the entity.
         /// </summary>
         ITreeObject GetTreeObject(int entityId);
+
+        /// <summary>
+        /// Builds the tree's objects again from the current CAD document; the entities with
+        /// recipe actions are marked with the kinds of their actions.
+        /// </summary>
+        void Update(IList<KeyValuePair<ICadEntity, ECadCommandType>> entitiesWithActions);
+
+        /// <summary>
+        /// Takes the new visibility of the entities the 3D view changed.
+        /// </summary>
+        void UpdateVisibility(Dictionary<int, EHideFlag> affectedIds);
+
+        /// <summary>
+        /// Holds the tree's updates until ResumeTreeUpdates, so many changes show as one.
+        /// </summary>
+        void PauseTreeUpdates();
+
+        void ResumeTreeUpdates();
     }
 
     /// <summary>

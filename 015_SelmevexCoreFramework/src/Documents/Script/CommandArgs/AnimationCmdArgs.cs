@@ -69,24 +69,7 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
                 Time = double.Parse(reader.GetAttribute("time"), NumberStyles.Float, CultureInfo.InvariantCulture),
                 UseThisCamera = reader.GetAttribute("useThisCamera") == "true"
             };
-            if (!reader.IsEmptyElement)
-            {
-                reader.ReadStartElement();
-                while (reader.MoveToContent() == XmlNodeType.Element)
-                {
-                    ICoreFingerprint Fingerprint() => fingerprintCatalog.GetFingerprint(reader.GetAttribute("fp"));
-                    switch (reader.LocalName)
-                    {
-                        case "Camera": view.CopySettingsFrom(SceneXml.ReadCamera(reader)); break;
-                        case "Show": view.AddEntityToShow(Fingerprint()); reader.Skip(); break;
-                        case "Placement": view.AddPlacement(Fingerprint(), SceneXml.ReadPlacement(reader)); break;
-                        case "Color": view.AddColorOverride(Fingerprint(), SceneXml.ReadColor(reader)); break;
-                        default: reader.Skip(); break;
-                    }
-                }
-            }
-
-            reader.Read();
+            SceneXml.ReadViewContent(reader, view, fingerprintCatalog);
             Sequence.Frames.Insert(Sequence.Frames.Count - 1, frame);
             return true;
         }
@@ -109,18 +92,7 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
                 writer.WriteAttributeString("name", view.Name ?? "");
                 writer.WriteAttributeString("time", frame.Time.ToString("R", CultureInfo.InvariantCulture));
                 writer.WriteAttributeString("useThisCamera", XmlConvert.ToString(frame.UseThisCamera));
-                SceneXml.WriteCamera(writer, view);
-                foreach (var fingerprint in view.EntitiesToShow)
-                {
-                    writer.WriteStartElement("Show");
-                    writer.WriteAttributeString("fp", fingerprintCatalog.AddToOrUpdateCatalog(fingerprint));
-                    writer.WriteEndElement();
-                }
-
-                foreach (var placement in view.Placement)
-                    SceneXml.WritePlacement(writer, fingerprintCatalog.AddToOrUpdateCatalog(placement.Key), placement.Value);
-                foreach (var color in view.ColorOverride)
-                    SceneXml.WriteColor(writer, fingerprintCatalog.AddToOrUpdateCatalog(color.Key), color.Value);
+                SceneXml.WriteViewContent(writer, view, fingerprintCatalog);
                 writer.WriteEndElement();
             }
         }

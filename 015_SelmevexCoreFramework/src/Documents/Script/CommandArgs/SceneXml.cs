@@ -14,6 +14,52 @@ namespace Selmevex.Core.Framework.Documents.Script.CommandArgs
     /// </summary>
     internal static class SceneXml
     {
+        /// <summary>
+        /// Writes what a view shows: its Camera, a Show fp="..." element per occurrence shown, and
+        /// its Placement and Color elements.
+        /// </summary>
+        public static void WriteViewContent(XmlWriter writer, INamedView view, IFingerprintCatalog fingerprintCatalog)
+        {
+            WriteCamera(writer, view);
+            foreach (var fingerprint in view.EntitiesToShow)
+            {
+                writer.WriteStartElement("Show");
+                writer.WriteAttributeString("fp", fingerprintCatalog.AddToOrUpdateCatalog(fingerprint));
+                writer.WriteEndElement();
+            }
+
+            foreach (var placement in view.Placement)
+                WritePlacement(writer, fingerprintCatalog.AddToOrUpdateCatalog(placement.Key), placement.Value);
+            foreach (var color in view.ColorOverride)
+                WriteColor(writer, fingerprintCatalog.AddToOrUpdateCatalog(color.Key), color.Value);
+        }
+
+        /// <summary>
+        /// Reads into the view the content WriteViewContent wrote, from the element the reader is
+        /// on, and leaves the reader after that element.
+        /// </summary>
+        public static void ReadViewContent(XmlReader reader, INamedView view, IFingerprintCatalog fingerprintCatalog)
+        {
+            if (!reader.IsEmptyElement)
+            {
+                reader.ReadStartElement();
+                while (reader.MoveToContent() == XmlNodeType.Element)
+                {
+                    ICoreFingerprint Fingerprint() => fingerprintCatalog.GetFingerprint(reader.GetAttribute("fp"));
+                    switch (reader.LocalName)
+                    {
+                        case "Camera": view.CopySettingsFrom(ReadCamera(reader)); break;
+                        case "Show": view.AddEntityToShow(Fingerprint()); reader.Skip(); break;
+                        case "Placement": view.AddPlacement(Fingerprint(), ReadPlacement(reader)); break;
+                        case "Color": view.AddColorOverride(Fingerprint(), ReadColor(reader)); break;
+                        default: reader.Skip(); break;
+                    }
+                }
+            }
+
+            reader.Read();
+        }
+
         public static void WriteCamera(XmlWriter writer, ICameraSettings camera)
         {
             var settings = new CameraSettings();
