@@ -40,7 +40,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             if (string.IsNullOrEmpty(curTmpDirName) || !Directory.Exists(curTmpDirName))
             {
                 logger.LogInformation("UGII_TMP_DIR was undefined or did not exist -- using TMP directory " + curTmpDirName + " instead");
-                curTmpDirName = Environment.GetEnvironmentVariable("TMP");
+                // TMP names the user's temp folder on Windows; elsewhere the system's stands in.
+                curTmpDirName = Environment.GetEnvironmentVariable("TMP") ?? Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
             }
 
             if (string.IsNullOrEmpty(curTmpDirName) || !Directory.Exists(curTmpDirName))

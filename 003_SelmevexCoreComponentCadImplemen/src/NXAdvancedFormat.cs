@@ -407,7 +407,22 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         namedPipeBinding.ReceiveTimeout = new TimeSpan(0, 10, 0);
         namedPipeBinding.MaxBufferSize = Int32.MaxValue;
 
-        host.AddServiceEndpoint(typeof(INXAdvancedFormatService), namedPipeBinding, "CoreNXOpenTranslatorService");
+        if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+        {
+          host.AddServiceEndpoint(typeof(INXAdvancedFormatService), namedPipeBinding, "CoreNXOpenTranslatorService");
+        }
+        else
+        {
+          // Mono's WCF client can't open the duplex named pipe, and a pipe listener's pending accept
+          // outlives the host and can crash the process as it ends: here the service listens on a
+          // free loopback TCP port instead, whose address the translator finds in SELMEVEX_NX_SERVICE_TCP.
+          var freePort = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+          freePort.Start();
+          var tcpServiceAddress = "net.tcp://localhost:" + ((System.Net.IPEndPoint)freePort.LocalEndpoint).Port + "/NXAdvanced/" + Process.GetCurrentProcess().Id.ToString(CultureInfo.InvariantCulture) + "/CoreNXOpenTranslatorService";
+          freePort.Stop();
+          host.AddServiceEndpoint(typeof(INXAdvancedFormatService), new System.ServiceModel.NetTcpBinding(System.ServiceModel.SecurityMode.None) { MaxReceivedMessageSize = Int32.MaxValue, MaxBufferSize = Int32.MaxValue, ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max, ReceiveTimeout = namedPipeBinding.ReceiveTimeout }, tcpServiceAddress);
+          Environment.SetEnvironmentVariable("SELMEVEX_NX_SERVICE_TCP", tcpServiceAddress);
+        }
 
         host.Open();
       }

@@ -3,12 +3,14 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Selmevex.Core.Component.Cad.Implementation.FormatUtility;
 using Selmevex.Core.Component.Cad.Implementation.Formats;
 using Selmevex.Core.Component.Render.Implementation.Toolkits;
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Documents.Script;
+using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Kernel;
 using Selmevex.Core.Framework.Preferences;
@@ -44,6 +46,96 @@ $@"<CaxFileFormat version=""4.0"">
             }
         }
 
+        // A stand-in NX model (the translator stand-in's form, in millimetres): a plate and a pin
+        // placed twice, on the layers of the category SOLIDS, and a sketch on another layer.
+        private const string Bracket = "STAND-IN NX PART 1\npart 1 PLATE\nbox 0,0,0 100,50,5\nattribute Material Steel\n" +
+            "part 2 PIN\nbox -2,-2,0 2,2,20\nlayer 5\npart 3 SKETCH\nbox 0,0,0 1,1,1\nlayer 200\ncategory SOLIDS 1,5\n" +
+            "component 101 1 0,0,0\ncomponent 102 2 10,10,5\nattribute Finish Galvanized\ncomponent 103 2 90,10,5\ncomponent 104 3 0,0,0\n";
+
+        /// <summary>
+        /// Below OnReadDocument's licence check: the logger it starts, then the format's own method.
+        /// </summary>
+        private static object Behind(NXAdvancedFormat format, string method, params object[] args)
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            object logger = typeof(NXAdvancedFormat).GetMethod("StartLogger", flags).Invoke(format, new object[] { "", new ImportExportReport() });
+            typeof(NXAdvancedFormat).GetField("logger", flags).SetValue(format, logger);
+            return typeof(NXAdvancedFormat).GetMethod(method, flags).Invoke(format, args);
+        }
+
+        [Fact]
+        public void AnNXModelIsTranslatedByTheTranslatorAndItsJtReadsAsTheProductTree()
+        {
+            using (var folder = new TestFolder())
+            {
+                var format = new NXAdvancedFormat();
+                var options = new NXAdvancedImportOptions { LayerCategoryFilter = "SOLIDS", AttributeImportScope = EScope.All };
+                format.SetNXAdvancedImportOptions(ref options);
+                typeof(NXAdvancedFormat).GetField("tempProcessFolderPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(format, folder.Path);
+                string jtFolder = folder.File("out");
+                Directory.CreateDirectory(jtFolder);
+                IOutputArgs result;
+                try
+                {
+                    result = (IOutputArgs)Behind(format, "TranslateNXFile", folder.Write("bracket.prt", Bracket), jtFolder, Path.Combine(jtFolder, "bracket.jt"));
+                }
+                finally
+                {
+                    Behind(format, "CleanUpTranslationService");
+                }
+
+                Assert.True(result.Success, result.ErrorMessage);
+                Assert.Equal("NX 2212", format.NXVersion);
+                string[] settings = File.ReadAllLines(Path.Combine(jtFolder, "tessUG.config"));
+                Assert.Contains("checkLayers = true", settings);
+                Assert.Contains("JtFileFormat = \"11\"", settings);
+
+                var jt = new JtFileFormat();
+                JtImportOptions jtOptions = jt.GetJtImportOptions();
+                jtOptions.ClientFormatType = EClientFormatType.NXAdvancedFormat;
+                jtOptions.ImportAttributesScope = EScope.All;
+                var document = new CadDocument();
+                Assert.True(jt.ReadDocumentSameProcess(Path.Combine(jtFolder, "bracket.jt"), jtOptions, document, 501).Success);
+                ICadProduct product = document.GetProduct();
+                ICadAssembly bracket = product.RootAssembly.Instances.Single().ReferencedAssembly;
+                Assert.Equal("bracket", bracket.Name);
+                Assert.Equal(new[] { "PIN", "PLATE" }, product.Parts.Select(part => part.Name).OrderBy(name => name));
+                Assert.Equal(12, product.PartByName("PIN").GetMesh().GetNumberOfPolygons());
+                Assert.Equal("Steel", product.PartByName("PLATE").GetImportedAttributeValue(DynamicAttributeId.CreateImportedId("Material")));
+                var cadId = new DynamicAttributeId(DynamicAttributeId.ImportedAttributeIdBase, "CADID", true);
+                Assert.Equal(new object[] { 101u, 102u, 103u }, bracket.Instances.Select(instance => instance.GetImportedAttributeValue(cadId)));
+                Assert.Equal(new Vector3d(0.09, 0.01, 0.005), bracket.Instances.Last().Transform.GetTranslate());
+
+                // The format binds the attributes the translator sent to the instances by their CADIDs.
+                Behind(format, "PopulateCadIdToInstanceMap", document, cadId, new DynamicAttributeId(DynamicAttributeId.ImportedAttributeIdBase, "ANARKID", true), -1);
+                Behind(format, "BindNxComponentAttributeData", document, -1, 501);
+                Assert.Equal("Galvanized", bracket.Instances.ElementAt(1).GetImportedAttributeValue(DynamicAttributeId.CreateImportedId("Finish")));
+            }
+        }
+
+        [Fact]
+        public void ATranslatorThatWritesNoJtFileEndsTheReadWithTheFormatsMessage()
+        {
+            using (var folder = new TestFolder())
+            {
+                Environment.SetEnvironmentVariable("UGII_TMP_DIR", folder.Path);
+                IOutputArgs result;
+                try
+                {
+                    var format = new NXAdvancedFormat();
+                    object[] args = { folder.Write("housing.prt", "NX part"), new CadDocument(), 501, format.ImportPreferences, new ProgressTracker() };
+                    result = (IOutputArgs)Behind(format, "ReadNXDocument", args);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("UGII_TMP_DIR", null);
+                }
+
+                Assert.False(result.Success);
+                Assert.Equal("An error occurred when importing the NX file.\n\n" + folder.File("housing.prt") + " is not an NX part of the stand-in: it must start with 'STAND-IN NX PART 1'.", result.ErrorMessage);
+            }
+        }
+
         [Fact]
         public void TheNXInstallIsReadFromTheFormatsSettings()
         {
@@ -52,7 +144,7 @@ $@"<CaxFileFormat version=""4.0"">
                 Directory.CreateDirectory(folder.File("Formats"));
                 File.Copy(typeof(NXAdvancedFormat).Assembly.Location, Path.Combine(folder.File("Formats"), "NXAdvancedFormat.dll"));
                 string settings = File.ReadAllText(Path.Combine(CoreFileUtility.GetFormatPath(), "NXAdvancedFormat.dll.config"));
-                folder.Write(Path.Combine("Formats", "NXAdvancedFormat.dll.config"), settings.Replace("<value></value>", "<value>" + folder.File("NX 2212") + "</value>"));
+                folder.Write(Path.Combine("Formats", "NXAdvancedFormat.dll.config"), Regex.Replace(settings, "<value>[^<]*</value>", "<value>" + folder.File("NX 2212") + "</value>"));
                 const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
                 CoreFileUtility.SetRootPath(folder.Path + Path.DirectorySeparatorChar);
                 try

@@ -231,7 +231,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
             private void AddAttributes(JtkHierarchy* node, ICadEntity entity) {
                 foreach (var attribute in node->Attributes()) {
                     if (options.SuppressedAttributeNamesList == null || !options.SuppressedAttributeNamesList.Contains(attribute.Key)) {
-                        entity.AddImportedAttributeValue(attribute.Key, attribute.Value, actionId);
+                        // The NX format reads the NX ids that an NX translator's JT keeps as CADID as uint.
+                        object value = options.ClientFormatType == EClientFormatType.NXAdvancedFormat && attribute.Key == "CADID" ? Convert.ToUInt32(attribute.Value, CultureInfo.InvariantCulture) : attribute.Value;
+                        entity.AddImportedAttributeValue(attribute.Key, value, actionId);
                     }
                 }
             }
