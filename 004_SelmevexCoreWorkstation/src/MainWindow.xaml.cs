@@ -73,7 +73,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
             }
         }
 
-        pt = new LicenseWatcher(this);
+        pipe = new LicenseWatcher(this);
         
         // check for base license async
         bool licensed = false;
@@ -84,7 +84,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         // false.
         Task licenseFileCheckTask = new Task(() =>
         {
-            licensed = pt.TryCheckoutBaseWorkstationLicense();
+            licensed = pipe.TryCheckoutBaseWorkstationLicense();
         });
         licenseFileCheckTask.Start();
         
@@ -153,7 +153,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         InitializeComponent();
         // Captured on the UI thread so that browser callbacks can marshal work back to it with
         // Post.
-        pe = AsyncOperationManager.SynchronizationContext;
+        _synchronizationContext = AsyncOperationManager.SynchronizationContext;
         
         HandleCommandLineRequest += OnHandleCommandLineRequest;
         HandleReloadBrowserRequest += OnHandleReloadBrowserRequest;
@@ -193,7 +193,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         GetStateVariableTable().SetVariable<CadTransformerClipboardInfo>("Clipboard", null);
         ClipboardInfoInit();
         
-        pn = new KeyHandlerWpf(GetStateVariableTable(), Dispatcher);
+        _keyboardHelper = new KeyHandlerWpf(GetStateVariableTable(), Dispatcher);
         po = new AcwDragHandler();
 
         RenderView = new RenderView(browserType, uk, this, po);
@@ -267,7 +267,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         qe =
             GetStateVariableTable().AddCommand("Trans_SaveProject", new SaveProjectCommand());
 
-        tw.DockItemClosed += MainWindowDockItemClosed;
+        DockLayoutManager.DockItemClosed += MainWindowDockItemClosed;
 
         ObjectTypeFilter labelFilter = new ObjectTypeFilter(this);
 
@@ -306,8 +306,8 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         EnableRestructure(false);
 
         // Setup the shortcut keys
-        ua.ShortcutKeyHandler = pn;
-        RenderView.ShortcutKeyHandler = pn;
+        ua.ShortcutKeyHandler = _keyboardHelper;
+        RenderView.ShortcutKeyHandler = _keyboardHelper;
 
         // Setup Drag/drop
         AssemblyTree.TreeDragDropOccurred += TransformerImageListView1DragDropOccurred;
@@ -362,7 +362,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
             TurnOffLicensedFeatures(LicenseMessages.BaseLicenseUnavailable);
 
             // check if we can still check out a app license
-            pt.TryCheckoutAppLicense(false);
+            pipe.TryCheckoutAppLicense(false);
 
         }
 
@@ -458,15 +458,15 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         {
             RenderView.SetBackgroundGradientTopColor(GetPreferences().SceneBackgroundGradientTopColor);
             RenderView.SetBackgroundGradientBottomColor(GetPreferences().SceneBackgroundGradientBottomColor);
-            RenderView.SetCameraSettings(qi, true);
+            RenderView.SetCameraSettings(_customCameraSettings, true);
             RenderView.SetEnablePlacementWidgets(GetPreferences().EnablePlacementWidgets);
             // CefSharp raises LoadingStateChanged off the UI thread, so the render optimisation
             // and browser readiness work are posted to the UI context captured in the constructor.
-            pe.Post(UiRenderOptimizer, null);
+            _synchronizationContext.Post(UiRenderOptimizer, null);
             if (RenderView.browser.BrowserType == Browser.Type.IdeMain)
             {
                 // Only complete the readiness check when the browser has been initialized
-                pe.Post(BrowserInit, null);
+                _synchronizationContext.Post(BrowserInit, null);
             }
         }
     }

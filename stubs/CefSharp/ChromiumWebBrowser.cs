@@ -1,5 +1,5 @@
 // Stand-in for the WPF Chromium browser control of CefSharp (not served). It has no Chromium
-// behind it: the control stays empty, and a reload ends at once.
+// behind it: the control stays empty, and a load (when it is first shown, or a reload) ends at once.
 using System;
 using System.Windows.Controls;
 
@@ -12,6 +12,17 @@ namespace CefSharp.Wpf
         public ChromiumWebBrowser()
         {
             browser = new ReloadingBrowser(this);
+            Loaded += OnFirstLoaded;
+        }
+
+        /// <summary>
+        /// Like Chromium, the control loads its page when it is first shown; the load ends once
+        /// the window has finished loading.
+        /// </summary>
+        private void OnFirstLoaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Loaded -= OnFirstLoaded;
+            Dispatcher.BeginInvoke(new Action(() => browser.Reload(false)));
         }
 
         public event EventHandler<LoadingStateChangedEventArgs> LoadingStateChanged;

@@ -5,6 +5,7 @@ using Selmevex.Core.Component.UI.Interfaces.DataObjects;
 using Selmevex.Core.Framework.Applications;
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Documents.Script.CommandArgs;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Workstation.Controllers;
 using Selmevex.Core.Workstation.LegacyCommands;
@@ -117,6 +118,32 @@ namespace Selmevex.Tests.Workstation
             Assert.Equal(FormatIds.CgxFileFormat, import.SpecifiedFormatId);
             Assert.Equal("", app.CurrentProjectFileName);
             Assert.False(app.IsProjectSaved);
+        }
+
+        /// <summary>
+        /// The window's command line: a file to translate is imported into the project and the
+        /// exports asked for are run from its document. The command line names no format, and a
+        /// format without its licence takes no file, so both end there.
+        /// </summary>
+        [Fact]
+        public void TheCommandLinesImportAndExportsAreRunAsActionsOfTheProject()
+        {
+            using (var folder = new TestFolder())
+            {
+                string data = folder.Write("data.xml", SampleRecipes.WorkspaceData);
+                string jt = folder.File("out.jt");
+
+                app.AddActionsAndRun(new ICommandArgs[] { new ImportExportCmdArgs(CadCommandNames.ImportCmd) { Filename = data } }, ECadCommandType.None, AppController.LastDocumentStage);
+                app.AddActionsAndRun(new ICommandArgs[] { new ImportExportCmdArgs(CadCommandNames.ExportCmd) { Filename = jt } }, ECadCommandType.Export, ECadCommandType.Export);
+
+                Assert.Equal(data, app.CadScriptDocument.Imports.Single().Filename);
+                Assert.Equal(jt, app.CadScriptDocument.Exports.Single().Filename);
+                Assert.Contains("No format can import the file '" + data + "'", user.Errors[0]);
+                Assert.Contains("No format can export the file '" + jt + "'", user.Errors[1]);
+                Assert.Same(app.CadDocument, app.CommandContainer.GetVariable(VariableNames.ProjectDoc));
+                Assert.False(app.IsProjectSaved);
+                Assert.False(File.Exists(jt));
+            }
         }
 
         [Fact]

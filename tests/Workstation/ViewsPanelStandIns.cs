@@ -226,5 +226,6 @@ namespace Selmevex.Tests.Workstation
     {
         public bool IsWindowHidden(string windowName) => false;
         public void ShowWindow(string windowName) { }
+        public void HideWindow(string windowName) { }
     }
 }

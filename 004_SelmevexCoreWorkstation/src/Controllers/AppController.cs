@@ -176,6 +176,22 @@ namespace Selmevex.Core.Workstation.Controllers
         }
 
         /// <summary>
+        /// Adds the actions (the command line's imports or exports) to the recipe and runs it from
+        /// the stage given to the one given; failures of the run are shown.
+        /// </summary>
+        public void AddActionsAndRun(IEnumerable<ICommandArgs> actions, ECadCommandType fromStage, ECadCommandType toStage)
+        {
+            IUserInputService userInput = UserInput;
+            foreach (ICommandArgs action in actions)
+                recipe.AddCommandArg(action);
+            IScriptOutputArgs output = null;
+            RunInBackground(progressTracker => output = recipe.RegenerateScript(fromStage, toStage, progressTracker), userInput);
+            if (output != null)
+                ReportRun(output, recipe, userInput);
+            TakeDocumentOfRecipe();
+        }
+
+        /// <summary>
         /// The failures of a run are shown; warnings are repaired in the recipe when the user
         /// wants it.
         /// </summary>

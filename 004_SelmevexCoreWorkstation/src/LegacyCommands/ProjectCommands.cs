@@ -63,6 +63,39 @@ namespace Selmevex.Core.Workstation.LegacyCommands
     }
 
     /// <summary>
+    /// Trans_ShowWindow_(name): shows the window (panel) when it is hidden, hides it when it is
+    /// shown. It can run while the window is shown, so a check item bound to it is checked then.
+    /// </summary>
+    public class ShowWindowCommand : WorkstationCommand
+    {
+        private readonly string windowName;
+
+        public ShowWindowCommand(string windowName) : base("ShowWindow", "Show " + windowName)
+        {
+            this.windowName = windowName;
+            AddParameter<ICoreWindowManager>(VariableNames.WindowManager, CoreParameterDirection.Input);
+        }
+
+        private ICoreWindowManager WindowManager => Get<ICoreWindowManager>(VariableNames.WindowManager);
+
+        public override bool CanExecute => !(WindowManager?.IsWindowHidden(windowName) ?? true);
+
+        public override void Execute(object commandParameter)
+        {
+            var windowManager = WindowManager ?? throw new CommandCannotExecuteException("There is no window manager.");
+            if (windowManager.IsWindowHidden(windowName))
+                windowManager.ShowWindow(windowName);
+            else
+                windowManager.HideWindow(windowName);
+        }
+
+        /// <summary>
+        /// Tells the command's controls that the window was shown or hidden.
+        /// </summary>
+        public void Refresh() => UpdateCanExecute();
+    }
+
+    /// <summary>
     /// Trans_ResetAllPlacement: the 3D view drops the moves made in it; every occurrence is shown
     /// where the document places it.
     /// </summary>

@@ -42,5 +42,10 @@ namespace Selmevex.Core.Framework.Logging
         /// Used when no type has been set through SetApplicationType.
         /// </summary>
         Unspecified,
+
+        /// <summary>
+        /// Selmevex Core Workstation.
+        /// </summary>
+        Workstation,
     }
 }

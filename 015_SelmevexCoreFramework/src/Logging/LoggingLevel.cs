@@ -15,6 +15,11 @@ namespace Selmevex.Core.Framework.Logging
         Error,
         Fatal,
         Undefined,
+
+        /// <summary>
+        /// The Workstation's name for a fatal entry; it is logged as Fatal.
+        /// </summary>
+        MessageFatal = Fatal,
         None = 1000
     }
 }

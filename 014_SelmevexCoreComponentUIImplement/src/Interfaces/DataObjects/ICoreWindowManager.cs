@@ -7,5 +7,6 @@ namespace Selmevex.Core.Component.UI.Interfaces.DataObjects
     {
         bool IsWindowHidden(string windowName);
         void ShowWindow(string windowName);
+        void HideWindow(string windowName);
     }
 }

@@ -1,0 +1,87 @@
+using System;
+using System.Drawing;
+using System.Resources;
+using System.Windows.Forms;
+using Selmevex.Core.Framework.Preferences;
+using Selmevex.Core.Framework.Utility;
+using Selmevex.Core.Workstation;
+using Xunit;
+
+namespace Selmevex.Tests.Workstation
+{
+    /// <summary>
+    /// What the Workstation's start reads: its preferences, which its window saves when it
+    /// closes, and the image lists of its product-structure tree. The window itself is WPF and
+    /// does not load here.
+    /// </summary>
+    public class WorkstationStartTests
+    {
+        /// <summary>
+        /// Mono keeps user settings under XDG_DATA_HOME, here a folder of the test's own.
+        /// </summary>
+        [Fact]
+        public void ThePreferencesTheWindowSavesAreReadBackAtTheNextStart()
+        {
+            string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            var persistence = CoreApplicationSettingsPersistenceSettingSingleton.Instance;
+            bool persisted = persistence.IsPersistenceEnabled;
+            using (var folder = new TestFolder())
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder.Path);
+                persistence.IsPersistenceEnabled = true;
+                try
+                {
+                    var saved = new CoreIdePreferences
+                    {
+                        IdeWindowState4 = "Maximized",
+                        IdeLocation = new Point(40, 30),
+                        IdeSize = new Size(1024, 700),
+                        BarAndDockLayout5 = "<Layout><Item Name=\"ViewQueryPanelGroup\" Type=\"LayoutGroup\" Closed=\"false\" /></Layout>",
+                        ProductStructureColumns = "PostDeleteUseCount;FaceCount",
+                        SelectedCadCommandName = "InspectionPlanningCmd",
+                        SelmevexCoreServerUrl = new Uri("http://127.0.0.1:5180"),
+                        Password = "geheim",
+                        PlacementWidgetSize = PlacementWidgetScreenSize.Sixty,
+                    };
+                    saved.SetCustomColors(new[] { Color.FromArgb(255, 10, 20, 30) });
+                    saved.Save();
+
+                    var read = new CoreIdePreferences();
+
+                    Assert.Equal("Maximized", read.IdeWindowState4);
+                    Assert.Equal(new Point(40, 30), read.IdeLocation);
+                    Assert.Equal(new Size(1024, 700), read.IdeSize);
+                    Assert.Equal(saved.BarAndDockLayout5, read.BarAndDockLayout5);
+                    Assert.Equal("PostDeleteUseCount;FaceCount", read.ProductStructureColumns);
+                    Assert.Equal("InspectionPlanningCmd", read.SelectedCadCommandName);
+                    Assert.Equal(new Uri("http://127.0.0.1:5180"), read.SelmevexCoreServerUrl);
+                    Assert.Equal("geheim", read.Password);
+                    Assert.NotEqual("geheim", read.EncryptedPassword);
+                    Assert.Equal(PlacementWidgetScreenSize.Sixty, read.PlacementWidgetSize);
+                    Assert.Equal(Color.FromArgb(255, 10, 20, 30).ToArgb(), read.GetCustomColors()[0].ToArgb());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+                    persistence.IsPersistenceEnabled = persisted;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The window names 9 column images and 21 row images (18 from the list, 3 added) by index.
+        /// </summary>
+        [Fact]
+        public void TheTreesImageListsHoldAsManyImagesAsTheWindowNames()
+        {
+            var resources = new ResourceManager("Selmevex.Core.Workstation.Resources", typeof(CoreIdePreferences).Assembly);
+            var columns = new ImageList { ImageStream = (ImageListStreamer)resources.GetObject("treeColumnsImageListImageStream") };
+            var rows = new ImageList { ImageStream = (ImageListStreamer)resources.GetObject("treeNodeImageListImageStream") };
+            foreach (string name in new[] { "overlaytextbox_visible", "overlaytextbox_partial", "overlaytextbox_hidden" })
+                rows.Images.Add((Image)resources.GetObject(name));
+
+            Assert.Equal(9, columns.Images.Count);
+            Assert.Equal(21, rows.Images.Count);
+        }
+    }
+}
