@@ -53,15 +53,7 @@ namespace Selmevex.Tests.Formats
         {
             using (var folder = new TestFolder())
             {
-                string cax = folder.Write("r.cax",
-$@"<CaxFileFormat version=""4.0"">
-  <Command name=""ImportCmd"">
-    <Action actionId=""501"" executeMode=""ApplyAction"" formatId=""0BB9F913-FB75-4f35-9C8E-E67D4C54115F (ProEngineerAdvancedFileFormat)"" filename=""{WriteAssembly(folder)}"" />
-  </Command>
-</CaxFileFormat>");
-                var recipe = (CadScriptDocument)CadScriptDocument.OpenRecipeFile(cax, false, out _, new ProgressTracker());
-
-                IScriptOutputArgs result = recipe.ExecuteScript(new ProgressTracker(), recipe);
+                IScriptOutputArgs result = Recipes.SampleRecipes.RunImport(folder, "0BB9F913-FB75-4f35-9C8E-E67D4C54115F (ProEngineerAdvancedFileFormat)", WriteAssembly(folder));
 
                 Assert.False(result.Success);
                 var problem = result.Errors.SelectMany(e => e.ProblemArguments).Single();

@@ -30,15 +30,7 @@ insert Glass Pane 500 0 0 90
             using (var folder = new TestFolder())
             {
                 string drawing = folder.Write("house.dwg", Drawing);
-                string cax = folder.Write("r.cax",
-$@"<CaxFileFormat version=""4.0"">
-  <Command name=""ImportCmd"">
-    <Action actionId=""501"" executeMode=""ApplyAction"" formatId=""C358132A-2749-4085-A0BA-48E8A7FE4189 (DwgFileFormat)"" filename=""{drawing}"" />
-  </Command>
-</CaxFileFormat>");
-                var recipe = (CadScriptDocument)CadScriptDocument.OpenRecipeFile(cax, false, out _, new ProgressTracker());
-
-                IScriptOutputArgs result = recipe.ExecuteScript(new ProgressTracker(), recipe);
+                IScriptOutputArgs result = Recipes.SampleRecipes.RunImport(folder, "C358132A-2749-4085-A0BA-48E8A7FE4189 (DwgFileFormat)", drawing);
 
                 Assert.False(result.Success);
                 var problem = result.Errors.SelectMany(e => e.ProblemArguments).Single();

@@ -29,15 +29,7 @@ namespace Selmevex.Tests.Formats
         {
             using (var folder = new TestFolder())
             {
-                string cax = folder.Write("r.cax",
-$@"<CaxFileFormat version=""4.0"">
-  <Command name=""ImportCmd"">
-    <Action actionId=""501"" executeMode=""ApplyAction"" formatId=""971DD00D-75DE-460b-B746-2DA91474655C (NXAdvancedFileFormat)"" filename=""{folder.Write("housing.prt", "NX part")}"" />
-  </Command>
-</CaxFileFormat>");
-                var recipe = (CadScriptDocument)CadScriptDocument.OpenRecipeFile(cax, false, out _, new ProgressTracker());
-
-                IScriptOutputArgs result = recipe.ExecuteScript(new ProgressTracker(), recipe);
+                IScriptOutputArgs result = Recipes.SampleRecipes.RunImport(folder, "971DD00D-75DE-460b-B746-2DA91474655C (NXAdvancedFileFormat)", folder.Write("housing.prt", "NX part"));
 
                 Assert.False(result.Success);
                 var problem = result.Errors.SelectMany(e => e.ProblemArguments).Single();

@@ -1,4 +1,7 @@
 using System.Linq;
+using Selmevex.Core.Framework.CommandSets;
+using Selmevex.Core.Framework.Documents;
+using Selmevex.Core.Framework.Documents.Script;
 
 namespace Selmevex.Tests.Recipes
 {
@@ -6,6 +9,22 @@ namespace Selmevex.Tests.Recipes
     public static class SampleRecipes
     {
         public const string XmlFormatId = "a093d6a4-9a9d-4a2a-a13d-65dba33e6d1d (XmlFormat)";
+
+        /// <summary>
+        /// Writes a recipe of one import action (501) of the file with the format and runs it, as
+        /// every recipe runs.
+        /// </summary>
+        public static IScriptOutputArgs RunImport(TestFolder folder, string formatId, string file)
+        {
+            string cax = folder.Write("r.cax",
+$@"<CaxFileFormat version=""4.0"">
+  <Command name=""ImportCmd"">
+    <Action actionId=""501"" executeMode=""ApplyAction"" formatId=""{formatId}"" filename=""{file}"" />
+  </Command>
+</CaxFileFormat>");
+            var recipe = (CadScriptDocument)CadScriptDocument.OpenRecipeFile(cax, false, out _, new ProgressTracker());
+            return recipe.ExecuteScript(new ProgressTracker(), recipe);
+        }
 
         public static string ImportAndExport(string importFile, string exportFile) =>
 $@"<?xml version=""1.0"" encoding=""utf-8""?>
