@@ -13,19 +13,9 @@ namespace Selmevex.Tests.AddIn
     /// </summary>
     public sealed class PreferencesTests : IDisposable
     {
-        private readonly TestFolder folder = new TestFolder();
-        private readonly string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        private readonly UserSettingsFolder settings = new UserSettingsFolder();
 
-        public PreferencesTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder.Path);
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
-            folder.Dispose();
-        }
+        public void Dispose() => settings.Dispose();
 
         [Fact]
         public void TheDefaultsAreReadAndChangedPreferencesSavedAndReloaded()

@@ -160,44 +160,31 @@ namespace Selmevex.Tests.Formats
         [Fact]
         public void ImportPreferencesAreSavedAndReadBack()
         {
-            string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            var persistence = CoreApplicationSettingsPersistenceSettingSingleton.Instance;
-            bool persisted = persistence.IsPersistenceEnabled;
-            using (var folder = new TestFolder())
+            using (new UserSettingsFolder())
             {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder.Path);
-                persistence.IsPersistenceEnabled = true;
-                try
-                {
-                    var defaults = (NXAdvancedFileFormatImportPreferences)new NXAdvancedFormat().ImportPreferences;
-                    Assert.Equal(EScope.All, defaults.PmiImportScope);
-                    Assert.Equal(15.0, defaults.MeshFacetAngle);
-                    Assert.Equal("", defaults.ImportLayers);
+                var defaults = (NXAdvancedFileFormatImportPreferences)new NXAdvancedFormat().ImportPreferences;
+                Assert.Equal(EScope.All, defaults.PmiImportScope);
+                Assert.Equal(15.0, defaults.MeshFacetAngle);
+                Assert.Equal("", defaults.ImportLayers);
 
-                    var changed = new NXAdvancedFileFormatImportPreferences
-                    {
-                        PmiImportScope = EScope.TopLevel,
-                        SupplementalGeometryImportScope = EScope.None,
-                        MeshFacetAngle = 7.5,
-                        ImportLayers = "BODIES",
-                        MergeBodies = true,
-                        CrossSectionCapColor = Color.FromArgb(10, 20, 30),
-                    };
-                    changed.Save();
-
-                    var read = new NXAdvancedFileFormatImportPreferences();
-                    Assert.Equal(EScope.TopLevel, read.PmiImportScope);
-                    Assert.Equal(EScope.None, read.SupplementalGeometryImportScope);
-                    Assert.Equal(7.5, read.MeshFacetAngle);
-                    Assert.Equal("BODIES", read.ImportLayers);
-                    Assert.True(read.MergeBodies);
-                    Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), read.CrossSectionCapColor.ToArgb());
-                }
-                finally
+                var changed = new NXAdvancedFileFormatImportPreferences
                 {
-                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
-                    persistence.IsPersistenceEnabled = persisted;
-                }
+                    PmiImportScope = EScope.TopLevel,
+                    SupplementalGeometryImportScope = EScope.None,
+                    MeshFacetAngle = 7.5,
+                    ImportLayers = "BODIES",
+                    MergeBodies = true,
+                    CrossSectionCapColor = Color.FromArgb(10, 20, 30),
+                };
+                changed.Save();
+
+                var read = new NXAdvancedFileFormatImportPreferences();
+                Assert.Equal(EScope.TopLevel, read.PmiImportScope);
+                Assert.Equal(EScope.None, read.SupplementalGeometryImportScope);
+                Assert.Equal(7.5, read.MeshFacetAngle);
+                Assert.Equal("BODIES", read.ImportLayers);
+                Assert.True(read.MergeBodies);
+                Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), read.CrossSectionCapColor.ToArgb());
             }
         }
 

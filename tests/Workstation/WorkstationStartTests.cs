@@ -22,49 +22,36 @@ namespace Selmevex.Tests.Workstation
         [Fact]
         public void ThePreferencesTheWindowSavesAreReadBackAtTheNextStart()
         {
-            string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            var persistence = CoreApplicationSettingsPersistenceSettingSingleton.Instance;
-            bool persisted = persistence.IsPersistenceEnabled;
-            using (var folder = new TestFolder())
+            using (new UserSettingsFolder())
             {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder.Path);
-                persistence.IsPersistenceEnabled = true;
-                try
+                var saved = new CoreIdePreferences
                 {
-                    var saved = new CoreIdePreferences
-                    {
-                        IdeWindowState4 = "Maximized",
-                        IdeLocation = new Point(40, 30),
-                        IdeSize = new Size(1024, 700),
-                        BarAndDockLayout5 = "<Layout><Item Name=\"ViewQueryPanelGroup\" Type=\"LayoutGroup\" Closed=\"false\" /></Layout>",
-                        ProductStructureColumns = "PostDeleteUseCount;FaceCount",
-                        SelectedCadCommandName = "InspectionPlanningCmd",
-                        SelmevexCoreServerUrl = new Uri("http://127.0.0.1:5180"),
-                        Password = "geheim",
-                        PlacementWidgetSize = PlacementWidgetScreenSize.Sixty,
-                    };
-                    saved.SetCustomColors(new[] { Color.FromArgb(255, 10, 20, 30) });
-                    saved.Save();
+                    IdeWindowState4 = "Maximized",
+                    IdeLocation = new Point(40, 30),
+                    IdeSize = new Size(1024, 700),
+                    BarAndDockLayout5 = "<Layout><Item Name=\"ViewQueryPanelGroup\" Type=\"LayoutGroup\" Closed=\"false\" /></Layout>",
+                    ProductStructureColumns = "PostDeleteUseCount;FaceCount",
+                    SelectedCadCommandName = "InspectionPlanningCmd",
+                    SelmevexCoreServerUrl = new Uri("http://127.0.0.1:5180"),
+                    Password = "geheim",
+                    PlacementWidgetSize = PlacementWidgetScreenSize.Sixty,
+                };
+                saved.SetCustomColors(new[] { Color.FromArgb(255, 10, 20, 30) });
+                saved.Save();
 
-                    var read = new CoreIdePreferences();
+                var read = new CoreIdePreferences();
 
-                    Assert.Equal("Maximized", read.IdeWindowState4);
-                    Assert.Equal(new Point(40, 30), read.IdeLocation);
-                    Assert.Equal(new Size(1024, 700), read.IdeSize);
-                    Assert.Equal(saved.BarAndDockLayout5, read.BarAndDockLayout5);
-                    Assert.Equal("PostDeleteUseCount;FaceCount", read.ProductStructureColumns);
-                    Assert.Equal("InspectionPlanningCmd", read.SelectedCadCommandName);
-                    Assert.Equal(new Uri("http://127.0.0.1:5180"), read.SelmevexCoreServerUrl);
-                    Assert.Equal("geheim", read.Password);
-                    Assert.NotEqual("geheim", read.EncryptedPassword);
-                    Assert.Equal(PlacementWidgetScreenSize.Sixty, read.PlacementWidgetSize);
-                    Assert.Equal(Color.FromArgb(255, 10, 20, 30).ToArgb(), read.GetCustomColors()[0].ToArgb());
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
-                    persistence.IsPersistenceEnabled = persisted;
-                }
+                Assert.Equal("Maximized", read.IdeWindowState4);
+                Assert.Equal(new Point(40, 30), read.IdeLocation);
+                Assert.Equal(new Size(1024, 700), read.IdeSize);
+                Assert.Equal(saved.BarAndDockLayout5, read.BarAndDockLayout5);
+                Assert.Equal("PostDeleteUseCount;FaceCount", read.ProductStructureColumns);
+                Assert.Equal("InspectionPlanningCmd", read.SelectedCadCommandName);
+                Assert.Equal(new Uri("http://127.0.0.1:5180"), read.SelmevexCoreServerUrl);
+                Assert.Equal("geheim", read.Password);
+                Assert.NotEqual("geheim", read.EncryptedPassword);
+                Assert.Equal(PlacementWidgetScreenSize.Sixty, read.PlacementWidgetSize);
+                Assert.Equal(Color.FromArgb(255, 10, 20, 30).ToArgb(), read.GetCustomColors()[0].ToArgb());
             }
         }
 
