@@ -1291,7 +1291,7 @@ namespace Selmevex.Core.Framework.Documents
         public IEnumerable<IDynamicObject> GetDynamicObjectCollectionForExport(DynamicObjectTypeId dynamicObjectTypeId)
         {
             return new[] { document.Workspace }.Concat(AllEntities)
-                                               .Where(e => e.ObjectType.Id == dynamicObjectTypeId && !IsDeleted(e))
+                                               .Where(e => e.ObjectType.Id == dynamicObjectTypeId && !ProductSearcher.IsDeleted(e))
                                                .Cast<IDynamicObject>()
                                                .ToList();
         }
@@ -1302,18 +1302,6 @@ namespace Selmevex.Core.Framework.Documents
         public IEnumerable<IDynamicObject> GetDynamicObjectCollectionForEditingSession(DynamicObjectTypeId dynamicObjectTypeId)
         {
             return GetDynamicObjectCollectionForExport(dynamicObjectTypeId).Where(o => !(o is ICadOccurrence occurrence && occurrence.IsCoveredByCollapseAssembly)).ToList();
-        }
-
-        private static bool IsDeleted(ICadEntity entity)
-        {
-            switch (entity)
-            {
-                case ICadOccurrence occurrence: return occurrence.IsDeleted;
-                case ICadInstance instance: return instance.IsDeleted;
-                case ICadDisplayableChild child: return child.IsDeleted;
-                case INamedView view: return view.IsDeleted;
-                default: return false;
-            }
         }
 
         #endregion Attributes

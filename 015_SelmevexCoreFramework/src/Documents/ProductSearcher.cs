@@ -66,7 +66,7 @@ namespace Selmevex.Core.Framework.Documents
             return true;
         }
 
-        private static bool IsDeleted(ICadEntity entity)
+        internal static bool IsDeleted(ICadEntity entity)
         {
             switch (entity)
             {
