@@ -7,17 +7,21 @@ using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Documents.Script;
 using Selmevex.Core.Framework.Documents.Script.CommandArgs;
+using Selmevex.Core.Framework.Documents.Script.Commands;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Utility;
+using Selmevex.Core.Framework.Utility.Math;
 using Selmevex.Core.Workstation;
+using Selmevex.Core.Workstation.Controllers;
 using Selmevex.Core.Workstation.LegacyCommands;
 using Xunit;
 
 namespace Selmevex.Tests.Workstation
 {
     /// <summary>
-    /// The context menu's delete (Trans_Context_ApplyDeleteAction) on a recipe whose document
-    /// holds a bracket and a bolt, with the variables the main window sets.
+    /// The context menu's delete (Trans_Context_ApplyDeleteAction), and the tree's restructures
+    /// and Set Initial Position, on a recipe whose document holds a bracket, a bolt and a nut,
+    /// with the variables the main window sets.
     /// </summary>
     public class ApplyReorganizeTests
     {
@@ -26,11 +30,12 @@ namespace Selmevex.Tests.Workstation
         private readonly StandInAppController app;
         private readonly BasicSelection selection = new BasicSelection();
         private readonly ReorganizeToolViewModel tool = new ReorganizeToolViewModel();
+        private readonly StandInRenderer renderer = new StandInRenderer();
 
         public ApplyReorganizeTests()
         {
             var document = new CadDocument();
-            product = TestProducts.WithParts(document, "Bracket", "Bolt");
+            product = TestProducts.WithParts(document, "Bracket", "Bolt", "Nut");
             recipe = new CadScriptDocument { CadDocument = document };
             recipe.AddCommandArg(new QueryCmdArgs(CadCommandNames.QueryCmd) { Name = "All", Query = new QueryExpression() });
             app = new StandInAppController(recipe);
@@ -42,6 +47,11 @@ namespace Selmevex.Tests.Workstation
             app.SetVariableInCommandContainer<bool?>(VariableNames.SetInitialPosition, null);
             app.SetVariableInCommandContainer(VariableNames.False, false);
             app.SetVariableInCommandContainer(VariableNames.IsProjectSaved, true);
+            app.SetVariableInCommandContainer(VariableNames.TargetLocation, -1);
+            app.SetVariableInCommandContainer(VariableNames.RenderView, (ICoreRenderer)renderer);
+            app.SetVariableInCommandContainer<DeleteSettings>(VariableNames.NoDeleteSettings, null);
+            app.SetVariableInCommandContainer<bool?>(VariableNames.Null, null);
+            app.SetVariableInCommandContainer(VariableNames.True, true);
             app.CommandContainer.AddCommand("Trans_Context_ApplyDeleteAction", new ApplyReorganizeActionCommand(tool));
         }
 
@@ -67,21 +77,100 @@ namespace Selmevex.Tests.Workstation
                 Assert.Equal(EPartDeletionMode.EnableDeleteAllParts, delete.DeleteAction);
                 Assert.Contains("deleteAction=\"EnableDeleteAllParts\"", File.ReadAllText(cax));
             }
+            tool.CanEdit = false;
+            Assert.False(app.CommandContainer.GetCommandInstance("Trans_Context_ApplyDeleteAction").CanExecute);
+        }
+
+        /// <summary>
+        /// A window command as MainWindow sets it up for the tree (SetupReorganizeCommand).
+        /// </summary>
+        private void AddTreeCommand(string commandName, string settingsVariable, RestructureType restructure)
+        {
+            app.SetVariableInCommandContainer<IReorganizeSettings>(settingsVariable, new ReorganizeSettings { RestructureType = restructure });
+            ICommand command = app.CommandContainer.AddCommand(commandName, new ApplyReorganizeActionCommand(new ReorganizeToolViewModel()));
+            app.CommandContainer.OverrideBinding(command, CommandParameterNames.UIReorganizeSettings, settingsVariable);
+            app.CommandContainer.OverrideBinding(command, CommandParameterNames.UIDeleteSettings, VariableNames.NoDeleteSettings);
+            app.CommandContainer.OverrideBinding(command, CommandParameterNames.SetInitialPosition, VariableNames.Null);
+            if (settingsVariable == VariableNames.CreateAssemblySettings)
+                app.CommandContainer.OverrideBinding(command, CommandParameterNames.CreateAssembly, VariableNames.True);
+        }
+
+        private void Run(string commandName, params ICadComponentOccurrence[] selected)
+        {
+            selection.MakeCurrentSelection(selected.Select(RichSelection.MakeSelectedItemFromOccurrence).ToArray());
+            ICommandOutputArgs output = app.CommandContainer.ExecuteCommand(commandName);
+            Assert.True(output.Success, output.ErrorMessage);
+        }
+
+        private ICadComponentOccurrence AssemblyHolding(string name) =>
+            product.OccurrencesNotDeleted.Single(o => o.Name == RestructureProductCmd.NewAssemblyName && o.GetSubtreeComponentOccurrences().Any(s => s.Name == name));
+
+        /// <summary>
+        /// Each occurrence below the root by its path of names, with where it stands in the world.
+        /// </summary>
+        private static string Tree(ICadProduct tree) => string.Join("; ", tree.OccurrencesNotDeleted.Where(o => o.Parent != null)
+            .Select(o => string.Join("/", o.GetAncestors().Reverse().Skip(1).Select(a => a.Name).Concat(new[] { o.Name })) + " " + o.GetFullyResolvedTransform()).OrderBy(t => t));
+
+        /// <summary>
+        /// The recipe written out and read back, on a new document holding the parts named.
+        /// </summary>
+        private static CadScriptDocument ReadBack(CadScriptDocument written, params string[] parts)
+        {
+            using (var folder = new TestFolder())
+            {
+                string cax = folder.File("r.cax");
+                Assert.True(written.SaveRecipeFile(cax, new ProgressTracker()));
+                var read = (CadScriptDocument)CadScriptDocument.OpenRecipeFile(cax, false, out _, new ProgressTracker());
+                var document = new CadDocument();
+                TestProducts.WithParts(document, parts);
+                read.CadDocument = document;
+                return read;
+            }
         }
 
         [Fact]
-        public void ARestructureTheRecipeModelCannotMakeIsRefusedAndALockedToolCannotApply()
+        public void TheTreesRestructuresAndInitialPositionsBecomeRecipeActionsThatANewRunRepeats()
         {
-            selection.MakeCurrentSelection(RichSelection.MakeSelectedItemFromOccurrence(Occurrence("Bolt")));
-            app.SetVariableInCommandContainer<IReorganizeSettings>(VariableNames.InspectorReorganizeSettings, new ReorganizeSettings { RestructureType = RestructureType.CreateAssembly });
+            AddTreeCommand("Trans_AssemblyTreeDragDrop", VariableNames.AssemblyTreeDragDropSettings, RestructureType.MoveInstanceToAssembly);
+            AddTreeCommand("Trans_CreateAssembly", VariableNames.CreateAssemblySettings, RestructureType.CreateAssembly);
+            AddTreeCommand("Trans_CollapseAssembly", VariableNames.CollapseAssemblySettings, RestructureType.CollapseAssembly);
+            ICommand setInitialPosition = app.CommandContainer.AddCommand("Trans_SetInitialPosition", new ApplyReorganizeActionCommand(tool));
+            app.CommandContainer.OverrideBinding(setInitialPosition, CommandParameterNames.UIReorganizeSettings, VariableNames.Null);
+            app.CommandContainer.OverrideBinding(setInitialPosition, CommandParameterNames.UIDeleteSettings, VariableNames.NoDeleteSettings);
+            app.CommandContainer.OverrideBinding(setInitialPosition, CommandParameterNames.SetInitialPosition, VariableNames.True);
 
-            ICommandOutputArgs output = app.CommandContainer.ExecuteCommand("Trans_Context_ApplyDeleteAction");
+            Run("Trans_CreateAssembly", Occurrence("Bolt"), Occurrence("Nut"));
+            Run("Trans_CreateAssembly", Occurrence("Bracket"));
+            app.SetVariableInCommandContainer(VariableNames.TargetLocation, AssemblyHolding("Bracket").Id);
+            Run("Trans_AssemblyTreeDragDrop", Occurrence("Nut"));
+            Run("Trans_CollapseAssembly", AssemblyHolding("Bolt"));
+            renderer.Placements[Occurrence("Bolt").Id] = new Matrix4x4 { M43 = 2 };
+            Run("Trans_SetInitialPosition", Occurrence("Bolt"));
+
+            string tree = Tree(product);
+            Assert.Equal("Assembly I; Assembly/Bracket I; Assembly/Nut I; Bolt 1 0 0 0 0 1 0 0 0 0 1 0 0 0 2 1", tree);
+            Assert.Equal(new Matrix4x4(), renderer.Placements[Occurrence("Bolt").Id]);
+            CadScriptDocument read = ReadBack(recipe, "Bracket", "Bolt", "Nut");
+            Assert.Equal(new[] { "CreateAssembly", "CreateInstance", "MoveInstanceToAssembly", "MoveInstanceToAssembly", "CreateAssembly", "CreateInstance", "MoveInstanceToAssembly", "MoveInstanceToAssembly", "CollapseAssembly" },
+                read.FindFirstCommandWithName(CadCommandNames.RestructureProductCmd).CommandArgsList.Cast<IRestructureProductCmdArgs>().Select(a => a.RestuctureAction.ToString()));
+            Assert.Single(read.FindFirstCommandWithName(CadCommandNames.SetInitialPositionCmd).CommandArgsList);
+            Assert.True(read.RegenerateScript(ECadCommandType.RestructureProduct, AppController.LastDocumentStage, new ProgressTracker()).Success);
+            Assert.Equal(tree, Tree(read.CadDocument.GetProduct()));
+            Assert.True(read.EntityHasRestructureArg(read.CadDocument.GetProduct().InstanceByName("Nut"), ERestructureAction.MoveInstanceToAssembly, read.CadDocument.GetProduct()));
+        }
+
+        [Fact]
+        public void AnActionWhoseInstanceIsGoneFailsAlone()
+        {
+            AddTreeCommand("Trans_CreateAssembly", VariableNames.CreateAssemblySettings, RestructureType.CreateAssembly);
+            Run("Trans_CreateAssembly", Occurrence("Bolt"), Occurrence("Bracket"));
+
+            CadScriptDocument read = ReadBack(recipe, "Bracket");
+            IScriptOutputArgs output = read.RegenerateScript(ECadCommandType.RestructureProduct, AppController.LastDocumentStage, new ProgressTracker());
 
             Assert.False(output.Success);
-            Assert.Contains("RestructureProductCmd", output.ErrorMessage);
-            Assert.NotNull(Occurrence("Bolt"));
-            tool.CanEdit = false;
-            Assert.False(app.CommandContainer.GetCommandInstance("Trans_Context_ApplyDeleteAction").CanExecute);
+            Assert.Contains("The instance of the MoveInstanceToAssembly action can't be found", output.Errors.Single().ProblemArguments.Single().ErrorMessage);
+            Assert.Equal("Assembly I; Assembly/Bracket I", Tree(read.CadDocument.GetProduct()));
         }
     }
 }

@@ -1,4 +1,4 @@
-using System.Globalization;
+using System.Collections.Generic;
 using System.Linq;
 using Selmevex.Core.Component.UI.Implementation.DataObjects;
 using Selmevex.Core.Component.UI.Interfaces.DataObjects;
@@ -7,6 +7,7 @@ using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Documents.Script;
 using Selmevex.Core.Framework.Documents.Script.CommandArgs;
 using Selmevex.Core.Framework.Utility;
+using Selmevex.Core.Framework.Utility.Math;
 using Selmevex.Core.Workstation.Controllers;
 
 namespace Selmevex.Core.Workstation.LegacyCommands
@@ -16,9 +17,12 @@ namespace Selmevex.Core.Workstation.LegacyCommands
     /// settings ("InspectorReorganizeSettings"), else the tool's, and the delete of the bound
     /// delete settings ("UIDeleteSettings"), else the tool's when its reorganize is a delete.
     /// Each entity deleted gets a delete action in the recipe, which is run again from the
-    /// deletes on. A restructure of the product (creating or collapsing assemblies, moving and
-    /// copying) and setting initial positions need the RestructureProductCmd and
-    /// SetInitialPositionCmd commands, which this recipe model does not hold: they are refused.
+    /// deletes on. A restructure adds restructure actions (RestructureProductCmd): what is
+    /// selected is moved or copied to the assembly at "TargetLocation" (the tree's drag and drop),
+    /// put in a new assembly (Create Assembly), or collapsed (Collapse Assembly). Set Initial
+    /// Position adds a set-initial-position action for each selected instance with its placement
+    /// in the 3D view. Each restructure action is run on the document as it is added; the recipe
+    /// is then run again from the commands after it on.
     /// The command runs only while the tool may be edited.
     /// </summary>
     public class ApplyReorganizeActionCommand : WorkstationCommand
@@ -36,6 +40,8 @@ namespace Selmevex.Core.Workstation.LegacyCommands
             AddParameter<DeleteSettings>(CommandParameterNames.UIDeleteSettings, CoreParameterDirection.Input, VariableNames.DeleteSettings);
             AddParameter<bool?>(CommandParameterNames.SetInitialPosition, CoreParameterDirection.Input);
             AddParameter<bool>(CommandParameterNames.CreateAssembly, CoreParameterDirection.Input, VariableNames.False);
+            AddParameter<int>(VariableNames.TargetLocation, CoreParameterDirection.Input);
+            AddParameter<ICoreRenderer>(VariableNames.RenderView, CoreParameterDirection.Input);
             AddParameter<bool>(VariableNames.IsProjectSaved, CoreParameterDirection.Output);
         }
 
@@ -52,21 +58,97 @@ namespace Selmevex.Core.Workstation.LegacyCommands
                 throw new CommandCannotExecuteException("Nothing is selected.");
 
             RestructureType restructure = Get<IReorganizeSettings>(CommandParameterNames.UIReorganizeSettings)?.RestructureType ?? tool.RestructureType;
-            if (Get<bool>(CommandParameterNames.CreateAssembly) || (restructure != RestructureType.None && restructure != RestructureType.Delete))
-                throw Unavailable(CadCommandNames.RestructureProductCmd);
+            if (Get<bool>(CommandParameterNames.CreateAssembly))
+                restructure = RestructureType.CreateAssembly;
+            if (restructure == RestructureType.CreateAssembly || restructure == RestructureType.CollapseAssembly ||
+                restructure == RestructureType.MoveInstanceToAssembly || restructure == RestructureType.DeepCopyInPlace)
+            {
+                Restructure(recipe, product, targets.OfType<ICadComponentOccurrence>().ToList(), restructure);
+                Rerun(recipe, recipe.GetNextCommandInOrder(ECadCommandType.RestructureProduct));
+                return;
+            }
             if (GetParameterValue(CommandParameterNames.SetInitialPosition) as bool? == true)
-                throw Unavailable(CadCommandNames.SetInitialPositionCmd);
+            {
+                SetInitialPositions(recipe, product, targets.OfType<ICadComponentOccurrence>().Where(o => o.Instance != null).ToList());
+                Rerun(recipe, ECadCommandType.SetInitialPosition);
+                return;
+            }
 
             var delete = Get<DeleteSettings>(CommandParameterNames.UIDeleteSettings)
                          ?? (restructure == RestructureType.Delete ? new DeleteSettings { DeleteAction = tool.DeleteAction, SizeThreshold = tool.SizeThreshold } : null)
                          ?? throw new CommandCannotExecuteException("There is nothing to apply.");
             foreach (ICadEntity target in targets)
                 recipe.AddCommandArg(new DeleteCmdArgs(CadCommandNames.DeleteCmd) { Fingerprint = target.Fingerprint, DeleteAction = delete.DeleteAction, SizeThreshold = delete.SizeThreshold });
-            recipe.RegenerateScript(ECadCommandType.Delete, AppController.LastDocumentStage, new ProgressTracker());
+            Rerun(recipe, ECadCommandType.Delete);
+        }
+
+        private void Rerun(ICadScriptDocument recipe, ECadCommandType from)
+        {
+            recipe.RegenerateScript(from, AppController.LastDocumentStage, new ProgressTracker());
             Set(VariableNames.IsProjectSaved, false);
         }
 
-        private static CommandCannotExecuteException Unavailable(string commandName) =>
-            new CommandCannotExecuteException(string.Format(CultureInfo.InvariantCulture, "This needs the '{0}' command, which is not available to this recipe.", commandName));
+        private void Restructure(ICadScriptDocument recipe, ICadProduct product, List<ICadComponentOccurrence> targets, RestructureType restructure)
+        {
+            var command = recipe.FindFirstCommandWithName(CadCommandNames.RestructureProductCmd) as IRestructureProductCmd
+                          ?? (IRestructureProductCmd)recipe.NewCommand(ECadCommandType.RestructureProduct);
+            switch (restructure)
+            {
+                case RestructureType.CollapseAssembly:
+                    foreach (var assembly in targets.Select(o => o.DagComponent).OfType<ICadAssembly>().Distinct())
+                        Run(recipe, command.CreateCollapseAssemblyArgs(assembly));
+                    break;
+                case RestructureType.CreateAssembly:
+                    var parent = targets.Select(o => o.Parent?.DagComponent).OfType<ICadAssembly>().FirstOrDefault() ?? throw new CommandCannotExecuteException("Select what the new assembly holds.");
+                    var create = Run(recipe, command.CreateCreateAssemblyArgs());
+                    var newAssembly = product.FindAssemblyByFingerprint(create.CreateAssembly_NewAssemblyFP);
+                    Run(recipe, command.CreateCreateInstanceArgs(newAssembly, parent));
+                    var newOccurrence = product.Occurrences.First(o => ReferenceEquals(o.DagComponent, newAssembly));
+                    foreach (var occurrence in targets.Where(o => o.Instance != null))
+                        Run(recipe, command.CreateMoveInstanceToAssemblyArgs(occurrence, newOccurrence));
+                    break;
+                default:
+                    var destination = product.EntityById(Get<int>(VariableNames.TargetLocation)) as ICadAssemblyOccurrence
+                                      ?? throw new CommandCannotExecuteException("Drop what is selected onto an assembly.");
+                    foreach (var occurrence in targets.Where(o => o.Instance != null))
+                    {
+                        if (!command.IsLegalMoveInstanceToAssembly(occurrence.Instance, destination.ReferencedAssembly))
+                            throw new CommandCannotExecuteException("An assembly can't be put inside itself.");
+                        Run(recipe, restructure == RestructureType.DeepCopyInPlace
+                            ? command.CreateCopyInstanceToAssemblyArgs(occurrence, destination)
+                            : command.CreateMoveInstanceToAssemblyArgs(occurrence, destination));
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The action joins the recipe and is run on the document; one that fails leaves it.
+        /// </summary>
+        private static IRestructureProductCmdArgs Run(ICadScriptDocument recipe, IRestructureProductCmdArgs args)
+        {
+            recipe.AddCommandArg(args);
+            IScriptOutputArgs output = recipe.RegenerateSingleArg(args.ActionId, new ProgressTracker());
+            if (output.Success)
+                return args;
+            recipe.RemoveCommandArg(args);
+            throw new CommandCannotExecuteException(output.ErrorMessage);
+        }
+
+        /// <summary>
+        /// Each instance's transform becomes where the 3D view shows it, and the view's own
+        /// placement of it is cleared.
+        /// </summary>
+        private void SetInitialPositions(ICadScriptDocument recipe, ICadProduct product, List<ICadComponentOccurrence> occurrences)
+        {
+            var renderer = Get<ICoreRenderer>(VariableNames.RenderView);
+            var ids = occurrences.Select(o => o.Id).ToList();
+            var placements = renderer?.GetPlacements(ids);
+            var transforms = new Dictionary<ICadInstance, Matrix4x4>();
+            for (int i = 0; i < occurrences.Count; i++)
+                transforms[occurrences[i].Instance] = occurrences[i].InstanceTransform.Multiply(placements?[i] ?? new Matrix4x4());
+            recipe.SetInitialPositions(transforms, product);
+            renderer?.SetPlacements(ids, ids.Select(_ => new Matrix4x4()).ToList());
+        }
     }
 }

@@ -330,7 +330,27 @@ namespace Selmevex.Core.Framework.Documents.Script
 
         public bool EntityHasRestructureArg(ICadEntity entity, ERestructureAction restructureAction, ICadProduct product)
         {
-            return GetCommandArgsForEntity(entity, product).OfType<IRestructureProductCmdArgs>().Any(a => a.RestuctureAction == restructureAction);
+            var command = FindFirstCommandWithName(CadCommandNames.RestructureProductCmd) as ICadFingerprintBasedCmd;
+            return command != null && command.GetCommandArgsForEntity(entity, product).OfType<IRestructureProductCmdArgs>().Any(a => a.RestuctureAction == restructureAction);
+        }
+
+        /// <summary>
+        /// Each instance gets a set-initial-position action with its transform, replacing the one
+        /// it had.
+        /// </summary>
+        public void SetInitialPositions(Dictionary<ICadInstance, Matrix4x4> instanceTransformMap, ICadProduct product)
+        {
+            foreach (var entry in instanceTransformMap)
+                AddCommandArg(new SetInitialPositionCmdArgs(CadCommandNames.SetInitialPositionCmd) { Fingerprint = entry.Key.Fingerprint, Transform = new Matrix4x4(entry.Value) });
+        }
+
+        public void ClearInitialPositions(IEnumerable<ICadInstance> instances, ICadProduct product)
+        {
+            foreach (ICadInstance instance in instances)
+            {
+                foreach (var args in GetCommandArgsForCommandTypeAndEntity(ECadCommandType.SetInitialPosition, instance, product))
+                    RemoveCommandArg(args);
+            }
         }
 
         public IDeleteCmdArgs GetDeleteCommandArgsForEntity(ICadEntity entity, ICadProduct cadProduct)
@@ -866,8 +886,6 @@ namespace Selmevex.Core.Framework.Documents.Script
         public void AddNewCharm(IAddCharmCmdArgs primitiveCmdArgs, ICadProduct product, ProgressTracker progressTracker) => AddCommandArg(primitiveCmdArgs);
         public IAnnotation3d FindAnnotation3DFromGdtNode(ICadGdtOccurrence gdtNode) => null;
         public IOverlayTextBox FindOverlayTextBoxFromOverlayTextBoxNode(ICadOverlayTextBoxOccurrence overlayTextBoxNode) => null;
-        public void SetInitialPositions(Dictionary<ICadInstance, Matrix4x4> instanceTransformMap, ICadProduct product) => throw Unsupported(CadCommandNames.SetInitialPositionCmd);
-        public void ClearInitialPositions(IEnumerable<ICadInstance> instances, ICadProduct product) => throw Unsupported(CadCommandNames.SetInitialPositionCmd);
 
         #endregion
 
