@@ -9,14 +9,15 @@ using SolidWorks.Interop.swpublished;
 namespace Selmevex.Core.Solidworks.Addin
 {
     /// <summary>
-    /// The add-in the CAD host loads. It starts only with its licence, and keeps one event handler
-    /// for each document it follows.
+    /// The add-in the CAD host loads. It starts only with its licence, follows the host's active
+    /// document, and keeps one event handler for each document it follows.
     /// </summary>
     [ComVisible(true)]
     [Guid("5b1f7c3e-8a42-4d6e-9c1a-2e7d94f0b813")]
     public class QuasaRix : ISwAddin
     {
         private readonly Dictionary<ModelDoc2, DocumentEventHandler> openDocs = new Dictionary<ModelDoc2, DocumentEventHandler>();
+        private SldWorks iSwApp;
 
         public bool ConnectToSW(object ThisSW, int Cookie)
         {
@@ -25,11 +26,38 @@ namespace Selmevex.Core.Solidworks.Addin
                 Console.WriteLine("Core SolidWorks Add-in license could not be obtained.");
                 return false;
             }
+            AttachToHost(ThisSW);
             return true;
+        }
+
+        /// <summary>
+        /// What connecting does behind the licence check: keeps the host and follows its active
+        /// document, now and each time another becomes active.
+        /// </summary>
+        public void AttachToHost(object ThisSW)
+        {
+            iSwApp = (SldWorks)ThisSW;
+            iSwApp.ActiveDocChangeNotify += OnDocChange;
+            OnDocChange();
+        }
+
+        private int OnDocChange()
+        {
+            var modelDoc = (ModelDoc2)iSwApp.ActiveDoc;
+            if (modelDoc != null && !HasOpenDoc(modelDoc))
+            {
+                AttachModelDocEventHandler(modelDoc);
+            }
+            return 0;
         }
 
         public bool DisconnectFromSW()
         {
+            if (iSwApp != null)
+            {
+                iSwApp.ActiveDocChangeNotify -= OnDocChange;
+                iSwApp = null;
+            }
             foreach (var modelDoc in openDocs.Keys.ToList())
             {
                 DetachModelDocEventHandler(modelDoc);

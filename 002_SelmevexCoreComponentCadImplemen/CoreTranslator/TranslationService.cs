@@ -15,7 +15,7 @@ namespace Selmevex.Core.CoreTranslator
 {
   /// <summary>
   /// What the translation process serves to its caller: a read or a write through the format asked
-  /// for, loaded by the toolkit factory from the program's Formats folder. Documents cross as bytes
+  /// for, behind that format's own licence checks, loaded by the toolkit factory from the program's Formats folder. Documents cross as bytes
   /// of their serialized form, so that everything in them (primitives too) crosses by value; the
   /// options cross as themselves, and the caller's progress tracker as a reference to it.
   /// </summary>
@@ -38,6 +38,9 @@ namespace Selmevex.Core.CoreTranslator
       IJtFileFormat translator = GetFormat(format);
       if (translator == null)
         return NoFormat(format);
+      IOutputArgs refused = translator.CheckReadLicense();
+      if (refused != null)
+        return refused;
 
       var localDocument = new CadDocument();
       localDocument.SetHighestAllocatedId(highestAllocatedId);
@@ -55,6 +58,9 @@ namespace Selmevex.Core.CoreTranslator
       IJtFileFormat translator = GetFormat(format);
       if (translator == null)
         return NoFormat(format);
+      IOutputArgs refused = translator.CheckWriteLicense();
+      if (refused != null)
+        return refused;
 
       // Under Mono a call the format makes without a virtual dispatch (tracker?.Init(...)) runs on
       // the remoting proxy itself instead of going through it, so the format gets a tracker of

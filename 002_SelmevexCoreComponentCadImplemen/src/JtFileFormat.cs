@@ -195,15 +195,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
     /// <inheritdoc/>
     protected override IOutputArgs OnReadDocument(string inFileName, ICadDocument cadDocument, int importActionId, ICoreApplicationSettings importPreferences, ProgressTracker progressTracker)
     {
-      // The NX package licence is checked before the JT read licence; either failure returns
-      // without logging.
-      if ( ! FormatHelpers.IsNXReadLicensed())
-        return new CoreOutputArgs { Success = false, ErrorMessage = "The NX translation package is required to use this format. Please contact Selmevex sales to license this component." };
+      // A failed licence check returns without logging.
+      IOutputArgs outArgs = CheckReadLicense();
+      if (outArgs != null)
+        return outArgs;
 
-      if (!this.ReadLicensed)
-        return new CoreOutputArgs { Success = false, ErrorMessage = "Required license to read JT files could not be obtained." };
-
-      IOutputArgs outArgs;
       // The logger lives only for the translation itself; colour application below runs after it
       // is disposed.
       using (logger = SetupLogging(inFileName))
@@ -235,6 +231,25 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       GetOccurrenceColorsFromTemporaryData(cadDocument);
 
       return outArgs;
+    }
+
+    /// <inheritdoc/>
+    public IOutputArgs CheckReadLicense()
+    {
+      // The NX package licence is checked before the JT read licence.
+      if ( ! FormatHelpers.IsNXReadLicensed())
+        return new CoreOutputArgs { Success = false, ErrorMessage = "The NX translation package is required to use this format. Please contact Selmevex sales to license this component." };
+
+      if (!this.ReadLicensed)
+        return new CoreOutputArgs { Success = false, ErrorMessage = "Required license to read JT files could not be obtained." };
+
+      return null;
+    }
+
+    /// <inheritdoc/>
+    public IOutputArgs CheckWriteLicense()
+    {
+      return this.WriteLicensed ? null : new CoreOutputArgs { Success = false, ErrorMessage = "Required license to write JT files could not be obtained." };
     }
 
     /// <summary>
@@ -338,9 +353,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       }
       else
       {
-        outputArgs.Success = false;
-        outputArgs.ErrorMessage = "Required license to write JT files could not be obtained.";
-        return outputArgs;
+        return CheckWriteLicense();
       }
 
       return outputArgs;

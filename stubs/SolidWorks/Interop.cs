@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's interop (SolidWorks), which can't be had here: only the types and
-// members the add-in (001) uses. The host itself is not here; the plain document and component
-// classes below take its part, and raise the assembly events the add-in follows when told to.
+// members the add-in (001) uses. The host itself is not here; the plain application, document and
+// component classes below take its part, and raise the events the add-in follows when told to.
 
 namespace SolidWorks.Interop.swpublished
 {
@@ -26,6 +26,23 @@ namespace SolidWorks.Interop.sldworks
     public delegate int NotifyHandler();
     public delegate int DestroyNotifyHandler(int destroyType);
     public delegate int ComponentStateChangeNotify2Handler(object componentModel, string compName, short oldCompState, short newCompState);
+
+    /// <summary>
+    /// The host application: its active document, and the event it raises when another document
+    /// becomes active (one it opens, or one the user switches to).
+    /// </summary>
+    public class SldWorks
+    {
+        public event NotifyHandler ActiveDocChangeNotify;
+
+        public object ActiveDoc { get; private set; }
+
+        public void Activate(ModelDoc2 document)
+        {
+            ActiveDoc = document;
+            ActiveDocChangeNotify?.Invoke();
+        }
+    }
 
     /// <summary>A document open in the host.</summary>
     public interface ModelDoc2

@@ -51,6 +51,31 @@ namespace Selmevex.Tests.AddIn
         }
 
         [Fact]
+        public void BehindTheLicenceTheHostsActiveDocumentsAreFollowedUntilDisconnect()
+        {
+            var host = new SldWorks();
+            var assembly = new AssemblyDocument();
+            host.Activate(assembly);
+            var addin = new QuasaRix();
+            addin.AttachToHost(host);
+            Assert.True(addin.HasOpenDoc(assembly));
+
+            var part = new PartDocument();
+            assembly.RaiseComponentStateChange(new Component2("Bolt-1", part), swComponentSuppressionState_e.swComponentResolved, swComponentSuppressionState_e.swComponentFullyResolved);
+            var drawing = new PartDocument();
+            host.Activate(drawing);
+            host.Activate(assembly);
+            Assert.True(addin.HasOpenDoc(part));
+            Assert.True(addin.HasOpenDoc(drawing));
+
+            addin.DisconnectFromSW();
+            var later = new PartDocument();
+            host.Activate(later);
+            Assert.False(addin.HasOpenDoc(later));
+            Assert.False(addin.HasOpenDoc(assembly));
+        }
+
+        [Fact]
         public void DisconnectStopsFollowingEveryDocument()
         {
             var addin = new QuasaRix();

@@ -278,51 +278,24 @@ $@"<CaxFileFormat version=""4.0"">
             }
         }
 
-        /// <summary>
-        /// The product tree: each component with its attributes, mesh, annotations and views, each
-        /// instance with its placement.
-        /// </summary>
-        private static IEnumerable<string> Tree(ICadDagComponent component, string indent = "")
-        {
-            yield return $"{indent}{component.Name} attributes {component.ImportedAttributeCount} polygons {(component as ICadPart)?.GetMesh()?.GetNumberOfPolygons()} annotations {string.Join(",", component.GdtAnnotations.Select(gdt => gdt.Name + " " + gdt.VisualRepresentation.VertexCount))} views {string.Join(",", component.Views.Select(view => view.Name + " " + view.EntitiesToShow.Count()))}";
-            foreach (ICadInstance instance in (component as ICadAssembly)?.Instances ?? Enumerable.Empty<ICadInstance>())
-            {
-                yield return $"{indent}  {instance.Name} attributes {instance.ImportedAttributeCount} at {instance.Transform.GetTranslate()}";
-                foreach (string line in Tree(instance.ReferencedEntity, indent + "    "))
-                    yield return line;
-            }
-        }
-
         [Fact]
-        public void AJtFileWrittenAndReadThroughTheTranslatorProcessGivesTheSameTreeAsInThisProcess()
+        public void TheTranslatorProcessRefusesAtTheFormatsLicenceChecks()
         {
             using (var folder = new TestFolder())
             {
-                string file = folder.File("process.jt");
-                var tracker = new ProgressTracker();
-                IOutputArgs written = new RemoteTranslationProcessService(null, new JtExportOptions()).StartNewProcessForExport(file, EInteropFormats.EJt, Bracket(), tracker);
-                Assert.True(written.Success, written.ErrorMessage);
-                tracker.GetProgress(out _, out double percent);
-                Assert.Equal(100, percent);
+                string file = Write(folder);
+                string written = folder.File("process.jt");
+                IOutputArgs export = new RemoteTranslationProcessService(null, new JtExportOptions()).StartNewProcessForExport(written, EInteropFormats.EJt, Bracket(), new ProgressTracker());
+                Assert.False(export.Success);
+                Assert.Equal("Required license to write JT files could not be obtained.", export.ErrorMessage);
+                Assert.False(File.Exists(written));
 
-                // The translator inherits the environment: its JT wrapper logs to the file JTDebugFileName names.
                 var document = new CadDocument();
                 var reader = new RemoteTranslationProcessService(new Dictionary<EInteropFormats, ImportOptions> { { EInteropFormats.EJt, AllOf() } }, null);
-                Environment.SetEnvironmentVariable("JTDebugFileName", folder.File("debug.txt"));
-                IOutputArgs read;
-                try
-                {
-                    read = reader.StartNewProcessForImport(file, EInteropFormats.EJt, document, 501);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("JTDebugFileName", null);
-                }
-                Assert.True(read.Success, read.ErrorMessage);
-                Assert.Contains("ImportJtFile", File.ReadAllText(folder.File("debug.txt")));
-
-                Assert.Equal(Tree(Read(Write(folder), AllOf()).GetProduct().RootAssembly), Tree(document.GetProduct().RootAssembly));
-                Assert.NotNull(document.GetImportExportReport(501));
+                IOutputArgs import = reader.StartNewProcessForImport(file, EInteropFormats.EJt, document, 501);
+                Assert.False(import.Success);
+                Assert.Equal("The NX translation package is required to use this format. Please contact Selmevex sales to license this component.", import.ErrorMessage);
+                Assert.Null(document.GetProduct().RootAssembly);
             }
         }
 

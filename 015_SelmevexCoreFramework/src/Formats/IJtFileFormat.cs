@@ -13,6 +13,13 @@ namespace Selmevex.Core.Framework.Formats
    {      
       JtImportOptions GetJtImportOptions();
       JtExportOptions GetJtExportOptions();
+
+      /// <summary>
+      /// The licence checks a read or a write makes before it starts: null when licensed, else the
+      /// failed result with the refusal's message.
+      /// </summary>
+      IOutputArgs CheckReadLicense();
+      IOutputArgs CheckWriteLicense();
             
       /// <summary>
       /// Reads into the caller's document, which is both input and output. The action id ties this
