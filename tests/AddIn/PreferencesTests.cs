@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Linq;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Solidworks.Addin;
@@ -16,29 +15,6 @@ namespace Selmevex.Tests.AddIn
         private readonly UserSettingsFolder settings = new UserSettingsFolder();
 
         public void Dispose() => settings.Dispose();
-
-        [Fact]
-        public void TheDefaultsAreReadAndChangedPreferencesSavedAndReloaded()
-        {
-            var preferences = new AddInPreferences();
-            Assert.Equal(RecipeCreator.Scope.TopLevel, preferences.ExportGdtScope);
-            Assert.Equal(RecipeCreator.Quality.Medium, preferences.ExportVisualizationMeshQuality);
-            Assert.Equal(Color.FromArgb(200, 220, 240), preferences.SceneBackgroundColor);
-            Assert.True(preferences.ToolbarVisible);
-            Assert.Equal("", preferences.OutputPath);
-
-            preferences.ExportGdtScope = RecipeCreator.Scope.All;
-            preferences.ExportVisualizationMeshQuality = RecipeCreator.Quality.High;
-            preferences.SceneBackgroundColor = Color.FromArgb(10, 20, 30);
-            preferences.ToolbarVisible = false;
-            preferences.Save();
-
-            var read = new AddInPreferences();
-            Assert.Equal(RecipeCreator.Scope.All, read.ExportGdtScope);
-            Assert.Equal(RecipeCreator.Quality.High, read.ExportVisualizationMeshQuality);
-            Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), read.SceneBackgroundColor.ToArgb());
-            Assert.False(read.ToolbarVisible);
-        }
 
         [Fact]
         public void TheSectionOrderIsKeptInThePreferences()

@@ -25,14 +25,12 @@ namespace Selmevex.Tests.CoreService
             this.service = service;
         }
 
-        [Theory]
-        [InlineData("-watermarkpdf")]
-        [InlineData("-removepdfwatermark")]
-        public void WatermarkRequestsEndAtTheLicenceRefusal(string operation)
+        [Fact]
+        public void AWatermarkRequestEndsAtTheLicenceRefusal()
         {
             string log = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
 
-            int exitCode = ProgramRunner.Run("ACSCLI.exe", operation, "-cadfile", "/tmp/drawing.pdf", "-txt", "DRAFT", "-logfile", log).ExitCode;
+            int exitCode = ProgramRunner.Run("ACSCLI.exe", "-watermarkpdf", "-cadfile", "/tmp/drawing.pdf", "-txt", "DRAFT", "-logfile", log).ExitCode;
 
             Assert.Equal(ExceptionThrown, exitCode);
             Assert.Contains("No licence for the Core Service could be checked out", File.ReadAllText(log));

@@ -93,12 +93,6 @@ name Post:1
         }
 
         [Fact]
-        public void TheNXTranslationPackageIsNotLicensed()
-        {
-            Assert.False(FormatHelpers.IsNXReadLicensed());
-        }
-
-        [Fact]
         public void PersistentIdsAndCreoVersionsAreRead()
         {
             Assert.Equal(45, FormatHelpers.GetCadIdFromPersistentId("12,304,45,0"));

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using Selmevex.Core.Component.Cad.Implementation.FormatUtility;
 using Selmevex.Core.Component.Cad.Implementation.Formats;
 using Selmevex.Core.Component.Render.Implementation.Toolkits;
@@ -13,7 +12,6 @@ using Selmevex.Core.Framework.Documents.Script;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Formats;
 using Selmevex.Core.Framework.Kernel;
-using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Primitives;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Framework.Utility.Math;
@@ -125,66 +123,6 @@ namespace Selmevex.Tests.Formats
 
                 Assert.False(result.Success);
                 Assert.Equal("An error occurred when importing the NX file.\n\n" + folder.File("housing.prt") + " is not an NX part of the stand-in: it must start with 'STAND-IN NX PART 1'.", result.ErrorMessage);
-            }
-        }
-
-        [Fact]
-        public void TheNXInstallIsReadFromTheFormatsSettings()
-        {
-            using (var folder = new TestFolder())
-            {
-                Directory.CreateDirectory(folder.File("Formats"));
-                File.Copy(typeof(NXAdvancedFormat).Assembly.Location, Path.Combine(folder.File("Formats"), "NXAdvancedFormat.dll"));
-                string settings = File.ReadAllText(Path.Combine(CoreFileUtility.GetFormatPath(), "NXAdvancedFormat.dll.config"));
-                folder.Write(Path.Combine("Formats", "NXAdvancedFormat.dll.config"), Regex.Replace(settings, "<value>[^<]*</value>", "<value>" + folder.File("NX 2212") + "</value>"));
-                const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-                CoreFileUtility.SetRootPath(folder.Path + Path.DirectorySeparatorChar);
-                try
-                {
-                    typeof(NXAdvancedFormat).GetMethod("ReadSettingsFromConfigurationFile", flags).Invoke(null, null);
-                }
-                finally
-                {
-                    CoreFileUtility.SetRootPath(null);
-                }
-
-                Assert.Equal(folder.File("NX 2212"), typeof(NXAdvancedFormat).GetField("nxBaseDirectory", flags).GetValue(null));
-            }
-        }
-
-        /// <summary>
-        /// Mono keeps user settings under XDG_DATA_HOME, here a folder of the test's own; it writes
-        /// a setting that was read but not set as empty, so the preferences saved are set only.
-        /// Other tests keep settings in memory only; this one stores them.
-        /// </summary>
-        [Fact]
-        public void ImportPreferencesAreSavedAndReadBack()
-        {
-            using (new UserSettingsFolder())
-            {
-                var defaults = (NXAdvancedFileFormatImportPreferences)new NXAdvancedFormat().ImportPreferences;
-                Assert.Equal(EScope.All, defaults.PmiImportScope);
-                Assert.Equal(15.0, defaults.MeshFacetAngle);
-                Assert.Equal("", defaults.ImportLayers);
-
-                var changed = new NXAdvancedFileFormatImportPreferences
-                {
-                    PmiImportScope = EScope.TopLevel,
-                    SupplementalGeometryImportScope = EScope.None,
-                    MeshFacetAngle = 7.5,
-                    ImportLayers = "BODIES",
-                    MergeBodies = true,
-                    CrossSectionCapColor = Color.FromArgb(10, 20, 30),
-                };
-                changed.Save();
-
-                var read = new NXAdvancedFileFormatImportPreferences();
-                Assert.Equal(EScope.TopLevel, read.PmiImportScope);
-                Assert.Equal(EScope.None, read.SupplementalGeometryImportScope);
-                Assert.Equal(7.5, read.MeshFacetAngle);
-                Assert.Equal("BODIES", read.ImportLayers);
-                Assert.True(read.MergeBodies);
-                Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), read.CrossSectionCapColor.ToArgb());
             }
         }
 

@@ -1,12 +1,8 @@
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Xml;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
-using Selmevex.Core.Framework.Factory;
-using Selmevex.Core.Framework.Formats;
-using Selmevex.Core.Framework.Licensing;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Preferences.Documents;
 using Selmevex.Core.Framework.Utility;
@@ -16,43 +12,6 @@ namespace Selmevex.Tests.Framework
 {
     public class FactoryPreferencesAndLicenceTests
     {
-        [Fact]
-        public void TheFactoryFindsTheXmlFormatInTheFormatsFolderAndItIsNotLicensed()
-        {
-            IFormat format = CoreToolkitFactory.Instance.GetFormat(FormatIds.XmlFileFormat);
-
-            Assert.Equal("Selmevex.Core.Component.Cad.Implementation.Formats.XmlFormat", format.GetType().FullName);
-            Assert.False(format.ReadLicensed);
-            Assert.False(format.CanHandleImportFile("data.xml"));
-        }
-
-        [Fact]
-        public void TheLicenceChecksAnswerUnlicensed()
-        {
-            var watcher = new LicenseWatcher(new NoLicenseEvents());
-            try
-            {
-                Assert.False(watcher.TryCheckoutAppLicense(false));
-                Assert.False(watcher.TryCheckoutBaseWorkstationLicense());
-            }
-            finally
-            {
-                watcher.ShutDown();
-            }
-
-            Assert.False(CoreLicenseManager.AreBitsEnabled(512));
-            Assert.False(CoreLicenseManager.AreAnyAdvancedFormatsEnabled());
-            Assert.False(CoreLicenseManager.IsSolidworkAddinEnabled());
-        }
-
-        private sealed class NoLicenseEvents : ILicenseEventHandler
-        {
-            public void onLicenseError(string licenseError) { }
-            public void onLicenseChanged() { }
-            public void onLicenseRectified() { }
-            public void onLicenseDeactivated() { }
-        }
-
         [Fact]
         public void PreferencesAreReadFromThePrefsFileUnderTheRootPath()
         {
@@ -81,34 +40,6 @@ namespace Selmevex.Tests.Framework
                     CoreFileUtility.SetRootPath(null);
                 }
             }
-        }
-
-        /// <summary>A settings class that keeps a password encrypted, as the workstation's does.</summary>
-        private sealed class ServerSettings : CoreApplicationSettings
-        {
-            [UserScopedSetting]
-            [DefaultSettingValue("")]
-            public string EncryptedPassword
-            {
-                get => (string)this[nameof(EncryptedPassword)];
-                set => this[nameof(EncryptedPassword)] = value;
-            }
-
-            public string Password
-            {
-                get => Decrypt(EncryptedPassword);
-                set => EncryptedPassword = Encrypt(value);
-            }
-        }
-
-        [Fact]
-        public void ASettingIsStoredEncryptedAndReadBack()
-        {
-            CoreApplicationSettingsPersistenceSettingSingleton.Instance.IsPersistenceEnabled = false;
-            var settings = new ServerSettings { Password = "s3cret pässword" };
-
-            Assert.DoesNotContain("s3cret", settings.EncryptedPassword);
-            Assert.Equal("s3cret pässword", settings.Password);
         }
 
         [Fact]

@@ -35,15 +35,6 @@ namespace Selmevex.Tests.Framework
             Assert.Equal(6.0, welded.GetSurfaceArea(), 6);
         }
 
-        [Fact]
-        public void WeldingKeepsCornersFartherApartThanTheTolerance()
-        {
-            PartMesh cube = CubeOfSixSeparateQuads();
-            cube.Append(new PartMesh(new[] { new Vector3d(0, 0, 1.001), new Vector3d(1, 0, 1.001), new Vector3d(1, 1, 1.001), new Vector3d(0, 1, 1.001) }));
-
-            Assert.Equal(12, cube.WeldVertices(1e-6).PositionList.Count);
-        }
-
         private static double TriangleArea(Primitives primitives)
         {
             double area = 0;

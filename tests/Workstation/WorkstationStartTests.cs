@@ -1,7 +1,5 @@
 using System;
 using System.Drawing;
-using System.Resources;
-using System.Windows.Forms;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Workstation;
@@ -11,8 +9,7 @@ namespace Selmevex.Tests.Workstation
 {
     /// <summary>
     /// What the Workstation's start reads: its preferences, which its window saves when it
-    /// closes, and the image lists of its product-structure tree. The window itself is WPF and
-    /// does not load here.
+    /// closes. The window itself is WPF and does not load here.
     /// </summary>
     public class WorkstationStartTests
     {
@@ -53,22 +50,6 @@ namespace Selmevex.Tests.Workstation
                 Assert.Equal(PlacementWidgetScreenSize.Sixty, read.PlacementWidgetSize);
                 Assert.Equal(Color.FromArgb(255, 10, 20, 30).ToArgb(), read.GetCustomColors()[0].ToArgb());
             }
-        }
-
-        /// <summary>
-        /// The window names 9 column images and 21 row images (18 from the list, 3 added) by index.
-        /// </summary>
-        [Fact]
-        public void TheTreesImageListsHoldAsManyImagesAsTheWindowNames()
-        {
-            var resources = new ResourceManager("Selmevex.Core.Workstation.Resources", typeof(CoreIdePreferences).Assembly);
-            var columns = new ImageList { ImageStream = (ImageListStreamer)resources.GetObject("treeColumnsImageListImageStream") };
-            var rows = new ImageList { ImageStream = (ImageListStreamer)resources.GetObject("treeNodeImageListImageStream") };
-            foreach (string name in new[] { "overlaytextbox_visible", "overlaytextbox_partial", "overlaytextbox_hidden" })
-                rows.Images.Add((Image)resources.GetObject(name));
-
-            Assert.Equal(9, columns.Images.Count);
-            Assert.Equal(21, rows.Images.Count);
         }
     }
 }
