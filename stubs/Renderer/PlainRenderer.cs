@@ -148,7 +148,7 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
             else
                 hiddenObjects.Remove(inObjectId);
         }
-        public bool IsObjectHidden(int inObjectId) { return default; }
+        public bool IsObjectHidden(int inObjectId) { return hiddenObjects.Contains(inObjectId); }
         public bool AllObjectsHaveVisibilityState(List<int> inObjectIds, bool visible) { return default; }
         public void CompassAxisLabel(List<Utility.Math.Vector3d> compassAxisLabelTriangleData, string compassAxisLabel, int axisId) { }
         public void Dirty() { }
@@ -212,8 +212,23 @@ namespace Selmevex.Core.Component.Render.Implementation.Toolkits
         public void FireAddedOverlayTextBox() { }
         public void SetToCurrentPrimaryPlane(Selmevex.Core.Framework.Documents.IAnnotation3d annotation3D) { }
         public void SetToCurrentCameraPlane(Selmevex.Core.Framework.Documents.IAnnotation3d annotation3D) { }
-        public Dictionary<int, EHideFlag> HideThenShowObjects(List<int> idsToHide, List<int> idsToShow, bool suppressAssemblyHighlight, Utility.EHideShowMode showMode) { return default; }
-        public Dictionary<int, EHideFlag> SetObjectVisibility(List<int> entityIds, Utility.EHideShowMode visibilityMode, bool suppressAssemblyHighlight) { return default; }
+        public Dictionary<int, EHideFlag> HideThenShowObjects(List<int> idsToHide, List<int> idsToShow, bool suppressAssemblyHighlight, Utility.EHideShowMode showMode)
+        {
+            SetObjectVisibility(idsToHide, Utility.EHideShowMode.Hide, suppressAssemblyHighlight);
+            return SetObjectVisibility(idsToShow, showMode, suppressAssemblyHighlight);
+        }
+        /// <summary>
+        /// Applies the mode to the hidden set (ShowOnly hides all other entities of the document
+        /// first); every entity is applied directly, so there are no substitutes.
+        /// </summary>
+        public Dictionary<int, EHideFlag> SetObjectVisibility(List<int> entityIds, Utility.EHideShowMode visibilityMode, bool suppressAssemblyHighlight)
+        {
+            if (visibilityMode == Utility.EHideShowMode.ShowOnly && document != null)
+                hiddenObjects.UnionWith(document.GetProduct().AllEntities.Select(entity => entity.Id));
+            foreach (int id in entityIds)
+                SetObjectVisibility(id, visibilityMode == Utility.EHideShowMode.ItemsToHide ? Utility.EHideShowMode.Hide : visibilityMode, suppressAssemblyHighlight);
+            return new Dictionary<int, EHideFlag>();
+        }
         public void SetForceRenderDetails(bool forceRenderDetails) { }
         public void SetCameraWithView(INamedView namedView, bool fixedCameraSettings) { }
         public void SGMouseButtonDownPan(int x, int y) { }

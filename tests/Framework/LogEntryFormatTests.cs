@@ -16,14 +16,14 @@ namespace Selmevex.Tests.Framework
             {
                 var connector = new CoreFileConnector { FilePath = folder.File("core.log") };
                 var format = new CoreLogEntryFormat();
-                format.SaveDocument(new LogEntry { Level = LoggingLevel.Warn, Topic = "net:io", Message = "first line\r\nsecond: line" }, connector, null);
+                format.SaveDocument(new LogEntry { Level = LoggingLevel.Warn, Topic = "net:io", Message = "first line\r\nwrote C:\\new\\report.txt" }, connector, null);
 
                 var entry = (LogEntry)format.RetrieveDocuments(new Hashtable(), connector)[0];
                 connector.CloseStream();
 
                 Assert.Equal(LoggingLevel.Warn, entry.Level);
                 Assert.Equal("net:io", entry.Topic);
-                Assert.Equal("first line\r\nsecond: line", entry.Message);
+                Assert.Equal("first line\r\nwrote C:\\new\\report.txt", entry.Message);
             }
         }
     }

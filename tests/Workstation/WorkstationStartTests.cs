@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
+using Selmevex.Core.Framework.Logging;
+using Selmevex.Core.Framework.Logging.Documents;
 using Selmevex.Core.Framework.Preferences;
 using Selmevex.Core.Framework.Utility;
 using Selmevex.Core.Workstation;
@@ -53,6 +56,35 @@ namespace Selmevex.Tests.Workstation
                 Assert.Equal(PlacementWidgetScreenSize.Sixty, read.PlacementWidgetSize);
                 Assert.Equal(Color.FromArgb(255, 10, 20, 30).ToArgb(), read.GetCustomColors()[0].ToArgb());
             }
+        }
+
+        /// <summary>
+        /// The window reads the process's command line as this test does. The program's own path
+        /// is no argument of it: here, where the path starts with "/", it was logged as an unknown
+        /// switch (under Windows it became the file to open).
+        /// </summary>
+        [Fact]
+        public void TheProgramsOwnPathIsNoArgumentOfItsCommandLine()
+        {
+            var logged = new LogRecorder();
+            LoggingDocument.Instance.SetApplicationType(LoggingApplicationType.SpawnedProcess);
+            LoggingDocument.Instance.SetLoggingTransport(logged);
+            try
+            {
+                new ApplicationCommandLine();
+            }
+            finally
+            {
+                LoggingDocument.Instance.SetLoggingTransport(null);
+                LoggingDocument.Instance.SetApplicationType(LoggingApplicationType.Run);
+            }
+            Assert.Empty(logged.Messages);
+        }
+
+        private sealed class LogRecorder : ILoggingTransport
+        {
+            public List<string> Messages { get; } = new List<string>();
+            public void TransportLogMessage(LoggingLevel level, string topic, string message) => Messages.Add(message);
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Selmevex.Core.Framework.Utility
 
         public ApplicationCommandLine()
         {
-            Parse(Environment.GetCommandLineArgs());
+            Parse(Environment.GetCommandLineArgs().Skip(1).ToArray());
         }
 
         public ApplicationCommandLine(string[] overriddenCommandLineArgs)

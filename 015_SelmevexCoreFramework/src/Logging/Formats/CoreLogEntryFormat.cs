@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using Selmevex.Core.Framework.Connectors;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Formats;
@@ -306,7 +307,9 @@ namespace Selmevex.Core.Framework.Logging.Formats
 
 		private static string ConvertReturns(string stringToConvert)
 		{
-			// "\r\n" is replaced first so that it becomes one escape and not two separate ones.
+			// The backslash is escaped too, so that a path such as C:\new does not read back with a return.
+			stringToConvert = stringToConvert.Replace("\\", "\\\\");
+			// "\r\n" is replaced before "\r" and "\n" so that it becomes one escape and not two separate ones.
 			stringToConvert = stringToConvert.Replace("\r\n", "\\r\\n");
 			stringToConvert = stringToConvert.Replace("\r", "\\r");
 			stringToConvert = stringToConvert.Replace("\n", "\\n");
@@ -315,7 +318,8 @@ namespace Selmevex.Core.Framework.Logging.Formats
 
 		private static string RestoreReturns(string stringToConvert)
 		{
-			return stringToConvert.Replace("\\r", "\r").Replace("\\n", "\n");
+			// One pass, so that an escaped backslash followed by "r" or "n" stays as it was.
+			return Regex.Replace(stringToConvert, @"\\[\\rn]", m => m.Value == "\\r" ? "\r" : m.Value == "\\n" ? "\n" : "\\");
 		}
 
 		private static string ConvertColons(string stringToConvert)
