@@ -60,16 +60,18 @@ namespace Selmevex.Core.Workstation.LegacyCommands
             RestructureType restructure = Get<IReorganizeSettings>(CommandParameterNames.UIReorganizeSettings)?.RestructureType ?? tool.RestructureType;
             if (Get<bool>(CommandParameterNames.CreateAssembly))
                 restructure = RestructureType.CreateAssembly;
+            // Every occurrence but the root, which is never a target, has an instance.
+            var occurrences = targets.OfType<ICadComponentOccurrence>().ToList();
             if (restructure == RestructureType.CreateAssembly || restructure == RestructureType.CollapseAssembly ||
                 restructure == RestructureType.MoveInstanceToAssembly || restructure == RestructureType.DeepCopyInPlace)
             {
-                Restructure(recipe, product, targets.OfType<ICadComponentOccurrence>().ToList(), restructure);
+                Restructure(recipe, product, occurrences, restructure);
                 Rerun(recipe, recipe.GetNextCommandInOrder(ECadCommandType.RestructureProduct));
                 return;
             }
             if (GetParameterValue(CommandParameterNames.SetInitialPosition) as bool? == true)
             {
-                SetInitialPositions(recipe, product, targets.OfType<ICadComponentOccurrence>().Where(o => o.Instance != null).ToList());
+                SetInitialPositions(recipe, product, occurrences);
                 Rerun(recipe, ECadCommandType.SetInitialPosition);
                 return;
             }
@@ -104,13 +106,13 @@ namespace Selmevex.Core.Workstation.LegacyCommands
                     var newAssembly = product.FindAssemblyByFingerprint(create.CreateAssembly_NewAssemblyFP);
                     Run(recipe, command.CreateCreateInstanceArgs(newAssembly, parent));
                     var newOccurrence = product.Occurrences.First(o => ReferenceEquals(o.DagComponent, newAssembly));
-                    foreach (var occurrence in targets.Where(o => o.Instance != null))
+                    foreach (var occurrence in targets)
                         Run(recipe, command.CreateMoveInstanceToAssemblyArgs(occurrence, newOccurrence));
                     break;
                 default:
                     var destination = product.EntityById(Get<int>(VariableNames.TargetLocation)) as ICadAssemblyOccurrence
                                       ?? throw new CommandCannotExecuteException("Drop what is selected onto an assembly.");
-                    foreach (var occurrence in targets.Where(o => o.Instance != null))
+                    foreach (var occurrence in targets)
                     {
                         if (!command.IsLegalMoveInstanceToAssembly(occurrence.Instance, destination.ReferencedAssembly))
                             throw new CommandCannotExecuteException("An assembly can't be put inside itself.");
