@@ -260,6 +260,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
 
         qh =
             GetStateVariableTable().AddCommand("Trans_Context_ApplyDeleteAction", new ApplyReorganizeActionCommand(reorganizeToolViewModel));
+        GetStateVariableTable().OverrideBinding(qh, CommandParameterNames.UIReorganizeSettings, VariableNames.Null);
         qg =
             GetStateVariableTable().AddCommand("Trans_ZoomToExtents", new ZoomToExtentsCommand());
         qf =

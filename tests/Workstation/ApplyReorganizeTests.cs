@@ -147,13 +147,24 @@ namespace Selmevex.Tests.Workstation
             renderer.Placements[Occurrence("Bolt").Id] = new Matrix4x4 { M43 = 2 };
             Run("Trans_SetInitialPosition", Occurrence("Bolt"));
 
-            string tree = Tree(product);
-            Assert.Equal("Assembly I; Assembly/Bracket I; Assembly/Nut I; Bolt 1 0 0 0 0 1 0 0 0 0 1 0 0 0 2 1", tree);
             Assert.Equal(new Matrix4x4(), renderer.Placements[Occurrence("Bolt").Id]);
+            // The placed Bolt, copied (Ctrl) and moved into the Assembly placed after it, stays where it stands.
+            ICadComponentOccurrence assembly = AssemblyHolding("Bracket");
+            renderer.Placements[assembly.Id] = new Matrix4x4 { M41 = 5 };
+            Run("Trans_SetInitialPosition", assembly);
+            app.SetVariableInCommandContainer(VariableNames.TargetLocation, AssemblyHolding("Bracket").Id);
+            ((ReorganizeSettings)app.CommandContainer.GetVariable(VariableNames.AssemblyTreeDragDropSettings)).RestructureType = RestructureType.DeepCopyInPlace;
+            Run("Trans_AssemblyTreeDragDrop", Occurrence("Bolt"));
+            ((ReorganizeSettings)app.CommandContainer.GetVariable(VariableNames.AssemblyTreeDragDropSettings)).RestructureType = RestructureType.MoveInstanceToAssembly;
+            Run("Trans_AssemblyTreeDragDrop", product.OccurrencesNotDeleted.Single(o => o.Name == "Bolt" && o.Parent == product.RootOccurrence));
+
+            string tree = Tree(product);
+            Assert.Equal("Assembly 1 0 0 0 0 1 0 0 0 0 1 0 5 0 0 1; Assembly/Bolt 1 0 0 0 0 1 0 0 0 0 1 0 0 0 2 1; Assembly/Bolt 1 0 0 0 0 1 0 0 0 0 1 0 0 0 2 1; "
+                + "Assembly/Bracket 1 0 0 0 0 1 0 0 0 0 1 0 5 0 0 1; Assembly/Nut 1 0 0 0 0 1 0 0 0 0 1 0 5 0 0 1", tree);
             CadScriptDocument read = ReadBack(recipe, "Bracket", "Bolt", "Nut");
-            Assert.Equal(new[] { "CreateAssembly", "CreateInstance", "MoveInstanceToAssembly", "MoveInstanceToAssembly", "CreateAssembly", "CreateInstance", "MoveInstanceToAssembly", "MoveInstanceToAssembly", "CollapseAssembly" },
+            Assert.Equal(new[] { "CreateAssembly", "CreateInstance", "MoveInstanceToAssembly", "MoveInstanceToAssembly", "CreateAssembly", "CreateInstance", "MoveInstanceToAssembly", "MoveInstanceToAssembly", "CollapseAssembly", "CopyInstanceToAssembly", "MoveInstanceToAssembly" },
                 read.FindFirstCommandWithName(CadCommandNames.RestructureProductCmd).CommandArgsList.Cast<IRestructureProductCmdArgs>().Select(a => a.RestuctureAction.ToString()));
-            Assert.Single(read.FindFirstCommandWithName(CadCommandNames.SetInitialPositionCmd).CommandArgsList);
+            Assert.Equal(2, read.FindFirstCommandWithName(CadCommandNames.SetInitialPositionCmd).CommandArgsList.Count());
             Assert.True(read.RegenerateScript(ECadCommandType.RestructureProduct, AppController.LastDocumentStage, new ProgressTracker()).Success);
             Assert.Equal(tree, Tree(read.CadDocument.GetProduct()));
             Assert.True(read.EntityHasRestructureArg(read.CadDocument.GetProduct().InstanceByName("Nut"), ERestructureAction.MoveInstanceToAssembly, read.CadDocument.GetProduct()));
@@ -162,6 +173,13 @@ namespace Selmevex.Tests.Workstation
         [Fact]
         public void AnActionWhoseInstanceIsGoneFailsAlone()
         {
+            // A reorganize that no recipe action makes (the inspector's Uncollapse Assembly) deletes nothing.
+            tool.RestructureType = RestructureType.UncollapseAssembly;
+            selection.MakeCurrentSelection(RichSelection.MakeSelectedItemFromOccurrence(Occurrence("Bolt")));
+            Assert.Equal("There is nothing to apply.", app.CommandContainer.ExecuteCommand("Trans_Context_ApplyDeleteAction").ErrorMessage);
+            Assert.NotNull(Occurrence("Bolt"));
+            Assert.Null(recipe.FindFirstCommandWithName(CadCommandNames.DeleteCmd));
+
             AddTreeCommand("Trans_CreateAssembly", VariableNames.CreateAssemblySettings, RestructureType.CreateAssembly);
             Run("Trans_CreateAssembly", Occurrence("Bolt"), Occurrence("Bracket"));
 

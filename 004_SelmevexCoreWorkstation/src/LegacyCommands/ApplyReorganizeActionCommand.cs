@@ -15,7 +15,8 @@ namespace Selmevex.Core.Workstation.LegacyCommands
     /// <summary>
     /// Applies a reorganize tool to what is selected ("Selection"): the reorganize of the bound
     /// settings ("InspectorReorganizeSettings"), else the tool's, and the delete of the bound
-    /// delete settings ("UIDeleteSettings"), else the tool's when its reorganize is a delete.
+    /// delete settings ("UIDeleteSettings"), else the tool's when its reorganize is a delete; a
+    /// reorganize no recipe action makes (Uncollapse Assembly) deletes nothing.
     /// Each entity deleted gets a delete action in the recipe, which is run again from the
     /// deletes on. A restructure adds restructure actions (RestructureProductCmd): what is
     /// selected is moved or copied to the assembly at "TargetLocation" (the tree's drag and drop),
@@ -76,7 +77,7 @@ namespace Selmevex.Core.Workstation.LegacyCommands
                 return;
             }
 
-            var delete = Get<DeleteSettings>(CommandParameterNames.UIDeleteSettings)
+            var delete = (restructure == RestructureType.UncollapseAssembly ? null : Get<DeleteSettings>(CommandParameterNames.UIDeleteSettings))
                          ?? (restructure == RestructureType.Delete ? new DeleteSettings { DeleteAction = tool.DeleteAction, SizeThreshold = tool.SizeThreshold } : null)
                          ?? throw new CommandCannotExecuteException("There is nothing to apply.");
             foreach (ICadEntity target in targets)
@@ -116,9 +117,14 @@ namespace Selmevex.Core.Workstation.LegacyCommands
                     {
                         if (!command.IsLegalMoveInstanceToAssembly(occurrence.Instance, destination.ReferencedAssembly))
                             throw new CommandCannotExecuteException("An assembly can't be put inside itself.");
+                        // Where it stands now, initial positions (set after the restructure) included,
+                        // is kept: in the action, and in the moved instance's initial position.
+                        var transform = occurrence.GetFullyResolvedTransform().Multiply(destination.GetFullyResolvedTransform().Inverse());
                         Run(recipe, restructure == RestructureType.DeepCopyInPlace
-                            ? command.CreateCopyInstanceToAssemblyArgs(occurrence, destination)
-                            : command.CreateMoveInstanceToAssemblyArgs(occurrence, destination));
+                            ? command.CreateCopyInstanceToAssemblyArgs(occurrence.Instance, destination.ReferencedAssembly, transform)
+                            : command.CreateMoveInstanceToAssemblyArgs(occurrence.Instance, destination.ReferencedAssembly, transform));
+                        foreach (var position in recipe.GetCommandArgsForCommandTypeAndEntity(ECadCommandType.SetInitialPosition, occurrence.Instance, product).OfType<ISetInitialPositionCmdArgs>())
+                            position.Transform = new Matrix4x4(occurrence.Instance.Transform);
                     }
                     break;
             }
