@@ -364,7 +364,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     if (!string.IsNullOrEmpty(selmevexIdAttribute))
                     {
                         uint edgeId = uint.Parse(selmevexIdAttribute);
-                        edgeIdToPersistentId.Add(edgeId, kernelEdge.EdgePersistentId);
+                        edgeIdToPersistentId[edgeId] = kernelEdge.EdgePersistentId;
                     }
 
                     // The kernel entity id is added only when no entry with that key exists, so an
