@@ -57,9 +57,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     // "1".
                     a_AllegedComponentIdInsideJt = pmiAnnotations[0].SourceCadId.Substring(firstComma + 1, secondComma - firstComma - 1);
                     // Substring's second argument is a length, not an end index, so this takes
-                    // firstComma characters starting at index 2. With an id like "=[1,1,2]=" the
-                    // comma sits at index 3, giving "1,", which includes the comma.
-                    a_AllegedInstanceIdOfTopLevelPartInJt = pmiAnnotations[0].SourceCadId.Substring(2, firstComma);
+                    // firstComma - 2 characters starting at index 2. With an id like "=[1,1,2]=" the
+                    // comma sits at index 3, giving "1".
+                    a_AllegedInstanceIdOfTopLevelPartInJt = pmiAnnotations[0].SourceCadId.Substring(2, firstComma - 2);
                 }
 
                 uint nxGDTEntityId = getNXEntityIdFromCompositeAnnotationName(compositeName);
@@ -361,11 +361,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 outputArgs.ErrorMessage = "Could not locate the NXOpen application to translate NX files. Please contact Selmevex sales to license this component.";
                 return outputArgs;
             }
-            // When nxBaseDirectory is null, Path.Combine throws on the next line before
-            // configuredMissing is tested.
+            // When nxBaseDirectory is null or empty, the directory checks are skipped and the
+            // base directory is reported as invalid.
             bool configuredMissing = string.IsNullOrEmpty(nxBaseDirectory);
-            bool foundUgii = System.IO.Directory.Exists(System.IO.Path.Combine(nxBaseDirectory, "UGII"));
-            bool foundNXBin = System.IO.Directory.Exists(System.IO.Path.Combine(nxBaseDirectory, "NXBIN"));
+            bool foundUgii = !configuredMissing && System.IO.Directory.Exists(System.IO.Path.Combine(nxBaseDirectory, "UGII"));
+            bool foundNXBin = !configuredMissing && System.IO.Directory.Exists(System.IO.Path.Combine(nxBaseDirectory, "NXBIN"));
             // The install is accepted if either UGII or NXBIN exists under the base directory.
             if (configuredMissing || (!foundUgii && !foundNXBin))
             {
