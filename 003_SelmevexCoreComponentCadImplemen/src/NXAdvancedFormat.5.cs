@@ -579,7 +579,14 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     {
                     }
 
-                    outputArgs = ReadNXDocument(fileName, ref cadDocument, importActionId, importPreferences, progressTracker);
+                    try
+                    {
+                        outputArgs = ReadNXDocument(fileName, ref cadDocument, importActionId, importPreferences, progressTracker);
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
+                    }
                 }
             }
             else
