@@ -488,16 +488,14 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       if (sourceCadId.Contains("("))
       {
         var lastCommaIndex = sourceCadId.LastIndexOf(',');
-        var pidIndex = sourceCadId.IndexOf("(pid)", StringComparison.InvariantCulture);
+        var pidIndex = sourceCadId.IndexOf("(pid)", lastCommaIndex + 1, StringComparison.InvariantCulture);
         if (pidIndex < 0)
         {
           return 0;
         }
 
         // For "CadAssembly(pid)/CadPart(pid),3,32(pid)" the last comma is before "32" and the
-        // first "(pid)" is after "CadAssembly", so the length goes negative and Substring throws
-        // before the parse guard; the id is taken correctly only when the first "(pid)" follows
-        // the last comma, as in "3,32(pid)", which gives "32".
+        // first "(pid)" after that comma is taken, so the id between them gives "32".
         idString = sourceCadId.Substring(lastCommaIndex + 1, pidIndex - (lastCommaIndex + 1));
       }
       else
