@@ -156,5 +156,17 @@ namespace Selmevex.Tests.Workstation
             Assert.Equal(9, product.GetAnimationFrameById(sequence.Id, frame.ContainedView.ViewId).CameraSettings.Position.Z);
             Assert.Same(sequence, recipe.Animations.Single());
         }
+
+        [Fact]
+        public void MovingASequenceDownWithNoFrameChosenLeavesItWhereItIs()
+        {
+            viewModel.AddSequencePressed();
+            var sequence = viewModel.AnimationSequences.Single();
+
+            viewModel.MoveAnimationDownCommand.Execute(null);
+
+            Assert.Same(sequence, viewModel.AnimationSequences.Single());
+            Assert.Same(sequence, recipe.Animations.Single());
+        }
     }
 }

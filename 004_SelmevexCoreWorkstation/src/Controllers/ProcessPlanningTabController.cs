@@ -779,7 +779,7 @@ namespace Selmevex.Core.Workstation.Controllers
             // Walks up until it finds an assembly that is set to collapse on export and is not
             // itself covered by a collapsed ancestor, which is the outermost collapsed assembly.
             // It returns null if the root is reached without finding one.
-            if (!parent.Parent.IsCoveredByCollapseAssembly && parent.ReferencedAssembly.CollapseOnExport)
+            if ((parent.Parent == null || !parent.Parent.IsCoveredByCollapseAssembly) && parent.ReferencedAssembly.CollapseOnExport)
             {
                 return parent;
             }
@@ -2626,6 +2626,10 @@ namespace Selmevex.Core.Workstation.Controllers
         private void AdjustAnimationOrder(int offset)
         {
             var animationSequence = CadScriptDocument.GetAnimationByStepId(currentViewId);
+            if (animationSequence == null)
+            {
+                return;
+            }
             int sequenceIndex = ViewModel.AnimationSequences.IndexOf(animationSequence);
             // The neighbour's position in the selected step's list. Moves past either end are
             // ignored.
