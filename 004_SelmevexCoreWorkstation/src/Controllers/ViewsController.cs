@@ -128,6 +128,7 @@ namespace Selmevex.Core.Workstation.Controllers
       if (cadDocument is null)
       {
         ViewModel.AvailableViewQueries.Clear();
+        _ignoreQuerySelection = false;
         return;
       }
       var queries = cadDocument.GetProduct().Queries
