@@ -655,9 +655,8 @@ internal partial class JtGlobalFunctions
 
             if (loadGeometryType == ELoadGeometryType.BrepOnly)
             {
-                // In Brep mode the load result is ignored and success is always reported.
-                pq(jtPart, importOptions, ref kernel, cadDoc, ref newPart, actionId);
-                return CoreOutputArgs.Succeed();
+                // In Brep mode the load result is returned as is.
+                return pq(jtPart, importOptions, ref kernel, cadDoc, ref newPart, actionId);
             }
 
             if (loadGeometryType != ELoadGeometryType.MeshOnly)
