@@ -192,7 +192,7 @@ namespace Zaltaren.Controls.WPFTreeListView.Behaviors
         private static void OnListBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var listBox = sender as ListBox;
-            if(listBox != null )
+            if(listBox != null && sender == e.OriginalSource)
             {
                 // While ResynchList is writing the selection, the SelectionChanged events it
                 // raises are ignored so that they are not copied back into the source list it is
