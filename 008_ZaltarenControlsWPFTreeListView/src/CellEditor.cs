@@ -57,8 +57,8 @@ namespace Zaltaren.Controls.WPFTreeListView
         #region Private/Protected Variables
 
         /// <summary>
-        /// Filled only with properties whose binding writes back to the source, and refilled on
-        /// each Enter or Escape.
+        /// Filled only with properties whose binding writes back to the source, when editing starts
+        /// with keyboard focus and again on each Enter.
         /// </summary>
         private readonly List<PropertyValueInfo> originalValues = new List<PropertyValueInfo>();
 
@@ -120,7 +120,6 @@ namespace Zaltaren.Controls.WPFTreeListView
             }
             else if (e.Key == Key.Escape)
             {
-                SaveMyOriginalValues();
                 RestoreOriginalValues();
                 SwitchTo(InactiveContent);
                 e.Handled = true;
@@ -213,7 +212,7 @@ namespace Zaltaren.Controls.WPFTreeListView
                             // neither.
                             if (contentTemplate == ActiveContent && IsKeyboardFocusWithin)
                             {
-                                SaveOriginalValues(this);
+                                SaveMyOriginalValues();
                                 activeCellEditor = this;
                             }
                             if (contentTemplate == InactiveContent && activeCellEditor == this)
