@@ -31,7 +31,7 @@ namespace Zaltaren.Controls.WPFTreeListView.Converters
             if (cb != null)
             {
                 // A bare CheckBox header gives the text of its content.
-                return cb.Content.ToString();
+                return cb.Content == null ? string.Empty : cb.Content.ToString();
             }
 
             if (value is GridViewColumnHeader && (value as GridViewColumnHeader).HasContent)
@@ -39,7 +39,8 @@ namespace Zaltaren.Controls.WPFTreeListView.Converters
                 var gh = value as GridViewColumnHeader;
                 if (gh.Content is CheckBox)
                 {
-                    return (gh.Content as CheckBox).Content.ToString();
+                    var innerCb = gh.Content as CheckBox;
+                    return innerCb.Content == null ? string.Empty : innerCb.Content.ToString();
                 }
 
                 if (gh.Content is Panel)
