@@ -37,9 +37,9 @@ namespace Zaltaren.Controls.WPFTreeListView
         /// </summary>
         private const int WayTooLongThreshold = 1000;
 
-        private DateTime lastCheckPoint;
+        private DateTime lastCheckPoint = DateTime.Now;
         private string operationName = "Generic Operation";
-        private DateTime startTime;
+        private DateTime startTime = DateTime.Now;
         private string currentMethodName;
         private bool disposed;
 
