@@ -62,7 +62,7 @@ namespace Zaltaren.Controls.WPFTreeListView
         public bool IsExpanded
         {
             get { return (bool) GetValue(IsExpandedProperty); }
-            set { SetValue(IsExpandedProperty, _node.IsExpanded); }
+            set { SetValue(IsExpandedProperty, value); }
         }
 
         /// <summary>
