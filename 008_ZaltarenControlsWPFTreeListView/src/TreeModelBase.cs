@@ -287,10 +287,9 @@ namespace Zaltaren.Controls.WPFTreeListView
                         {
                             if (child != null)
                             {
-                                // Each child subtree is produced in pre-order and this node comes
-                                // last, so the result is not a strict post-order below the first
-                                // level.
-                                foreach (ITreeModel desc in child.SelfAndDescendants)
+                                // Each child subtree is produced in post-order and this node comes
+                                // last.
+                                foreach (ITreeModel desc in child.SelfAndDescendantsBottomUp)
                                 {
                                     yield return desc;
                                 }
@@ -357,13 +356,19 @@ namespace Zaltaren.Controls.WPFTreeListView
                         }
                     }
                 }
-                // Siblings are added without their subtrees, and because the parent's Children
-                // include this node, it appears a second time.
+                // Siblings are added with their subtrees; this node, already produced above, is
+                // skipped.
                 if (this.Parent != null && this.Parent.Children != null)
                 {
-                    foreach (var sibling in this.Parent.Children)
+                    foreach (ITreeModel sibling in this.Parent.Children)
                     {
-                        yield return sibling;
+                        if (sibling != null && sibling != this)
+                        {
+                            foreach (ITreeModel desc in sibling.SelfAndDescendants)
+                            {
+                                yield return desc;
+                            }
+                        }
                     }
                 }
             }
