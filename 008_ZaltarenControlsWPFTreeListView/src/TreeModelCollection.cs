@@ -16,17 +16,14 @@ namespace Zaltaren.Controls.WPFTreeListView
         /// </summary>
         public void Dispose()
         {
-            // Without subscribers there is nothing to detach, and this early return also skips
-            // ClearWithDispose.
-            if (CollectionChanged == null)
+            // Without subscribers there is nothing to detach.
+            if (CollectionChanged != null)
             {
-                return;
-            }
-
-            // Clean up subscribed collection changed helpers.
-            foreach (var handler in CollectionChanged.GetInvocationList())
-            {
-                CollectionChanged -= (NotifyCollectionChangedEventHandler)handler;
+                // Clean up subscribed collection changed helpers.
+                foreach (var handler in CollectionChanged.GetInvocationList())
+                {
+                    CollectionChanged -= (NotifyCollectionChangedEventHandler)handler;
+                }
             }
 
             // Clear all children and dispose of all child models for each item.
