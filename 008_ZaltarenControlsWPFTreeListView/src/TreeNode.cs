@@ -383,6 +383,8 @@ namespace Zaltaren.Controls.WPFTreeListView
                     // throw.
                     this.TreeView = null;
 
+                    this.Detach();
+
                     if (this.TreeModel != null && this.TreeModel is TreeModelBase)
                         (this.TreeModel as TreeModelBase).DetachTreeNode(this);
 
