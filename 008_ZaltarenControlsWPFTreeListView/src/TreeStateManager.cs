@@ -336,6 +336,7 @@ namespace Zaltaren.Controls.WPFTreeListView
         {
             // Remove all settings
             this.RemoveFileFromIsoStorage();
+            CurrentState.ViewStates.Clear();
 
             // Write the default settings to file.
             this.SaveObjectToIsoStorage();
