@@ -62,7 +62,7 @@ namespace Zaltaren.Controls.WPFTreeListView
             // it.
             if (container != null)
             {
-                var viewItem = (TreeViewItem) container;
+                var viewItem = container as TreeViewItem;
 
                 // The match is on the container's DataContext, using reference equality on object.
                 if (container.DataContext == item)
