@@ -169,6 +169,7 @@ namespace Zaltaren.Controls.WPFTreeListView
         /// <param name="args">The <see cref="PropertyChangedEventArgs"/> instance containing the event data.</param>
         protected void OnPropertyChanged(PropertyChangedEventArgs args)
         {
+            var validate = false;
             lock (r_SyncRoot)
             {
                 // Here we check to see if validation is enabled for this ViewModel. If so then
@@ -181,9 +182,14 @@ namespace Zaltaren.Controls.WPFTreeListView
                     // no cost in validation.
                     if (args.PropertyName != "IsBusy")
                     {
-                        ValidateProperties();
+                        validate = true;
                     }
                 }
+            }
+
+            if (validate)
+            {
+                ValidateProperties();
             }
 
             // The keys are copied with ToList, so the dictionary can change while requeries are
@@ -253,6 +259,7 @@ namespace Zaltaren.Controls.WPFTreeListView
         protected virtual void ValidateProperties()
         {
             List<string> oldRequiredProperties, currentRequiredProperties;
+            bool hasErrorsChanged;
 
             lock (r_SyncRoot)
             {
@@ -268,12 +275,14 @@ namespace Zaltaren.Controls.WPFTreeListView
                 // only Required.
                 Validator.TryValidateObject(this, vc, r_ValidationResults, true);
 
-                if (HasErrors != hadErrors)
-                {
-                    RaisePropertyChanged("HasErrors");
-                }
+                hasErrorsChanged = HasErrors != hadErrors;
 
                 currentRequiredProperties = r_ValidationResults.SelectMany(vr => vr.MemberNames).Distinct().ToList();
+            }
+
+            if (hasErrorsChanged)
+            {
+                RaisePropertyChanged("HasErrors");
             }
 
             // Only properties whose error state changed are notified. For example, old {A, B} and
@@ -415,9 +424,9 @@ namespace Zaltaren.Controls.WPFTreeListView
                     errors = errors.Where(vr => vr.MemberNames.Contains(propertyName));
                 }
 
-                // Select is lazy, so the result lists are enumerated only when the caller
-                // iterates, which happens after the lock is released.
-                return errors.Select(vr => vr.ErrorMessage);
+                // The messages are copied while the lock is held, so the caller iterates a
+                // snapshot of the result lists.
+                return errors.Select(vr => vr.ErrorMessage).ToList();
             }
         }
 
