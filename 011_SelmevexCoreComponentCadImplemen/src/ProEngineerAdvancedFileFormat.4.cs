@@ -308,12 +308,12 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
             sb.Replace("\x01%\x02", "Ⓛ");
             sb.Replace("\x01^\x02", "Ω");
             sb.Replace("\x01`\x02", char.ConvertFromUtf32(0x03C9));
-            sb.Replace("\x01a\x02", "∠");
-            sb.Replace("\x01b\x02", "↔");
-            sb.Replace("\x01c\x02", char.ConvertFromUtf32(0x23E5));
-            sb.Replace("\x01d\x02", "⌓");
-            sb.Replace("\x01e\x02", "○");
-            sb.Replace("\x01f\x02", "∥");
+            sb.Replace("\u0001a\x02", "∠");
+            sb.Replace("\u0001b\x02", "↔");
+            sb.Replace("\u0001c\x02", char.ConvertFromUtf32(0x23E5));
+            sb.Replace("\u0001d\x02", "⌓");
+            sb.Replace("\u0001e\x02", "○");
+            sb.Replace("\u0001f\x02", "∥");
             sb.Replace("\x01g\x02", "⌭");
             sb.Replace("\x01h\x02", "↗");
             sb.Replace("\x01i\x02", "⌯");
@@ -473,7 +473,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats {
                 envelopePoints[2] = this.QipPoint(ReadString(envelope, "p3"));
                 envelopePoints[3] = this.QipPoint(ReadString(envelope, "p4"));
                 envelopes.Add(envelopePoints);
-                String envName = ReadString(annot, "name");
+                String envName = ReadString(envelope, "name");
                 names.Add(envName);
             }
             // An annotation with no envelopes is left untouched.
