@@ -143,9 +143,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             string ownerName = ReadString(annot, "ownerName");
             string ownerType = ReadString(annot, "ownerType");
             int id = ReadInt(annot, "ownerId");
-            // The text height is set only when it parses in the current culture. Otherwise the
+            // The text height is set only when it parses in the invariant culture. Otherwise the
             // annotation keeps its existing value.
-            if (textHeight != "" && double.TryParse(textHeight, out double textHeightValue))
+            if (textHeight != "" && double.TryParse(textHeight, NumberStyles.Float, CultureInfo.InvariantCulture, out double textHeightValue))
             {
                 annotation.TextHeightInMeters = textHeightValue;
             }
@@ -709,9 +709,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             if (point != null)
             {
                 string[] coords = point.Split(' ');
-                // Coordinates are parsed in the current culture. Anything other than exactly three
+                // Coordinates are parsed in the invariant culture. Anything other than exactly three
                 // numbers yields null, leaving that location unset.
-                if (coords.Length == 3 && double.TryParse(coords[0], out double x) && double.TryParse(coords[1], out double y) && double.TryParse(coords[2], out double z))
+                if (coords.Length == 3 && double.TryParse(coords[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x) && double.TryParse(coords[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y) && double.TryParse(coords[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double z))
                 {
                     return new Vector3d(x, y, z);
                 }
