@@ -136,7 +136,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       }
       logger.LogWarning("Returning {} from FindComponentByOwnerNameAndTypeAndId which doesn't match the specified ptcId ({} {} {})",
           sloppyMatchComponent == null ? "null" : sloppyMatchComponent.ownerName, componentName, type, ptcId);
-      return sloppyMatchComponent.component;
+      return sloppyMatchComponent?.component;
     }
 
     /// <summary>
@@ -426,7 +426,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
       // Returns an empty list when no components have been created yet.
       if (AllCreatedComponents.Count > 0)
       {
-        foundComponents.Add(FindComponentByOwnerNameAndTypeAndId(partName, type, ptcId));
+        var component = FindComponentByOwnerNameAndTypeAndId(partName, type, ptcId);
+        if (component != null)
+        {
+          foundComponents.Add(component);
+        }
       }
       return foundComponents;
     }

@@ -112,6 +112,30 @@ namespace Selmevex.Tests.Formats
         }
 
         [Fact]
+        public void AProductComponentWithoutADefinitionIsSkipped()
+        {
+            using (var folder = new TestFolder())
+            {
+                folder.Write("washer.xml", WasherXml.Replace("</Product>",
+                    @"<ProductComponent ownerName=""SPACER"" type=""PART"" id=""2"" ownerId=""2"" matrix=""I"" isPlaced=""true"" /></Product>"));
+                var document = new CadDocument();
+                Environment.SetEnvironmentVariable("SELMEVEX_CREO_REUSE_TEMP_DIR", folder.Path);
+                IOutputArgs result;
+                try
+                {
+                    result = ReadBehindTheLicenceCheck(new ProEngineerAdvancedFileFormat(), folder.File("washer.prt"), document);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("SELMEVEX_CREO_REUSE_TEMP_DIR", null);
+                }
+
+                Assert.True(result.Success, result.ErrorMessage);
+                Assert.Equal(document.GetProduct().Parts.Single(), document.GetProduct().RootAssembly.Instances.Single().ReferencedEntity);
+            }
+        }
+
+        [Fact]
         public void ATranslatorThatGetsNoCreoLicenceEndsTheReadWithTheLicenceMessage()
         {
             using (var folder = new TestFolder())
