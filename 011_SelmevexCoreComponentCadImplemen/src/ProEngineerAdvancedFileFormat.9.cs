@@ -232,8 +232,15 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     }
 
                     // The read runs inside the using block, so the mutex is held until the read
-                    // completes, or until the Mutex is disposed.
-                    return this.ReadCreoFile(progressTracker, proeFilename, result, familyTableOptionPresent);
+                    // completes, and is then released.
+                    try
+                    {
+                        return this.ReadCreoFile(progressTracker, proeFilename, result, familyTableOptionPresent);
+                    }
+                    finally
+                    {
+                        proAppMutex.ReleaseMutex();
+                    }
                 }
             }
             else
