@@ -41,8 +41,8 @@ namespace Selmevex.CoreSdkApi.Entities
 
         public override int GetHashCode()
         {
-            // Alpha is left out of the hash, so colors differing only in alpha share a hash code.
-            return (((R.GetHashCode() * 397) ^ G.GetHashCode()) * 397) ^ B.GetHashCode();
+            // Equality uses a tolerance, so every color shares one hash code to stay consistent with Equals.
+            return 0;
         }
     }
 }
