@@ -117,13 +117,23 @@ namespace Selmevex.CoreSdkApi
                             break;
                         case FWPrimitiveType.Triangle:
                         case FWPrimitiveType.TriangleList:
-                        case FWPrimitiveType.TriangleStrip:
-                            // Strips are cut into separate triangles three indices at a time, not
-                            // read as a strip. A count that is not a multiple of 3 throws
+                            // Lists are cut into separate triangles three indices at a time. A
+                            // count that is not a multiple of 3 throws
                             // ArgumentOutOfRangeException on the last partial triangle.
                             for (var i = 0; i < v.Count; i += 3)
                             {
                                 sdkPrimitives.Add(new Sdk2DTriangle(v[i], v[i + 1], v[i + 2]));
+                            }
+
+                            break;
+                        case FWPrimitiveType.TriangleStrip:
+                            // Each run of three consecutive indices forms a triangle, with the
+                            // winding kept consistent by swapping the first two on odd steps.
+                            for (var i = 0; i + 2 < v.Count; i++)
+                            {
+                                sdkPrimitives.Add(i % 2 == 0
+                                    ? new Sdk2DTriangle(v[i], v[i + 1], v[i + 2])
+                                    : new Sdk2DTriangle(v[i + 1], v[i], v[i + 2]));
                             }
 
                             break;
@@ -172,13 +182,23 @@ namespace Selmevex.CoreSdkApi
                             break;
                         case FWPrimitiveType.Triangle:
                         case FWPrimitiveType.TriangleList:
-                        case FWPrimitiveType.PolygonStrip:
-                        case FWPrimitiveType.QuadList:
-                            // Polygon strips and quad lists are also cut into triangles three
-                            // indices at a time, the same as triangle lists.
+                            // Triangle lists are cut into triangles three indices at a time.
                             for (var i = 0; i < v.Count; i += 3)
                             {
                                 sdkPrimitives.Add(new Sdk3DTriangleStrip(new List<ISdkVertex3D>() { v[i], v[i + 1], v[i + 2] }));
+                            }
+                            break;
+                        case FWPrimitiveType.PolygonStrip:
+                            // A polygon strip covers the same area as a triangle strip over the
+                            // same vertex order.
+                            sdkPrimitives.Add(new Sdk3DTriangleStrip(v));
+                            break;
+                        case FWPrimitiveType.QuadList:
+                            // Each quad of four indices is split into two triangles.
+                            for (var i = 0; i + 3 < v.Count; i += 4)
+                            {
+                                sdkPrimitives.Add(new Sdk3DTriangleStrip(new List<ISdkVertex3D>() { v[i], v[i + 1], v[i + 2] }));
+                                sdkPrimitives.Add(new Sdk3DTriangleStrip(new List<ISdkVertex3D>() { v[i], v[i + 2], v[i + 3] }));
                             }
                             break;
                         case FWPrimitiveType.TriangleFan:
