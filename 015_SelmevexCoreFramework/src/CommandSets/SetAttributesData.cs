@@ -115,6 +115,14 @@ public class SetAttributesData : ISetAttributesData, ICloneable
             }
             AttributeXmlHelpers.ConvertValueToXmlAndWriteString(writer, modAttrVal.AttributeType, modAttrVal.AttributeValue);
             writer.WriteEndElement();
+            if (modAttrVal.HasOriginalAttributeValue)
+            {
+                object originalValue = modAttrVal.GetOriginalAttributeValue();
+                writer.WriteStartElement("OriginalAttributeValue");
+                writer.WriteAttributeString("IsNull", AttributeXmlHelpers.IsNull(originalValue).ToString());
+                AttributeXmlHelpers.ConvertValueToXmlAndWriteString(writer, modAttrVal.AttributeType, originalValue);
+                writer.WriteEndElement();
+            }
             writer.WriteEndElement();
         }
         writer.WriteEndElement();
