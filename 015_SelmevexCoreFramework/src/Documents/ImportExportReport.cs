@@ -78,7 +78,7 @@ namespace Selmevex.Core.Framework.Documents
 			//strange hack because  reader.ReadToFollowing("Log"); seems to go past our end element when we use it with a nested xml <ImportExportReport> reader
 			while (reader.Name != "ImportExportReport")
 			{
-				reader.Read();
+				if (!reader.Read()) break;
 			}
 		}
 
