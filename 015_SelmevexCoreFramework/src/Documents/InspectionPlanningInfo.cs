@@ -52,8 +52,8 @@ namespace Selmevex.Core.Framework.Documents
 			if (Guid.TryParse(gdt.Name, out guid))
 			{
 				EvaluatedInspectionPlanningRecord record = GetCharacteristicById(guid);
-				// If no record has this id, record is null and this line throws.
-				return record.BalloonSettings;
+				// If no record has this id, record is null and null is returned.
+				return record?.BalloonSettings;
 			}
 
 			return null;
