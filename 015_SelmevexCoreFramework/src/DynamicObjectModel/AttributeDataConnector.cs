@@ -353,9 +353,8 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
                 for (int i = 0; i < sourceTable.Columns.Count; i++)
                 {
                     // Only the field value is escaped; column names are written as they are. A
-                    // value is quoted only when it contains a comma, so a value whose only special
-                    // character is a doubled quote stays unquoted. Carriage returns are kept as
-                    // they are.
+                    // value is quoted when it contains a comma, a double quote or a carriage
+                    // return. Carriage returns are kept inside the quotes.
                     string fieldValue = row[i].ToString();
 
                     // Replace on the value:
@@ -364,8 +363,8 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
                     fieldValue = fieldValue.Replace('\n', ' ');
                     fieldValue = fieldValue.Replace("\"", "\"\"");
 
-                    // If we find a comma, surround the value in quotes
-                    if (fieldValue.Contains(","))
+                    // If we find a comma, double quote or carriage return, surround the value in quotes
+                    if (fieldValue.IndexOfAny(new[] { ',', '"', '\r' }) >= 0)
                     {
                         fieldValue = $"\"{fieldValue}\"";
                     }
