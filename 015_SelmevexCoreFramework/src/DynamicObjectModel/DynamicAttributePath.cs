@@ -65,7 +65,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 				var sb = new StringBuilder();
 				for (var i = 0; i < path.Count - 1; i++)
 					sb.AppendFormat("{0}{1}", path[i], Delimiter);
-				for (var i = path.Count - 1; i < path.Count; i++)
+				for (var i = Math.Max(path.Count - 1, 0); i < path.Count; i++)
 					sb.Append(path[i]);
 				return sb.ToString();
 			}
@@ -75,7 +75,10 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 
         public override int GetHashCode()
 		{
-			return path.GetHashCode();
+			var hash = 17;
+			foreach (var id in path)
+				hash = unchecked(hash * 31 + EqualityComparer<DynamicAttributeId>.Default.GetHashCode(id));
+			return hash;
 		}
 	}
 }
