@@ -78,7 +78,14 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 
 		public bool RemoveCreatingActionId(int actionId)
 		{
-			return actionIds.Remove(actionId);
+			if (!actionIds.Remove(actionId))
+				return false;
+			// Rebuild so later insertions are appended after the remaining ids.
+			var remaining = new List<int>(actionIds.Keys);
+			actionIds.Clear();
+			foreach (var id in remaining)
+				actionIds[id] = true;
+			return true;
 		}
 
 		/// <remarks>
