@@ -35,7 +35,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 
         public bool Equals(DynamicObjectId other)
 		{
-			return other.objectTypeId == objectTypeId && other.IdentifyingObject.Equals(IdentifyingObject);
+			return other.objectTypeId == objectTypeId && Equals(other.IdentifyingObject, IdentifyingObject);
 		}
 
         public override bool Equals(object obj)
@@ -48,7 +48,7 @@ namespace Selmevex.Core.Framework.DynamicObjectModel
 
 		public override int GetHashCode()
 		{
-			return objectTypeId.GetHashCode() ^ IdentifyingObject.GetHashCode();
+			return objectTypeId.GetHashCode() ^ (IdentifyingObject?.GetHashCode() ?? 0);
 		}
 
         public override string ToString()
