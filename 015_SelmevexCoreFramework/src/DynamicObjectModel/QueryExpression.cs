@@ -13,9 +13,20 @@ public class QueryExpression
 {
     public override int GetHashCode()
     {
-        // Hashes the list reference rather than its contents, so two instances that are Equal may
-        // hash differently.
-        return unions?.GetHashCode() ?? 0;
+        // Hashes the groups and their tokens in order, matching Equals.
+        unchecked
+        {
+            var hashCode = 0;
+            foreach (var group in unions)
+            {
+                hashCode = hashCode * 397 ^ group.Count;
+                foreach (var token in group)
+                {
+                    hashCode = hashCode * 397 ^ token.GetHashCode();
+                }
+            }
+            return hashCode;
+        }
     }
 
     public QueryExpression()
@@ -197,9 +208,8 @@ public class QueryExpression
 
     public override bool Equals(object obj)
     {
-        // The cast throws for any object that is not a QueryExpression, and a null argument fails
-        // on member access.
-        return Equals((QueryExpression)obj);
+        // Any object that is not a QueryExpression, including null, is not equal.
+        return obj is QueryExpression other && Equals(other);
     }
 
     private bool Equals(QueryExpression other)

@@ -138,8 +138,7 @@ public struct QueryToken
 
     public override bool Equals(object obj)
     {
-        // The unboxing cast throws for null or any non-QueryToken argument.
-        return Equals((QueryToken)obj);
+        return obj is QueryToken other && Equals(other);
     }
 
     private bool Equals(QueryToken other)
