@@ -96,22 +96,23 @@ namespace Selmevex.Core.Framework.Factory
 
         /// <summary>
         /// Builds a fresh factory under the lock, carrying over pending temp paths so they are
-        /// still deleted; the old instance's finalizer later runs on an emptied list only if it was
-        /// not shared, since the list object itself is reused.
+        /// still deleted; the old instance's list is then emptied, so its finalizer later runs on
+        /// an empty list.
         /// </summary>
         public static void ClearInstance()
         {
             lock (Sync)
             {
-                // The list is taken by reference from the old instance, so the old finalizer
-                // clearing it would also empty the paths already copied onto the new instance only
-                // if it ran first; copying entries one by one avoids sharing the list.
+                // Entries are copied one by one onto the new instance, then the old instance's
+                // list is emptied so its finalizer does not delete paths still in use.
                 var tempPaths = instance == null ? new List<string>() : instance.tempPathsToCleanupAtEndOfSession;
                 instance = new CoreToolkitFactory();
                 foreach (var path in tempPaths)
                 {
                     instance.AddTempPathToCleanupAtEndOfSession(path);
                 }
+
+                tempPaths.Clear();
             }
         }
 
