@@ -55,11 +55,12 @@ namespace Selmevex.Core.Framework.Fingerprints
 
         /// <summary>
         /// Equality looks only at the geometric signature, so two faces of different parts or pids
-        /// are equal when their signatures match. The cast throws on any other type and on null.
+        /// are equal when their signatures match. Any other type and null are not equal.
         /// </summary>
         public override bool Equals(object fingerprint)
         {
-            return faceGeometricSignature.Equals(((FaceFingerprint)fingerprint).faceGeometricSignature);
+            var faceFp = fingerprint as FaceFingerprint;
+            return faceFp != null && faceGeometricSignature.Equals(faceFp.faceGeometricSignature);
         }
 
         public override bool FullEquals(ICoreFingerprint obj)
@@ -78,9 +79,9 @@ namespace Selmevex.Core.Framework.Fingerprints
 
         public override int GetHashCode()
         {
-            // The hash also mixes in the pid and the part, which Equals ignores, so equal
-            // fingerprints can hash differently.
-            return (faceGeometricSignature.GetHashCode() * 397 ^ facePid.GetHashCode()) * 397 ^ partFingerprint.GetHashCode();
+            // The hash uses only the signature, as Equals does, so equal
+            // fingerprints hash alike.
+            return faceGeometricSignature.GetHashCode();
         }
     }
 }
