@@ -236,9 +236,9 @@ namespace Selmevex.Core.Framework.Fingerprints
 
         public override int GetHashCode()
         {
-            // The hash leaves out the id and the index, so fingerprints that are equal by id can
-            // still hash differently.
-            return signature.GetHashCode() * 397 ^ GdtType.GetHashCode();
+            // Equals can match on the id alone or on type, signature and index alone, so no field
+            // can take part in the hash without equal fingerprints hashing differently.
+            return 0;
         }
 
         public override bool IsBalloon => GdtType == GdtType.Balloon || GdtType == GdtType.AutoBalloon;
