@@ -109,7 +109,7 @@ namespace Selmevex.Core.Framework.Fingerprints
         public override ICoreFingerprint FixFingerprintEntityIds(ICadProduct product)
         {
             OccurrenceFingerprint occurrenceFprint = ParentOccurrenceFingerprint.DeepCopy();
-            occurrenceFprint.FixFingerprintEntityIds(product);
+            occurrenceFprint = (OccurrenceFingerprint)occurrenceFprint.FixFingerprintEntityIds(product);
             return new BodyOccurrenceCaxFingerprint(occurrenceFprint, bodyName);
         }
 

@@ -119,16 +119,14 @@ namespace Selmevex.Core.Framework.Fingerprints
         }
 
         /// <summary>
-        /// Builds a new fingerprint from fixed deep copies, so the original is never changed. The
-        /// values returned by the fix calls are discarded, so this depends on the copies being
-        /// fixed in place.
+        /// Builds a new fingerprint from fixed deep copies, so the original is never changed.
         /// </summary>
         public override ICoreFingerprint FixFingerprintEntityIds(ICadProduct product)
         {
             GdtFingerprint gdtFingerprintCopy = GdtFingerprint.DeepCopy();
-            gdtFingerprintCopy.FixFingerprintEntityIds(product);
+            gdtFingerprintCopy = (GdtFingerprint)gdtFingerprintCopy.FixFingerprintEntityIds(product);
             OccurrenceFingerprint parentOccurrenceFingerprintCopy = ParentOccurrenceFingerprint.DeepCopy();
-            parentOccurrenceFingerprintCopy.FixFingerprintEntityIds(product);
+            parentOccurrenceFingerprintCopy = (OccurrenceFingerprint)parentOccurrenceFingerprintCopy.FixFingerprintEntityIds(product);
             return new GdtOccurrenceFingerprint(parentOccurrenceFingerprintCopy, gdtFingerprintCopy);
         }
 

@@ -109,13 +109,9 @@ namespace Selmevex.Core.Framework.Fingerprints
         public override ICoreFingerprint FixFingerprintEntityIds(ICadProduct product)
         {
             var overlayTextBoxCopy = OverlayTextBoxFingerprint.DeepCopy();
-            // The result is discarded; this relies on FixFingerprintEntityIds changing the copy's
-            // state, even though it returns a new object.
-            overlayTextBoxCopy.FixFingerprintEntityIds(product);
+            overlayTextBoxCopy = (OverlayTextBoxFingerprint)overlayTextBoxCopy.FixFingerprintEntityIds(product);
             var parentCopy = ParentOccurrenceFingerprint.DeepCopy();
-            // The occurrence overload returns a new fixed copy and leaves parentCopy itself
-            // unchanged.
-            parentCopy.FixFingerprintEntityIds(product);
+            parentCopy = (OccurrenceFingerprint)parentCopy.FixFingerprintEntityIds(product);
 
             return new OverlayTextBoxOccurrenceFingerprint(parentCopy, overlayTextBoxCopy);
         }

@@ -142,10 +142,8 @@ serializedFingerprint.Split(new string[] { ViewOccurrenceFingerprint.Delimiter }
             // the receiver.
             var fp = this.ViewFingerprint.DeepCopy();
             fp = (ViewFingerprint)fp.FixFingerprintEntityIds(product);
-            // The parent's repair is done in place on its own copy, and its return value is
-            // ignored.
             var parentFp = this.ParentOccurrenceFingerprint.DeepCopy();
-            parentFp.FixFingerprintEntityIds(product);
+            parentFp = (OccurrenceFingerprint)parentFp.FixFingerprintEntityIds(product);
 
             return new ViewOccurrenceFingerprint( parentFp, fp );
         }
