@@ -212,9 +212,9 @@ namespace Selmevex.Core.Framework.Fingerprints
 
         public override int GetHashCode()
         {
-            // Only the signature is hashed, because Equals can match on id alone. Equal text boxes
-            // with matching ids but different signatures can still hash differently.
-            return signature.GetHashCode() * 397;
+            // No field is hashed, because Equals can match on id alone or on signature alone.
+            // All text boxes share one hash code so that equal text boxes always hash alike.
+            return 397;
         }
 
         public override string ToString(IFingerprintCatalog fingerprintCatalog)
