@@ -220,9 +220,9 @@ namespace Selmevex.Core.Framework.Fingerprints
 
         public override int GetHashCode()
         {
-            // Type and signature are hashed even though Equals can match on id alone, so objects
-            // that are equal by id may hash differently.
-            return signature.GetHashCode() * 397 ^ supplementalGeometryType.GetHashCode();
+            // Only the signature index is hashed, because Equals can match on id alone or on type
+            // and signature alone, but always requires equal indices.
+            return signatureIndex.GetHashCode();
         }
 
         public override string ToString(IFingerprintCatalog fingerprintCatalog)
