@@ -209,9 +209,9 @@ serializedFingerprint.Split(new string[] { SupplementalGeometryOccurrenceFingerp
             // Both components are deep-copied before repair, so this instance stays unchanged and
             // the repaired result comes back as a new fingerprint.
             var sgFp = this.SupplementalGeometryFingerprint.DeepCopy();
-            sgFp.FixFingerprintEntityIds(product);
+            sgFp = (SupplementalGeometryFingerprint)sgFp.FixFingerprintEntityIds(product);
             var parentFp = this.ParentOccurrenceFingerprint.DeepCopy();
-            parentFp.FixFingerprintEntityIds(product);
+            parentFp = (OccurrenceFingerprint)parentFp.FixFingerprintEntityIds(product);
 
             return new SupplementalGeometryOccurrenceFingerprint(parentFp, sgFp );
         }
