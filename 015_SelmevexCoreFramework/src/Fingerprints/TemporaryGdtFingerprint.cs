@@ -108,7 +108,7 @@ namespace Selmevex.Core.Framework.Fingerprints
         {
             // The type is written as its integer value, and OccurrencePath and GdtId are not
             // serialized.
-            return string.Format(CultureInfo.InvariantCulture, "pmi name=\"{0}\" type=\"{1} signature=\"{2}\";{3}", Name, (int)GdtType, Signature, ComponentId);
+            return string.Format(CultureInfo.InvariantCulture, "pmi name=\"{0}\" type=\"{1}\" signature=\"{2}\";{3}", Name, (int)GdtType, Signature, ComponentId);
         }
 
         /// <summary>
