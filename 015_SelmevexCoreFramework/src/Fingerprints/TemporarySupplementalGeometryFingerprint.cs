@@ -102,7 +102,7 @@ namespace Selmevex.Core.Framework.Fingerprints
         {
             // The type is written as its integer value after a cast. The id and occurrence path
             // are not written.
-            return string.Format(CultureInfo.InvariantCulture, "supplementalgeometry name=\"{0}\" type=\"{1} signature=\"{2}\";{3}", Name, (int)SupplementalGeometryType, Signature, ComponentId);
+            return string.Format(CultureInfo.InvariantCulture, "supplementalgeometry name=\"{0}\" type=\"{1}\" signature=\"{2}\";{3}", Name, (int)SupplementalGeometryType, Signature, ComponentId);
         }
 
         public override int CompareWithTolerance(ICoreFingerprint fingerprint)
