@@ -1552,8 +1552,7 @@ namespace Selmevex.Core.Client.CoreSOAClient
             string xmlcontents;
             try
             {
-                // The file is read as ASCII, so any non-ASCII characters become '?' before upload.
-                xmlcontents = System.IO.File.ReadAllText(caxFile,Encoding.ASCII);
+                xmlcontents = System.IO.File.ReadAllText(caxFile);
             }
             catch( Exception ex)
             {

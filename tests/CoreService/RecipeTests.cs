@@ -29,5 +29,22 @@ namespace Selmevex.Tests.CoreService
             Assert.Equal(0, ProgramRunner.Run("ACSCLI.exe", "-deleterecipe", "-recipename", name).ExitCode);
             Assert.DoesNotContain("\"" + name + "\"", ProgramRunner.Run("ACSCLI.exe", "-listrecipes").Output);
         }
+
+        [Fact]
+        public void ARecipeWithNonAsciiTextIsDeployedUnchanged()
+        {
+            string name = "sample-" + Guid.NewGuid().ToString("N");
+            string recipe = Path.Combine(Path.GetTempPath(), name + "-sent.cax");
+            string fetched = Path.Combine(Path.GetTempPath(), name + ".cax");
+            File.WriteAllText(recipe, File.ReadAllText(SampleRecipe).Replace("SampleData.xml", "Maß-Übersicht.xml"));
+
+            Assert.Equal(0, ProgramRunner.Run("ACSCLI.exe", "-deployrecipe", "-recipename", name, "-caxfile", recipe).ExitCode);
+            Assert.Equal(0, ProgramRunner.Run("ACSCLI.exe", "-fetchrecipe", "-recipename", name, "-caxfile", fetched).ExitCode);
+
+            Assert.Equal(File.ReadAllText(recipe), File.ReadAllText(fetched));
+            File.Delete(recipe);
+            File.Delete(fetched);
+            Assert.Equal(0, ProgramRunner.Run("ACSCLI.exe", "-deleterecipe", "-recipename", name).ExitCode);
+        }
     }
 }

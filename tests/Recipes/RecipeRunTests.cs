@@ -67,6 +67,20 @@ namespace Selmevex.Tests.Recipes
         }
 
         [Fact]
+        public void AnOldRecipeWithTheAutomationDocRootKeepsNonAsciiText()
+        {
+            using (var folder = new TestFolder())
+            {
+                string cax = folder.Write("old.cax", SampleRecipes.ImportAndExport("data.xml", "Maß-Übersicht.step").Replace("CaxFileFormat", "AutomationDoc"));
+
+                var recipe = CadScriptDocument.OpenRecipeFile(cax, false, out string error, new ProgressTracker());
+
+                Assert.Equal("", error);
+                Assert.Equal("Maß-Übersicht.step", recipe.Exports.Single().Filename);
+            }
+        }
+
+        [Fact]
         public void ARecipeNamingAnUnknownCommandIsReported()
         {
             using (var folder = new TestFolder())

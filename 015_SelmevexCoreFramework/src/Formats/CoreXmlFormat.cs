@@ -109,8 +109,8 @@ namespace Selmevex.Core.Framework.Formats
                     if (modifiedXml != null)
                     {
                         var ms = new MemoryStream();
-                        // Encoded as ASCII, so non-ASCII characters become '?' in the retry.
-                        var bytes = new ASCIIEncoding().GetBytes(modifiedXml.ToString());
+                        // Encoded as UTF-8 without a byte order mark for the retry.
+                        var bytes = new UTF8Encoding(false).GetBytes(modifiedXml.ToString());
                         ms.Write(bytes, 0, bytes.Length);
 
                         try

@@ -169,14 +169,7 @@ namespace Selmevex.Core.Framework.Preferences.Documents {
                     GetSerializerForTypes(typeof(object), typeArray).Serialize(stream, value);
                     try {
                         var decodedString = new StringBuilder();
-                        stream.Seek(0, System.IO.SeekOrigin.Begin);
-                        byte[] buffer = new byte[256];
-
-                        var bytesRead = stream.Read(buffer, 0, 256);
-                        while (bytesRead != 0) {
-                            decodedString.Append(new ASCIIEncoding().GetString(buffer, 0, bytesRead));
-                            bytesRead = stream.Read(buffer, 0, 256);
-                        }
+                        decodedString.Append(Encoding.UTF8.GetString(stream.ToArray()));
 
                         // Remove Xml Declaration
                         decodedString.Remove(0, decodedString.ToString().IndexOf(">", StringComparison.OrdinalIgnoreCase) + 1);
