@@ -44,6 +44,7 @@ namespace Selmevex.Core.Framework.Formats
         {
             // Reads each File sibling in turn and skips the whitespace between them. The loop
             // stops at the first node not named File.
+            bool isEmpty = reader.IsEmptyElement;
             if (reader.ReadToDescendant("File"))
                 do
                 {
@@ -53,6 +54,10 @@ namespace Selmevex.Core.Framework.Formats
                     while (reader.NodeType == XmlNodeType.Whitespace)
                         reader.Read();
                 } while (reader.Name == "File");
+            if (isEmpty)
+                reader.Read();
+            else
+                reader.ReadEndElement();
         }
 
         public void WriteXml(XmlWriter writer)
