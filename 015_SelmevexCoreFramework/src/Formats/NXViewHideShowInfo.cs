@@ -49,9 +49,9 @@ namespace Selmevex.Core.Framework.Formats
 
     public bool Equals(NXViewHideShowInfo other)
     {
-      // HashSet.Equals compares references, so two groups are equal only if they share the same
-      // set object. Sets with the same contents but different objects are not equal.
-      return other.visibleGroupId.Equals(visibleGroupId) && other.visibleEntityIds.Equals(visibleEntityIds) &&
+      // The visible entity sets are compared by content, so two groups are equal when they hold the
+      // same entity ids, even if the sets are different objects.
+      return other.visibleGroupId.Equals(visibleGroupId) && other.visibleEntityIds.SetEquals(visibleEntityIds) &&
         other.parentCrumbPath.Equals(parentCrumbPath) && other.visibleEntityType.Equals(visibleEntityType);
     }
 
