@@ -161,8 +161,8 @@ namespace Selmevex.Core.Framework.Primitives
         }
 
         /// <summary>
-        /// Rebuilding through AddCoord merges again, so if replacement points coincide, Count can
-        /// end up smaller than before.
+        /// The new points are stored in the same order without merging, so Count and existing
+        /// indices stay as before; the dictionary keeps the first index of coinciding points.
         /// </summary>
         public void Replace(List<Coords3f> replacementCoordList)
         {
@@ -174,7 +174,12 @@ namespace Selmevex.Core.Framework.Primitives
             coordListDictionary.Clear();
             foreach (var coord in replacementCoordList)
             {
-                AddCoord(coord);
+                var primitiveCoord = new ImmutablePrimitiveCoord(coord.x, coord.y, coord.z);
+                CoordList.Add(primitiveCoord);
+                if (!coordListDictionary.ContainsKey(primitiveCoord))
+                {
+                    coordListDictionary.Add(primitiveCoord, CoordList.Count - 1);
+                }
             }
         }
 
