@@ -192,6 +192,10 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
                     foreach( var loop in loopsOnFace )
                     {
                         int endIndex = loop.Count - 1;
+                        if (endIndex < 0)
+                        {
+                            continue;
+                        }
                         
                         EdgeUse lastEdgeUsedInLoop = loop[endIndex];
                         TriangleAndEdgeIdentifier tae = edgeUseToEdgeIdentifierMap[lastEdgeUsedInLoop];
@@ -257,9 +261,9 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
                         }
                         else
                         {
-                            int iPos = sharedEdgeFacePidStartIndex;
+                            int iPos = 0;
 
-                            EdgeUse edgeUse = loop[iPos];
+                            EdgeUse edgeUse = loop[sharedEdgeFacePidStartIndex];
                             TriangleAndEdgeIdentifier facePidAndTriEdgeId = edgeUseToEdgeIdentifierMap[edgeUse];
                             
                             var tempTri = facePidAndTriEdgeId.triangle.NeighborAcrossEdge(facePidAndTriEdgeId.triangleCallsEdge);
@@ -304,7 +308,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 
 
                                     //create edge curve from input index loop list
-                                    EdgeUse currentEdgeUse = loop[iPos + sharedEdgeFacePidStartIndex];
+                                    EdgeUse currentEdgeUse = loop[(iPos + sharedEdgeFacePidStartIndex) % (loop.Count)];
                                     EdgeUse enumeratedEdgeUse;
                                     edgeCurve.EdgePositionIndices.Add(currentEdgeUse.i0);
 
