@@ -57,9 +57,9 @@ namespace Selmevex.Core.Framework.Primitives.Mesh {
     }
 
     public override int GetHashCode() {
-      // Equals is tolerant, so two points that compare equal may hash differently; hashed
-      // collections may hold near-duplicates.
-      return base.GetHashCode();
+      // Equals is tolerant and not transitive, so only a hash shared by all points is
+      // consistent with it; hashed collections fall back to Equals for every lookup.
+      return 0;
     }
 
     public override string ToString() {
