@@ -406,8 +406,8 @@ public class EdgeLineData
 				else if (faceLoop.Count > 0 && nextn == 0 && faceLoop[n].i0 == faceLoop[nextn].i1 && vertexToPositions[faceLoop[n].i1] == vertexToPositions[faceLoop[nextn].i0])
                 {
                     // check ang threshold
-                    Coords3f faceNormal0 = normals[vertexToNormals[faceLoop[n].i0]];
-                    Coords3f faceNormal1 = normals[vertexToNormals[faceLoop[nextn].i1]];
+                    Coords3f faceNormal0 = normals[vertexToNormals[faceLoop[n].i1]];
+                    Coords3f faceNormal1 = normals[vertexToNormals[faceLoop[nextn].i0]];
                     if (Vector3f.Dot(faceNormal0, faceNormal1) > COS_ANGULAR_THRESHOLD)
                     {
                         leapOutToBegin = true;
