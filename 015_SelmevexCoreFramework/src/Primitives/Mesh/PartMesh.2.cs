@@ -326,7 +326,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 				return partMesh;
 			}
 
-			var edgePositionIndices = EdgeList.Select(edgeCurve => edgeCurve.EdgePositionIndices).ToList();
+			var edgePositionIndices = ((PartMesh)partMesh).EdgeList.Select(edgeCurve => edgeCurve.EdgePositionIndices).ToList();
 			
 			// Weld positions prior to mapping dictionary calculation, since welding updates position indices
 			WeldCoord3fListAndVertexMap(((PartMesh)partMesh).PositionList, ((PartMesh)partMesh).Vertex2PositionMap, edgePositionIndices, toleranceInMeters);
