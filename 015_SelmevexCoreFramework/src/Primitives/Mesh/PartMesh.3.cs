@@ -544,6 +544,9 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 				{
 					RemoveTriangleFromTriangulation(triangle1);
 
+					_boundaryTriangleEdgeUses.Remove(prevEdgeUse);
+					_boundaryTriangleEdgeUses.Remove(nextEdgeUse);
+
 					theRightOppTriangle.AssignNeighborAcrossEdge(oppVertexIndex2, triangle2, prevTriangleCallsEdge);
 					triangle2.AssignNeighborAcrossEdge(prevTriangleCallsEdge, theRightOppTriangle, oppVertexIndex2);
 
@@ -777,6 +780,9 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 				if (posN0 == i1)
 				{
 					RemoveTriangleFromTriangulation(triangle1);
+
+					_boundaryTriangleEdgeUses.Remove(prevEdgeUse);
+					_boundaryTriangleEdgeUses.Remove(nextEdgeUse);
 
 					tleftOppAbut.AssignNeighborAcrossEdge(vertalInd1, triangle2, nextTriangleIndex);
 					triangle2.AssignNeighborAcrossEdge(nextTriangleIndex, tleftOppAbut, vertalInd1);
