@@ -318,14 +318,14 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
                                             if (IsSamePosition(possibleVertexAOfNeighborTriangle, triangleVertexA,
                                                     _SAME_POINT_TOLERANCE))
                                             {
-                                                var edgeUse = new EdgeUse(indexA, indexBNeighborInNeighborTriangle);
+                                                var edgeUse = new EdgeUse(indexBNeighborInNeighborTriangle, indexB);
                                                 if (!equalEdges.TryGetValue(edgeUse, out var neighborVertices))
                                                 {
                                                     neighborVertices = new HashSet<int>();
                                                     equalEdges.Add(edgeUse, neighborVertices);
                                                 }
 
-                                                neighborVertices.Add(indexB);
+                                                neighborVertices.Add(indexA);
                                                 continue;
                                             }
                                         }
