@@ -683,7 +683,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh {
                         bool existingIsClosed = existingEdgeCurve.EdgePositionIndices[0] == existingEdgeCurve.EdgePositionIndices[existingPositionCount - 1];
                         // Curves of different length are never duplicates. A closed curve is only
                         // compared with closed ones, and an open curve only with open ones.
-                        isDuplicate = positionCount == existingPositionCount;
+                        isDuplicate = positionCount == existingPositionCount && isClosed == existingIsClosed;
                         if (isClosed & existingIsClosed)
                         {
                             if (isDuplicate)
