@@ -830,6 +830,25 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
             // then to purge the lists manually and deal with index data manually.
             PartMesh copyMesh = CopyByFacelist(TriStripFaceList);
 
+            // Edges index PositionList directly, so record where each old position lands. The
+            // order matches the one CopyByFacelist uses when it numbers positions.
+            Dictionary<int, int> oldToNewPosition = new Dictionary<int, int>();
+            foreach (TriStripFace face in TriStripFaceList)
+            {
+                foreach (TriStrip strip in face.StripData)
+                {
+                    foreach (int vertex in strip.vertexList)
+                    {
+                        int oldPosition = Vertex2PositionMap[vertex];
+                        if (!oldToNewPosition.ContainsKey(oldPosition))
+                        {
+                            oldToNewPosition.Add(oldPosition, oldToNewPosition.Count);
+                        }
+                    }
+                }
+            }
+            List<Coords3f> oldPositions = new List<Coords3f>(PositionList);
+
             // Copy data back into place
             TriStripFaceList.Clear();
             // copyMesh holds copies of the faces, so any outside reference to an old TriStripFace
@@ -838,6 +857,24 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 
             PositionList.Clear();
             PositionList.AddRange(copyMesh.PositionList);
+
+            // Renumber edge indices; positions used only by edges are kept at the end of the list.
+            for (int e = 0; e < EdgeList.Count; e++)
+            {
+                EdgeCurve edgeCurve = EdgeList[e].Copy();
+                for (int i = 0; i < edgeCurve.EdgePositionIndices.Count; i++)
+                {
+                    int oldIndex = edgeCurve.EdgePositionIndices[i];
+                    if (!oldToNewPosition.TryGetValue(oldIndex, out int newIndex))
+                    {
+                        newIndex = PositionList.Count;
+                        PositionList.Add(oldPositions[oldIndex]);
+                        oldToNewPosition.Add(oldIndex, newIndex);
+                    }
+                    edgeCurve.EdgePositionIndices[i] = newIndex;
+                }
+                EdgeList[e] = edgeCurve;
+            }
 
             NormalList.Clear();
             NormalList.AddRange(copyMesh.NormalList);
