@@ -190,11 +190,12 @@ namespace Selmevex.Core.Framework.Primitives
 				{
 					foreach (IList<int> vertexIndexList in pg.VertexIndexData)
 					{
-						// Each segment becomes its own LineStrip group with only the colour and
-						// group type carried over; a null colour falls back to the default colour
-						// so the later colour match in FindGroupWithMatchingCFW has a value to
-						// compare.
-						var newPrimGroup = new PrimitiveGroup(PrimitiveType.LineStrip, pg.Color ?? Color4f.DefaultColor, pg.GroupType, vertexIndexList.ToList());
+						// Each segment becomes its own LineStrip group with the colour, group
+						// type, line width and line font carried over; a null colour falls back
+						// to the default colour so the later colour match in
+						// FindGroupWithMatchingCFW has a value to compare.
+						var newPrimGroup = new PrimitiveGroup(PrimitiveType.LineStrip, pg.Color ?? Color4f.DefaultColor, pg.GroupType, 0, pg.LineWidth, pg.LineFont);
+						newPrimGroup.AddVertexIndexList2(vertexIndexList.ToList());
 						t_newPrimGroupList.Add(newPrimGroup);
 					}
 				}
