@@ -130,11 +130,11 @@ namespace Selmevex.Core.Framework.Primitives.TextGeneration
                 {
                     try
                     {
+                        List<string> familiesBefore = fontCollection.Families.Select(f => f.Name).ToList();
                         fontCollection.AddFontFile(fontFile);
-                        // This assumes the family just added appears last in Families; a file
-                        // holding several families, or one sorted earlier, would register the
-                        // wrong family under this name.
-                        fontsForFiles.Add(fontName, fontCollection.Families.Last());
+                        // The family that was not present before the file was added is registered;
+                        // a file holding several new families registers the first of them.
+                        fontsForFiles.Add(fontName, fontCollection.Families.FirstOrDefault(f => !familiesBefore.Contains(f.Name)) ?? fontCollection.Families.Last());
                     }
                     catch (System.IO.FileNotFoundException)
                     {
@@ -363,7 +363,7 @@ namespace Selmevex.Core.Framework.Primitives.TextGeneration
             double side = (annotation.TextHeightInMeters * annotationSideMargin);
             // With ForceBoxSize the box uses the fixed outline width instead of the measured text
             // width; the two side margins are added in both cases.
-            double width = (annotation.ForceBoxSize ? annotation.OutlineWidth : getWidthOnAxis(LineCoords, right) + side) + (side * 2);
+            double width = (annotation.ForceBoxSize ? annotation.OutlineWidth : getWidthOnAxis(LineCoords, right)) + (side * 2);
             
             // Y is measured downward from the text location, so the box spans up = 0 down to up =
             // -height; the corners are negated when converted below.
@@ -629,6 +629,11 @@ namespace Selmevex.Core.Framework.Primitives.TextGeneration
                     BuildTextData(balloon.Text, DefaultFontName, position, right, up,
                                                   textHeight * maxWidth/width, StringAlignment.Center, null, 1.0 / 64.0, TextGeneratorMode.Fill, StringAlignment.Center);
                 }
+            }
+            else
+            {
+                BuildEmptyData();
+                generatedFromAnnotation = false;
             }
 
             #endregion
