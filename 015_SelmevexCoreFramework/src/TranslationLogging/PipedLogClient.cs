@@ -48,9 +48,7 @@ public class PipedLogClient : ILogger, IDisposable
 
     public IDisposable BeginScope<TState>(TState state)
     {
-        // The title goes onto the pipe as a single line, so a state whose text spans several lines
-        // would spill into the lines that follow it.
-        return new Scope(pipeWriter, state.ToString());
+        return new Scope(pipeWriter, state.ToString()?.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' '));
     }
 
     public bool IsEnabled(LogLevel logLevel)
@@ -65,14 +63,24 @@ public class PipedLogClient : ILogger, IDisposable
         // The level is written as its integer value on a line of its own, and the receiver parses
         // it back as a number.
         pipeWriter.WriteLine(((int)logLevel).ToString());
-        pipeWriter.WriteLine(formatter(state,exception));
+        pipeWriter.WriteLine(formatter(state,exception)?.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' '));
     }
 
-    public async void Close()
+    public void Close()
     {
-        await pipeWriter.FlushAsync();
-        pipeWriter.Close();
-        pipeClient.Dispose();
+        try
+        {
+            pipeWriter.Flush();
+            pipeWriter.Close();
+        }
+        catch (IOException)
+        {
+            // The receiver may already have disconnected.
+        }
+        finally
+        {
+            pipeClient.Dispose();
+        }
     }
 
     public void Dispose()
