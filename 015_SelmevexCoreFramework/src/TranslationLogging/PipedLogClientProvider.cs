@@ -4,7 +4,7 @@ using Microsoft.Extensions.Logging;
 namespace Selmevex.Core.Framework.TranslationLogging;
 
 /// <summary>
-/// Each call to CreateLogger opens its own pipe connection, and all of them are closed together
+/// All calls to CreateLogger share a single pipe connection, which is closed
 /// when the provider is disposed.
 /// </summary>
 public class PipedLogClientProvider : ILoggerProvider
@@ -20,9 +20,16 @@ public class PipedLogClientProvider : ILoggerProvider
     
     public ILogger CreateLogger(string categoryName)
     {
-        var logger = new PipedLogClient(pipeName);
-        createdClients.Add(logger);
-        return logger;
+        lock (createdClients)
+        {
+            if (createdClients.Count > 0)
+            {
+                return createdClients[0];
+            }
+            var logger = new PipedLogClient(pipeName);
+            createdClients.Add(logger);
+            return logger;
+        }
     }
 
     public void Dispose()
