@@ -107,6 +107,16 @@ public class PipedLogReceiver: IDisposable
                 Console.WriteLine(e.Message);
                 return;
             }
+            catch (IOException e)
+            {
+                Console.WriteLine(e.Message);
+                return;
+            }
+            catch (InvalidOperationException e)
+            {
+                Console.WriteLine(e.Message);
+                return;
+            }
 
 
         }
