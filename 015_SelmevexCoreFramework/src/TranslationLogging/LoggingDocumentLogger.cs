@@ -43,9 +43,8 @@ namespace Selmevex.Core.Framework.TranslationLogging
 
         public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
         {
-            // The exception is passed to the formatter as null, so it never appears in the
-            // message.
-            Logging.Documents.LoggingDocument.Instance.Log(LogLevelToLoggingLevel(logLevel), logTopic, formatter(state, null));
+            Logging.Documents.LoggingDocument.Instance.Log(LogLevelToLoggingLevel(logLevel), logTopic, formatter(state, exception)
+                                                           + (exception != null ? Environment.NewLine + exception : ""));
         }
 
         public bool IsEnabled(LogLevel logLevel)

@@ -33,7 +33,8 @@ namespace Selmevex.Core.Framework.TranslationLogging
                 DateTimeToString(DateTime.UtcNow) + "\t"
                                                   + logLevel.ToString().PadRight(11)
                                                   + ":" + tabs
-                                                  + state.ToString());
+                                                  + formatter(state, exception)
+                                                  + (exception != null ? Environment.NewLine + exception : ""));
         }
 
         static string DateTimeToString(DateTime dateTime)
