@@ -68,9 +68,9 @@ namespace Selmevex.Core.Framework.Utility
                     }
                     foreach (Type type in CoreLoadAssembly.GetTypes(file.FullName, interfaceName))
                     {
-                        // Add throws on a duplicate full name, so two libraries in one folder
-                        // exposing the same type abort that folder's load.
-                        returnValue.Add(type.FullName, type);
+                        // A later library in the same folder exposing the same full name
+                        // replaces the earlier entry.
+                        returnValue[type.FullName] = type;
                     }
                 }
 
@@ -93,9 +93,13 @@ namespace Selmevex.Core.Framework.Utility
 		{
 		    lock (sync)
 		    {
-                // Throws if the group was never loaded, because GetValueOrDefault is called on the
-                // null collection.
-                return this.GetCollectionFromHash(inTypeGroupName).GetValueOrDefault(inTypeFullName);
+                // Returns null if the group was never loaded.
+                Dictionary<string, Type> collection = this.GetCollectionFromHash(inTypeGroupName);
+                if (collection == null)
+                {
+                    return null;
+                }
+                return collection.GetValueOrDefault(inTypeFullName);
             }
 		}
 
