@@ -39,7 +39,7 @@ namespace Selmevex.Core.Framework.Utility
         public static string[] ParseLine(string line)
         {
             var fields = new string[0];
-            UseParser(new TextFieldParser(new StringReader(line)), parser => fields = parser.ReadFields());
+            UseParser(new TextFieldParser(new StringReader(line)), parser => fields = parser.ReadFields() ?? new string[0]);
 
             // Empty fields become null. Formula markup is never removed on this path.
             CleanupFieldData(fields, false);
