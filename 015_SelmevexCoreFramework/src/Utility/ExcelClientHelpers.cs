@@ -4,6 +4,7 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Logging.Documents;
@@ -47,7 +48,7 @@ namespace Selmevex.Core.Framework.Utility
 			{
 				TrimEmptyColumnsFromTheTableStartingOnTheRightAndStoppingWhenDataIsFound(table);
 			}
-			if (IsTheLastColumnInTheTableEmpty())
+			if (table.Columns.Count > 0 && IsTheLastColumnInTheTableEmpty())
 			{
 				TrimEmptyRowsFromTheTableStartingAtTheBottomAndStoppingWhenDataIsFound(table);
 			}
@@ -195,6 +196,11 @@ namespace Selmevex.Core.Framework.Utility
 
 				saveAsFile = Path.GetFullPath(saveAsFile);
 
+				if (Path.GetExtension(saveAsFile) != ".xlsx" && Path.GetExtension(saveAsFile) != ".xlsm")
+				{
+					throw new Exception("Unsupported export file extension.");
+				}
+
 				// The target is deleted before loading. A file that cannot be overwritten then
 				// fails early, before any work is done.
 				var deleteFileError = DeleteFileIfItExists(saveAsFile);
@@ -247,8 +253,8 @@ namespace Selmevex.Core.Framework.Utility
 
 					progressTracker.SetStatus("Saving new workbook to '" + saveAsFile + "'...");
 					var fileExtension = Path.GetExtension(saveAsFile);
-					// Only .xlsx and .xlsm are accepted. Any other extension is rejected, and by
-					// this point the existing target file has already been deleted.
+					// Only .xlsx and .xlsm are accepted. Any other extension was already rejected
+					// before the existing target file was deleted.
 					if (fileExtension != ".xlsx" && fileExtension != ".xlsm")
 					{
 						throw new Exception("Unsupported export file extension.");
@@ -526,15 +532,15 @@ namespace Selmevex.Core.Framework.Utility
 				var rangeParts = range.Split(':');
 				if (rangeParts.Length == 2)
 				{
-					var modified = rangeParts[1].Replace(stripped, rangeEnd);
+					var modified = Regex.Replace(rangeParts[1], "(?<![A-Za-z])" + Regex.Escape(stripped) + "(?!\\d)", rangeEnd);
 					range = rangeParts[0] + ":" + modified;
 				}
 			}
 			else
 			{
 				var cellRange = stripped + ":" + rangeEnd;
-				range = range.Replace(stripped, cellRange);
-				range = range.Replace(rangeStart, cellRange);
+				range = Regex.Replace(range, "(?<![A-Za-z])" + Regex.Escape(stripped) + "(?!\\d)", cellRange);
+				range = Regex.Replace(range, Regex.Escape(rangeStart) + "(?!\\d)", cellRange);
 			}
 
 			return range;
