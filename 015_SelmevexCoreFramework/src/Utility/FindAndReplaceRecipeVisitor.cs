@@ -699,6 +699,15 @@ namespace Selmevex.Core.Framework.Utility
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            // A serializer may place the reader on its own wrapper element around the Url element.
+            reader.MoveToContent();
+            bool wrapped = (reader.NodeType == System.Xml.XmlNodeType.Element) && (reader.LocalName != "Url") && !reader.IsEmptyElement;
+            int wrapperDepth = reader.Depth;
+            if (wrapped)
+            {
+                reader.ReadStartElement();
+            }
+
             // Only a Url element is read. Any other element leaves all properties unchanged.
             if ((reader.MoveToContent() == System.Xml.XmlNodeType.Element) && (reader.LocalName == "Url"))
             {
@@ -735,6 +744,16 @@ namespace Selmevex.Core.Framework.Utility
                         break;
                     }
                 }
+            }
+
+            if (wrapped)
+            {
+                reader.MoveToElement();
+                while (!(reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Depth == wrapperDepth) && reader.Read())
+                {
+                }
+
+                reader.Read();
             }
         }
         #endregion IXMLSerializable Members
