@@ -4,6 +4,7 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Text;
+using System.Security;
 
 namespace Selmevex.Core.Framework.Utility
 {
@@ -131,8 +132,8 @@ namespace Selmevex.Core.Framework.Utility
             return result.ToString();
         }
         /// <summary>
-        /// Values are appended as they are, with no XML escaping, so a quote or ampersand in a
-        /// name, text or link ends up raw in the output.
+        /// Values are XML-escaped before being appended, so a quote or ampersand in a
+        /// name, text or link is written as an entity.
         /// </summary>
         public string ToSelmevexCoreXml()
         {
@@ -141,11 +142,11 @@ namespace Selmevex.Core.Framework.Utility
             foreach (Hyperlink h in this.Components)
             {
                 result.Append("<Url name=\"");
-                result.Append(h.Name);
+                result.Append(SecurityElement.Escape(h.Name));
                 result.Append("\" displayName=\"");
-                result.Append(h.Text);
+                result.Append(SecurityElement.Escape(h.Text));
                 result.Append("\" href=\"");
-                result.Append(h.Link);
+                result.Append(SecurityElement.Escape(h.Link?.ToString()));
                 result.Append("\" />");
             }
             result.Append("</UrlList>");
@@ -188,9 +189,13 @@ namespace Selmevex.Core.Framework.Utility
                         Name = reader.Value;
                     }
                 }
+                reader.MoveToElement();
+                int depth = reader.Depth;
+                bool isEmpty = reader.IsEmptyElement;
                 reader.Read();
-                // Loops until the reader runs out, so it does not stop at this element's end tag
-                // and will also pick up Url elements that follow it.
+                if (isEmpty)
+                    return;
+                // Loops until the reader leaves this element, then steps past its end tag.
                 do
                 {
                     switch (reader.NodeType)
@@ -209,7 +214,9 @@ namespace Selmevex.Core.Framework.Utility
                             break;
                     }
 
-                } while (reader.Read());
+                } while (reader.Depth > depth && reader.Read());
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
+                    reader.Read();
             }
         }
 

@@ -221,13 +221,12 @@ namespace Selmevex.Core.Framework.Utility {
 				if(str != null) {
 					ret.Append(str);
 				} else if(link != null) {
-					// Link text and values are appended without XML escaping.
 					ret.Append("<Url displayName=\"");
-					ret.Append(link.Text);
+					ret.Append(System.Security.SecurityElement.Escape(link.Text));
 					ret.Append("\" href=\"");
-					ret.Append(link.Link);
+					ret.Append(System.Security.SecurityElement.Escape(link.Link?.ToString()));
 					ret.Append("\" name=\"");
-					ret.Append(link.Name);
+					ret.Append(System.Security.SecurityElement.Escape(link.Name));
 					ret.Append("\" />");
 				} else {
 					ret.Append(elem.ToString());
