@@ -211,6 +211,12 @@ namespace Selmevex.Core.Framework.Utility {
 			}
 
 			//Must make sure crop rectangle has dimensions that match rotatedBounds before cropping, which means it might not match the original image bounds if the rectangle is larger
+			if(cropRectangle.Left < rotatedBounds.Left) {
+				cropRectangle = Rectangle.FromLTRB((int)rotatedBounds.Left, cropRectangle.Top, cropRectangle.Right, cropRectangle.Bottom);
+			}
+			if(cropRectangle.Top < rotatedBounds.Top) {
+				cropRectangle = Rectangle.FromLTRB(cropRectangle.Left, (int)rotatedBounds.Top, cropRectangle.Right, cropRectangle.Bottom);
+			}
 			if(cropRectangle.Right > rotatedBounds.Right) {
 				cropRectangle = new Rectangle(cropRectangle.X, cropRectangle.Y, (int)(rotatedBounds.Right - cropRectangle.X), cropRectangle.Height);
 			}
@@ -408,7 +414,7 @@ namespace Selmevex.Core.Framework.Utility {
 				bmp.LockBits(
 					rect,
 					System.Drawing.Imaging.ImageLockMode.ReadOnly,
-					bmp.PixelFormat);
+					PixelFormat.Format32bppArgb);
 
 			BitmapSource bitmapSource =
 				BitmapSource.Create(
@@ -416,7 +422,7 @@ namespace Selmevex.Core.Framework.Utility {
 					bmpData.Height,
 					bmp.HorizontalResolution,
 					bmp.VerticalResolution,
-					System.Windows.Media.PixelFormats.Rgb24,
+					System.Windows.Media.PixelFormats.Bgra32,
 					null,
 					bmpData.Scan0,
 					bmpData.Stride * bmpData.Height,
@@ -432,7 +438,7 @@ namespace Selmevex.Core.Framework.Utility {
 			var data = bmp.LockBits(new Rectangle(System.Drawing.Point.Empty, bmp.Size),
 									System.Drawing.Imaging.ImageLockMode.WriteOnly,
 									System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-			bitmapSource.CopyPixels(cropArea, data.Scan0, data.Height * data.Stride, data.Stride);
+			new FormatConvertedBitmap(bitmapSource, System.Windows.Media.PixelFormats.Bgr24, null, 0).CopyPixels(cropArea, data.Scan0, data.Height * data.Stride, data.Stride);
 			bmp.UnlockBits(data);
 			return bmp;
 		}
