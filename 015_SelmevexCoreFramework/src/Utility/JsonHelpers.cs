@@ -98,7 +98,7 @@ namespace Selmevex.Core.Framework.Utility {
 				}
 
 				//spill to the end
-				if((i == (lineLength - 1))) {
+				if((i == (lineLength - 1)) && fieldStartIndex != -1) {
 					AddField(fields, line.Substring(fieldStartIndex), fieldStartIndex, i);
 				}
 			} //end character iteration
