@@ -115,8 +115,12 @@ namespace Selmevex.Core.Framework.Utility {
 
 				for(int i = 0; i < Components.Count; i++) {
 					// Reference inequality is only where the deeper checks start; two items of
-					// different kinds fall through every check and still count as equal.
+					// different kinds count as unequal.
 					if(Components[i] != other.Components[i]) {
+						if(Components[i] == null || other.Components[i] == null || Components[i].GetType() != other.Components[i].GetType()) {
+							return false;
+						}
+
 						var thisStr = Components[i] as string;
 						var otherStr = other.Components[i] as string;
 
