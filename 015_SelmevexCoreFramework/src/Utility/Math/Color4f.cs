@@ -133,8 +133,8 @@ namespace Selmevex.Core.Framework.Utility.Math
     }
 
     /// <summary>
-    /// Equality compares the rounded 8-bit values, but GetHashCode uses the raw floats. Two colours
-    /// can therefore be equal and still have different hashes.
+    /// Equality compares the rounded 8-bit values, and GetHashCode uses the same values. Two colours
+    /// that are equal therefore have the same hash.
     /// </summary>
     public override bool Equals(object obj)
     {
@@ -146,7 +146,7 @@ namespace Selmevex.Core.Framework.Utility.Math
     public override int GetHashCode()
     {
       // ReSharper disable once NonReadonlyMemberInGetHashCode
-      return (R.GetHashCode() * 397 ^ G.GetHashCode()) * 397 ^ B.GetHashCode();
+      return ToUint32().GetHashCode();
     }
 
     public static Color4f Interpolate(Color4f a, Color4f b, double t)
