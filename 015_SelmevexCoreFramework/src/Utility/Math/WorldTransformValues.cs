@@ -47,6 +47,7 @@ namespace Selmevex.Core.Framework.Utility.Math
       // it.
       if (System.Math.Abs(placementTransform.M31) > 1d - eps)
       {
+        yaw /= radiansToDegrees;
         if (placementTransform.M31 < 0)
         {
           pitch = System.Math.PI / 2;
