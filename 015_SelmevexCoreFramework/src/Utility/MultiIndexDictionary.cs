@@ -45,10 +45,18 @@ namespace Selmevex.Core.Framework.Utility
 
         public void Add(TKey1 key1, TKey2 key2, TValue value)
         {
-            // If key2 is a duplicate, d1 already holds the entry when d2.Add throws, and the two
-            // maps no longer agree.
+            // If key2 is a duplicate, the entry just added to d1 is taken out again before the
+            // exception propagates, so the two maps still agree.
             d1.Add(key1, new ValueStorage { Key2 = key2, Value = value });
-            d2.Add(key2, key1);
+            try
+            {
+                d2.Add(key2, key1);
+            }
+            catch
+            {
+                d1.Remove(key1);
+                throw;
+            }
         }
 
         public bool TryGetValue(TKey1 key1, out TValue value)
