@@ -134,7 +134,8 @@ public static class ProcessUtility
 			string currentDirectory = Directory.GetCurrentDirectory();
 
 			// The creaion works if the process is lauched in the logged in user's session. Not the -1 session that this service is running in.
-			if (!CreateProcessAsUser(hToken, exePath, processArgs, ref pSec, ref tSec, false,
+			string commandLine = string.IsNullOrEmpty(processArgs) ? processArgs : "\"" + exePath + "\" " + processArgs;
+			if (!CreateProcessAsUser(hToken, exePath, commandLine, ref pSec, ref tSec, false,
 				NORMAL_PRIORITY_CLASS | CREATE_UNICODE_ENVIRONMENT | CREATE_NO_WINDOW, hEnvBlock, currentDirectory, ref si, out pi))
 				throw new ApplicationException("Could not start process. Error code = " + Marshal.GetLastWin32Error().ToString());
 
