@@ -32,9 +32,8 @@ public class SimpleTree : IXmlSerializable, IEquatable<SimpleTree>
 		if (other == null)
 			return false;
 
-		// Equals and GetHashCode read Root without a null check, so a tree with a null Root throws
-		// here.
-		return Root.Equals(other.Root);
+		// Two trees with a null Root are equal.
+		return Equals(Root, other.Root);
 	}
 
 	public override bool Equals(object obj)
@@ -47,7 +46,7 @@ public class SimpleTree : IXmlSerializable, IEquatable<SimpleTree>
 
 	public override int GetHashCode()
 	{
-		return 17 * Root.GetHashCode();
+		return 17 * (Root?.GetHashCode() ?? 0);
 	}
 
 	public static bool operator ==(SimpleTree st1, SimpleTree st2)
@@ -93,6 +92,12 @@ public class SimpleTree : IXmlSerializable, IEquatable<SimpleTree>
 	{
 		// The reader may stand anywhere before <Tree>. Only the first Node under it becomes Root.
 		reader.ReadToFollowing("Tree");
+
+		if (reader.IsEmptyElement)
+		{
+			reader.Read();
+			return;
+		}
 
 		// Call this method to get past the xml element, but it returns if there is no element or it's not a Node
 		if (reader.ReadToDescendant("Node"))
