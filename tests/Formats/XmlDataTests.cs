@@ -113,5 +113,20 @@ namespace Selmevex.Tests.Formats
             Assert.Equal("The attribute 'Weight' has the unknown type 'Colour'.", unknownType.Message);
             Assert.Contains("has no key", noKey.Message);
         }
+
+        [Fact]
+        public void ATreeAttributeKeepsItsValueAndAllItsNodes()
+        {
+            string Text(string tag, string text) => "<" + tag + "><LinkingText><String>" + text + "</String></LinkingText></" + tag + ">";
+            string xml = "<SelmevexData><Workspace><Attribute name=\"Structure\" type=\"Tree\"><Tree><Node>" + Text("Name", "root") + Text("Value", "r") +
+                "<Nodes><Node>" + Text("Name", "a") + Text("Value", "1") + "</Node><Node>" + Text("Name", "b") + Text("Value", "2") + "</Node></Nodes>" +
+                "</Node></Tree></Attribute></Workspace></SelmevexData>";
+            SimpleTree tree = null;
+
+            SelmevexXmlDataReader.ReadXml(XDocument.Parse(xml), (value, dataType, name) => tree = (SimpleTree)value, (value, dataType, name, keyName, keyValue) => { });
+
+            Assert.Equal("r", tree.Root.Value.ToString());
+            Assert.Equal(new[] { "a", "b" }, tree.Root.Nodes.Select(n => n.Name.ToString()).ToArray());
+        }
     }
 }

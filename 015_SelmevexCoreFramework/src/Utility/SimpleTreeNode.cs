@@ -155,7 +155,8 @@ public class SimpleTreeNode : IEquatable<SimpleTreeNode>
 	{
 		LinkingText returnedLinkingText = null;
 		// Reads either a nested <LinkingText> element or plain text. An empty element yields null.
-		reader.ReadToFollowing(tag);
+		if (reader.MoveToContent() != XmlNodeType.Element || reader.LocalName != tag)
+			reader.ReadToFollowing(tag);
 		reader.ReadStartElement(tag);
 
 		if (reader.MoveToContent() == XmlNodeType.Element && reader.LocalName == "LinkingText")
@@ -185,8 +186,8 @@ public class SimpleTreeNode : IEquatable<SimpleTreeNode>
 		Name = readNestedLinkingText("Name", reader);
 		Value = readNestedLinkingText("Value", reader);
 
-		// This will go to the next sibling if it matches Nodes, otherwise it gets stuck on the value
-		if (reader.ReadToNextSibling("Nodes"))
+		// The optional Nodes element follows Value directly (whitespace aside).
+		if (reader.MoveToContent() == XmlNodeType.Element && reader.LocalName == "Nodes")
 		{
 			// Read and Write must keep the same order: Name, Value, then optional Nodes.
 			reader.ReadToDescendant("Node");
@@ -196,7 +197,7 @@ public class SimpleTreeNode : IEquatable<SimpleTreeNode>
 				SimpleTreeNode childNode = new SimpleTreeNode();
 				childNode.ReadXml(reader);
 				nodes.Add(childNode);
-			} while (reader.ReadToNextSibling("Node"));
+			} while (reader.MoveToContent() == XmlNodeType.Element && (reader.LocalName == "Node" || reader.ReadToNextSibling("Node")));
 
 			reader.ReadEndElement();
 		}
