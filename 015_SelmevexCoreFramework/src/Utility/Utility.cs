@@ -428,6 +428,7 @@ namespace Selmevex.Core.Framework.Utility
                     }
                 };
                 process.Start();
+                process.BeginOutputReadLine();
 
                 // The PID is stored per port under the current user, so a later run can find and
                 // kill a browser left over from an earlier one.
@@ -756,6 +757,12 @@ namespace Selmevex.Core.Framework.Utility
                     bool required= bool.Parse(reader.GetAttribute("R")??"false");
                     this.settings.Add(new NameValuePair(required,type) { Name = name, DisplayName = display, Value = value});
                 } while (reader.ReadToNextSibling("P"));
+            }
+            reader.Read();
+            reader.MoveToContent();
+            if (reader.NodeType == XmlNodeType.EndElement)
+            {
+                reader.ReadEndElement();
             }
         }
 
