@@ -802,7 +802,7 @@ namespace Selmevex.Core.Client.CoreSOAClient
                             try
                             {
                                 var uri = new Uri(serverName);
-                                serverName = uri.Host;
+                                serverName = uri.Authority;
                                 protocol = uri.Scheme;
                             }
                             catch { }
@@ -915,7 +915,7 @@ namespace Selmevex.Core.Client.CoreSOAClient
                 {
                     // A log path must name a file inside a directory that already exists, so the
                     // write at exit does not fail after the work has been done.
-                    if (string.IsNullOrEmpty(Path.GetFileName(logFilePath)) || !Directory.Exists(Path.GetDirectoryName(logFilePath)))
+                    if (string.IsNullOrEmpty(Path.GetFileName(logFilePath)) || !Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(logFilePath))))
                     {
                         return ReturnCodes.InvalidLogFile;
                     }
