@@ -35,7 +35,6 @@ namespace Selmevex.CoreSdkApi
         // The action id used when creating and modifying objects in the document 
         private readonly Int32 actionId;
 
-        // Ref #28283 P1 [SDK API Crashed on Search]
         // We were using the CadFastRenderCadViewer since that was the only renderer that implemented IRayPicker.
         // Replaced it with the R&D renderer that's created by RenderTargetFactory.
         private IRenderer renderer;
@@ -84,7 +83,6 @@ namespace Selmevex.CoreSdkApi
 
         #region IApiBaseClass
 
-        // Ref #28283 P1 [SDK API Crashed on Search]
         // We'll create a new renderer when the API is used instead of taking and attempting to cast whatever is set as the
         // global targeted render engine
         /// <summary>
@@ -99,7 +97,6 @@ namespace Selmevex.CoreSdkApi
                     return renderer;
                 }
 
-                // Ref # 28266 DI4554 [pickState.GetOurOccurrence is null]
                 // We need to create a new renderer to avoid disrupting the currently used one.
                 renderer = new RenderTargetFactory().ExecuteTool();
                 // A factory that returns null is treated as fatal, because FindObjectsByLocation
@@ -380,7 +377,6 @@ namespace Selmevex.CoreSdkApi
                 }
             }
 
-            // Ref #28050 [SDK API - Setting imported attribute values don't take effect until they're exported to the GUI]
             // We needed to add call FinishAttributeImport.
             document.Workspace.AddImportedAttributeValue(attributeName, attributeValue, actionId);
             // Values added as imports do not take effect until the import is finished.
@@ -543,7 +539,6 @@ namespace Selmevex.CoreSdkApi
                 }
             }
 
-            // Ref #28050 [SDK API - Setting imported attribute values don't take effect until they're exported to the GUI]
             // We needed to call both AddImportedAttributeValue first and then FinishAttributeImport
             var lbaid = new LateBindingAttributeId(AttributeDataConnectorId.InvalidId, attributeName);
             var actualAttributeId = lbaidResolver.GetAttributeId(entity.ObjectType, lbaid);

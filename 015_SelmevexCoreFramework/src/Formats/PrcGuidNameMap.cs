@@ -99,7 +99,7 @@ namespace Selmevex.Core.Framework.Formats
       string pdfNodeName = guidName;
 
       // PDF commons naming uses entity name of occurrence for nodes pertinent to this occurrence. Some times we generate unnamed occurrences. 
-      //  They are temporarily named "node.node". Bug 93227. This would fix occurrence guid names and pdf commons node names when occurrences are unnamed.
+      //  They are temporarily named "node.node". This would fix occurrence guid names and pdf commons node names when occurrences are unnamed.
       if (entity is ICadAssemblyOccurrence &&
           string.IsNullOrEmpty(entity.Name) &&
           pdfNodeName.StartsWith("node."))
@@ -111,7 +111,7 @@ namespace Selmevex.Core.Framework.Formats
       else if (entity is ICadGdtOccurrence &&
                pdfNodeName.StartsWith("node."))
       {
-        // Bug 93227. Issue #2. MDS sends PmiOccNode{n}/PmiNode{n} guids to PRC. However, there are no nodes for them.
+        // MDS sends PmiOccNode{n}/PmiNode{n} guids to PRC. However, there are no nodes for them.
       }
       else if (pdfNodeName.StartsWith("node."))
       {
