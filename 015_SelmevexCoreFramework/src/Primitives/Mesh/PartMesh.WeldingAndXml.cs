@@ -326,13 +326,13 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 				return partMesh;
 			}
 
-			var edgePositionIndices = ((PartMesh)partMesh).EdgeList.Select(edgeCurve => edgeCurve.EdgePositionIndices).ToList();
+			var edgePositionIndices = partMesh.EdgeList.Select(edgeCurve => edgeCurve.EdgePositionIndices).ToList();
 			
 			// Weld positions prior to mapping dictionary calculation, since welding updates position indices
-			WeldCoord3fListAndVertexMap(((PartMesh)partMesh).PositionList, ((PartMesh)partMesh).Vertex2PositionMap, edgePositionIndices, toleranceInMeters);
+			WeldCoord3fListAndVertexMap(partMesh.PositionList, partMesh.Vertex2PositionMap, edgePositionIndices, toleranceInMeters);
 
 			// Weld normals
-			WeldCoord3fListAndVertexMap(((PartMesh)partMesh).NormalList, ((PartMesh)partMesh).Vertex2NormalMap, null, 0.000001D);
+			WeldCoord3fListAndVertexMap(partMesh.NormalList, partMesh.Vertex2NormalMap, null, 0.000001D);
 
 			Dictionary<int, int> vertices2VerticesDict = new Dictionary<int, int>();
 
@@ -341,10 +341,10 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 			var resultNormalMap = new List<int>();
 
 			int count = 0;
-			for (int i = 0; i < ((PartMesh)partMesh).Vertex2NormalMap.Count; i++)
+			for (int i = 0; i < partMesh.Vertex2NormalMap.Count; i++)
 			{
-				var positionProp = ((PartMesh)partMesh).PositionList[((PartMesh)partMesh).Vertex2PositionMap[i]];
-				var normalProp = ((PartMesh)partMesh).NormalList[((PartMesh)partMesh).Vertex2NormalMap[i]];
+				var positionProp = partMesh.PositionList[partMesh.Vertex2PositionMap[i]];
+				var normalProp = partMesh.NormalList[partMesh.Vertex2NormalMap[i]];
 
 				//potentially a bad idea ==========
 
@@ -355,8 +355,8 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 				if (matchFound)
 				{
 					var prev = hashToIndex[hash];
-					var p1 = ((PartMesh)partMesh).PositionList[resultPositionMap[prev]];
-					var n1 = ((PartMesh)partMesh).NormalList[resultNormalMap[prev]];
+					var p1 = partMesh.PositionList[resultPositionMap[prev]];
+					var n1 = partMesh.NormalList[resultNormalMap[prev]];
 
 					profileMatches = PartMesh.IsWithinTolerance(toleranceInMeters, positionProp, normalProp, p1, n1);
 				}
@@ -371,8 +371,8 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 				}
 				else
 				{
-					resultPositionMap.Add(((PartMesh)partMesh).Vertex2PositionMap[i]);
-					resultNormalMap.Add(((PartMesh)partMesh).Vertex2NormalMap[i]);
+					resultPositionMap.Add(partMesh.Vertex2PositionMap[i]);
+					resultNormalMap.Add(partMesh.Vertex2NormalMap[i]);
 					if (!matchFound)
 					{
 						hashToIndex.Add(hash, count);
@@ -386,7 +386,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 				vertices2VerticesDict.Add(i, value);
 			}
 
-			foreach (TriStripFace face in ((PartMesh)partMesh).TriStripFaceList)
+			foreach (TriStripFace face in partMesh.TriStripFaceList)
 			{
 				foreach (TriStrip strip in face.StripData)
 				{
@@ -397,10 +397,10 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 				}
 			}
 
-			((PartMesh)partMesh).Vertex2PositionMap.Clear();
-			((PartMesh)partMesh).Vertex2PositionMap.AddRange(resultPositionMap);
-			((PartMesh)partMesh).Vertex2NormalMap.Clear();
-			((PartMesh)partMesh).Vertex2NormalMap.AddRange(resultNormalMap);
+			partMesh.Vertex2PositionMap.Clear();
+			partMesh.Vertex2PositionMap.AddRange(resultPositionMap);
+			partMesh.Vertex2NormalMap.Clear();
+			partMesh.Vertex2NormalMap.AddRange(resultNormalMap);
 
 			return partMesh;
 		}
