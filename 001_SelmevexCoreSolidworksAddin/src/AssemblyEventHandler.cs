@@ -42,11 +42,10 @@ namespace Selmevex.Core.Solidworks.Addin
             {
                 case swComponentSuppressionState_e.swComponentFullyResolved:
                 {
-                    var modDoc = (ModelDoc2)modeldoc;
-                    // The non-short-circuit '&' still calls HasOpenDoc when modDoc is null. The
+                    // The non-short-circuit '&' still calls HasOpenDoc when modeldoc is null. The
                     // HasOpenDoc check keeps a second handler from being attached to a document
                     // that is already followed.
-                    if ((modDoc != null) & !userAddin.HasOpenDoc(modeldoc))
+                    if ((modeldoc != null) & !userAddin.HasOpenDoc(modeldoc))
                     {
                         userAddin.AttachModelDocEventHandler(modeldoc);
                     }
@@ -54,8 +53,7 @@ namespace Selmevex.Core.Solidworks.Addin
                     break;
                 case swComponentSuppressionState_e.swComponentResolved:
                 {
-                    var modDoc = (ModelDoc2)modeldoc;
-                    if ((modDoc != null) & !userAddin.HasOpenDoc(modeldoc))
+                    if ((modeldoc != null) & !userAddin.HasOpenDoc(modeldoc))
                     {
                         userAddin.AttachModelDocEventHandler(modeldoc);
                     }

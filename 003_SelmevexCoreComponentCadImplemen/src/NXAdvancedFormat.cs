@@ -319,7 +319,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             }
             // Each kernel part is deleted once it has been copied, which keeps the kernel session
             // small.
-            kernel.DeleteEntity((int)partId);
+            kernel.DeleteEntity(partId);
           }
         }
       }

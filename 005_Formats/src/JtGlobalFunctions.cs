@@ -726,7 +726,7 @@ internal partial class JtGlobalFunctions
 
     internal static Vector3d ToVector3d(Coords3f p)
     {
-        return new Vector3d((double)p.x, (double)p.y, (double)p.z);
+        return new Vector3d(p.x, p.y, p.z);
     }
 
     /// <summary>

@@ -566,7 +566,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             BBox bbox2 = new BBox();
             foreach (Coords3f coord in coords)
             {
-                bbox2.Add(new Vector3d((double)coord.x, (double)coord.y, (double)coord.z));
+                bbox2.Add(new Vector3d(coord.x, coord.y, coord.z));
             }
             // Enclose means that it contains the entire bbox.
             return box.Encloses(bbox2);

@@ -679,7 +679,7 @@ namespace Selmevex.Core.Framework.Documents
         /// </summary>
         public ICadAssembly CopyOriginalAssembly(ICadAssembly sourceAssembly, bool copyAll)
         {
-            var copy = (ICadAssembly)CreateCadAssembly();
+            var copy = CreateCadAssembly();
             copy.Name = sourceAssembly.Name;
             copy.ActionId = sourceAssembly.ActionId;
             copy.ResetPublishedName(sourceAssembly.PublishedName);

@@ -118,7 +118,7 @@ namespace Selmevex.Core.Framework.Primitives
             get { return (PrimitiveType)((EnumInfo >> 16) & 0xFF); }
             // The value is cut to a byte and the other two fields are kept. Bits 24-31 are
             // cleared.
-            private set { this.EnumInfo = (uint)((uint)((byte)value) << 16) | (EnumInfo & 0x0000FFFF); }
+            private set { this.EnumInfo = ((uint)((byte)value) << 16) | (EnumInfo & 0x0000FFFF); }
         }
 
         public GroupType GroupType
@@ -126,7 +126,7 @@ namespace Selmevex.Core.Framework.Primitives
             get { return (GroupType)((EnumInfo >> 8) & 0xFF); }
             // The mask 0x00FF00FF keeps the primitive-type and line-font bytes and clears the old
             // group byte.
-            private set { this.EnumInfo = (uint)((uint)((byte)value) << 8) | (EnumInfo & 0x00FF00FF); }
+            private set { this.EnumInfo = ((uint)((byte)value) << 8) | (EnumInfo & 0x00FF00FF); }
         }
 
         public LineFont LineFont

@@ -255,7 +255,7 @@ namespace Selmevex.Core.Framework.Utility {
 		}
 
 		private static double DegreesToRadians(float angle) {
-			return (angle * (double)System.Math.PI) / 180.0;
+			return (angle * System.Math.PI) / 180.0;
 		}
 
 		public static string BitmapToBase64(Bitmap image, ImageFormat imageFormat) {

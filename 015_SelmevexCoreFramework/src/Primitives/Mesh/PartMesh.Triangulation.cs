@@ -171,7 +171,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
                             // complement of the front colour, so (0.2, 0.6, 1) gives (0.8, 0.4,
                             // 0).
                             Color4f color0 = triangle.IsOriented() ? triangle.Color() : new Color4f(0.5f, 0.5f, 0.5f, 1f);
-                            Color4f colorX = new Color4f(1.0 - color0.R, 1.0 - color0.G, 1.0 - color0.B, (double)color0.A);
+                            Color4f colorX = new Color4f(1.0 - color0.R, 1.0 - color0.G, 1.0 - color0.B, color0.A);
                             dataString += "\"color\": [" + color0.R + ", " + color0.G + ", " + color0.B + ", " + color0.A + "],";
                             dataString += "\"backfaceColor\": [" + colorX.R + ", " + colorX.G + ", " + colorX.B + ", " + colorX.A + "]";
                             dataString += "}\n";
@@ -205,7 +205,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
                             dataString += "\"vertexIds\": [" + i0 + ", " + i1 + ", " + i2 + "],";
                             dataString += "\"normalIds\": [],";
                             Color4f color0 = triangle.IsOriented() ? triangle.Color() : new Color4f(0.5f, 0.5f, 0.5f, 1f);
-                            Color4f colorX = new Color4f(1.0 - color0.R, 1.0 - color0.G, 1.0 - color0.B, (double)color0.A);
+                            Color4f colorX = new Color4f(1.0 - color0.R, 1.0 - color0.G, 1.0 - color0.B, color0.A);
                             dataString += "\"color\": [" + color0.R + ", " + color0.G + ", " + color0.B + ", " + color0.A + "],";
                             dataString += "\"backfaceColor\": [" + colorX.R + ", " + colorX.G + ", " + colorX.B + ", " + colorX.A + "]";
                             dataString += "}\n";

@@ -24,8 +24,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh {
 
     /// <returns>length squared</returns>
     public static float LengthSquared(Coords3f inVectorA) {
-      // The cast applies only to the first product; the sum stays float.
-      return (float)inVectorA.x * inVectorA.x + inVectorA.y * inVectorA.y + inVectorA.z * inVectorA.z;
+      return inVectorA.x * inVectorA.x + inVectorA.y * inVectorA.y + inVectorA.z * inVectorA.z;
     }
 
     /// <returns>length</returns>

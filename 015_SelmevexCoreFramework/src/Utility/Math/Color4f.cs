@@ -59,10 +59,10 @@ namespace Selmevex.Core.Framework.Utility.Math
 
     public Color4f(Color color)
     {
-      R = (float)color.R / 255.0F;
-      G = (float)color.G / 255.0F;
-      B = (float)color.B / 255.0F;
-      A = (float)color.A / 255.0F;
+      R = color.R / 255.0F;
+      G = color.G / 255.0F;
+      B = color.B / 255.0F;
+      A = color.A / 255.0F;
     }
 
     public float R { get; }
@@ -77,10 +77,10 @@ namespace Selmevex.Core.Framework.Utility.Math
         // Truncates instead of rounding, and (byte) wraps values outside 0–1. ToUint32 rounds, so
         // the two methods can differ by one step.
         return Color.FromArgb(
-            (int)((byte)(A * 255F)),
-            (int)((byte)(R * 255F)),
-            (int)((byte)(G * 255F)),
-            (int)((byte)(B * 255F))
+            (byte)(A * 255F),
+            (byte)(R * 255F),
+            (byte)(G * 255F),
+            (byte)(B * 255F)
         );
       }
     }
@@ -205,9 +205,9 @@ namespace Selmevex.Core.Framework.Utility.Math
       double h = 0.0; //0 to 1
       double s = 0.0; //0 to 1
       double l = 0.0; //0 to 1
-      double r = (double)this.R;
-      double g = (double)this.G;
-      double b = (double)this.B;
+      double r = this.R;
+      double g = this.G;
+      double b = this.B;
 
       double value_max = System.Math.Max(System.Math.Max(r, g), b);
       double value_min = System.Math.Min(System.Math.Min(r, g), b);
