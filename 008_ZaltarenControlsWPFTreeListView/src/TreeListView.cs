@@ -642,8 +642,7 @@ namespace Zaltaren.Controls.WPFTreeListView
         #region ModelSource
         private static bool OnModelValidate(object value)
         {
-            bool result = value == null || value is ITreeModelRoot;
-            return result;
+            return value == null || value is ITreeModelRoot;
         }
 
         private ITreeModelRoot initializeModelStorage;

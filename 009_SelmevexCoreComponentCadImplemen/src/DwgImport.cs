@@ -766,8 +766,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
         private static LayerTableRecord GetLayer(Database database, TransactionManager transactionManager, string layerName)
         {
             LayerTable layerTable = (LayerTable)transactionManager.GetObject(database.LayerTableId, OpenMode.ForRead, false, false);
-            LayerTableRecord layer = (LayerTableRecord)layerTable[layerName].GetObject(OpenMode.ForRead);
-            return layer;
+            return (LayerTableRecord)layerTable[layerName].GetObject(OpenMode.ForRead);
         }
 
         private void ProcessPolyFaceMesh(PolyFaceMesh polyFaceMesh, Transaction transaction, Color4f color, Matrix4x4 transform)

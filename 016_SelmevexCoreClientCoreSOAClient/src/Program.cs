@@ -1292,8 +1292,7 @@ namespace Selmevex.Core.Client.CoreSOAClient
                 inputParams.RecipeUpdates = RecipeUpdates;
             }
 
-            var result = DoHttpPost(inputParams, "Recipes");
-            return result;
+            return DoHttpPost(inputParams, "Recipes");
         }
 
         private static ReturnCodes SetDocumentProperties()
@@ -1311,8 +1310,7 @@ namespace Selmevex.Core.Client.CoreSOAClient
                 inputParams.Properties = PropertyUpdates;
             }
 
-            var result = DoHttpPost(inputParams, "DocumentProperties");
-            return result;
+            return DoHttpPost(inputParams, "DocumentProperties");
         }
 
         private static ReturnCodes GetDocumentProperties()
@@ -1325,9 +1323,8 @@ namespace Selmevex.Core.Client.CoreSOAClient
 
             // Query values are put in unescaped. Characters such as '&', '#' or spaces in a
             // filename or in the metadata would change the query.
-            var result = DoHttpGet($"coreservice/api/DocumentProperties?runId={runId}&runMetaData={runMetaData}&runPriority={runPriority}&documentFilename={document}&outputFilename={csvLocation}",
+            return DoHttpGet($"coreservice/api/DocumentProperties?runId={runId}&runMetaData={runMetaData}&runPriority={runPriority}&documentFilename={document}&outputFilename={csvLocation}",
                 serviceName: "DocumentProperties", AddToErrorLog);
-            return result;
         }
 
         /// <summary>
@@ -1529,8 +1526,7 @@ namespace Selmevex.Core.Client.CoreSOAClient
                 return ReturnCodes.InvalidRecipeName;
             }
 
-            var result = DoHttpDelete($"coreservice/api/recipes/{recipeName}", serviceName: "Recipes");
-            return result;            
+            return DoHttpDelete($"coreservice/api/recipes/{recipeName}", serviceName: "Recipes");
         }
 
         private static ReturnCodes DeployRecipe()
@@ -1567,9 +1563,8 @@ namespace Selmevex.Core.Client.CoreSOAClient
 
             var bodyContent = new { StringData=xmlcontents };
 
-            var result = DoHttpPut($"coreservice/api/recipes/{recipeName}", serviceName: "Recipes", 
+            return DoHttpPut($"coreservice/api/recipes/{recipeName}", serviceName: "Recipes", 
 	      bodyContent);
-	    return result;
         }
        
         private static ReturnCodes FetchRecipe()
@@ -1981,8 +1976,7 @@ namespace Selmevex.Core.Client.CoreSOAClient
         private static ReturnCodes KillRun()
         {
             // A kill is a PUT to the run resource whose body is the run id serialised as JSON.
-            var result = DoHttpPut($"coreservice/api/runs/{runId}", serviceName: "kill run", runId);
-	    return result;
+            return DoHttpPut($"coreservice/api/runs/{runId}", serviceName: "kill run", runId);
         }
 
         private static ReturnCodes GetRunLog()

@@ -43,9 +43,7 @@ namespace Selmevex.CoreSdkApi.Entities
                 verticalAlignment: verticalAlignment);
             var groups = SdkObjectFromCoreFrameworkObjectFactory.CreateSdk2DGeometryGroups(tessellatedString, 
                 layer: layer);
-            var result = new SdkAnnotationGeometry(groups);
-
-            return result;
+            return new SdkAnnotationGeometry(groups);
         }
     }
 }

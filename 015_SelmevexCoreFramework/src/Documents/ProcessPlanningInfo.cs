@@ -335,8 +335,7 @@ namespace Selmevex.Core.Framework.Documents
             }
 
             // The query is deferred, so it is evaluated each time the result is enumerated.
-            var finalResult = from p in results where p.Value select p.Key;
-            return finalResult;
+            return from p in results where p.Value select p.Key;
         }
 
         /// <summary>

@@ -37,8 +37,7 @@ namespace Selmevex.Core.Framework.Fingerprints
         {
             if (SourceCadIdTrails != null)
             {
-                var newTrails = SourceCadIdTrails.Select(t => new SourceCadIdTrail(t)).ToList();
-                return newTrails;
+                return SourceCadIdTrails.Select(t => new SourceCadIdTrail(t)).ToList();
             }
             return null;
         }

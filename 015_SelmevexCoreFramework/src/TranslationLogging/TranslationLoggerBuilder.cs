@@ -150,7 +150,6 @@ namespace Selmevex.Core.Framework.TranslationLogging;
             // disposeOnLogEnd.
             var nativeLogger = loggerFactory.CreateLogger<TranslationLogger>();
             loggerFactory.Dispose();
-            var result = new TranslationLogger(nativeLogger, disposeOnLogEnd);
-            return result;
+            return new TranslationLogger(nativeLogger, disposeOnLogEnd);
         }
     }

@@ -32,8 +32,7 @@ namespace Selmevex.Core.Framework.Utility
             if (!typeDictionary.ContainsKey(typeName))
                 return null;
 
-            var type = typeDictionary[typeName];
-            return type;
+            return typeDictionary[typeName];
         }
 
         public IEnumerable<Type> GetAllItems()

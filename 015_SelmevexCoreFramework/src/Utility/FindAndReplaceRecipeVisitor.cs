@@ -785,8 +785,7 @@ namespace Selmevex.Core.Framework.Utility
 
             // Both units go through meters. 12 mm gives 12 × 0.001 / 0.0254 ≈ 0.4724 in.
             double conversionFactor = ConversionFactor(inFromUnits, inToUnits);
-            double retVal = inValue * conversionFactor;
-            return retVal;
+            return inValue * conversionFactor;
         }
 
         public static double ConversionFactor(ELengthUnit inFromUnits, ELengthUnit inToUnits)

@@ -37,8 +37,7 @@ namespace Selmevex.Core.Framework.Utility
             }
 
             // Atan(1) * 4 is pi, so this converts radians to degrees; a cosine of 0 gives 90.
-            double angle = System.Math.Acos(aDotB) * (180.0 / (System.Math.Atan(1.0) * 4.0));
-            return angle;
+            return System.Math.Acos(aDotB) * (180.0 / (System.Math.Atan(1.0) * 4.0));
         }
 
         /// <summary>

@@ -223,8 +223,7 @@ namespace Selmevex.Core.Framework.Utility
         {
             if (IsMultiFileEncodedString(filenameOrEncodedFilenames))
             {
-                string[] items = (from x in DecodeMultipleFilenames(filenameOrEncodedFilenames) select x).ToArray();
-                return items;
+                return (from x in DecodeMultipleFilenames(filenameOrEncodedFilenames) select x).ToArray();
             }
             return new string[] { filenameOrEncodedFilenames };
         }

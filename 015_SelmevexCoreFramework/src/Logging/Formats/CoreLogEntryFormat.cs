@@ -227,8 +227,7 @@ namespace Selmevex.Core.Framework.Logging.Formats
 			// The format is RunId(IsPersisted)Ticks:Level:Topic:Message. Colons in the topic are
 			// escaped so that it can be split; the message may keep its colons because it is the
 			// last field.
-			var result = logEntry.RunId + "(" + logEntry.IsPersisted + ")" + logEntry.LogDateUTC.Ticks + ":" + logLevel + ":" + topic + ":" + contents + "\r\n";
-			return result;
+			return logEntry.RunId + "(" + logEntry.IsPersisted + ")" + logEntry.LogDateUTC.Ticks + ":" + logLevel + ":" + topic + ":" + contents + "\r\n";
 		}
 
 		/// <summary>

@@ -117,8 +117,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
             {
                 var position = mesh.PositionList[mesh.Vertex2PositionMap[vert]];
                 var posHashId = GetNonCollidingVertexHash(allVertices, position);
-                var result = allVertices[posHashId];
-                return result;
+                return allVertices[posHashId];
             }
 
             // build a list of all originating tristrips with their edges and pull an overall list of vertices
@@ -382,9 +381,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
                 var vert3 = GetThirdVert(partnerPair);
                 var normal3 = mesh.NormalList[mesh.Vertex2NormalMap[vert3]];
 
-                var result = new Coords3f((normal1.x + normal2.x + normal3.x) / 3, (normal1.y + normal2.y + normal3.y) / 3, (normal1.z + normal2.z + normal3.z) / 3);
-
-                return result;
+                return new Coords3f((normal1.x + normal2.x + normal3.x) / 3, (normal1.y + normal2.y + normal3.y) / 3, (normal1.z + normal2.z + normal3.z) / 3);
             }
 
             /// <summary>

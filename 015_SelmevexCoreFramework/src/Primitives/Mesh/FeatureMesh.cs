@@ -976,8 +976,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 
             sumNormalCross = Vector3f.Scale(sumNormalCross, 1.0f / loop.vertList.Count);
             Vector3f.Normalize(assignedNormal);
-            var normalizedLoopNormal = Vector3f.Normalize(sumNormalCross);
-            return normalizedLoopNormal;
+            return Vector3f.Normalize(sumNormalCross);
         }
 
 
@@ -1413,8 +1412,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
             var vertThird = GetThirdVert(partnerPair);
 
             var n3 = mesh.NormalList[mesh.Vertex2NormalMap[vertThird]];
-            var avgNormal = new Coords3f((n1.x + n2.x + n3.x) / 3f, (n1.y + n2.y + n3.y) / 3f, (n1.z + n2.z + n3.z) / 3f);
-            return avgNormal;
+            return new Coords3f((n1.x + n2.x + n3.x) / 3f, (n1.y + n2.y + n3.y) / 3f, (n1.z + n2.z + n3.z) / 3f);
         }
 
         /// <summary>
@@ -1613,8 +1611,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
 
             var p1 = mesh.PositionList[mesh.Vertex2PositionMap[v1]];
             var p2 = mesh.PositionList[mesh.Vertex2PositionMap[v2]];
-            var same = Vector3f.SameCoords(p1, p2, sizeTol);
-            return same;
+            return Vector3f.SameCoords(p1, p2, sizeTol);
         }
 
         private Coords3f GetEdgeDirection(int v1, int v2)

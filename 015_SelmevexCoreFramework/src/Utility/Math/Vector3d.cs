@@ -227,8 +227,7 @@ namespace Selmevex.Core.Framework.Utility.Math
 
         public Vector3d Normalize()
         {
-            var norm = new Vector3d(X, Y, Z).NormalizeInPlace();
-            return norm;
+            return new Vector3d(X, Y, Z).NormalizeInPlace();
         }
 
         public Vector3d Cross(Vector3d other)
@@ -432,8 +431,7 @@ namespace Selmevex.Core.Framework.Utility.Math
             lineDir = lineDir.Normalize();
             var straightLineToPoint = Subtract(linePt);
             var distanceAlongLine = lineDir.Dot(straightLineToPoint);
-            var projection = linePt.ScaleAndAdd(lineDir, distanceAlongLine);
-            return projection;
+            return linePt.ScaleAndAdd(lineDir, distanceAlongLine);
         }
 
         public override string ToString()
