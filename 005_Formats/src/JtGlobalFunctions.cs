@@ -382,9 +382,9 @@ internal partial class JtGlobalFunctions
         {
             foreach (ICadSupplementalGeometry geometry in component.SupplementalGeometry)
             {
-                // Only supplemental geometry of the two type codes 300 and 305 is counted; a null
-                // collection counts as 0.
-                if ((int)geometry.SupplementalGeometryType == 305 || (int)geometry.SupplementalGeometryType == 300)
+                // Only reference geometry and b-rep curves are counted; a null collection counts
+                // as 0.
+                if (geometry.SupplementalGeometryType == SupplementalGeometryType.BrepCurve || geometry.SupplementalGeometryType == SupplementalGeometryType.ReferenceGeometry)
                 {
                     count = count + 1;
                 }

@@ -1058,7 +1058,7 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
                             var edgeSide2 = (loop.vertList.Contains(vertPair.vert2) ? 0 : 1);
                             var loopSide = (EInnerLoopSide)edgeSide2;
                             EInnerLoopSide regionSide = EInnerLoopSide.Outside;
-                            if (edgeSide1 == 0 || (int)loopSide == 0)
+                            if (edgeSide1 == 0 || loopSide == EInnerLoopSide.Inside)
                             {
                                 regionSide = EInnerLoopSide.Inside;
                             }
