@@ -54,25 +54,25 @@ public partial class MainWindow
     };
 
     private LicenseWatcher pipe;
-    private readonly AppController qk;
+    private readonly AppController _appController;
     private SynchronizationContext _synchronizationContext;
     private KeyHandlerWpf _keyboardHelper;
-    private AcwDragHandler po;
+    private AcwDragHandler _dragHandler;
     private CameraSettings _customCameraSettings;
-    private bool qj;
-    private IGeneralApplicationPreferences qp;
-    private ICommand qh;
-    private ICommand qg;
-    private ICommand qf;
-    private ICommand qe;
-    private ViewsController pm;
-    private FindController pj;
-    private QueryController pi;
-    private DocumentStructureController pk;
-    private TransformationInspectorController qq;
-    private AnnotationController pq;
-    private WorkspaceController qo;
-    private RenderController qn;
+    private bool _f1ReloadsBrowser;
+    private IGeneralApplicationPreferences _preferences;
+    private ICommand _applyDeleteActionCommand;
+    private ICommand _zoomToExtentsCommand;
+    private ICommand _resetViewCommand;
+    private ICommand _saveProjectCommand;
+    private ViewsController _viewsController;
+    private FindController _findController;
+    private QueryController _queryController;
+    private DocumentStructureController _documentStructureController;
+    private TransformationInspectorController _transformationInspectorController;
+    private AnnotationController _annotationController;
+    private WorkspaceController _workspaceController;
+    private RenderController _renderController;
 
     private bool _userIsClosingApp;
     private bool _ignoreUpdateDisplay;
@@ -95,14 +95,14 @@ public partial class MainWindow
 
     #region State
 
-    public AppController AppController => qk;
+    public AppController AppController => _appController;
 
     /// <summary>The state table: the shared variables and the UI commands.</summary>
     public IScriptDocument CommandContainer => AppController.CommandContainer;
 
     public RenderView RenderView { get; private set; }
 
-    public RenderController RenderController => qn;
+    public RenderController RenderController => _renderController;
 
     /// <summary>What is selected; the commands find it as CoreSelectionList.</summary>
     public IBasicSelection Selection
@@ -135,7 +135,7 @@ public partial class MainWindow
 
     public MainWindowViewModel ViewModel => mainWindowViewModel;
 
-    public IGeneralApplicationPreferences Preferences => qp;
+    public IGeneralApplicationPreferences Preferences => _preferences;
 
     public Interfaces.ITransformationInspectorView InspectorView => uw;
 
@@ -167,9 +167,9 @@ public partial class MainWindow
 
     private int targetLocation;
 
-    public QueryViewModel QueryViewModel => pi.ViewModel;
+    public QueryViewModel QueryViewModel => _queryController.ViewModel;
 
-    public WorkspaceViewModel WorkspaceViewModel => qo.ViewModel;
+    public WorkspaceViewModel WorkspaceViewModel => _workspaceController.ViewModel;
 
     private IScriptDocument GetStateVariableTable() => CommandContainer;
 
@@ -374,7 +374,7 @@ public partial class MainWindow
     private void RenderViewFileDrop(object sender, EventArgs e)
     {
         if (licensedFeaturesOn)
-            OpenDroppedFiles(po.FileNames);
+            OpenDroppedFiles(_dragHandler.FileNames);
     }
 
     /// <summary>
@@ -382,7 +382,7 @@ public partial class MainWindow
     /// </summary>
     private void ShowHelpCallback(object state)
     {
-        if (qj)
+        if (_f1ReloadsBrowser)
             HandleReloadBrowserRequest?.Invoke(this, null);
     }
 
@@ -443,14 +443,14 @@ public partial class MainWindow
         binder.BindCommandToMenuItemWithoutTextBinding(setInitialPositionCommand, setInitialPosition);
         contextMenu_Transform.DropDownItems.Add(setInitialPosition);
         var delete = new BindableToolstripMenuItem { Text = "Delete" };
-        binder.BindCommandToMenuItemWithoutTextBinding(qh, delete);
+        binder.BindCommandToMenuItemWithoutTextBinding(_applyDeleteActionCommand, delete);
         AssemblyTree.ContextMenuStrip.Items.AddRange(new ToolStripItem[] { delete, contextMenu_Restructure, contextMenu_Transform });
 
         newProjectItem.Command = new CoreCommandWrapper(CommandContainer, CommandContainer.GetCommandInstance("Trans_NewProject"), Dispatcher, null);
         openProjectItem.Command = new CoreCommandWrapper(CommandContainer, CommandContainer.GetCommandInstance("Trans_OpenProject"), Dispatcher, null);
-        saveProjectItem.Command = new CoreCommandWrapper(CommandContainer, qe, Dispatcher, null);
-        zoomToExtentsItem.Command = new CoreCommandWrapper(CommandContainer, qg, Dispatcher, null);
-        resetViewItem.Command = new CoreCommandWrapper(CommandContainer, qf, Dispatcher, null);
+        saveProjectItem.Command = new CoreCommandWrapper(CommandContainer, _saveProjectCommand, Dispatcher, null);
+        zoomToExtentsItem.Command = new CoreCommandWrapper(CommandContainer, _zoomToExtentsCommand, Dispatcher, null);
+        resetViewItem.Command = new CoreCommandWrapper(CommandContainer, _resetViewCommand, Dispatcher, null);
         preferencesItem.Command = new DumbCommand(OpenPreferences);
         resetLayoutItem.Command = new DumbCommand(() => LoadLayout(factoryLayout));
         activateLicenseItem.Command = new DumbCommand(() => ExecuteLicenseManagementCommand(LicenseManagementFrontend.Activate));
@@ -547,7 +547,7 @@ public partial class MainWindow
             Dispatcher.BeginInvoke(new Action(UpdateTitleBar));
     }
 
-    private void AppControllerCommandRemoved(object sender, EventArgs e) => qo?.Update();
+    private void AppControllerCommandRemoved(object sender, EventArgs e) => _workspaceController?.Update();
 
     private void OnTreeObjectsUpdated() => Dispatcher.BeginInvoke(new Action(() => AssemblyTree.UpdateTree()));
 

@@ -63,13 +63,13 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         LoggingDocument.Instance.SetLogEntryFormat(logEntryFormat);
 
         // Only the exact value "1" turns on browser reload via F1. Any other value, or no
-        // variable, leaves qj unchanged.
+        // variable, leaves _f1ReloadsBrowser unchanged.
         var envVariable = Environment.GetEnvironmentVariable("SELMEVEX_F1_RELOADS_BROWSER");
         if (envVariable != null)
         {
             if (envVariable == "1")
             {
-                qj = true;
+                _f1ReloadsBrowser = true;
             }
         }
 
@@ -88,7 +88,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         });
         licenseFileCheckTask.Start();
         
-        qp = preferences;
+        _preferences = preferences;
 
         // Set the name of the window
         Name = "Transformer";
@@ -177,7 +177,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
             enableCache = false;
         }
         
-        qk = new AppController(enableCache);
+        _appController = new AppController(enableCache);
         AppController.ImportExportCommandRemoved += AppControllerCommandRemoved;
         AppController.BrokeredEvent += AppControllerBrokeredEvent;
 
@@ -194,9 +194,9 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         ClipboardInfoInit();
         
         _keyboardHelper = new KeyHandlerWpf(GetStateVariableTable(), Dispatcher);
-        po = new AcwDragHandler();
+        _dragHandler = new AcwDragHandler();
 
-        RenderView = new RenderView(browserType, uk, this, po);
+        RenderView = new RenderView(browserType, uk, this, _dragHandler);
         // Load-state tracking and file drops onto the view are wired up only for the main IDE
         // browser. A test browser skips both.
         if (RenderView.browser.BrowserType == Browser.Type.IdeMain)
@@ -236,7 +236,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
 
         // Needs RenderView, the tree object provider and the selection to be set up first. The
         // animation engine and the inspector controller below take this controller.
-        qn = new RenderController(RenderView, AppController, ViewModel, TreeObjectProvider, Selection);
+        _renderController = new RenderController(RenderView, AppController, ViewModel, TreeObjectProvider, Selection);
 
         IAnimationEngine animationEngine = new AnimationEngine(RenderController, new UiTimer(8));
         animationEngine.StartedPlaying += AnimationEngine_StartedPlaying;
@@ -258,14 +258,14 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         GetStateVariableTable().SetVariable<bool>("False", false);
         GetStateVariableTable().SetVariable<bool?>("Null", null);
 
-        qh =
+        _applyDeleteActionCommand =
             GetStateVariableTable().AddCommand("Trans_Context_ApplyDeleteAction", new ApplyReorganizeActionCommand(reorganizeToolViewModel));
-        GetStateVariableTable().OverrideBinding(qh, CommandParameterNames.UIReorganizeSettings, VariableNames.Null);
-        qg =
+        GetStateVariableTable().OverrideBinding(_applyDeleteActionCommand, CommandParameterNames.UIReorganizeSettings, VariableNames.Null);
+        _zoomToExtentsCommand =
             GetStateVariableTable().AddCommand("Trans_ZoomToExtents", new ZoomToExtentsCommand());
-        qf =
+        _resetViewCommand =
             GetStateVariableTable().AddCommand("Trans_ResetView", new ResetViewCommand());
-        qe =
+        _saveProjectCommand =
             GetStateVariableTable().AddCommand("Trans_SaveProject", new SaveProjectCommand());
 
         DockLayoutManager.DockItemClosed += MainWindowDockItemClosed;
@@ -273,20 +273,20 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         ObjectTypeFilter labelFilter = new ObjectTypeFilter(this);
 
         // Add the views controller
-        pm = new ViewsController(us, AppController, RenderView,
-            Selection, qf, UserInputService, viewSelection, TreeObjectProvider, this);
+        _viewsController = new ViewsController(us, AppController, RenderView,
+            Selection, _resetViewCommand, UserInputService, viewSelection, TreeObjectProvider, this);
 
         // Add the find controller
-        pj = new FindController(ty, AppController, Selection, new FindViewModel(), labelFilter, ViewModel.DocumentStructureViewModel);
+        _findController = new FindController(ty, AppController, Selection, new FindViewModel(), labelFilter, ViewModel.DocumentStructureViewModel);
 
         // Add the query controller
-        pi = new QueryController(InspectorView.QueryView, ud, uf,
+        _queryController = new QueryController(InspectorView.QueryView, ud, uf,
             AppController, treeColumnsImageList, Selection, labelFilter, ViewModel.DocumentStructureViewModel, ViewModel);
 
         // Add the Document Structure Controller
-        pk = new DocumentStructureController(ViewModel.DocumentStructureViewModel, AppController, Selection, this);
+        _documentStructureController = new DocumentStructureController(ViewModel.DocumentStructureViewModel, AppController, Selection, this);
 
-        qq = new TransformationInspectorController(ua, ua, RenderController, GetStateVariableTable(), uw, TreeObjectProvider,
+        _transformationInspectorController = new TransformationInspectorController(ua, ua, RenderController, GetStateVariableTable(), uw, TreeObjectProvider,
             AppController, UserInputService, new ReorganizeSettingsMapper(GetCurrentProduct), Selection, animationEngine, labelFilter, ViewModel);
 
         GetActiveCommandSource().ActiveCommandChanged += ActiveCommandChanged;
@@ -297,10 +297,10 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         RenderView.PropertyChanged += RenderViewPropertyChanged;
 
         uu.ViewModel = new AnnotationToolViewModel();
-        pq = new AnnotationController(GetStateVariableTable(), uu.ViewModel, Selection, AppController, viewSelection);
+        _annotationController = new AnnotationController(GetStateVariableTable(), uu.ViewModel, Selection, AppController, viewSelection);
 
         // WORKSPACE
-        qo = new WorkspaceController(uq, AppController, UserInputService, Selection, ViewModel);	
+        _workspaceController = new WorkspaceController(uq, AppController, UserInputService, Selection, ViewModel);	
         InitializeFactoryResets();
     	RegisterToolStatesAndRibbons();	
     	SetInitialButtonAndTabToolStates();
@@ -499,7 +499,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         }
     }
 
-    public ViewsViewModel ViewsViewModel => pm.ViewModel;
+    public ViewsViewModel ViewsViewModel => _viewsController.ViewModel;
 
     private void OptimizeUiRenders()
     {
