@@ -403,7 +403,7 @@ public partial class MainWindow : ICoreWindowManager, IKeyboardHandler
         SaveRenderPreferences();
         SaveAssemblyTreeSettings();
         SaveVariables();
-        Preferences.SelectedCadCommandName = uw.ActiveCommandName;
+        Preferences.SelectedCadCommandName = transformationInspectorView.ActiveCommandName;
         Preferences.Save();
     }
 
@@ -418,7 +418,7 @@ public partial class MainWindow : ICoreWindowManager, IKeyboardHandler
             // This call only checks the stored command name; an unknown name throws, the catch
             // swallows it, and ActiveCommandName is left unchanged.
             CadCommandNames.GetCommandEnumFromStringName(Preferences.SelectedCadCommandName);
-            uw.ActiveCommandName = Preferences.SelectedCadCommandName;
+            transformationInspectorView.ActiveCommandName = Preferences.SelectedCadCommandName;
         }
         catch (Exception)
         {

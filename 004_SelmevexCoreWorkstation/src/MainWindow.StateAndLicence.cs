@@ -137,7 +137,7 @@ public partial class MainWindow
 
     public IGeneralApplicationPreferences Preferences => _preferences;
 
-    public Interfaces.ITransformationInspectorView InspectorView => uw;
+    public Interfaces.ITransformationInspectorView InspectorView => transformationInspectorView;
 
     public bool IsProjectSaved
     {
@@ -189,7 +189,7 @@ public partial class MainWindow
     private void RegisterWindowManager(ICoreWindowManager windowManager) =>
         CommandContainer.SetVariable(VariableNames.WindowManager, windowManager);
 
-    private TransformationInspectorView GetActiveCommandSource() => uw;
+    private TransformationInspectorView GetActiveCommandSource() => transformationInspectorView;
 
     #endregion
 
@@ -485,7 +485,7 @@ public partial class MainWindow
     {
         qipAddQuery.IsVisible = CoreToolkitFactory.Instance.IsQipEnabled;
         qipHideUnchanged.IsVisible = CoreToolkitFactory.Instance.IsQipEnabled;
-        uw.ActiveCommandName = CadCommandNames.QueryCmd;
+        transformationInspectorView.ActiveCommandName = CadCommandNames.QueryCmd;
     }
 
     /// <summary>
@@ -505,7 +505,7 @@ public partial class MainWindow
     /// </summary>
     private void RefreshActiveCommand()
     {
-        string commandName = uw.ActiveCommandName;
+        string commandName = transformationInspectorView.ActiveCommandName;
         ECadCommandType commandType;
         try
         {

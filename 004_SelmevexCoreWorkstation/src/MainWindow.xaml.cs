@@ -148,8 +148,9 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         treeNodeImageList.Images.SetKeyName(19, @"overlaytextbox-partial.bmp");
         treeNodeImageList.Images.SetKeyName(20, @"overlaytextbox-hidden.bmp");
 
-        // The image lists must be filled before this point. The XAML-created controls (ua, us, uw
-        // and so on) exist only after it, and everything below depends on them.
+        // The image lists must be filled before this point. The XAML-created controls
+        // (productStructureTree, viewsView, transformationInspectorView and so on) exist only after
+        // it, and everything below depends on them.
         InitializeComponent();
         // Captured on the UI thread so that browser callbacks can marshal work back to it with
         // Post.
@@ -196,7 +197,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         _keyboardHelper = new KeyHandlerWpf(GetStateVariableTable(), Dispatcher);
         _dragHandler = new AcwDragHandler();
 
-        RenderView = new RenderView(browserType, uk, this, _dragHandler);
+        RenderView = new RenderView(browserType, renderViewGrid, this, _dragHandler);
         // Load-state tracking and file drops onto the view are wired up only for the main IDE
         // browser. A test browser skips both.
         if (RenderView.browser.BrowserType == Browser.Type.IdeMain)
@@ -208,10 +209,10 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         GetStateVariableTable().CommandExecuting += StateVariableTableCommandExecuting;
         GetStateVariableTable().CommandExecuted += StateVariableTableCommandExecuted;
         GetStateVariableTable().VariableSet += StateVariableTableVariableSet;
-        AssemblyTree = ua;
+        AssemblyTree = productStructureTree;
         AssemblyTree.Selection = Selection;
 
-        TreeObjectProvider = new TreeObjectProvider(ua, Selection, ua, OnTreeObjectsUpdated);
+        TreeObjectProvider = new TreeObjectProvider(productStructureTree, Selection, productStructureTree, OnTreeObjectsUpdated);
         AssemblyTree.TreeObjectProvider = TreeObjectProvider;
         AssemblyTree.ColumnsImageList = treeColumnsImageList;
         AssemblyTree.SelectImageList = treeNodeImageList;
@@ -226,7 +227,7 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         AssemblyTree.AddNumberColumn("Number of Faces", "FaceCount", false, 8);
         AssemblyTree.AddTheImageColumn("Action Type", "HasSticker", imageRight: true, imageIndex: 0);    
 
-        ua.AutosizeColumns();
+        productStructureTree.AutosizeColumns();
         // Close is requested here, but the constructor still runs to the end. The controllers
         // below are therefore built even when this check fails.
         if (!doLicenseCheck())
@@ -273,20 +274,20 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         ObjectTypeFilter labelFilter = new ObjectTypeFilter(this);
 
         // Add the views controller
-        _viewsController = new ViewsController(us, AppController, RenderView,
+        _viewsController = new ViewsController(viewsView, AppController, RenderView,
             Selection, _resetViewCommand, UserInputService, viewSelection, TreeObjectProvider, this);
 
         // Add the find controller
-        _findController = new FindController(ty, AppController, Selection, new FindViewModel(), labelFilter, ViewModel.DocumentStructureViewModel);
+        _findController = new FindController(findView, AppController, Selection, new FindViewModel(), labelFilter, ViewModel.DocumentStructureViewModel);
 
         // Add the query controller
-        _queryController = new QueryController(InspectorView.QueryView, ud, uf,
+        _queryController = new QueryController(InspectorView.QueryView, queriesView, viewQueriesView,
             AppController, treeColumnsImageList, Selection, labelFilter, ViewModel.DocumentStructureViewModel, ViewModel);
 
         // Add the Document Structure Controller
         _documentStructureController = new DocumentStructureController(ViewModel.DocumentStructureViewModel, AppController, Selection, this);
 
-        _transformationInspectorController = new TransformationInspectorController(ua, ua, RenderController, GetStateVariableTable(), uw, TreeObjectProvider,
+        _transformationInspectorController = new TransformationInspectorController(productStructureTree, productStructureTree, RenderController, GetStateVariableTable(), transformationInspectorView, TreeObjectProvider,
             AppController, UserInputService, new ReorganizeSettingsMapper(GetCurrentProduct), Selection, animationEngine, labelFilter, ViewModel);
 
         GetActiveCommandSource().ActiveCommandChanged += ActiveCommandChanged;
@@ -296,18 +297,18 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
 
         RenderView.PropertyChanged += RenderViewPropertyChanged;
 
-        uu.ViewModel = new AnnotationToolViewModel();
-        _annotationController = new AnnotationController(GetStateVariableTable(), uu.ViewModel, Selection, AppController, viewSelection);
+        annotationToolView.ViewModel = new AnnotationToolViewModel();
+        _annotationController = new AnnotationController(GetStateVariableTable(), annotationToolView.ViewModel, Selection, AppController, viewSelection);
 
         // WORKSPACE
-        _workspaceController = new WorkspaceController(uq, AppController, UserInputService, Selection, ViewModel);	
+        _workspaceController = new WorkspaceController(workspaceView, AppController, UserInputService, Selection, ViewModel);	
         InitializeFactoryResets();
     	RegisterToolStatesAndRibbons();	
     	SetInitialButtonAndTabToolStates();
         EnableRestructure(false);
 
         // Setup the shortcut keys
-        ua.ShortcutKeyHandler = _keyboardHelper;
+        productStructureTree.ShortcutKeyHandler = _keyboardHelper;
         RenderView.ShortcutKeyHandler = _keyboardHelper;
 
         // Setup Drag/drop
@@ -510,10 +511,10 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
         WorkspaceViewModel.CanRemoveItems = no;
         QueryViewModel.CanEdit = no;
         
-        // Both the tool view models held by uw and this window's own copies are locked, so every
-        // place that edits these settings follows the same flag.
-        uw.SimplifyToolViewModel.CanEdit = no;
-        uw.ReorganizeToolViewModel.CanEdit = no;
+        // Both the tool view models held by transformationInspectorView and this window's own
+        // copies are locked, so every place that edits these settings follows the same flag.
+        transformationInspectorView.SimplifyToolViewModel.CanEdit = no;
+        transformationInspectorView.ReorganizeToolViewModel.CanEdit = no;
         reorganizeToolViewModel.CanEdit = no;
         simplifyToolViewModel.CanEdit = no;
         ViewModel.CanEditAttributes = no;
