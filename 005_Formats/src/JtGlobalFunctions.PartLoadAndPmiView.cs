@@ -21,7 +21,7 @@ internal partial class JtGlobalFunctions
     /// mesh, the faces keeping their ids; annotations associated with those faces are joined to
     /// them. Face colours give way to the part's own when the options ask for it.
     /// </summary>
-    internal static unsafe IOutputArgs pj(JtkPart* jtPart, double currentTransformScaleFactor, JtImportOptions importOptions, ICadDocument cadDoc, ref ICadPart newPart, int actionId)
+    internal static unsafe IOutputArgs LoadPartMesh(JtkPart* jtPart, double currentTransformScaleFactor, JtImportOptions importOptions, ICadDocument cadDoc, ref ICadPart newPart, int actionId)
     {
         LogShapeType(LogLevel.Debug);
         if (jtPart->FaceCount() == 0)
@@ -89,7 +89,7 @@ internal partial class JtGlobalFunctions
     /// its faces and edges mapped to the JT ids annotations are associated with. Fails when the
     /// part has no b-rep or the kernel can't load it.
     /// </summary>
-    internal static unsafe IOutputArgs pq(JtkPart* jtPart, JtImportOptions importOptions, ref ICadKernel kernel, ICadDocument cadDoc, ref ICadPart newPart, int actionId)
+    internal static unsafe IOutputArgs LoadPartBrep(JtkPart* jtPart, JtImportOptions importOptions, ref ICadKernel kernel, ICadDocument cadDoc, ref ICadPart newPart, int actionId)
     {
         LogBrepType(LogLevel.Debug);
         byte[] brep = jtPart->Brep();
@@ -136,7 +136,7 @@ internal partial class JtGlobalFunctions
     /// EBOM load: a part of the product structure that keeps its shape in a file of its own gets
     /// it from there, then loads as the options say. Fails for a part without such a file.
     /// </summary>
-    internal static unsafe IOutputArgs ps(JtkPart* jtPart, double currentTransformScaleFactor, JtImportOptions importOptions, ref ICadKernel kernel, ICadDocument cadDoc, ref ICadPart newPart, int actionId)
+    internal static unsafe IOutputArgs LoadPartUsingEbom(JtkPart* jtPart, double currentTransformScaleFactor, JtImportOptions importOptions, ref ICadKernel kernel, ICadDocument cadDoc, ref ICadPart newPart, int actionId)
     {
         if (jtPart->ExternalFile() == null)
         {
@@ -158,7 +158,7 @@ internal partial class JtGlobalFunctions
     /// <summary>
     /// The name and camera of the view, in the units of the model view's owner.
     /// </summary>
-    internal static unsafe void tk(INamedView view, JtkPMIModelView* modelView)
+    internal static unsafe void SetViewNameAndCamera(INamedView view, JtkPMIModelView* modelView)
     {
         var entity = (JtkPMIEntity*)modelView;
         double scale = 1.0 / JtOpen.MetresPer(entity->Owner()->Units());
@@ -175,7 +175,7 @@ internal partial class JtGlobalFunctions
     /// <summary>
     /// The clipping planes of the view, in the units of the owner.
     /// </summary>
-    internal static unsafe void tl(JtkUnitHierarchy* jtOwner, INamedView view, JtkPMIModelView* modelView)
+    internal static unsafe void AddViewClippingPlanes(JtkUnitHierarchy* jtOwner, INamedView view, JtkPMIModelView* modelView)
     {
         double scale = 1.0 / JtOpen.MetresPer(jtOwner->Units());
         foreach (Plane3d plane in view.ClippingPlanes)
@@ -193,7 +193,7 @@ internal partial class JtGlobalFunctions
     /// the instance nodes of their path, and the visible annotations, by their PMI entity; and
     /// where it places instances.
     /// </summary>
-    internal static unsafe void tj(JtkUnitHierarchy* jtOwner, IEvaluatedNamedView evaluatedView, JtkPMIModelView* modelView, GdtInfo jtGdtInfo, std.Block16Bytes10* instanceMap)
+    internal static unsafe void AddViewShownAndPlacements(JtkUnitHierarchy* jtOwner, IEvaluatedNamedView evaluatedView, JtkPMIModelView* modelView, GdtInfo jtGdtInfo, std.Block16Bytes10* instanceMap)
     {
         foreach (var visible in evaluatedView.GetOptimizedVisibleOccurrences().Where(entry => entry.Value))
         {

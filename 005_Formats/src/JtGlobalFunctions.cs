@@ -643,20 +643,20 @@ internal partial class JtGlobalFunctions
             {
                 // In BrepOrMesh mode a failed B-rep load falls back to a mesh load; the failed
                 // result is discarded.
-                IOutputArgs brepResult = pq(jtPart, importOptions, ref kernel, cadDoc, ref newPart, actionId);
+                IOutputArgs brepResult = LoadPartBrep(jtPart, importOptions, ref kernel, cadDoc, ref newPart, actionId);
                 if (brepResult.Success)
                 {
                     return brepResult;
                 }
 
                 JtOpen.logger.Log(LogLevel.Debug, "Brep failed, trying shape mesh");
-                return pj(jtPart, currentTransformScaleFactor, importOptions, cadDoc, ref newPart, actionId);
+                return LoadPartMesh(jtPart, currentTransformScaleFactor, importOptions, cadDoc, ref newPart, actionId);
             }
 
             if (loadGeometryType == ELoadGeometryType.BrepOnly)
             {
                 // In Brep mode the load result is returned as is.
-                return pq(jtPart, importOptions, ref kernel, cadDoc, ref newPart, actionId);
+                return LoadPartBrep(jtPart, importOptions, ref kernel, cadDoc, ref newPart, actionId);
             }
 
             if (loadGeometryType != ELoadGeometryType.MeshOnly)
@@ -668,7 +668,7 @@ internal partial class JtGlobalFunctions
                 throw new Exception(message);
             }
 
-            return pj(jtPart, currentTransformScaleFactor, importOptions, cadDoc, ref newPart, actionId);
+            return LoadPartMesh(jtPart, currentTransformScaleFactor, importOptions, cadDoc, ref newPart, actionId);
         }
     }
 
@@ -678,7 +678,7 @@ internal partial class JtGlobalFunctions
         // its failure.
         if (importOptions.LoadUsingEbom)
         {
-            IOutputArgs ebomResult = ps(jtPart, currentTransformScaleFactor, importOptions, ref kernel, cadDoc, ref newPart, actionId);
+            IOutputArgs ebomResult = LoadPartUsingEbom(jtPart, currentTransformScaleFactor, importOptions, ref kernel, cadDoc, ref newPart, actionId);
             if (ebomResult.Success)
             {
                 return ebomResult;
@@ -1009,10 +1009,10 @@ internal partial class JtGlobalFunctions
     internal static unsafe JtkPMIModelView* CreatePmiModelView(JtkUnitHierarchy* jtOwner, ICadDocument cadDoc, INamedView view, GdtInfo jtGdtInfo, std.Block16Bytes10* instanceMap, Dictionary<int, ICadOccurrence[]> occurrenceIdToSubTreeMap)
     {
         JtkPMIModelView* modelView = (JtkPMIModelView*)CreatePmiEntity(JtkEntity.TypeID.JtkPMIMODELVIEW, jtOwner);
-        tk(view, modelView);
-        tl(jtOwner, view, modelView);
+        SetViewNameAndCamera(view, modelView);
+        AddViewClippingPlanes(jtOwner, view, modelView);
         IEvaluatedNamedView evaluatedView = cadDoc.GetProduct().GenerateEvaluatedNamedView(view, occurrenceIdToSubTreeMap);
-        tj(jtOwner, evaluatedView, modelView, jtGdtInfo, instanceMap);
+        AddViewShownAndPlacements(jtOwner, evaluatedView, modelView, jtGdtInfo, instanceMap);
         return modelView;
     }
 }
