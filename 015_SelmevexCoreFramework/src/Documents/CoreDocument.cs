@@ -21,7 +21,7 @@ namespace Selmevex.Core.Framework.Documents
 
         #endregion
 
-        #region Ausatz Methods
+        #region Dispose Methods
 
         protected virtual void Dispose(bool disposing)
         {

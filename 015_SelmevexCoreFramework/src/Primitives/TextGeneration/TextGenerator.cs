@@ -1068,13 +1068,13 @@ namespace Selmevex.Core.Framework.Primitives.TextGeneration
                     yOffset = outlines[charOutlineIndex][0][1];
                 }
                 for (
-                       int junst = 0;
-                       junst < data.outlineCount;
-                       junst++
+                       int outlineIndex = 0;
+                       outlineIndex < data.outlineCount;
+                       outlineIndex++
                    )
                 {
-                    List<double[]> outlineToTranslate = outlines[charOutlineIndex + junst];
-                    List<double[]> dataOutlineToCopy = data.vertexOffsets[junst];
+                    List<double[]> outlineToTranslate = outlines[charOutlineIndex + outlineIndex];
+                    List<double[]> dataOutlineToCopy = data.vertexOffsets[outlineIndex];
                     // The laid-out outline is made to match the cached glyph's vertex count,
                     // because the cached triangle indices refer to those vertex positions.
                     if (dataOutlineToCopy.Count < outlineToTranslate.Count)
