@@ -180,10 +180,10 @@ public partial class MainWindow
     private IScriptDocument GetViewModelDocument() => AppController.CadScriptDocument;
 
     /// <summary>The data connectors' source of entities: the project's CAD product.</summary>
-    private object GetDataConnector() => AppController.CadProduct;
+    private object GetCadProduct() => AppController.CadProduct;
 
     /// <summary>A connector's value for an entity while the connector is offline.</summary>
-    private object GetIntegerParameterValue(IDynamicObject dynamicObject, DynamicAttributeId attributeId) =>
+    private object GetOfflineValue(IDynamicObject dynamicObject, DynamicAttributeId attributeId) =>
         AppController.CadProduct?.GetOfflineValue(dynamicObject, attributeId);
 
     private void RegisterWindowManager(ICoreWindowManager windowManager) =>

@@ -99,8 +99,8 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
 
         CoreToolkitFactory.Instance.DataConnectorModel = new AttributeDataConnectorModel(
             GetViewModelDocument,
-            GetDataConnector,
-            (obj, attId) => GetIntegerParameterValue(obj, attId));
+            GetCadProduct,
+            (obj, attId) => GetOfflineValue(obj, attId));
 
         System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(Resources));
 
@@ -504,20 +504,20 @@ public partial class MainWindow : Window, ICoreWindowManager, ILicensedComponent
 
     private void OptimizeUiRenders()
     {
-        // "no" is true, meaning editing is allowed, unless the variable is exactly "1". Setting it
+        // canEdit is true, meaning editing is allowed, unless the variable is exactly "1". Setting it
         // to "1" locks recipe, query, tool and attribute editing together.
-        var no = System.Environment.GetEnvironmentVariable("SELMEVEX_LIMIT_RECIPE_EDITING") != "1";
-        WorkspaceViewModel.CanEditSettings = no;
-        WorkspaceViewModel.CanRemoveItems = no;
-        QueryViewModel.CanEdit = no;
+        var canEdit = System.Environment.GetEnvironmentVariable("SELMEVEX_LIMIT_RECIPE_EDITING") != "1";
+        WorkspaceViewModel.CanEditSettings = canEdit;
+        WorkspaceViewModel.CanRemoveItems = canEdit;
+        QueryViewModel.CanEdit = canEdit;
         
         // Both the tool view models held by transformationInspectorView and this window's own
         // copies are locked, so every place that edits these settings follows the same flag.
-        transformationInspectorView.SimplifyToolViewModel.CanEdit = no;
-        transformationInspectorView.ReorganizeToolViewModel.CanEdit = no;
-        reorganizeToolViewModel.CanEdit = no;
-        simplifyToolViewModel.CanEdit = no;
-        ViewModel.CanEditAttributes = no;
-        ViewModel.CanClearActions = no;
+        transformationInspectorView.SimplifyToolViewModel.CanEdit = canEdit;
+        transformationInspectorView.ReorganizeToolViewModel.CanEdit = canEdit;
+        reorganizeToolViewModel.CanEdit = canEdit;
+        simplifyToolViewModel.CanEdit = canEdit;
+        ViewModel.CanEditAttributes = canEdit;
+        ViewModel.CanClearActions = canEdit;
     }
 }
