@@ -252,14 +252,6 @@ namespace Selmevex.Core.Framework.Utility
 					}
 
 					progressTracker.SetStatus("Saving new workbook to '" + saveAsFile + "'...");
-					var fileExtension = Path.GetExtension(saveAsFile);
-					// Only .xlsx and .xlsm are accepted. Any other extension was already rejected
-					// before the existing target file was deleted.
-					if (fileExtension != ".xlsx" && fileExtension != ".xlsm")
-					{
-						throw new Exception("Unsupported export file extension.");
-					}
-					
       				workbook.Save(saveAsFile);
 				}
 			}
