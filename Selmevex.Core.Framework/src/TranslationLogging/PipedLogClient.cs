@@ -48,7 +48,7 @@ public class PipedLogClient : ILogger, IDisposable
 
     public IDisposable BeginScope<TState>(TState state)
     {
-        return new Scope(pipeWriter, state.ToString()?.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' '));
+        return new Scope(pipeWriter, OneLine(state.ToString()));
     }
 
     public bool IsEnabled(LogLevel logLevel)
@@ -63,8 +63,13 @@ public class PipedLogClient : ILogger, IDisposable
         // The level is written as its integer value on a line of its own, and the receiver parses
         // it back as a number.
         pipeWriter.WriteLine(((int)logLevel).ToString());
-        pipeWriter.WriteLine(formatter(state,exception)?.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' '));
+        pipeWriter.WriteLine(OneLine(formatter(state,exception)));
     }
+
+    /// <summary>
+    /// The receiver reads one line for each title or message, so line breaks become spaces.
+    /// </summary>
+    private static string OneLine(string text) => text?.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ');
 
     public void Close()
     {
