@@ -48,6 +48,23 @@ namespace Selmevex.Tests.Formats
             return (IOutputArgs)type.GetMethod("ReadCreoFile", flags).Invoke(format, new object[] { new ProgressTracker(), file, new CoreOutputArgs { Success = true }, false });
         }
 
+        /// <summary>
+        /// With SELMEVEX_CREO_REUSE_TEMP_DIR set to the folder, the format reads the translator's
+        /// files there (washer.xml) instead of starting the translator.
+        /// </summary>
+        private static IOutputArgs ReadWasherFromTheReusedTempFolder(TestFolder folder, ICadDocument document)
+        {
+            Environment.SetEnvironmentVariable("SELMEVEX_CREO_REUSE_TEMP_DIR", folder.Path);
+            try
+            {
+                return ReadBehindTheLicenceCheck(new ProEngineerAdvancedFileFormat(), folder.File("washer.prt"), document);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SELMEVEX_CREO_REUSE_TEMP_DIR", null);
+            }
+        }
+
         [Fact]
         public void ARecipeImportingACreoAssemblyStopsAtTheCreoLicenceCheck()
         {
@@ -92,16 +109,7 @@ namespace Selmevex.Tests.Formats
             {
                 folder.Write("washer.xml", WasherXml);
                 var document = new CadDocument();
-                Environment.SetEnvironmentVariable("SELMEVEX_CREO_REUSE_TEMP_DIR", folder.Path);
-                IOutputArgs result;
-                try
-                {
-                    result = ReadBehindTheLicenceCheck(new ProEngineerAdvancedFileFormat(), folder.File("washer.prt"), document);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("SELMEVEX_CREO_REUSE_TEMP_DIR", null);
-                }
+                IOutputArgs result = ReadWasherFromTheReusedTempFolder(folder, document);
 
                 Assert.True(result.Success, result.ErrorMessage);
                 ICadPart washer = document.GetProduct().Parts.Single();
@@ -119,16 +127,7 @@ namespace Selmevex.Tests.Formats
                 folder.Write("washer.xml", WasherXml.Replace("</Product>",
                     @"<ProductComponent ownerName=""SPACER"" type=""PART"" id=""2"" ownerId=""2"" matrix=""I"" isPlaced=""true"" /></Product>"));
                 var document = new CadDocument();
-                Environment.SetEnvironmentVariable("SELMEVEX_CREO_REUSE_TEMP_DIR", folder.Path);
-                IOutputArgs result;
-                try
-                {
-                    result = ReadBehindTheLicenceCheck(new ProEngineerAdvancedFileFormat(), folder.File("washer.prt"), document);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("SELMEVEX_CREO_REUSE_TEMP_DIR", null);
-                }
+                IOutputArgs result = ReadWasherFromTheReusedTempFolder(folder, document);
 
                 Assert.True(result.Success, result.ErrorMessage);
                 Assert.Equal(document.GetProduct().Parts.Single(), document.GetProduct().RootAssembly.Instances.Single().ReferencedEntity);
