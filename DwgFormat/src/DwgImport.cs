@@ -105,9 +105,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 while (enumerator.MoveNext())
                 {
                     globalRecordCount++;
-                    // The model-space unit overrides the header unit. It is reapplied for each
-                    // record because a block reference processed earlier may have switched the
-                    // unit to its own block's unit.
+                    // The model-space unit overrides the header unit; a block reference gives back
+                    // the unit it found when it finishes.
                     SetLengthUnits(btr.Units);
                     DBObject dbObject = enumerator.Current.GetObject(OpenMode.ForRead, false);
 
@@ -230,21 +229,21 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             {
                 Color4f color = AutoCadColors.GetColor(
                   GetLayer(database, transactionManager, blockReference.Layer).Color);
-                // These are single fields, not a stack, so a nested block reference overwrites the
-                // outer reference's colour and layer, and sets them to null when it finishes.
-                // Siblings of the outer block that follow it then lose the outer values.
+                // A nested block reference overwrites the outer reference's colour, layer and unit,
+                // and gives them back when it finishes, for the siblings that follow it.
+                Color4f? outerBlockReferenceColor = currentBlockReferenceColor;
+                string outerBlockReferenceLayer = currentBlockReferenceLayer;
+                ELengthUnit outerLengthUnits = dwgLengthUnits;
                 currentBlockReferenceColor = color;
                 currentBlockReferenceLayer = blockReference.Layer;
 
                 BlockTableRecord blockTableRecord = (BlockTableRecord)blockReference.BlockTableRecord.GetObject(OpenMode.ForRead);
                 BlockTableRecordEnumerator enumerator = blockTableRecord.GetEnumerator();
-                // This stays in effect after the block has been processed. The next top-level
-                // record restores the model-space unit, but later siblings inside an outer block
-                // do not.
-                SetLengthUnits(blockTableRecord.Units);
                 // The block transform is applied first and the parent matrix second, so nested
-                // references stack their transforms outward.
+                // references stack their transforms outward. Its translation is in the parent's
+                // unit, so it is taken before the block's own unit is set.
                 Matrix4x4 blockMatrix = GetTransform(blockReference.BlockTransform).Multiply(matrix);
+                SetLengthUnits(blockTableRecord.Units);
 
                 IOutputArgs composite = CoreOutputArgs.Succeed();
 
@@ -269,8 +268,9 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                     }
                 }
 
-                currentBlockReferenceColor = null;
-                currentBlockReferenceLayer = null;
+                currentBlockReferenceColor = outerBlockReferenceColor;
+                currentBlockReferenceLayer = outerBlockReferenceLayer;
+                dwgLengthUnits = outerLengthUnits;
                 return composite;
             }
             else

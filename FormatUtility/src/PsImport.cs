@@ -154,7 +154,8 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
                                     (importOptions.ImportSupplementalGeometryScope == EScope.TopLevel && level < 2))
                                 {
                                     // Bakes the instance placement into the kernel part, since the
-                                    // geometry no longer has an instance to carry it.
+                                    // geometry no longer has an instance to carry it; it is taken
+                                    // out again below, as other instances share the part.
                                     kernelPart.ApplyTransform(instance.Transform);
                                     var supplementalGeometry = assembly.CreateCadGeometry(null);
                                     supplementalGeometry.PublishedName =
@@ -163,6 +164,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.FormatUtility
                                     var brepData = kernelPart.GetBrepData(out dataLength);
                                     var primitives = kernelPart.TessellateAsPolyline();
                                     supplementalGeometry.CreateBrepCurveData(brepData, primitives);
+                                    kernelPart.ApplyTransform(instance.Transform.Inverse());
                                     assembly.AddGeometry(supplementalGeometry);
                                 }
                             }

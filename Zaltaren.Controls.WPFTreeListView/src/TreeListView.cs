@@ -1647,7 +1647,7 @@ namespace Zaltaren.Controls.WPFTreeListView
                 else
                     child.SetValue(SortOrderProperty, SortableGridViewColumnSortOrder.None);
             }
-            Reload((ITreeModelRoot)_root.TreeModel);
+            Reload(Model);
 
 
         }

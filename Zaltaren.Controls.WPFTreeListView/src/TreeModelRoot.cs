@@ -43,9 +43,8 @@ namespace Zaltaren.Controls.WPFTreeListView
 
                 _autoExpand = value;
 
-                // A change notification is raised only while batch loading; otherwise the new
-                // value is stored silently.
-                if (IsBatchLoading)
+                // Like the nodes' notifications, this one is held back while batch loading.
+                if (!IsBatchLoading)
                 {
                     RaisePropertyChanged(() => this.AutoExpand);
                 }

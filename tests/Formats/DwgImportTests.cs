@@ -69,6 +69,41 @@ insert Glass Pane 500 0 0 90
         }
 
         [Fact]
+        public void AFaceAfterANestedReferenceKeepsTheOuterReferencesLayerAndUnitsAndEachPlacementIsInItsParentsUnits()
+        {
+            using (var folder = new TestFolder())
+            {
+                // A window block in millimetres holds a pane block drawn in metres, placed 200 mm
+                // along, and then a layer-0 face of its own.
+                var document = new CadDocument();
+                IOutputArgs result = new DwgFileFormat().ReadDwgDocument(folder.Write("window.dwg",
+@"STAND-IN DRAWING 1
+units Millimeters
+layer Glass 0 0 255
+layer Frame 0 255 0
+block Pane
+units Meters
+3dface 0 0 0 0 0 0.1 0 0 0.1 0.1 0 0 0.1
+endblock
+block Window
+insert Frame Pane 200 0 0 0
+3dface 0 0 0 0 0 100 0 0 100 100 0 0 100
+endblock
+insert Glass Window 500 0 0 0
+"), document, 501);
+
+                Assert.True(result.Success, result.ErrorMessage);
+                ICadProduct product = document.GetProduct();
+                Assert.Equal(new[] { "Frame", "Glass" }, product.Parts.Select(p => p.Name).OrderBy(n => n));
+                ICadPart pane = product.Parts.Single(p => p.Name == "Frame");
+                Assert.Equal(new[] { 0.7, 0.1, 0.1 }, new[] { pane.BBox.Max.X, pane.BBox.Max.Y, pane.BBox.Max.Z }.Select(v => System.Math.Round(v, 6)));
+                ICadPart window = product.Parts.Single(p => p.Name == "Glass");
+                Assert.Equal(1f, window.DefaultColor.B);
+                Assert.Equal(new[] { 0.5, 0.1, 0.1 }, new[] { window.BBox.Max.X, window.BBox.Max.Y, window.BBox.Max.Z }.Select(v => System.Math.Round(v, 6)));
+            }
+        }
+
+        [Fact]
         public void SolidsAreRefusedWhileTheRestIsImportedAndADrawingOfNothingElseFails()
         {
             using (var folder = new TestFolder())

@@ -64,10 +64,13 @@ name Post:1
         public void AWirePartInTheTopAssemblyBecomesItsSupplementalGeometry()
         {
             var options = new ImportOptions { ImportSupplementalGeometryScope = EScope.TopLevel };
-            var root = Import(Bracket + "part 6\nname Axis\nedge 300 0,0,0 0,0,50\ninstance 7 1 6 I\n", options).GetProduct().RootAssembly;
+            var root = Import(Bracket + "part 6\nname Axis\nedge 300 0,0,0 0,0,50\ninstance 7 1 6 1,0,0,0,0,1,0,0,0,0,1,0,0,0,5,1\n" +
+                "instance 8 1 6 1,0,0,0,0,1,0,0,0,0,1,0,0,0,10,1\n", options).GetProduct().RootAssembly;
 
             Assert.Equal(new[] { "Plate:1", "Post:1" }, root.Instances.Select(instance => instance.Name));
-            Assert.Equal("Axis", root.SupplementalGeometry.Single().Name);
+            Assert.Equal(new[] { "Axis", "Axis" }, root.SupplementalGeometry.Select(geometry => geometry.Name));
+            // Each instance places the shared wire once: the second is lifted by its own 10 only.
+            Assert.Equal(new[] { 10.0, 60.0 }, root.SupplementalGeometry.Last().VisualRepresentation.Vertices.Select(vertex => vertex.ToPoint3d().Z));
         }
 
         [Fact]

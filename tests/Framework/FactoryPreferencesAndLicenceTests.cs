@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Xml;
+using System.Xml.Serialization;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.DynamicObjectModel;
 using Selmevex.Core.Framework.Preferences;
@@ -40,6 +41,20 @@ namespace Selmevex.Tests.Framework
                     CoreFileUtility.SetRootPath(null);
                 }
             }
+        }
+
+        [Fact]
+        public void PreferencesWithAnEntryOfNoValueOrOfAListAreWrittenAndReadBack()
+        {
+            var serializer = new XmlSerializer(typeof(PreferenceEntry[]));
+            var text = new StringWriter();
+
+            serializer.Serialize(text, new[] { new PreferenceEntry { Key = "Unset" }, new PreferenceEntry { Key = "Names", Value = new[] { "a", "b" } }, new PreferenceEntry { Key = "RetryCount", Value = 3 } });
+
+            var preferences = new Preferences((PreferenceEntry[])serializer.Deserialize(new StringReader(text.ToString())));
+            Assert.Null(preferences.GetPreference("Unset"));
+            Assert.Equal(new[] { "a", "b" }, preferences.GetPreference("Names"));
+            Assert.Equal(3, preferences.GetPreference("RetryCount"));
         }
 
         [Fact]

@@ -68,6 +68,16 @@ namespace Selmevex.Tests.Framework
         }
 
         [Fact]
+        public void SignaturesEqualWithinTheirToleranceAreOneInAHashSet()
+        {
+            var signature = new CadGeometricSignature(100.0004, new Vector3d(1, 2, 3), new Vector3d(0, 0, 1));
+            var nearlyTheSame = new CadGeometricSignature(100.0006, new Vector3d(1, 2, 3), new Vector3d(0, 0, 1));
+
+            Assert.True(signature.Equals(nearlyTheSame));
+            Assert.Single(new HashSet<CadGeometricSignature> { signature, nearlyTheSame });
+        }
+
+        [Fact]
         public void TextOfNoKnownEntityTypeIsRefused()
         {
             Assert.Throws<Exception>(() => CoreFingerprint.FromString("gizmo name=\"x\"", Catalog));

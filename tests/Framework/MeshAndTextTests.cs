@@ -35,6 +35,22 @@ namespace Selmevex.Tests.Framework
             Assert.Equal(6.0, welded.GetSurfaceArea(), 6);
         }
 
+        [Fact]
+        public void EachEdgeBetweenTheFacesOfACubeGetsItsOwnId()
+        {
+            PartMesh cube = CubeOfSixSeparateQuads().WeldVertices(1e-6);
+            int facePid = 1;
+            foreach (TriStripFace face in cube.TriStripFaceList)
+                face.FacePid = facePid++;
+
+            var triangulation = new PartMesh.Triangulation(cube);
+            triangulation.GenerateTriangulation(cube.TriStripFaceList);
+            triangulation.GenerateFaceEdgeCurves();
+
+            Assert.Equal(12, cube.EdgeList.Count);
+            Assert.Equal(12, cube.EdgeList.Select(edge => edge.EdgePid).Distinct().Count());
+        }
+
         private static double TriangleArea(Primitives primitives)
         {
             double area = 0;

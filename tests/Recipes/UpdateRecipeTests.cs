@@ -37,6 +37,20 @@ namespace Selmevex.Tests.Recipes
         }
 
         [Fact]
+        public void GetRecipeInfoListsEachFileOfAMultiFileImportWholly()
+        {
+            using (var folder = new TestFolder())
+            {
+                folder.Write("r.cax", SampleRecipes.ImportAndExport("fileName='front.png' | fileName='O'Brien.png' |", "out.step")
+                    .Replace(SampleRecipes.XmlFormatId, "0A79A5E9-AB2B-4361-B61E-1143806B4A12 (ImageImportFormat)"));
+                var (_, output) = ProgramRunner.Run("UpdateRecipe.exe", "-recipename", folder.File("r"), "-getrecipeinfo");
+
+                Assert.Contains("optionValue='front.png'", output);
+                Assert.Contains("optionValue='O'Brien.png'", output);
+            }
+        }
+
+        [Fact]
         public void GetRecipeInfoJsonPrintsTheRecommendedUpdateList()
         {
             using (var folder = new TestFolder())

@@ -188,24 +188,10 @@ namespace Selmevex.Core.Framework.Documents
 
 		public override int GetHashCode()
 		{
-			// Hashes only X coordinates and amount rounded to 3 digits. Values that Equals accepts
-			// can still round to different buckets.
-			int hashCode = (int)SignatureType;
-
-			if (SignatureType == ESignatureType.CentroidAmountPointOn)
-			{
-				hashCode = (hashCode * 397) ^ Math.Round(centroid.X, 3).GetHashCode();
-				hashCode = (hashCode * 397) ^ Math.Round(Amount, 3).GetHashCode();
-				hashCode = (hashCode * 397) ^ Math.Round(pointOn.X, 3).GetHashCode();
-			}
-			else
-			{
-				hashCode = (hashCode * 397) ^ Math.Round(axis1.X, 3).GetHashCode();
-				hashCode = (hashCode * 397) ^ Math.Round(axis2.X, 3).GetHashCode();
-				hashCode = (hashCode * 397) ^ Math.Round(translation.X, 3).GetHashCode();
-			}
-
-			return hashCode;
+			// Equals compares the amount and every coordinate within a tolerance, so only the
+			// signature type can take part in the hash without equal signatures hashing
+			// differently.
+			return (int)SignatureType;
 		}
 
 

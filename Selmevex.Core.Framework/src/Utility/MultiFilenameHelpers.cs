@@ -123,9 +123,10 @@ namespace Selmevex.Core.Framework.Utility
             {
                 if (nv[1].Contains('\''))
                 {
-                    // Takes the text between the first pair of single quotes, so a name that
-                    // contains a single quote is cut short.
-                    filename = nv[1].Split(new char[] { '\'' })[1].Trim(new char[] { '\'' });
+                    // Takes the text from the first to the last single quote, so a name may
+                    // itself contain one.
+                    filename = nv[1].Substring(nv[1].IndexOf('\'') + 1);
+                    filename = filename.Contains('\'') ? filename.Substring(0, filename.LastIndexOf('\'')) : filename;
                 }
                 else if (nv[1].Contains("\""))
                 {

@@ -131,19 +131,20 @@ namespace Selmevex.Core.Framework.Preferences.Documents {
         /// </summary>
         /// <param name="writer">The XmlWriter to write XML to.</param>
         public void WriteXml(XmlWriter writer) {
-            // Throws if value is null, so the null checks further down in this method never fire.
-            Type t = value.GetType();
+            // A null value, such as one read without a Value element, is written as its key alone.
+            Type t = value?.GetType();
 
-            if (value is string or int or long or float or double or bool) {
+            if (value is null or string or int or long or float or double or bool) {
                 // The key is written as raw text without escaping, so a key containing < or &
                 // produces broken XML.
                 if (key != null) writer.WriteRaw("\r\n    <Key>" + key + "</Key>\r\n    ");
+                if (value == null) return;
 
                 writer.WriteStartElement("Value");
                 writer.WriteAttributeString("xsi:type", "xsd:" + GetXsdType(t));
                 if (value != null) writer.WriteValue(value);
                 writer.WriteEndElement();
-            } else if (t == typeof(LoggingPolicyEntry)) {
+            } else if (t == typeof(LoggingPolicyEntry) || t == typeof(string[])) {
                 // Writes a Types element before Key so ReadXml can tell which known type to use
                 // for this Value.
                 Type[] typeArray = { t };
@@ -163,7 +164,8 @@ namespace Selmevex.Core.Framework.Preferences.Documents {
                 }
 
                 writer.WriteStartElement("Value");
-                writer.WriteAttributeString("xsi:type", t.Name);
+                // A string array goes by the XML type name that ReadXml knows it by.
+                writer.WriteAttributeString("xsi:type", t == typeof(string[]) ? "ArrayOfString" : t.Name);
                 if (value != null) {
                     var stream = new System.IO.MemoryStream();
                     GetSerializerForTypes(typeof(object), typeArray).Serialize(stream, value);
@@ -190,12 +192,12 @@ namespace Selmevex.Core.Framework.Preferences.Documents {
                 writer.WriteEndElement();
             } else {
                 try {
-                    // Every other type is written as an int; values that cannot be cast, such as
-                    // enums whose underlying type is not int, are silently skipped.
-                    var convertValueToString = (int)value;
+                    // Every other type is written as an int; for values that cannot be cast, such
+                    // as enums whose underlying type is not int, the key is written alone.
                     if (key != null) {
                         writer.WriteRaw("\r\n    <Key>" + key + "</Key>\r\n    ");
                     }
+                    var convertValueToString = (int)value;
 
                     writer.WriteStartElement("Value");
                     writer.WriteAttributeString("xsi:type", "xsd:int");

@@ -336,16 +336,15 @@ namespace Selmevex.Core.Framework.Primitives.Mesh
                     }//next loop
                 }//next faceID
 
-                // Edge ids are derived from the face pair plus the curve's position in its list,
-                // e.g. faces 3 and 5 give (3 + 5) * 397 = 3176, so the second curve gets 3176 ^ 1
-                // = 3177. Different pairs with the same sum share a base, so ids are not
-                // guaranteed unique.
+                // Edge ids are derived from the ordered face pair plus the curve's position in its
+                // list, e.g. faces 5 and 3 give 5 * 397 ^ 3 = 1986, so the second curve gets
+                // 1986 ^ 1 = 1987.
                 foreach (var pidPair in pidPairToEdgeListDictionary.Keys)
                 {
                     var edgeList = pidPairToEdgeListDictionary[pidPair];
 
                     IntPair ipair = pidPair;
-                    int epid_base = (ipair . First() + ipair . Second() ) * 397;
+                    int epid_base = ipair . First() * 397 ^ ipair . Second();
                     
                     int i = 0;
                     foreach( var edgeCurve in edgeList )
