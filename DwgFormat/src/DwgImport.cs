@@ -227,15 +227,16 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
             }
             else if (dbObject is BlockReference blockReference)
             {
-                Color4f color = AutoCadColors.GetColor(
-                  GetLayer(database, transactionManager, blockReference.Layer).Color);
+                // A reference on layer "0" inside another takes the outer reference's colour and
+                // layer, as entities on layer "0" do.
+                Color4f color = GetObjectColor(database, transactionManager, blockReference);
                 // A nested block reference overwrites the outer reference's colour, layer and unit,
                 // and gives them back when it finishes, for the siblings that follow it.
                 Color4f? outerBlockReferenceColor = currentBlockReferenceColor;
                 string outerBlockReferenceLayer = currentBlockReferenceLayer;
                 ELengthUnit outerLengthUnits = dwgLengthUnits;
                 currentBlockReferenceColor = color;
-                currentBlockReferenceLayer = blockReference.Layer;
+                currentBlockReferenceLayer = blockReference.Layer == "0" && outerBlockReferenceLayer != null ? outerBlockReferenceLayer : blockReference.Layer;
 
                 BlockTableRecord blockTableRecord = (BlockTableRecord)blockReference.BlockTableRecord.GetObject(OpenMode.ForRead);
                 BlockTableRecordEnumerator enumerator = blockTableRecord.GetEnumerator();
@@ -311,6 +312,7 @@ namespace Selmevex.Core.Component.Cad.Implementation.Formats
                 MeshDataCollection mdc = SubDMesh.GetObjectMesh(solidEntity, mfd);
                 SubDMesh localMesh = new();
                 localMesh.SetDatabaseDefaults();
+                localMesh.Color = solidEntity.Color;
                 // The SubDMesh is built only so that BuildMeshFromSubDMesh can read its vertices
                 // and faces. The last argument, 1, is the smoothing level.
                 localMesh.SetSubDMesh(mdc.VertexArray, mdc.FaceArray, 1);

@@ -246,10 +246,11 @@ namespace Selmevex.Core.Component.Cad.Implementation.AttributeDataConnectors
                 // key value exactly, case included.
                 String keyValue = nativeanddynamicobjectcontext.GetAttributeValueAsText(mappedAttribute.Id);
 
-                Dictionary<DynamicAttributeId, Object> map;
-                keyValueMap.TryGetValue(keyValue, out map);
-                // Objects whose key value has no entry, or whose type lacks the key attribute,
-                // yield null.
+                Dictionary<DynamicAttributeId, Object> map = null;
+                if (keyValue != null)
+                    keyValueMap.TryGetValue(keyValue, out map);
+                // Objects without a key value or whose key value has no entry, or whose type lacks
+                // the key attribute, yield null.
                 map?.TryGetValue(attributeid, out value);
             }
 

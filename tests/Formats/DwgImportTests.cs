@@ -3,6 +3,7 @@ using Selmevex.Core.Component.Cad.Implementation.Formats;
 using Selmevex.Core.Framework.CommandSets;
 using Selmevex.Core.Framework.Documents;
 using Selmevex.Core.Framework.Documents.Script;
+using Selmevex.Core.Framework.Primitives.Mesh;
 using Selmevex.Core.Framework.Utility;
 using Xunit;
 
@@ -74,7 +75,8 @@ insert Glass Pane 500 0 0 90
             using (var folder = new TestFolder())
             {
                 // A window block in millimetres holds a pane block drawn in metres, placed 200 mm
-                // along, and then a layer-0 face of its own.
+                // along on layer Frame and at its origin on layer 0, and then a layer-0 face of its
+                // own.
                 var document = new CadDocument();
                 IOutputArgs result = new DwgFileFormat().ReadDwgDocument(folder.Write("window.dwg",
 @"STAND-IN DRAWING 1
@@ -87,6 +89,7 @@ units Meters
 endblock
 block Window
 insert Frame Pane 200 0 0 0
+insert 0 Pane 0 0 0 0
 3dface 0 0 0 0 0 100 0 0 100 100 0 0 100
 endblock
 insert Glass Window 500 0 0 0
@@ -100,6 +103,21 @@ insert Glass Window 500 0 0 0
                 ICadPart window = product.Parts.Single(p => p.Name == "Glass");
                 Assert.Equal(1f, window.DefaultColor.B);
                 Assert.Equal(new[] { 0.5, 0.1, 0.1 }, new[] { window.BBox.Max.X, window.BBox.Max.Y, window.BBox.Max.Z }.Select(v => System.Math.Round(v, 6)));
+            }
+        }
+
+        [Fact]
+        public void AThickenedCircleKeepsAColourOfItsOwn()
+        {
+            using (var folder = new TestFolder())
+            {
+                var document = new CadDocument();
+                IOutputArgs result = new DwgFileFormat().ReadDwgDocument(folder.Write("pipe.dwg",
+                    "STAND-IN DRAWING 1\nlayer Pipes 0 0 255\ncircle Pipes 0 0 0 10 100 color 255 0 0\n"), document, 501);
+
+                Assert.True(result.Success, result.ErrorMessage);
+                TriStripFace pipe = document.GetProduct().Parts.Single().GetMesh().TriStripFaceList.Single();
+                Assert.Equal(new[] { 1f, 0f, 0f }, new[] { pipe.Color.R, pipe.Color.G, pipe.Color.B });
             }
         }
 

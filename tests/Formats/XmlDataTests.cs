@@ -60,6 +60,7 @@ namespace Selmevex.Tests.Formats
                 Assert.Equal("", output.ErrorMessage);
                 Assert.Equal("Bracket", connector.GetValue(document.Workspace, project));
                 Assert.Equal(4.0, connector.GetValue(part, weight));
+                Assert.Null(connector.GetValue(document.GetProduct().CreateCadPart(), weight));
             }
         }
 

@@ -116,7 +116,7 @@ namespace Selmevex.Core.Framework.Fingerprints
         public override ICoreFingerprint AddMissingFingerprintInformation(ICadProduct product)
         {
             OccurrenceFingerprint occurrenceFprint = ParentOccurrenceFingerprint.DeepCopy();
-            occurrenceFprint.AddMissingFingerprintInformation(product);
+            occurrenceFprint = (OccurrenceFingerprint)occurrenceFprint.AddMissingFingerprintInformation(product);
             return new BodyOccurrenceCaxFingerprint(occurrenceFprint, bodyName);
         }
     }

@@ -135,7 +135,7 @@ namespace Selmevex.Core.Framework.Fingerprints
             GdtFingerprint gdtFingerprintCopy = GdtFingerprint.DeepCopy();
             gdtFingerprintCopy.AddMissingFingerprintInformation(product);
             OccurrenceFingerprint parentOccurrenceFingerprintCopy = ParentOccurrenceFingerprint.DeepCopy();
-            parentOccurrenceFingerprintCopy.AddMissingFingerprintInformation(product);
+            parentOccurrenceFingerprintCopy = (OccurrenceFingerprint)parentOccurrenceFingerprintCopy.AddMissingFingerprintInformation(product);
             return new GdtOccurrenceFingerprint(parentOccurrenceFingerprintCopy, gdtFingerprintCopy);
         }
     }

@@ -121,7 +121,7 @@ namespace Selmevex.Core.Framework.Fingerprints
             var overlayTextBoxCopy = OverlayTextBoxFingerprint.DeepCopy();
             overlayTextBoxCopy.AddMissingFingerprintInformation(product);
             var parentCopy = ParentOccurrenceFingerprint.DeepCopy();
-            parentCopy.AddMissingFingerprintInformation(product);
+            parentCopy = (OccurrenceFingerprint)parentCopy.AddMissingFingerprintInformation(product);
 
             return new OverlayTextBoxOccurrenceFingerprint(parentCopy, overlayTextBoxCopy);
         }

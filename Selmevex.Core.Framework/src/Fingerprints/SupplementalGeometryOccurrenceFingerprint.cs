@@ -225,7 +225,7 @@ serializedFingerprint.Split(new string[] { SupplementalGeometryOccurrenceFingerp
             var sgFp = this.SupplementalGeometryFingerprint.DeepCopy();
             sgFp.AddMissingFingerprintInformation(product);
             var parentFp = this.ParentOccurrenceFingerprint.DeepCopy();
-            parentFp.AddMissingFingerprintInformation(product);
+            parentFp = (OccurrenceFingerprint)parentFp.AddMissingFingerprintInformation(product);
 
             return new SupplementalGeometryOccurrenceFingerprint( parentFp, sgFp);
         }

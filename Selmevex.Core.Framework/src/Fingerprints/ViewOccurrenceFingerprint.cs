@@ -159,7 +159,7 @@ serializedFingerprint.Split(new string[] { ViewOccurrenceFingerprint.Delimiter }
             fp = (ViewFingerprint)fp.AddMissingFingerprintInformation(product);
 
             var parentFp = this.ParentOccurrenceFingerprint.DeepCopy();
-            parentFp.AddMissingFingerprintInformation(product);
+            parentFp = (OccurrenceFingerprint)parentFp.AddMissingFingerprintInformation(product);
 
             return new ViewOccurrenceFingerprint( parentFp, fp);
         }
