@@ -69,16 +69,24 @@ insert Glass Pane 500 0 0 90
             }
         }
 
-        [Fact]
-        public void AFaceAfterANestedReferenceKeepsTheOuterReferencesLayerAndUnitsAndEachPlacementIsInItsParentsUnits()
+        /// <summary>Reads the drawing behind the format's licence check and expects it to succeed.</summary>
+        private static ICadProduct ImportDrawing(string drawing)
         {
             using (var folder = new TestFolder())
             {
-                // A window block in millimetres holds a pane block drawn in metres, placed 200 mm
-                // along on layer Frame and at its origin on layer 0, and then a layer-0 face of its
-                // own.
                 var document = new CadDocument();
-                IOutputArgs result = new DwgFileFormat().ReadDwgDocument(folder.Write("window.dwg",
+                IOutputArgs result = new DwgFileFormat().ReadDwgDocument(folder.Write("drawing.dwg", drawing), document, 501);
+                Assert.True(result.Success, result.ErrorMessage);
+                return document.GetProduct();
+            }
+        }
+
+        [Fact]
+        public void AFaceAfterANestedReferenceKeepsTheOuterReferencesLayerAndUnitsAndEachPlacementIsInItsParentsUnits()
+        {
+            // A window block in millimetres holds a pane block drawn in metres, placed 200 mm along
+            // on layer Frame and at its origin on layer 0, and then a layer-0 face of its own.
+            ICadProduct product = ImportDrawing(
 @"STAND-IN DRAWING 1
 units Millimeters
 layer Glass 0 0 255
@@ -93,32 +101,23 @@ insert 0 Pane 0 0 0 0
 3dface 0 0 0 0 0 100 0 0 100 100 0 0 100
 endblock
 insert Glass Window 500 0 0 0
-"), document, 501);
+");
 
-                Assert.True(result.Success, result.ErrorMessage);
-                ICadProduct product = document.GetProduct();
-                Assert.Equal(new[] { "Frame", "Glass" }, product.Parts.Select(p => p.Name).OrderBy(n => n));
-                ICadPart pane = product.Parts.Single(p => p.Name == "Frame");
-                Assert.Equal(new[] { 0.7, 0.1, 0.1 }, new[] { pane.BBox.Max.X, pane.BBox.Max.Y, pane.BBox.Max.Z }.Select(v => System.Math.Round(v, 6)));
-                ICadPart window = product.Parts.Single(p => p.Name == "Glass");
-                Assert.Equal(1f, window.DefaultColor.B);
-                Assert.Equal(new[] { 0.5, 0.1, 0.1 }, new[] { window.BBox.Max.X, window.BBox.Max.Y, window.BBox.Max.Z }.Select(v => System.Math.Round(v, 6)));
-            }
+            Assert.Equal(new[] { "Frame", "Glass" }, product.Parts.Select(p => p.Name).OrderBy(n => n));
+            ICadPart pane = product.Parts.Single(p => p.Name == "Frame");
+            Assert.Equal(new[] { 0.7, 0.1, 0.1 }, new[] { pane.BBox.Max.X, pane.BBox.Max.Y, pane.BBox.Max.Z }.Select(v => System.Math.Round(v, 6)));
+            ICadPart window = product.Parts.Single(p => p.Name == "Glass");
+            Assert.Equal(1f, window.DefaultColor.B);
+            Assert.Equal(new[] { 0.5, 0.1, 0.1 }, new[] { window.BBox.Max.X, window.BBox.Max.Y, window.BBox.Max.Z }.Select(v => System.Math.Round(v, 6)));
         }
 
         [Fact]
         public void AThickenedCircleKeepsAColourOfItsOwn()
         {
-            using (var folder = new TestFolder())
-            {
-                var document = new CadDocument();
-                IOutputArgs result = new DwgFileFormat().ReadDwgDocument(folder.Write("pipe.dwg",
-                    "STAND-IN DRAWING 1\nlayer Pipes 0 0 255\ncircle Pipes 0 0 0 10 100 color 255 0 0\n"), document, 501);
+            ICadProduct product = ImportDrawing("STAND-IN DRAWING 1\nlayer Pipes 0 0 255\ncircle Pipes 0 0 0 10 100 color 255 0 0\n");
 
-                Assert.True(result.Success, result.ErrorMessage);
-                TriStripFace pipe = document.GetProduct().Parts.Single().GetMesh().TriStripFaceList.Single();
-                Assert.Equal(new[] { 1f, 0f, 0f }, new[] { pipe.Color.R, pipe.Color.G, pipe.Color.B });
-            }
+            TriStripFace pipe = product.Parts.Single().GetMesh().TriStripFaceList.Single();
+            Assert.Equal(new[] { 1f, 0f, 0f }, new[] { pipe.Color.R, pipe.Color.G, pipe.Color.B });
         }
 
         [Fact]
